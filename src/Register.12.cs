@@ -1,0 +1,229 @@
+namespace commonregister
+{
+    using System;
+    using System.Reflection;
+    using System.Data;
+    using System.Data.OleDb;
+    using System.Data.SqlClient;
+    using Oracle.ManagedDataAccess.Client;
+    using Microsoft.VisualBasic;
+    using initconnect;
+    public class Register : BLL.BllDisposable
+    {
+        private static string EscapeSqlValue(string tcValue)
+        {
+            return tcValue == null ? null : tcValue.Replace("'", "''");
+        }
+
+        public System.Data.DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring, string tcBackend, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            string lcLdsql = string.Empty;
+            try
+            {
+                if (loLdcommon.gcConn.State != ConnectionState.Open)
+                {
+                    loLdcommon.gcErrormessage = "Connection not found!, Please try login again";
+                    return null;
+                }
+                if (Environment.Is64BitOperatingSystem)
+                {
+                    if (!Environment.Is64BitProcess)
+                    {
+                        loLdcommon.gcErrormessage = "This is a 64 bit software.";
+                        if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        {
+                            loLdcommon.gcConn.Close();
+                        }
+                        return null;
+                    }
+                }
+
+                string lcSubbranchho = "";
+                string lcSubbranchcode = "";
+                int n = 0;
+                lcSubbranchho = "";
+                if (loLdcommon.gcBranchid.Substring(0, 1) == "D")
+                {
+                    if (loLdcommon.gcBranchid != "D6")
+                    {
+                        if (loLdcommon.gnSubho == 1)
+                        {
+                            n = 0;
+                            if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
+                            {
+                                lcSubbranchho = " AND coho in (";
+                                for (n = 0; n <= loLdcommon.gaSubbranchho.Length - 1; n++)
+                                {
+                                    lcSubbranchho = lcSubbranchho + "('" + EscapeSqlValue(loLdcommon.gaSubbranchho[n]) + "')";
+                                    if ((n + 1) <= loLdcommon.gaSubbranchho.Length - 1)
+                                    {
+                                        if (loLdcommon.gaSubbranchho[(n + 1)].Trim() != string.Empty)
+                                        {
+                                            lcSubbranchho = lcSubbranchho + ",";
+                                        }
+                                        else
+                                        {
+                                            lcSubbranchho = lcSubbranchho + ") ";
+                                            break;
+                                        }
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                lcSubbranchho = " AND (";
+                                lcSubbranchho = lcSubbranchho + "cohofirmnumber='" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' AND cohousername='" + EscapeSqlValue(loLdcommon.gcUserid) + "')";
+                                lcSubbranchho = lcSubbranchho + " ";
+                            }
+                            if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
+                            {
+                                n = 0;
+                                lcSubbranchcode = lcSubbranchcode + " AND coho in (";
+                                for (n = 0; n <= loLdcommon.gaSubbranchcode.Length - 1; n++)
+                                {
+                                    if (loLdcommon.gnFamilyfilter == 1)
+                                    {
+                                        lcSubbranchcode = lcSubbranchcode + "MFAMILYCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                    }
+                                    else
+                                        if (loLdcommon.gnSubFamilyfilter == 1)
+                                    {
+                                        lcSubbranchcode = lcSubbranchcode + "MSUBFAMILYCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                    }
+                                    else
+                                            if (loLdcommon.gnDealerfilter == 1)
+                                    {
+                                        lcSubbranchcode = lcSubbranchcode + "MDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                    }
+                                    else
+                                                if (loLdcommon.gnCurDealerfilter == 1)
+                                    {
+                                        lcSubbranchcode = lcSubbranchcode + "MCURDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                    }
+                                    else
+                                                    if (loLdcommon.gnCrossdealerfilter == 1)
+                                    {
+                                        lcSubbranchcode = lcSubbranchcode + "MDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "' OR MCROSSCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                    }
+                                    else
+                                                        if (loLdcommon.gnTeamleaderfilter == 1)
+                                    {
+                                        lcSubbranchcode = lcSubbranchcode + "MTEAMLEADERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                    }
+                                    else
+                                                            if (loLdcommon.gnIntroducerfilter == 1)
+                                    {
+                                        lcSubbranchcode = lcSubbranchcode + "MINTRODUCERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                    }
+                                    else
+                                    {
+                                        lcSubbranchcode = lcSubbranchcode + "MRELATIONCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                    }
+                                    if ((n + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
+                                    {
+                                        if (loLdcommon.gaSubbranchcode[(n + 1)].Trim() != string.Empty)
+                                        {
+                                            lcSubbranchcode = lcSubbranchcode + " OR ";
+                                        }
+                                        else
+                                        {
+                                            lcSubbranchcode = lcSubbranchcode + ")";
+                                            break;
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            lcSubbranchho = " AND coho=(SELECT ho FROM BRANCH WHERE CODE='" + EscapeSqlValue(loLdcommon.gcBranchcode) + "')";
+                        }
+                    }
+                }
+
+                switch (tnAngleselection)
+                {
+                    case 1:
+                        lcLdsql = "select *,(CASE WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NOT NULL) THEN (CLMOBILENO || '# ' || CLPHONENO)  WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NULL) THEN (CLMOBILENO)  WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NOT NULL) THEN CLPHONENO WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NULL) THEN '' END) AS VIEWMOBILENO,";
+                        lcLdsql = lcLdsql + " (CASE WHEN (CLREGFROM=1) THEN 'Company' WHEN (CLREGFROM=2) THEN 'Customer Portal'  WHEN (CLREGFROM=3) THEN 'Showroom'  ELSE '' END) AS CLREGFROMNAME,";
+                        lcLdsql = lcLdsql + " 0 AS REJECTSTATUS, (CASE WHEN (SELECT COUNT(MENQUIRYID) FROM " + loLdcommon.gcTableprefix + "MST_TTRN_FIRMANGLES_ENQUIRY WHERE MENQUIRYID=RSTRID)>0 then 'Regisgtered' ELSE '' END) AS ENQUIRYSTATUS";
+                        if (loLdcommon.gnAccessControl == 1)
+                        {
+                            lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlValue(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
+                        }
+                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "'";
+                        lcLdsql = lcLdsql + tcMainstring + tcSubstring + lcSubbranchho + lcSubbranchcode;
+                        lcLdsql = lcLdsql + " ORDER BY clregfrom DESC,";
+                        lcLdsql = lcLdsql + "UPPER(CLCOMPANY)";
+                        break;
+                    case 2:
+                        lcLdsql = "SELECT *,(CASE WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NOT NULL) THEN (CLMOBILENO || '# ' || CLPHONENO)  WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NULL) THEN (CLMOBILENO)  WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NOT NULL) THEN CLPHONENO WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NULL) THEN '' END) AS VIEWMOBILENO,";
+                        lcLdsql = lcLdsql + " (CASE WHEN (CLREGFROM=1) THEN 'Company' WHEN (CLREGFROM=2) THEN 'Customer Portal'  WHEN (CLREGFROM=3) THEN 'Showroom'  ELSE '' END) AS CLREGFROMNAME,";
+                        lcLdsql = lcLdsql + " 0 AS REJECTSTATUS, (CASE WHEN (SELECT COUNT(MENQUIRYID) FROM " + loLdcommon.gcTableprefix + "MST_TTRN_FIRMANGLES_ENQUIRY WHERE MENQUIRYID=RSTRID)>0 then 'Regisgtered' ELSE '' END) AS ENQUIRYSTATUS";
+                        if (loLdcommon.gnAccessControl == 1)
+                        {
+                            lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlValue(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
+                        }
+                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "'";
+                        lcLdsql = lcLdsql + tcMainstring + tcSubstring + lcSubbranchho + lcSubbranchcode;
+                        lcLdsql = lcLdsql + " ORDER BY clregfrom DESC,";
+                        lcLdsql = lcLdsql + "UPPER(CLCOMPANY)";
+                        break;
+                    case 3:
+                        lcLdsql = "SELECT *,(CASE WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NOT NULL) THEN (CLMOBILENO || '# ' || CLPHONENO)  WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NULL) THEN (CLMOBILENO)  WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NOT NULL) THEN CLPHONENO WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NULL) THEN '' END) AS VIEWMOBILENO,";
+                        lcLdsql = lcLdsql + " (CASE WHEN (CLREGFROM=1) THEN 'Company' WHEN (CLREGFROM=2) THEN 'Customer Portal'  WHEN (CLREGFROM=3) THEN 'Showroom'  ELSE '' END) AS CLREGFROMNAME,";
+                        lcLdsql = lcLdsql + " 0 AS REJECTSTATUS, (CASE WHEN (SELECT COUNT(MENQUIRYID) FROM " + loLdcommon.gcTableprefix + "MST_TTRN_FIRMANGLES_ENQUIRY WHERE MENQUIRYID=RSTRID)>0 then 'Regisgtered' ELSE '' END) AS ENQUIRYSTATUS";
+                        if (loLdcommon.gnAccessControl == 1)
+                        {
+                            lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlValue(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
+                        }
+                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) +"'";
+                        lcLdsql = lcLdsql + tcMainstring + tcSubstring + lcSubbranchho + lcSubbranchcode;
+                        lcLdsql = lcLdsql + " ORDER BY clregfrom DESC,";
+                        lcLdsql = lcLdsql + "UPPER(CLCOMPANY)";
+                        break;
+                }
+
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcLdsql, loLdcommon.gcConn);
+                DataTable Lodt = new DataTable();
+                int i = loLdcommon.moDataadapter.Fill(Lodt);
+                loLdcommon.gcErrormessage = "NO OF ROWS::" + Lodt.Rows.Count.ToString();
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+
+                lcLdsql = null;
+                return Lodt;
+            }
+            catch (Exception exui)
+            {
+                int ttestLineNumber = 0;
+                if (System.Text.RegularExpressions.Regex.IsMatch(exui.StackTrace, @":line(\d)+"))
+                {
+                    if (System.Text.RegularExpressions.Regex.Match(exui.StackTrace, @":line(\d)+").Index > 0)
+                    {
+                        ttestLineNumber = Convert.ToInt32(exui.StackTrace.Substring(exui.StackTrace.IndexOf(":line", 0) + 6));
+                    }
+                }
+                loLdcommon.gcErrormessage = "Error while fetching client registration list information,\r\n exui.Message" + exui.Message + Environment.NewLine + "Method Name:" + MethodBase.GetCurrentMethod().Name + ",at :" + ttestLineNumber.ToString();
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                loLdcommon.WriteToErrorLog("commonregister.Register." + System.Reflection.MethodBase.GetCurrentMethod().Name, exui.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcLdsql);
+                return null;
+            }
+            finally
+            {
+                if (loLdcommon.moDataadapter != null)
+                {
+                    loLdcommon.moDataadapter.Dispose();
+                }
+                loLdcommon.moDataadapter = null;
+                loLdcommon.gcConn.Dispose();
+                loLdcommon.gcConn = null;
+            }
+        }//getClientlisttable
+    }
+}

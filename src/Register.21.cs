@@ -1,0 +1,463 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.Dynamic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Oracle.ManagedDataAccess.Client;
+using BLL;
+using Microsoft.VisualBasic;
+using System.IO;
+using System.Reflection;
+
+namespace commonregister
+{
+    public partial class Register : BllDisposable
+    {
+        /// <summary>
+        /// Posts exchange margin-file entries as ledger rows in iNTegro3.liVertrans. Returns
+        /// "SUCCESS" when the run commits. Returns null on any failure, with the reason left in
+        /// loLdcommon.gcErrormessage. The connection in loLdcommon.gcConn is closed and disposed on
+        /// every path that reaches the try block, and it is set to null in the finally block, so
+        /// the caller must open a new one before the next call.
+        /// </summary>
+        public string MtfPledgereconciliation(Ldcommon.ldclasslibrary loLdcommon, string tcMarginreqfile, DateTime tdTransactiondate, string tcMachineIP, string tcEntryDoneAt, int tnSegmentid, int tnMaxPositionlimit)
+        {
+            string lcSql = string.Empty;
+            OracleTransaction loTran = null;
+            OracleCommand loCmd = loLdcommon.gcConn.CreateCommand();
+
+            // The caller must hand in an already open connection. This method does not open it.
+            if (loLdcommon.gcConn.State != ConnectionState.Open)
+            {
+                loLdcommon.gcErrormessage = "Problem in opening the database connection." + Environment.NewLine + "Pl contact with EDP team";
+                return null;
+            }
+
+            // A 32-bit process on a 64-bit OS is refused before any work is done, and the
+            // connection is closed first.
+            if (Environment.Is64BitOperatingSystem)
+            {
+                if (!Environment.Is64BitProcess)
+                {
+                    loLdcommon.gcErrormessage = "Please use '64 BIT'" + Environment.NewLine + "PLEASE CONTACT TO ERP TEAM";
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+            }
+            try
+            {
+                // Blank and missing paths both report the same message, and the connection is
+                // closed before returning null.
+                if (string.IsNullOrWhiteSpace(tcMarginreqfile))
+                {
+                    loLdcommon.gcErrormessage = "Invalid File Path " + tcMarginreqfile + " for Exchange Margin File.";
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+                if (!File.Exists(tcMarginreqfile))
+                {
+                    loLdcommon.gcErrormessage = "Invalid File Path " + tcMarginreqfile + " for Exchange Margin File." + Environment.NewLine + "Pl. Contact to IT.";
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+                DataTable ldt_Exchangefile = new DataTable();
+                // DataTable.ReadXml needs the file to define the table's schema, either inline or
+                // through a matching structure. Otherwise it throws, and the error is reported
+                // through the catch block.
+                ldt_Exchangefile.ReadXml(tcMarginreqfile);
+
+                // A file with no rows is an error, not an empty success. The connection is closed
+                // before returning.
+                if (ldt_Exchangefile.Rows.Count == 0)
+                {
+                    loLdcommon.gcErrormessage = "No Records found in the Exchange Margin File";
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    ldt_Exchangefile?.Dispose();
+                    ldt_Exchangefile = null;
+                    return null;
+                }
+                DataTable ldt_data = new DataTable();
+                DataTable ldt_data1 = new DataTable();
+                long lnContractno = 0;
+
+                List<string> laBranchcode = new List<string>();
+                List<string> laExchcode = new List<string>();
+                List<string> laSegcode = new List<string>();
+                List<DateTime> laLDate = new List<DateTime>();
+                List<DateTime> laRDate = new List<DateTime>();
+                List<double> laAmount = new List<double>();
+                List<int> lanContractflag = new List<int>();
+                List<double> laQty = new List<double>();
+                List<double> laRate = new List<double>();
+                List<Int64> laSrno = new List<Int64>();
+                List<Int64> laScripcode = new List<Int64>();
+                List<Int64> laDpid = new List<Int64>();
+                List<Int64> laBlsavingsbranchcode = new List<Int64>();
+                List<Int64> laBlsavingsaccountnumber = new List<Int64>();
+                List<Int64> laContractnumber = new List<Int64>();
+                List<string> laBsecashsegment = new List<string>();
+                List<string> laNsecashsegment = new List<string>();
+                List<string> laBldpclientid = new List<string>();
+                List<string> laCltdpno = new List<string>();
+                List<double> laTurnoverTaxableamount = new List<double>();
+                List<int> lanFiller = new List<int>();
+                for (int i = 0; i <= ldt_Exchangefile.Rows.Count - 1; i++)
+                {
+                    // With tnMaxPositionlimit equal to 0 the CMPLUS column is used, otherwise
+                    // premarginamount. Only a negative value posts a row here, stored as its
+                    // absolute value. For example, a CMPLUS of -300 posts an amount of 300 with a
+                    // taxable turnover of 300.
+                    double lnAmount = Convert.ToDouble(tnMaxPositionlimit == 0 ? ldt_Exchangefile.Rows[i]["CMPLUS"] : ldt_Exchangefile.Rows[i]["premarginamount"]);
+                    if (lnAmount < 0)
+                    {
+                        ldt_data = new DataTable();
+                        // The next contract number is the highest lContractno for the transaction
+                        // date plus one. If no rows match, MAX returns NULL and Convert.ToInt64
+                        // throws on DBNull, which lands in the catch block with nothing written.
+                        // Inserts happen only after the loop, so every query in one run sees the
+                        // same table state and returns the same value.
+                        lcSql = "select MAX(NVL(lContractno, 0))+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'dd/MM/yyyy')";
+                        loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
+                        loLdcommon.moDataadapter.Fill(ldt_data);
+                        lnContractno = Convert.ToInt64(ldt_data.Rows[0]["lContractno"]);
+                        ldt_data.Clear();
+                        lcSql = "select MAX(NVL(lContractno, 0))+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'dd/MM/yyyy')";
+                        loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
+                        loLdcommon.moDataadapter.Fill(ldt_data);
+                        laBranchcode.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["branchcode"]));
+                        laExchcode.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["tradingmemberid"]));
+                        laSegcode.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["settlementstatus"]));
+                        laLDate.Add(tdTransactiondate);
+                        laRDate.Add(tdTransactiondate);
+                        laAmount.Add(Math.Abs(lnAmount));
+                        laScripcode.Add(lnContractno);
+                        laDpid.Add(Convert.ToInt64(ldt_Exchangefile.Rows[i]["tradingmemberid"]));
+                        laBlsavingsaccountnumber.Add(Convert.ToInt64(ldt_Exchangefile.Rows[i]["tradingmemberid"]));
+                        // The serial number is always one more than the contract number read in
+                        // the same step.
+                        laSrno.Add(Convert.ToInt64(ldt_data.Rows[0]["lContractno"]) + 1);
+                        laContractnumber.Add(Convert.ToInt64(ldt_data.Rows[0]["lContractno"]));
+                        laBsecashsegment.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["type"]));
+                        laNsecashsegment.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["cashtype"]));
+                        laBldpclientid.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["reserved"]));
+                        laCltdpno.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["filler64"]));
+                        laBlsavingsbranchcode.Add(Convert.ToInt64(ldt_data.Rows[0]["lContractno"]));
+                        laTurnoverTaxableamount.Add(Math.Abs(lnAmount));
+                        lanContractflag.Add(0);
+
+                    }
+                    // This second check runs only when tnMaxPositionlimit is not 0, and it reads
+                    // premarginamount again. A positive value posts a row with the sign flipped,
+                    // while the turnover keeps the absolute value. For example, a premarginamount
+                    // of 500 posts an amount of -500 with a turnover of 500. One file row can
+                    // therefore add zero, one or two entries.
+                    lnAmount = tnMaxPositionlimit == 0 ? 0 : Convert.ToDouble(ldt_Exchangefile.Rows[i]["premarginamount"]);
+                    if (lnAmount > 0)
+                    {
+                        ldt_data = new DataTable();
+                        lcSql = "select MAX(NVL(lContractno, 0))+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'dd/MM/yyyy')";
+                        loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
+                        loLdcommon.moDataadapter.Fill(ldt_data);
+                        lnContractno = Convert.ToInt64(ldt_data.Rows[0]["lContractno"]);
+                        ldt_data.Clear();
+                        lcSql = "select MAX(NVL(lContractno, 0))+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'dd/MM/yyyy')";
+                        loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
+                        loLdcommon.moDataadapter.Fill(ldt_data);
+                        laBranchcode.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["branchcode"]));
+                        laExchcode.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["tradingmemberid"]));
+                        laSegcode.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["settlementstatus"]));
+                        laLDate.Add(tdTransactiondate);
+                        laRDate.Add(tdTransactiondate);
+                        laAmount.Add((lnAmount) * -1);
+                        laScripcode.Add(lnContractno);
+                        laDpid.Add(Convert.ToInt64(ldt_Exchangefile.Rows[i]["tradingmemberid"]));
+                        laBlsavingsaccountnumber.Add(Convert.ToInt64(ldt_Exchangefile.Rows[i]["tradingmemberid"]));
+                        laSrno.Add(Convert.ToInt64(ldt_data.Rows[0]["lContractno"]) + 1);
+                        laContractnumber.Add(Convert.ToInt64(ldt_data.Rows[0]["lContractno"]));
+                        laBsecashsegment.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["type"]));
+                        laNsecashsegment.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["cashtype"]));
+                        laBldpclientid.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["reserved"]));
+                        laCltdpno.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["filler64"]));
+                        laBlsavingsbranchcode.Add(Convert.ToInt64(ldt_data.Rows[0]["lContractno"]));
+                        laTurnoverTaxableamount.Add(Math.Abs(lnAmount));
+                        lanContractflag.Add(0);
+                    }
+
+                }
+
+
+                OracleParameter laExchcodeParam = new OracleParameter("p_EXCHCODE", OracleDbType.Char);
+                OracleParameter laBranchcodeParam = new OracleParameter("p_BRANCHCODE", OracleDbType.Char);
+                OracleParameter laSegCodeParam = new OracleParameter("p_SEGCODE", OracleDbType.Char);
+                OracleParameter laAmountParam = new OracleParameter("p_AMOUNT", OracleDbType.Double);
+                OracleParameter laDxdateParam = new OracleParameter("p_dxdate", OracleDbType.Date);
+                OracleParameter laDTTimeStampParam = new OracleParameter("p_DTTIMESTAMP", OracleDbType.Date);
+                OracleParameter laLDateParam = new OracleParameter("p_LDATE", OracleDbType.Date);
+                OracleParameter laScripcodeParam = new OracleParameter("p_SCRIPCODE", OracleDbType.NChar);
+                OracleParameter laBlsavingsaccountnumberParam = new OracleParameter("p_BLSAVINGSACCOUNTNUMBER", OracleDbType.NChar);
+                OracleParameter laDPIDParam = new OracleParameter("p_DPID", OracleDbType.NChar);
+                OracleParameter laBlsavingsbranchcodeParam = new OracleParameter("p_BLSAVINGSBRANCHCODE", OracleDbType.NChar);
+                OracleParameter laContractnumberParam = new OracleParameter("p_CONTRACTNUMBER", OracleDbType.NChar);
+                OracleParameter laSctpParam = new OracleParameter("p_SCTP", OracleDbType.NChar);
+                OracleParameter laContractsrno = new OracleParameter("p_CONTRACTSRNO", OracleDbType.NChar);
+                OracleParameter laBsecashsegmentParam = new OracleParameter("p_BSECASHSEGMENT", OracleDbType.Char);
+                OracleParameter laNsecashsegmentParam = new OracleParameter("p_NSECASHSEGMENT", OracleDbType.Char);
+                OracleParameter laBldpclientidParam = new OracleParameter("p_BLDPCLIENTID", OracleDbType.Char);
+                OracleParameter laCltdpnoParam = new OracleParameter("p_CLTDPNO", OracleDbType.Char);
+                OracleParameter laTurnoverTaxableamountParam = new OracleParameter("p_TURNOVERTAXABLEAMOUNT", OracleDbType.Double);
+                OracleParameter laEntrydoneatParam = new OracleParameter("p_ENTEREDDONEAT", OracleDbType.Varchar2);
+                OracleParameter laEnteredbyidParam = new OracleParameter("p_ENTEREDBYID", OracleDbType.Varchar2);
+                OracleParameter laMachineipParam = new OracleParameter("p_MACHINEIP", OracleDbType.Varchar2);
+
+                // The transaction opens only after the file has been fully read and every contract
+                // number fetched. All entries are then committed or rolled back together.
+                loTran = loLdcommon.gcConn.BeginTransaction();
+                loCmd.Transaction = loTran;
+
+                DateTime Dxdate = DateTime.ParseExact(tdTransactiondate.ToString("dd/MM/yyyy 00:00:00") + "", "dd/MM/yyyy hh:mm:ss", new CultureInfo("en-US"));
+                // When no file row produces an entry, the insert is skipped, but the empty
+                // transaction is still committed and the method returns "SUCCESS".
+                if (laBranchcode.Count() > 0)
+                {
+                    lcSql = @"INSERT INTO iNTegro3.liVertrans (lContractno, lcontractsrno, lxtime, lexchcode, lsegcode, lscripcode, lscripcode2,
+                        lxorderinstns, bsflag, lxrate, lactrate, lxserialno, lcompcode,
+                        loccode, dspeed, btspecs, pcommcode, ltradeto, ldate,updflag, dxdate, sterminalid,
+                        ldttimestamp, sproductcode, lprorder, ctclid, lacsrno, ltsrno, juliandate,
+                        lexchcodenumber, segtype, pselfclient, biflag, amount,
+                        scripcode, sctp, dpid, blsavingsaccountnumber, blsavingsbranchcode,
+                        contractnumber, ddispflag, bsecashsegment, nsecashsegment, bldpclientid,
+                        btscripcode, ldatentime, idnamesrno, sdefault, lscripcode1, diler_id, cltdpno, turnovertaxableamount, sclearer, ENTEREDDONEAT,HOTRECONCILIATION,ENTRYTYPE,COHAREAD,CONTRACTFLAG,ENTEREDBYID,MACHINEIP,ENTRYTIME,ENTRYDATE)
+                    VALUES ( :p_CONTRACTNUMBER, :p_CONTRACTSRNO , ' ', :p_EXCHCODE, :p_SEGCODE, 0, '0', 'PCB', 'G', 0, 0, 0, '0001',
+                         '0001', 'F', 'N', '9001', 'Y', :p_LDATE, '9001', :p_dxdate, '0003',
+                         :p_DTTIMESTAMP, '1004', '-1', '0', '0', '0', TO_CHAR(:p_RDATE, 'J'),
+                         :p_EXCHCODENUMBER, 'C', 'Y', 'B', :p_AMOUNT,
+                          :p_SCRIPCODE , :p_SCTP, :p_DPID, :p_BLSAVINGSACCOUNTNUMBER, :p_BLSAVINGSBRANCHCODE,
+                         :p_CONTRACTNUMBER, '3', :p_BSECASHSEGMENT, :p_NSECASHSEGMENT, :p_BLDPCLIENTID,
+                         'F', :p_DTTIMESTAMP, 10, 'B', :p_SCRIPCODE , '0', :p_CLTDPNO, :p_TURNOVERTAXABLEAMOUNT, 'Y',:p_ENTEREDDONEAT,'Y', '		I','O',:p_CONTRACTFLAG,:p_ENTEREDBYID,:p_MACHINEIP,to_Char(sysdate,'HH:MM'),sysdate)";
+
+                    loCmd.CommandType = CommandType.Text;
+                    loCmd.CommandText = lcSql;
+                    // Parameters are matched by name, not by position, so the order of the Add
+                    // calls does not matter. A name used twice in the statement, such as
+                    // p_CONTRACTNUMBER or p_DTTIMESTAMP, takes its one bound array for both
+                    // places.
+                    loCmd.BindByName = true;
+                    // Array binding sends all entries in one round trip. Every bound array must
+                    // hold exactly this many items. That is why each branch of the loop adds one
+                    // item to every list it fills, and why the per-call values are repeated to the
+                    // same length below.
+                    loCmd.ArrayBindCount = laBranchcode.Count();
+                    loCmd.Parameters.Clear();
+                    laExchcodeParam.Value = laExchcode.ToArray();
+                    laDTTimeStampParam.Value = laRDate.ToArray();
+                    laDxdateParam.Value = laLDate.ToArray();
+                    laLDateParam.Value = laLDate.ToArray();
+                    laBranchcodeParam.Value = laBranchcode.ToArray();
+                    laBsecashsegmentParam.Value = laBldpclientid.ToArray();
+                    laNsecashsegmentParam.Value = laCltdpno.ToArray();
+                    laBldpclientidParam.Value = laBsecashsegment.ToArray();
+                    laCltdpnoParam.Value = laNsecashsegment.ToArray();
+                    laSegCodeParam.Value = laSegcode.ToArray();
+                    laAmountParam.Value = laAmount.ToArray();
+                    laTurnoverTaxableamountParam.Value = laTurnoverTaxableamount.ToArray();
+                    laScripcodeParam.Value = laScripcode.ToArray();
+                    laDPIDParam.Value = laDpid.ToArray();
+                    laBlsavingsaccountnumberParam.Value = laDpid.ToArray();
+                    laBlsavingsbranchcodeParam.Value = laBlsavingsbranchcode.ToArray();
+                    laContractnumberParam.Value = laContractnumber.ToArray();
+                    laContractsrno.Value = laSrno.ToArray();
+                    // These values are the same for every entry, so each is repeated to the
+                    // array-bind length.
+                    laEntrydoneatParam.Value = Enumerable.Repeat(tcEntryDoneAt, laBranchcode.Count()).ToArray();
+                    laEnteredbyidParam.Value = Enumerable.Repeat(Convert.ToString(loLdcommon.gcUserid), laBranchcode.Count()).ToArray();
+                    laMachineipParam.Value = Enumerable.Repeat(tcMachineIP, laBranchcode.Count()).ToArray();
+
+                    loCmd.Parameters.Add(laBlsavingsbranchcodeParam);
+                    loCmd.Parameters.Add(laDxdateParam);
+                    loCmd.Parameters.Add(laBranchcodeParam);
+                    loCmd.Parameters.Add(laExchcodeParam);
+                    loCmd.Parameters.Add(laSegCodeParam);
+                    loCmd.Parameters.Add(laNsecashsegmentParam);
+                    loCmd.Parameters.Add(laBsecashsegmentParam);
+                    loCmd.Parameters.Add(laCltdpnoParam);
+                    loCmd.Parameters.Add(laBldpclientidParam);
+                    loCmd.Parameters.Add(laDTTimeStampParam);
+                    loCmd.Parameters.Add(laAmountParam);
+                    loCmd.Parameters.Add(laTurnoverTaxableamountParam);
+                    loCmd.Parameters.Add(laScripcodeParam);
+                    loCmd.Parameters.Add(laLDateParam);
+                    loCmd.Parameters.Add(laContractnumberParam);
+                    loCmd.Parameters.Add(laSctpParam);
+                    loCmd.Parameters.Add(laContractsrno);
+                    loCmd.Parameters.Add(laDPIDParam);
+                    loCmd.Parameters.Add(laBlsavingsaccountnumberParam);
+                    loCmd.Parameters.Add(laEntrydoneatParam);
+                    loCmd.Parameters.Add(laEnteredbyidParam);
+                    loCmd.Parameters.Add(laMachineipParam);
+
+                    loCmd.ExecuteNonQuery();
+
+                    loCmd.Parameters.Clear();
+                    laExchcodeParam?.Dispose();
+                    laDTTimeStampParam?.Dispose();
+                    laDxdateParam?.Dispose();
+                    laLDateParam?.Dispose();
+                    laBranchcodeParam?.Dispose();
+                    laBsecashsegmentParam?.Dispose();
+                    laNsecashsegmentParam?.Dispose();
+                    laBldpclientidParam?.Dispose();
+                    laCltdpnoParam?.Dispose();
+                    laSegCodeParam?.Dispose();
+                    laAmountParam?.Dispose();
+                    laTurnoverTaxableamountParam?.Dispose();
+                    laScripcodeParam?.Dispose();
+                    laDPIDParam?.Dispose();
+                    laBlsavingsaccountnumberParam?.Dispose();
+                    laBlsavingsbranchcodeParam?.Dispose();
+                    laContractnumberParam?.Dispose();
+                    laContractsrno?.Dispose();
+                    laEntrydoneatParam?.Dispose();
+                    laEnteredbyidParam?.Dispose();
+                    laMachineipParam?.Dispose();
+
+                    laExchcodeParam = null;
+                    laDTTimeStampParam = null;
+                    laDxdateParam = null;
+                    laLDateParam = null;
+                    laBranchcodeParam = null;
+                    laBsecashsegmentParam = null;
+                    laNsecashsegmentParam = null;
+                    laBldpclientidParam = null;
+                    laCltdpnoParam = null;
+                    laSegCodeParam = null;
+                    laAmountParam = null;
+                    laTurnoverTaxableamountParam = null;
+                    laScripcodeParam = null;
+                    laDPIDParam = null;
+                    laBlsavingsaccountnumberParam = null;
+                    laBlsavingsbranchcodeParam = null;
+                    laContractnumberParam = null;
+                    laContractsrno = null;
+                    laEntrydoneatParam = null;
+                    laEnteredbyidParam = null;
+                    laMachineipParam = null;
+                }
+
+                laBranchcode?.Clear();
+                laExchcode?.Clear();
+                laSegcode?.Clear(); 
+                laLDate?.Clear();
+                laRDate?.Clear();
+                laAmount?.Clear();
+                lanContractflag?.Clear();
+                laQty?.Clear();
+                laRate?.Clear();
+                laSrno?.Clear();
+                laScripcode?.Clear();
+                laDpid?.Clear();
+                laBlsavingsbranchcode?.Clear();
+                laBlsavingsaccountnumber?.Clear();
+                laContractnumber?.Clear();
+                laBsecashsegment?.Clear();
+                laNsecashsegment?.Clear();
+                laBldpclientid?.Clear();
+                laCltdpno?.Clear();
+                laTurnoverTaxableamount?.Clear();
+                lanFiller?.Clear();
+
+                laBranchcode = null;
+                laExchcode = null;
+                laSegcode = null;
+                laLDate = null;
+                laRDate = null;
+                laAmount = null;
+                lanContractflag = null;
+                laQty = null;
+                laRate = null;
+                laSrno = null;
+                laScripcode = null;
+                laDpid = null;
+                laBlsavingsbranchcode = null;
+                laBlsavingsaccountnumber = null;
+                laContractnumber = null;
+                laBsecashsegment = null;
+                laNsecashsegment = null;
+                laBldpclientid = null;
+                laCltdpno = null;
+                laTurnoverTaxableamount = null;
+                lanFiller = null;
+
+                // The commit runs before any cleanup, so a failure while releasing objects cannot
+                // undo posted entries.
+                loTran.Commit();
+                loCmd?.Dispose();
+                loCmd = null;
+                loTran?.Dispose();
+                loTran = null;
+                ldt_data?.Dispose();
+                ldt_data = null;
+                ldt_data1?.Dispose();
+                ldt_data1 = null;
+                ldt_Exchangefile?.Dispose();
+                ldt_Exchangefile = null;
+                lcSql = null;
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                return "SUCCESS";
+            }
+
+            catch (Exception ex)
+            {
+                int lnLineNo = 0;
+                // This is a best-effort line number from the stack trace. It stays 0 when the
+                // trace carries no line information, for example when symbol files are absent.
+                if (Regex.IsMatch(ex.StackTrace, @"(?<=line )\d+"))
+                {
+                    if (Regex.Match(ex.StackTrace, @"(?<=line )\d+").Index > 0)
+                    {
+                        lnLineNo = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" line", 0) + 6));
+                    }
+                }
+
+                loLdcommon.gcErrormessage = "Something went wrong" + ex.Message + Environment.NewLine + "CHECK LOGFILE FOR MORE DETAIL" + "    ||       " + MethodBase.GetCurrentMethod().Name + " : Line No : " + lnLineNo.ToString();
+                // The last SQL text built, which is either the number query or the insert, is
+                // logged so the failing statement can be traced.
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
+                // Rollback runs only when the transaction was started. Failures during file
+                // reading or number lookup leave nothing to undo.
+                loTran?.Rollback();
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                return null;
+            }
+            finally
+            {
+                //Releasing objects.
+                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter = null;
+                loLdcommon.gcConn.Dispose();
+                loLdcommon.gcConn = null;
+            }
+        }
+    }
+
+}
