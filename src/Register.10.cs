@@ -11,12 +11,11 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using Microsoft;
 using Ldcommon;
-using Oracle.ManagedDataAccess.Types;
 
 
 namespace commonregister
 {
-    public class Register : BllDisposable
+    public partial class Register : BllDisposable
     {
         public DataTable getStockregister(string tcFirmfilter, int tnEntireclient, int tnEntireBranch, int tnEntiredp, string tcClientcode, string tcBranchfilter,
                                              string tcDpcode, string tcDpid, string tcPooltransaction, DateTime tdStartdate, DateTime tdEnddate, Ldcommon.ldclasslibrary loLdcommon, int tnCorpreason,

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace commonregister
 {
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
         /// <summary>
         /// Returns the request rows, or null when the connection is not open, the process bitness

@@ -7,14 +7,8 @@ namespace commonregister
     using System.Data.SqlClient;
     using Oracle.ManagedDataAccess.Client;
     using Microsoft.VisualBasic;
-    using initconnect;
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
-        private static string EscapeSqlValue(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
-        }
-
         public System.Data.DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring, string tcBackend, Ldcommon.ldclasslibrary loLdcommon)
         {
             string lcLdsql = string.Empty;

@@ -10,7 +10,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace commonregister
 {
-  public class Register : BLL.BllDisposable
+  public partial class Register : BLL.BllDisposable
   {
 		public DataTable getSmsregister( int tnAngleselection,   DateTime tdStartdate,   DateTime tdEnddate,   ldclasslibrary loLdcommon, int tnEntireclient,  string tcClientfilter,  int tnEntirebranch,  string tcBranchfilter,  int tnEntireregion,  string tcRegionfilter,  int tnEntirezone,  string tcZonefilter,  int tnEntiremessage,  string tcMessagecode,  string tcFirmfilter)
 	{

@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using BLL;
-using InitConnect;
 using Ldcommon;
 
 namespace commonregister

@@ -1,7 +1,6 @@
 using BLL;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
 using System;
 using System.Data;
 using System.Diagnostics;
@@ -9,7 +8,7 @@ using System.Reflection;
 
 namespace commonregister
 {
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
         public System.Data.DataTable getPhysicalregister(int tnAngleselection, DateTime tdStartdate, DateTime tdEnddate, ldclasslibrary loLdcommon)
         {

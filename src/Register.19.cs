@@ -7,7 +7,7 @@ using Ldcommon;
 
 namespace commonregister
 {
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
         /// <summary>
         /// Returns null when the connection is not open, when a 32-bit process runs on a 64-bit OS,

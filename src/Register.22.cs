@@ -10,7 +10,7 @@ using Microsoft.VisualBasic;
 
 namespace commonregister  // commonregister.Register 
 {
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
         /// <summary>
         /// Builds one SQL statement for the pledged against authorised holdings reconciliation on

@@ -12,7 +12,7 @@ namespace commonregister
    /// Registration routines that work on the connection and error fields of the
    /// Ldcommon.ldclasslibrary instance passed in.
    /// </summary>
-   public class Register:BLL.BllDisposable
+   public partial class Register:BLL.BllDisposable
     {
        /// <summary>
        /// Writes the instruction rows from the XML file in one transaction. It returns true after

@@ -1,15 +1,12 @@
 #region Import directives
 
-using BL;
 using BLL;
-using initconnect;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 using System.Reflection;
-using FIN = BL.Doc_Number_Auto_Generator;
 using System.Linq.Expressions;
 using Ldcommon;
 using System.Diagnostics;

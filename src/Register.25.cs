@@ -13,7 +13,7 @@ using BLL;
 
 namespace commonregister
 {
-    public class Register : BllDisposable
+    public partial class Register : BllDisposable
     {
         /// <summary>
         /// Returns "" on success and null on failure, with the reason left in

@@ -13,7 +13,7 @@ namespace commonregister
     /// Builds and runs the holding-movement queries for one security and leaves a status message in
     /// gcErrormessage on the passed ldclasslibrary.
     /// </summary>
-    public class Register : BllDisposable
+    public partial class Register : BllDisposable
     {
         
         /// <summary>

@@ -12,7 +12,7 @@ using Ldcommon;
 
 namespace commonregister
 {
-    public class Register : BllDisposable
+    public partial class Register : BllDisposable
     {
         public DataTable getMarginPledgeregister(int tnAngleselection, ldclasslibrary loLdcommon, DateTime tdStartdate, DateTime tdEnddate, string tcScripfilter, string tcClientfilter, bool tlIgnoredate, string tcRecordtype)
         {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
-using System.Windows;
-using commonObjects;
 using Ldcommon;
 
 
@@ -14,7 +12,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace commonregister
 {
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
 
         public DataTable getOtpPledgeconfirmation(int tnAngleselection, ldclasslibrary loLdcommon, DateTime tdStartdate, DateTime tdEnddate, String tcScripfilter, String tcClientfilter, Boolean tlIgnoredate, String tcRecordtype)

@@ -6,7 +6,7 @@ using Ldcommon;
 using System.IO;
 namespace commonregister
 {
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
         public DataTable cdslexport(ldclasslibrary loLdcommon, string tcXmlfilename, string tcFilepath,DateTime tdExecutiondate)
         {

@@ -9,7 +9,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace commonregister
 {
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
         /// <summary>
         /// Method to Capture and Return CCashSettlementL CURSOR Result.

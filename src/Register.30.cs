@@ -3,7 +3,7 @@ using System.Data;
 using System.Linq;
 namespace commonregister
 {
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
 
 

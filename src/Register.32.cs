@@ -293,13 +293,6 @@ namespace commonregister
             }
         }
 
-        private static string EscapeSqlValue(string tcValue)
-        {
-            // A null value becomes an empty literal, and every single quote is doubled so the
-            // value stays inside its quotes. For example O'Neil becomes O''Neil.
-            return (tcValue ?? string.Empty).Replace("'", "''");
-        }
-
         private static string CheckSqlLiteralList(string tcList)
         {
             // A list passes only if it is one or more comma-separated literals, each either a

@@ -9,7 +9,7 @@ using BLL;
 
 namespace commonregister
 {
-    public class Register : BllDisposable
+    public partial class Register : BllDisposable
     {
         #region Reports
 

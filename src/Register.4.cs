@@ -12,7 +12,7 @@ namespace commonregister
     /// connection and data adapter and setting both to null, so each call needs a freshly opened
     /// connection.
     /// </summary>
-    public class Register : BllDisposable
+    public partial class Register : BllDisposable
     {
         /// <summary>
         /// Doubles single quotes so a value can sit inside a quoted SQL literal. Null stays null,

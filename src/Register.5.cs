@@ -4,15 +4,13 @@ using System.Data;
 using Microsoft.VisualBasic;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
 using System.Reflection;
 using System.IO;
 using Oracle.ManagedDataAccess.Client;
-using BLL.FunctionalBusiness;
 
 namespace commonregister
 {
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
         public DataTable getPoatoNbfcregister(int tnAngleselection, string tcSettlementfilter, Ldcommon.ldclasslibrary loLdcommon, DateTime tdStartdate, DateTime tdEnddate)
         {

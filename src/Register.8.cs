@@ -5,11 +5,10 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
 
 namespace commonregister
 {
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
         public DataTable getPledgeregister(int tnAngleselection, DateTime tdStartdate, DateTime tdEnddate, ldclasslibrary loLdcommon)
         {

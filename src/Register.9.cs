@@ -11,7 +11,7 @@ namespace commonregister
     /// <summary>
     /// This class handles all related to register - Notional for now
     /// </summary>
-    public class Register : BllDisposable
+    public partial class Register : BllDisposable
     {
         /// <summary>
         /// Used for register - Notional

@@ -9,7 +9,7 @@ using System.Globalization;
 
 namespace commonregister
 {
-    public class Register : BLL.BllDisposable
+    public partial class Register : BLL.BllDisposable
     {
         public DataTable getAmlregister(int tnAngleselection, DateTime tdTodaydate, ldclasslibrary loLdcommon, int tnEntirebranch, string tcBranchfilter, int tnEntireregion, string tcRegionfilter, int tnEntirezone, string tcZonefilter)
         {

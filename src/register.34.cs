@@ -10,7 +10,7 @@ namespace commonregister
     /// Builds the daily payout register query for one firm and date, limited by the user's branch
     /// access.
     /// </summary>
-    public class Register : BllDisposable
+    public partial class Register : BllDisposable
     {
         private static string SqlText(string tcValue)
         {

@@ -1,0 +1,15 @@
+-- Part of the Oracle stand-in: what PostgreSQL 15 + orafce need to take Oracle SQL and DDL as Oracle does.
+-- || skips NULLs, and an empty result is NULL
+create function oracle.concat_skip_null(text, text) returns text language sql immutable
+  as $$ select nullif(pg_catalog.textcat(coalesce($1, ''), coalesce($2, '')), '') $$;
+create operator oracle.|| (leftarg = text, rightarg = text, function = oracle.concat_skip_null);
+create function oracle.concat_skip_null(anynonarray, text) returns text language sql immutable
+  as $$ select oracle.concat_skip_null($1::text, $2) $$;
+create operator oracle.|| (leftarg = anynonarray, rightarg = text, function = oracle.concat_skip_null);
+create function oracle.concat_skip_null(text, anynonarray) returns text language sql immutable
+  as $$ select oracle.concat_skip_null($1, $2::text) $$;
+create operator oracle.|| (leftarg = text, rightarg = anynonarray, function = oracle.concat_skip_null);
+-- two-argument REPLACE removes the searched text
+create function oracle.replace(text, text) returns text language sql immutable as $$ select replace($1, $2, '') $$;
+-- one-argument TO_DATE of a date goes through text in the default DD-MON-RR format, which drops the time
+create function oracle.to_date(oracle.date) returns oracle.date language sql immutable as $$ select trunc($1) $$;
