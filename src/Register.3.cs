@@ -74,7 +74,7 @@ namespace commonregister
                         {
                             if ((loLdcommon.gaSubbranchho.Length <= 75) || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcAngleBranchcodelist = "(LdDelete IS NULL AND DealerCode IN (";
+                                lcAngleBranchcodelist = " AND (LdDelete IS NULL AND DealerCode IN (";
                                 for (var i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
                                     lcAngleBranchcodelist = lcAngleBranchcodelist + "'" + Sql(loLdcommon.gaSubbranchho[i]) + "'";
@@ -86,7 +86,7 @@ namespace commonregister
                                         }
                                         else
                                         {
-                                            lcAngleBranchcodelist = lcAngleBranchcodelist + ") ";
+                                            lcAngleBranchcodelist = lcAngleBranchcodelist + ")) ";
                                             break;
                                         }
                                     }
@@ -103,35 +103,35 @@ namespace commonregister
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','F')" + " ,";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','F')";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','S')" + " ,";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','S')";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','D')" + " ,";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','D')";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','Y')" + " ,";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','Y')";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','C')" + " ," + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','I')" + ",";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','C')" + " ," + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','I')";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','T')" + " ,";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','T')";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','I')" + " ,";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','I')";
                                         }
                                         else
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','C')" + " ,";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','C')";
                                         }
                                         if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
@@ -154,7 +154,7 @@ namespace commonregister
                                 lcAngleBranchcodelist = lcAngleBranchcodelist + " and (BranchCode in (select mbr_agn_code from mom.tm_branch " +
                                                          " where mbr_agn_status='A' AND  mbr_jc_entc = '02' and mbr_fi_code = '" +
                                                          Sql(loLdcommon.gcFirmnumber) + "' and mbr_marketingsubvalue='" + Sql(loLdcommon.gcUserid) + "'";
-                                lcAngleBranchcodelist = lcAngleBranchcodelist + "))  )";
+                                lcAngleBranchcodelist = lcAngleBranchcodelist + "))";
                             }
                         }
                         else
@@ -187,11 +187,10 @@ namespace commonregister
                 lcSqlcommand += "ordernumber,dealercode,scripname,series,quantity,settlementdate,transactiontype,amount,";
                 lcSqlcommand += "CAST(NULL AS VARCHAR2(4000)) AS smstext FROM (";
                 lcSqlcommand += "SELECT mpi_memberid AS MemberID,BranchCode,mpi_cp_membername AS clientname,mpi_smsmobileno AS receivernumber,";
-                lcSqlcommand += "commonsmscheck,ordernumber,dealercode,scripname,series,quantity,settlementdate,transactiontype,amount,LdDelete,DealerCode ";
+                lcSqlcommand += "commonsmscheck,ordernumber,dealercode,scripname,series,quantity,settlementdate,transactiontype,amount,LdDelete ";
                 lcSqlcommand += "FROM mom.tm_members a INNER JOIN (Orderstatement) b ON a.mpi_memberid=b.memberid ";
                 lcSqlcommand = lcSqlcommand + "WHERE mpi_fi_code='" + Sql(loLdcommon.gcFirmnumber) + "'";
                 lcSqlcommand = lcSqlcommand + " " + tcCashsettlementfilter + " " + lcAngleBranchcodelist + " " + lcSubbranchholist;
-                lcSqlcommand += " ) ";
                 lcSqlcommand += ") order by 1 ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loCCashSettlementL);
@@ -304,7 +303,7 @@ namespace commonregister
                                             lcSms += Convert.ToString(loSmsstatus.Rows[0]["msi_cp_smsfooter"]);
                                             if (lcSms.IndexOf("#ORGID#") != -1)
                                             {
-                                                lcSms = lcSms.Replace("#ORGID#", Convert.ToString(loOrgidentity.Rows[0]["msi_cp_orgidentity"]).Trim()).Replace("&", "#ORGID#").Replace("<", "~lt;").Replace(">", "~gt;");
+                                                lcSms = lcSms.Replace("#ORGID#", Convert.ToString(loOrgidentity.Rows[0]["msi_cp_orgidentity"]).Trim()).Replace("&", "~amp;").Replace("<", "~lt;").Replace(">", "~gt;");
                                             }
                                         }
                                         loCCashSettlementL.Rows[s + 1]["smstext"] = lcSms.Replace('~', '&');
@@ -449,7 +448,7 @@ namespace commonregister
                 {
                     if (Regex.Match(ex.StackTrace, @":line ").Index > 0)
                     {
-                        lnlineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        lnlineno = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error االى  :" + ex.Message + Environment.NewLine + "Method : " + MethodBase.GetCurrentMethod().Name + " Line No :" + lnlineno;
@@ -462,9 +461,9 @@ namespace commonregister
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
-                loLdcommon.gcConn.Dispose();
+                loLdcommon.gcConn?.Dispose();
                 loLdcommon.gcConn = null;
 
             }

@@ -72,7 +72,7 @@ namespace commonregister
                                 // this firm and user instead.
                                 if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                                 {
-                                    lcsqlclientcode = " in ( ";
+                                    lcsqlclientcode = " and c.branchcode in ( ";
                                     i = 0;
                                     // Entries are joined with commas until the first blank entry,
                                     // which closes the list and stops the loop. For example,
@@ -162,15 +162,15 @@ namespace commonregister
                                 {
                                     // Exclusion here is taken from this user's vmst rows whose
                                     // status is not 'H'.
-                                    lcsqlclientcode = " not in ( ";
+                                    lcsqlclientcode = " and c.branchcode not in ( ";
                                     lcsqlclientcode = lcsqlclientcode + " select branchcode from vmst where( status!='H' and firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "' and userid='" + EscapeSql(loLdcommon.gcUserid) + "'  ";
-                                    lcsqlclientcode += " )";
+                                    lcsqlclientcode += " ))";
                                 }
                             }
                             else
                             {
                                 // Non-sub-HO users are limited to their own single branch code.
-                                lcsqlclientcode = "= '" + EscapeSql(loLdcommon.gcBranchcode) + "'  ";
+                                lcsqlclientcode = " and c.branchcode= '" + EscapeSql(loLdcommon.gcBranchcode) + "'  ";
                             }
 
                         }
@@ -183,13 +183,13 @@ namespace commonregister
                 {
                     // Quotes are escaped before commas are split, so a comma-separated input such
                     // as "P1,P2" becomes ('P1','P2') without the added quotes being doubled.
-                    lcstring = lcstring + " b.productcode in ('" + EscapeSql(tcScripfilter).Replace(",", "','") + "') ";
+                    lcstring = lcstring + " and b.productcode in ('" + EscapeSql(tcScripfilter).Replace(",", "','") + "') ";
                 }
                 if (!string.IsNullOrEmpty(tcClientfilter))
                 {
                     // The client filter uses the same comma-to-list expansion, applied to
                     // a.branchcode.
-                    lcstring = lcstring + " a.branchcode in ('" + EscapeSql(tcClientfilter).Replace(",", "','") + "') ";
+                    lcstring = lcstring + " and a.branchcode in ('" + EscapeSql(tcClientfilter).Replace(",", "','") + "') ";
                 }
 
                 lcSqlstr = string.Empty;
@@ -250,9 +250,9 @@ namespace commonregister
                 lcSqlstr += "a.branchcode branchcodebf,a.tdate tdatebf,a.trdno trdnobf,a.trdtype trdtypebf,a.disccode,a.subtrdtype,c.introducercode,c.currentexecutivecode,c.relationshipmgr from qpancakedetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno) ";
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code) ";
                 lcSqlstr += "where (a.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO'   " + lcstring + lcsqlclientcode + ")";
-                }
-                // This closes the outer parenthesis of the statement built above.
+                // This closes the outer parenthesis of the incomplete part built above.
                 lcSqlstr += ")";
+                }
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                 DataTable dt = new DataTable();
                 // The adapter opens the connection itself if needed, so the connection is closed
@@ -278,7 +278,7 @@ namespace commonregister
                 {
                     if (Regex.Match(ex.StackTrace, @"line\s\d{1,9}").Index > 0)
                     {
-                        lcStackTrace = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, @"line\s\d{1,9}").Index + 6);
+                        lcStackTrace = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, @"line\s\d{1,9}").Index + 5);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error is : " + ex.Message + System.Environment.NewLine + "Function Name : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " line " + lcStackTrace;

@@ -86,10 +86,9 @@ namespace commonregister
                                 lcWhere = "and (";
                                 lcWheredirect = "and (";
 
-                                // Each entry adds "(col='x') or ". Before the next entry, ") "
-                                // closes the group. An empty next entry closes the list with
-                                // "1=0)" and stops the loop, so blank trailing slots in the array
-                                // are ignored.
+                                // Each entry adds "(col='x') or ". An empty next entry closes the
+                                // list with "1=0)" and stops the loop, so blank trailing slots in
+                                // the array are ignored.
                                 for (int lnI = 0; lnI <= loLdcommon.gaSubbranchho.Length - 1; lnI++)
                                 {
                                     lcWhere = lcWhere + "(a.svchobranchcode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchho[lnI]) + "'" + ")" + " or ";
@@ -102,8 +101,6 @@ namespace commonregister
                                     {
                                         if (loLdcommon.gaSubbranchho[lnI + 1].Trim() != string.Empty)
                                         {
-                                            lcWhere += ") ";
-                                            lcWheredirect += ") ";
                                         }
                                         else
                                         {
@@ -172,14 +169,12 @@ namespace commonregister
                                         lcWheresub = lcWheresub + "( a1.srelcode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
                                     }
 
-                                    // Uses the same close-or-terminate rule as the branch list: ")
-                                    // " before a non-empty next code, and "1=0)" plus stop on an
-                                    // empty one.
+                                    // Uses the same terminate rule as the branch list: "1=0)" plus
+                                    // stop on an empty next code.
                                     if ((lnI + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
                                         {
-                                            lcWheresub += ") ";
                                         }
                                         else
                                         {
@@ -238,7 +233,7 @@ namespace commonregister
                     mcSqlcmd += "and A.stype in ('R','P')   ";
 
                     mcSqlcmd += " union all ";
-                    mcSqlcmd += " select 'M' AS lctrnselection,   A.stype \"Tran_Type\"  ,  to_char(A.dEntry,'dd/mm/yyyy') as \"Tran_Date\" , A.nrno as \"Bill_No\",sclicode as SCLICODE,'-' as ScripCodee,  ";
+                    mcSqlcmd += " select 'M' AS lctrnselection,   A.stype \"Tran_Type\"  ,  to_char(A.dEntry,'dd/mm/yyyy') as \"Tran_Date\" , A.nrno as \"Bill_No\",A.sclicode as SCLICODE,'-' as ScripCodee,  ";
                     mcSqlcmd += "  decode(nvl(a1.sactcode,' '),' ',A.SFORACC,'C') as \"Type\",    ";
                     mcSqlcmd += " CASE WHEN A.STYPE in ('B') THEN 'BUY'  ";
                     mcSqlcmd += " WHEN A.STYPE in ('S') THEN 'SELL'  ";
@@ -365,7 +360,7 @@ namespace commonregister
                     mcSqlcmd += "select x.* from ";
                     // First branch: payment entries that carry a pay-in change flag, joined to the
                     // client's MAIN N2Y4 account and its bank. Optional depository, POA and
-                    // order-type details are outer-joined with (+).
+                    // order-type details are left-joined.
                     mcSqlcmd += " ( select 'E' AS lctrnselection, CUSTMST.SBRANCH \"Branch_Code\", CUSTMST.suserid \"User_Id\" ,    ";
                     mcSqlcmd += " CUSTMST.SCLICODE \"Party_Code\",CUSTMST.SCLITYPE \"Client_Type\",a.stype \"Tran_Type\", topeninglederid \"Set_Row_No\",  ";
                     mcSqlcmd += " CUSTMST.SNAME \"Party_Name\", to_char(a.DENTRY,'dd-MM-yyyy') \"Tran_Date\",a.stype \"Transaction_Type\",  ";
@@ -431,22 +426,20 @@ namespace commonregister
                     // Uncleared entries show '-'.
                     mcSqlcmd += " custmst.sarn as \"ARN_No\",(case when ldcleared='Y' THEN (case when dclearingdate=dentry then 'CRD' else 'PDC' end) ELSE    '-' end ) \"MArkInner_Type\" , custmst.sphyisind || custmst.sphyisweb || custmst.sphyisapp \"isselected\"    ";
 
-                    mcSqlcmd += " from   transact A left outer join ACCOUNT a1 on a.SCLICODE=A1.SCLICODE and a1.DCREATION=( select max(DCREATION) from ACCOUNT where SCLICODE=A.SCLICODE  and SCHEMECODE='N2Y4' and sightype!='MAIN'), custmst ,  ACCOUNT ,BANKMST aa,    ";
+                    mcSqlcmd += " from   transact A left outer join ACCOUNT a1 on a.SCLICODE=A1.SCLICODE and a1.DCREATION=( select max(DCREATION) from ACCOUNT where SCLICODE=A.SCLICODE  and SCHEMECODE='N2Y4' and sightype!='MAIN') join custmst on a.SCLICODE=CUSTMST.SCLICODE join ACCOUNT on CUSTMST.sclicode=ACCOUNT.sclicode join BANKMST aa on ACCOUNT.sbankcode=aa.CODE    ";
 
-                    mcSqlcmd += " dmatcurrentholding_pa e, dmatbomas2 f, parameter1 g, dpid_table h, client_poa_status i  ";
+                    mcSqlcmd += " left join dmatcurrentholding_pa e on custmst.sclicode=e.sclicode left join dmatbomas2 f on custmst.sclicode=f.sclicode left join parameter1 g on custmst.scsegcode=g.scsegment left join dpid_table h on replace(substr(e.dpid,1,instr(e.dpid,'-',-1)),'-')=h.dpid left join client_poa_status i on i.txml_email_status in ('CLM12','CLM22') and custmst.sclicode=i.sclicode  ";
 
                     // sb takes the latest MID bo_confirmation entries and the latest active
                     // demat_conf entries, and UNION removes duplicate client rows between the two.
-                    mcSqlcmd += " ,drpoa1 pd , (   select sclicode,ldpma from bo_confirmation where dentry= (select max(dentry) from bo_confirmation where post='MID' )  ";
+                    mcSqlcmd += " left join drpoa1 pd on pd.sclicode=custmst.sclicode left join (   select sclicode,ldpma from bo_confirmation where dentry= (select max(dentry) from bo_confirmation where post='MID' )  ";
 
                     mcSqlcmd += " union  select sclicode,ldpma from demat_conf where dentry=  (select max(dentry) from demat_conf where dclosing=0 and ltvalidupto>sysdate) and status='ACTIVE' )   ";
 
-                    mcSqlcmd += " sb,lateclg_fees_payin_details a_overrides where a.SCLICODE=CUSTMST.SCLICODE  and custmst.sclicode=e.sclicode(+) and a.stype='P'   ";
-                    mcSqlcmd += " AND custmst.sclicode=f.sclicode(+) and replace(substr(e.dpid,1,instr(e.dpid,'-',-1)),'-')=h.dpid(+) and a.ddefault='N' and a.payin_chg_flag is not null ";
+                    mcSqlcmd += " sb on sb.sclicode=custmst.sclicode left join lateclg_fees_payin_details a_overrides on custmst.sclicode=a_overrides.sclicode and trunc(a.dentry) = trunc(a_overrides.dbillentryfrom) where a.stype='P'   ";
+                    mcSqlcmd += " and a.ddefault='N' and a.payin_chg_flag is not null ";
 
-                    mcSqlcmd += " and i.txml_email_status(+) in ('CLM12','CLM22') and custmst.sclicode=i.sclicode(+) and custmst.scsegcode(+)=g.scsegment(+)   and sb.sclicode(+)=custmst.sclicode   and   custmst.sclicode=a_overrides.sclicode(+) and trunc(a.dentry) = trunc(a_overrides.dbillentryfrom(+)) ";
-
-                    mcSqlcmd += " and CUSTMST.sclicode=ACCOUNT.sclicode and ACCOUNT.sbankcode=aa.CODE and sightype in ('MAIN') AND SCHEMECODE='N2Y4' and pd.sclicode(+)=custmst.sclicode and a.stype='P'  ";
+                    mcSqlcmd += " and ACCOUNT.sightype in ('MAIN') AND ACCOUNT.SCHEMECODE='N2Y4' and a.stype='P'  ";
 
                     mcSqlcmd += "and a.stype in ('R','P')   ";
 
@@ -729,9 +722,9 @@ namespace commonregister
             {
                 // Every exit path ends by disposing and nulling the adapter and connection on
                 // loLdcommon. Callers must open a new connection before the next call.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
-                loLdcommon.gcConn.Dispose();
+                loLdcommon.gcConn?.Dispose();
                 loLdcommon.gcConn = null;
             }
         }

@@ -106,6 +106,7 @@ namespace Oracle.ManagedDataAccess.Client
                     taTokens[i].Text = loNode.Text.ToLowerInvariant() + "('" + lcSequence + "')";
                 }
             }
+            PackageFunctions(taTokens);
         }
 
         private static List<Node> Nest(List<Node> taTokens, ref int tnAt)
@@ -126,6 +127,7 @@ namespace Oracle.ManagedDataAccess.Client
         private static void RewriteGroup(List<Node> taItems)
         {
             foreach (Node loNode in taItems.Where(n => n.Kind == "g")) RewriteGroup(loNode.Items);
+            TablesInParentheses(taItems);
             AliasDerivedTables(taItems);
             OuterJoins(taItems);
         }
@@ -245,6 +247,45 @@ namespace Oracle.ManagedDataAccess.Client
             laNew.Add(new Node { Kind = "w", Text = loSql.ToString() });
             laNew.AddRange(taBlock.GetRange(lnEnd, taBlock.Count - lnEnd));
             return laNew;
+        }
+    
+
+        /// <summary>A packaged function called with its schema, schema.package.function(...), has no PostgreSQL
+        /// form: it becomes schema.package__function(...), the name the schema gives the function.</summary>
+        private static void PackageFunctions(List<Node> taTokens)
+        {
+            for (int i = 0; i + 5 < taTokens.Count; i++)
+            {
+                if (taTokens[i].Kind == "i" && taTokens[i + 1].Text == "." && taTokens[i + 2].Kind == "i" && taTokens[i + 3].Text == "."
+                    && taTokens[i + 4].Kind == "i" && taTokens[i + 5].Text == "(" && (i == 0 || taTokens[i - 1].Text != "."))
+                {
+                    taTokens[i + 2].Text += "__" + taTokens[i + 4].Text;
+                    taTokens.RemoveRange(i + 3, 2);
+                }
+            }
+        }
+
+        /// <summary>Oracle takes a table name in parentheses in FROM or a join, (name) alias; PostgreSQL does not.</summary>
+        private static void TablesInParentheses(List<Node> taItems)
+        {
+            Node loPrevious = null;
+            for (int i = 0; i < taItems.Count; i++)
+            {
+                Node loNode = taItems[i];
+                if (loNode.Blank) continue;
+                if (loNode.Kind == "g" && loPrevious != null && (loPrevious.Is("FROM") || loPrevious.Is("JOIN")))
+                {
+                    List<Node> laInner = loNode.Items.Where(n => !n.Blank).ToList();
+                    if (laInner.Count > 0 && laInner.Count % 2 == 1 && laInner.Select((n, k) => k % 2 == 0 ? n.Kind == "i" && !n.Is("SELECT") : n.Text == ".").All(b => b))
+                    {
+                        taItems.RemoveAt(i);
+                        taItems.InsertRange(i, loNode.Items);
+                        i += loNode.Items.Count - 1;
+                        loNode = laInner[^1];
+                    }
+                }
+                loPrevious = loNode;
+            }
         }
     }
 }
