@@ -13,3 +13,5 @@ create operator oracle.|| (leftarg = text, rightarg = anynonarray, function = or
 create function oracle.replace(text, text) returns text language sql immutable as $$ select replace($1, $2, '') $$;
 -- one-argument TO_DATE of a date goes through text in the default DD-MON-RR format, which drops the time
 create function oracle.to_date(oracle.date) returns oracle.date language sql immutable as $$ select trunc($1) $$;
+-- NVL of a DATE column and a date expression (TRUNC(SYSDATE), ...), which PostgreSQL types apart
+create function oracle.nvl(timestamp, timestamp) returns timestamp language sql immutable as $$ select coalesce($1, $2) $$;
