@@ -56,46 +56,46 @@ namespace commonregister
                     // Net value is credits minus debits, e.g. (100 + 50) - (30 + 20) = 100.
                     lcSqlstring += " (Nvl(Crentamt,0) + Nvl(Credamt,0))-(Nvl(Debrentamt,0) + Nvl(Debamt,0)) As Balanceamt,";
                     lcSqlstring += " Nvl(A.Ertanum,'-') As Errtanum,Nvl(A.Errdesc,'-') As Errdesc,Nvl(A.Delmastatus,'-') As Delmastatus,A.Benfical_Nri_Flag As Benfnrflag";
-                    lcSqlstring += " From [Tdsclient7] A";
+                    lcSqlstring += " From Tdsclient7 A";
                     lcSqlstring += " Left Join Vwtdsisinmaster B On A.Scripcode=B.Isincode";
                     lcSqlstring += " Left Join View_Combinedflickoff C On A.Scripcode=C.Isincode";
                     // The date is written into the SQL text, and the .NET format "dd/MMM/yyyy" is
                     // paired with the Oracle mask 'DD/MON/YYYY' so the two agree on the day,
                     // month-name and year layout.
-                    lcSqlstring += " Where A.Procdat=To_Date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')";
+                    lcSqlstring += " Where A.Procdat=To_Date('" + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD/MON/YYYY')";
                     if (!string.IsNullOrEmpty(tcPsnnumber)) { lcSqlstring += " And Clino=:pPsnnumber"; loCommand.Parameters.Add(new OracleParameter("pPsnnumber", tcPsnnumber)); }
                     lcSqlstring += " And Scripcode=:pIsincode";
                     loCommand.Parameters.Add(new OracleParameter("pIsincode", tcIsincode));
                     lcSqlstring += " And Dpcode=:pClientdpcode";
                     loCommand.Parameters.Add(new OracleParameter("pClientdpcode", tcClientdpcode));
-                    lcSqlstring += " And Ifnull(C.Ledgerdesc,'FREEZE') <> 'FLICKOFF'";
+                    lcSqlstring += " And Nvl(C.Ledgerdesc,'FREEZE') <> 'FLICKOFF'";
                     lcSqlstring += " Order By Dptype,Delmastatus,Isincode";
                 }
                 else
                 {
                     // In this branch the *amt columns hold quantities, so the result has the same
                     // column names as the depository query.
-                    lcSqlstring += "Select A.Isincode As Isincode,Nvl(A.Productdesc,B.Productdesc) As Productdesc,A.Tradingsymbol As Tradingsymbol,Isnull(A.Totalcqty,0) As Crentqty,";
-                    lcSqlstring += " Isnull(A.Rematqty,0) As Credqty,Isnull(A.Totalcqty,0)+Isnull(A.Rematqty,0) As Crentamt,";
+                    lcSqlstring += "Select A.Isincode As Isincode,Nvl(A.Productdesc,B.Productdesc) As Productdesc,A.Tradingsymbol As Tradingsymbol,Nvl(A.Totalcqty,0) As Crentqty,";
+                    lcSqlstring += " Nvl(A.Rematqty,0) As Credqty,Nvl(A.Totalcqty,0)+Nvl(A.Rematqty,0) As Crentamt,";
                     // Debits other than initial demat, e.g. a total debit of 40 with 10 initial
                     // demat gives 30.
-                    lcSqlstring += " Isnull(A.Totaldqty,0)-Isnull(A.Initdematqty,0) As Debrentqty,";
-                    lcSqlstring += " Isnull(A.Initdematqty,0) As Debqty,";
-                    lcSqlstring += " Isnull(A.Totaldqty,0) As Debrentamt,";
+                    lcSqlstring += " Nvl(A.Totaldqty,0)-Nvl(A.Initdematqty,0) As Debrentqty,";
+                    lcSqlstring += " Nvl(A.Initdematqty,0) As Debqty,";
+                    lcSqlstring += " Nvl(A.Totaldqty,0) As Debrentamt,";
 
-                    lcSqlstring += " Isnull(A.Pledgeinqty,0) As Lockindebqty,Isnull(A.Pledgeinqty,0) As Lockindebamt,";
-                    lcSqlstring += " Isnull(A.Pledgeoutqty,0) As Pledgedebqty,Isnull(A.Pledgeoutqty,0) As Pledgedebamt,";
-                    lcSqlstring += " Isnull(A.Freezeqty,0) As Freezedebqty,Isnull(A.Freezeqty,0) As Freezedebamt,";
-                    lcSqlstring += " Isnull(A.Earmarkqty,0) As Earmarkdebqty,Isnull(A.Earmarkqty,0) As Earmarkdebamt,";
+                    lcSqlstring += " Nvl(A.Pledgeinqty,0) As Lockindebqty,Nvl(A.Pledgeinqty,0) As Lockindebamt,";
+                    lcSqlstring += " Nvl(A.Pledgeoutqty,0) As Pledgedebqty,Nvl(A.Pledgeoutqty,0) As Pledgedebamt,";
+                    lcSqlstring += " Nvl(A.Freezeqty,0) As Freezedebqty,Nvl(A.Freezeqty,0) As Freezedebamt,";
+                    lcSqlstring += " Nvl(A.Earmarkqty,0) As Earmarkdebqty,Nvl(A.Earmarkqty,0) As Earmarkdebamt,";
 
                     // Credits plus remat minus total debits, e.g. 80 + 20 - 30 = 70.
-                    lcSqlstring += " (Isnull(A.Totalcqty,0) + Isnull(A.Rematqty,0))-Isnull(A.Totaldqty,0) AS Balanceamt,";
+                    lcSqlstring += " (Nvl(A.Totalcqty,0) + Nvl(A.Rematqty,0))-Nvl(A.Totaldqty,0) AS Balanceamt,";
 
                     // Constant columns make this branch return the same column set as the
                     // depository branch.
                     lcSqlstring += " '-' As Errtanum,'-' As Errdesc,'-' As Delmastatus,'0' As Benfnrflag";
                     lcSqlstring += " From Vwdematholdingscdsl A Left Join Vwtdsisinmaster B On A.Isincode=B.Isincode";
-                    lcSqlstring += " Where A.Tdsdate = TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')";
+                    lcSqlstring += " Where A.Tdsdate = TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD/MON/YYYY')";
                     lcSqlstring += " And B.ETDATE IS NULL";
                     // NVL turns a null record type into 'X', so those rows are kept while type 'T'
                     // rows are dropped.
@@ -108,7 +108,7 @@ namespace commonregister
                     // concatenated, e.g. "12345678" + "00001234".
                     loCommand.Parameters.Add(new OracleParameter("pClientdpid", tcClientdpid.Trim() + tcClientdpcode.Trim()));
                     // Only rows with a positive credit-plus-remat quantity are returned.
-                    lcSqlstring += " and (Isnull(A.Totalcqty,0) + Isnull(A.Rematqty,0))>0";
+                    lcSqlstring += " and (Nvl(A.Totalcqty,0) + Nvl(A.Rematqty,0))>0";
                     lcSqlstring += " Order By Tdsrectype,A.Isincode";
                 }
                 loCommand.CommandText = lcSqlstring;
@@ -192,16 +192,16 @@ namespace commonregister
                 lcSqlstring += " Trunc(A.Entdt) As Entrydate,";
                 lcSqlstring += " To_Char(A.ENTDT,'HH:mi:ss AM') As Entrytime,";
                 lcSqlstring += " '-' As Errtanum,'-' As Errdesc,'-' As Delmastatus,'0' As Benfnrflag";
-                lcSqlstring += " From [Ufemattmp] A";
+                lcSqlstring += " From Ufemattmp A";
                 lcSqlstring += " Left Join Vwtdsisinmaster B On A.Isin_Code=B.Transisin";
                 lcSqlstring += " Left Join View_Combinedflickoff C On A.Isin_Code=C.Isincode";
                 lcSqlstring += " Left Join Udorgcode D On A.State=D.Orgcode";
                 lcSqlstring += " Left Join Udorgcode E On A.Dist=E.Orgcode";
-                lcSqlstring += " And A.Spcode=:pFirmnumber";
+                lcSqlstring += " Where A.Spcode=:pFirmnumber";
                 // The firm number comes from the shared library object, not from the method
                 // arguments.
                 loCommand.Parameters.Add(new OracleParameter("pFirmnumber", loLdcommon.gcFirmnumber));
-                lcSqlstring += " And Trunc(A.Tradedt)=To_Date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')";
+                lcSqlstring += " And Trunc(A.Tradedt)=To_Date('" + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','DD/MON/YYYY')";
                 if (!string.IsNullOrEmpty(tcPsnnumber)) { lcSqlstring += " And A.Clino=:pPsnnumber"; loCommand.Parameters.Add(new OracleParameter("pPsnnumber", tcPsnnumber)); }
                 // The ISIN is matched against the record's own code, or against the master's code
                 // when the record's code is null.
@@ -209,7 +209,7 @@ namespace commonregister
                 loCommand.Parameters.Add(new OracleParameter("pIsincode", tcIsincode));
                 lcSqlstring += " And A.Client=:pClientcode";
                 loCommand.Parameters.Add(new OracleParameter("pClientcode", tcClientcode));
-                lcSqlstring += " And Ifnull(C.Ledgerdesc,'FREEZE') <> 'FLICKOFF'";
+                lcSqlstring += " And Nvl(C.Ledgerdesc,'FREEZE') <> 'FLICKOFF'";
                 lcSqlstring += " Order By Nvl(A.Isin_Code,B.Isincode)";
 
                 loCommand.CommandText = lcSqlstring;

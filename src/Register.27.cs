@@ -54,7 +54,7 @@ namespace commonregister
                             int i1 = 1;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcCondition = "(a.branch in (";
+                                lcCondition = " and (a.branch in (";
                                 #region Array
                                 for (i1 = 0; i1 <= loLdcommon.gaSubbranchho.Length - 1; i1++)
                                 {
@@ -67,11 +67,11 @@ namespace commonregister
                                         }
                                         else
                                         {
-                                            lcCondition = lcCondition + ") ";
                                             break;
                                         }
                                     }
                                 }
+                                lcCondition = lcCondition + ")) ";
                                 #endregion
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
@@ -132,14 +132,14 @@ namespace commonregister
                             }
                             else
                             {
-                                lcCondition = " (a.branch in (select branchcode ";
+                                lcCondition = " and (a.branch in (select branchcode ";
                                 lcCondition = lcCondition + "	                        from scripbal_user where firmnumber = '" + loLdcommon.gcFirmnumber + "' and userid = '" + loLdcommon.gcUserid + "' ";
                                 lcCondition = lcCondition + "	                        and program_id ='DASH')) ";
                             }
                         }
                         else
                         {
-                            lcCondition = " (a.branch='" + loLdcommon.gcBranchcode + "') ";
+                            lcCondition = " and (a.branch='" + loLdcommon.gcBranchcode + "') ";
                         }
                     }
                 }
@@ -170,13 +170,13 @@ namespace commonregister
                     switch (tcRecordtype.Trim().ToUpper())
                     {
                         case "BOTH":
-                            lcTemp += " and (a.totqty + a.totprinqty+iif(nvl(knockofqty,0)<0,knockofqty,0)) > 0";
+                            lcTemp += " and (a.totqty + a.totprinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
                             break;
                         case "PLEDGE":
                             lcTemp += " and (a.totqty) > 0";
                             break;
                         case "MARGIN":
-                            lcTemp += " and (a.totprinqty+iif(nvl(knockofqty,0)<0,knockofqty,0)) > 0";
+                            lcTemp += " and (a.totprinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
                             break;
                         case "NET-OFF":
                         case "RECALLED":
@@ -189,22 +189,22 @@ namespace commonregister
                     lcQry = lcQry + " a.id,scripid,pledgeno,scripcode,";
                     lcQry = lcQry + " a.session_id,createdby,createdon,a.lupdate,";
                     lcQry = lcQry + " exchange,branch,series,bdpid,";
-                    lcQry = lcQry + " mode,--pledgeemailid,pledgemobileno,rpledgentorno,pledgeclienttype,";
-                    lcQry = lcQry + " pledgeremarks,sysdate,xpirydate,invtype,--receiptoffunds,";
+                    lcQry = lcQry + " mode,--pledgeemailid,pledgemobileno,rpledgentorno,pledgeclienttype,\n";
+                    lcQry = lcQry + " pledgeremarks,sysdate,xpirydate,invtype,--receiptoffunds,\n";
                     lcQry = lcQry + " prefix,firstsrc,editby,prevstatus||'->'|| status prevstatus,";
                     lcQry = lcQry + " a.status prevstatus1,to_char(status_change_date,'dd/mm/yyyy hh:mi:ss AM') status_change_date,broker_id,unitrate,f_securityname(scripcode) as securityname,";
                     lcQry = lcQry + " cm_desc,status,ebid,prevstatus2,totqty||'' totqty,";
                     lcQry = lcQry + " modify_rej_res,authorize_flag,createdby_branch,createdby_location,authorizeby_branch,";
                     lcQry = lcQry + " authorizeby_location,authorizeon,authorizeby,modify_flag,upload_flag,pr_exportid,";
-                    lcQry = lcQry + " remarkcode,--rpledgentorname,demessageid,bennumber,pr_startdate,pr_enddate,";
-                    lcQry = lcQry + " usrbrlocid,midname,lastname,grandfathername,custodianname,probability,custodian,--edemat,";
+                    lcQry = lcQry + " remarkcode,--rpledgentorname,demessageid,bennumber,pr_startdate,pr_enddate,\n";
+                    lcQry = lcQry + " usrbrlocid,midname,lastname,grandfathername,custodianname,probability,custodian,--edemat,\n";
                     lcQry = lcQry + " a.cmcustodian,subfamily,familycode,wmcode,settorappdate,settlementcode,tradeexpirydate,";
-                    lcQry = lcQry + " scripemailid,islocked,lockedby,lockedon,unlockedby,unlockedon,oldscrip,holding,--scripemailid,";
-                    lcQry = lcQry + " ltpdate,vdmname,isrecalledmark,asondate,--dematmobileno,branchmobileno,";
-                    lcQry = lcQry + " branchphoneno,branchemailid,subcustodycode,mtf_branch,--wmname,lastbilldate,mnemoniccode,";
-                    lcQry = lcQry + " partipantcode,employerid,fillerscriptcode,partypin,syscreatedby,syscreatedon,sysedit,--isinchanged,advise_id,";
-                    lcQry = lcQry + " syscreatedby_location,sysedit_location,syscreatedby_branch,sysedit_branch,--syscreatedby_dept,sysedit_dept,";
-                    lcQry = lcQry + " entities,advise_id,qrycode,kycverifiedon,kycverifiedby,programid,--fmp,";
+                    lcQry = lcQry + " scripemailid,islocked,lockedby,lockedon,unlockedby,unlockedon,oldscrip,holding,--scripemailid,\n";
+                    lcQry = lcQry + " ltpdate,vdmname,isrecalledmark,asondate,--dematmobileno,branchmobileno,\n";
+                    lcQry = lcQry + " branchphoneno,branchemailid,subcustodycode,mtf_branch,--wmname,lastbilldate,mnemoniccode,\n";
+                    lcQry = lcQry + " partipantcode,employerid,fillerscriptcode,partypin,syscreatedby,syscreatedon,sysedit,--isinchanged,advise_id,\n";
+                    lcQry = lcQry + " syscreatedby_location,sysedit_location,syscreatedby_branch,sysedit_branch,--syscreatedby_dept,sysedit_dept,\n";
+                    lcQry = lcQry + " entities,advise_id,qrycode,kycverifiedon,kycverifiedby,programid,--fmp,\n";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
@@ -226,11 +226,11 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + " f_curr_bal(a.fillerscriptcode,'" + loLdcommon.gcFirmnumber + "') as currbal ";
                     lcQry = lcQry + " from pledgeregister a,subbroker b ";
-                    lcQry = lcQry + " and a.subbroker=b.subbrokercode " + lcTemp + lcCondition;
+                    lcQry = lcQry + " where a.firmnumber=b.firmnumber and a.subbroker=b.subbrokercode " + lcTemp + lcCondition;
                     if (tlIgnoredate == false)
                     {
-                        lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd MMM yyyy") + "', 'dd/mm/yyyy') ";
-                        lcQry = lcQry + " and a.recorddate<=TO_DATE('" + tdEnddate.ToString("dd MMM yyyy") + "', 'dd/mm/yyyy') ";
+                        lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
+                        lcQry = lcQry + " and a.recorddate<=TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
                     }
                     lcQry = lcQry + " union all ";
                     lcQry = lcQry + "";
@@ -239,22 +239,23 @@ namespace commonregister
                     lcQry = lcQry + " a.id,scripid,pledgeno,scripcode,";
                     lcQry = lcQry + " a.session_id,createdby,createdon,a.lupdate,";
                     lcQry = lcQry + " exchange,branch,series,bdpid,";
-                    lcQry = lcQry + " mode,--pledgeemailid,pledgemobileno,rpledgentorno,pledgeclienttype,";
-                    lcQry = lcQry + " pledgeremarks,sysdate,xpirydate,invtype,--receiptoffunds,";
+                    lcQry = lcQry + " mode,--pledgeemailid,pledgemobileno,rpledgentorno,pledgeclienttype,\n";
+                    lcQry = lcQry + " pledgeremarks,sysdate,xpirydate,invtype,--receiptoffunds,\n";
                     lcQry = lcQry + " prefix,firstsrc,editby,prevstatus||'->'|| status prevstatus,";
                     lcQry = lcQry + " a.status prevstatus1,to_char(status_change_date,'dd/mm/yyyy hh:mi:ss AM') status_change_date,broker_id,unitrate,f_securityname(scripcode) as securityname,";
                     lcQry = lcQry + " cm_desc,status,ebid,prevstatus2,totqty||'' totqty,";
                     lcQry = lcQry + " modify_rej_res,authorize_flag,createdby_branch,createdby_location,authorizeby_branch,";
                     lcQry = lcQry + " authorizeby_location,authorizeon,authorizeby,modify_flag,upload_flag,pr_exportid,";
-                    lcQry = lcQry + " remarkcode,--rpledgentorname,demessageid,bennumber,pr_startdate,pr_enddate,";
-                    lcQry = lcQry + " usrbrlocid,midname,lastname,grandfathername,custodianname,probability,custodian,--edemat,";
+                    lcQry = lcQry + " remarkcode,--rpledgentorname,demessageid,bennumber,pr_startdate,pr_enddate,\n";
+                    lcQry = lcQry + " usrbrlocid,midname,lastname,grandfathername,custodianname,probability,custodian,--edemat,\n";
                     lcQry = lcQry + " a.cmcustodian,subfamily,familycode,wmcode,settorappdate,settlementcode,tradeexpirydate,";
-                    lcQry = lcQry + " scripemailid,islocked,lockedby,lockedon,unlockedby,unlockedon,oldscrip,holding,--scripemailid,";
-                    lcQry = lcQry + " ltpdate,vdmname,isrecalledmark,asondate,--dematmobileno,branchmobileno,";
+                    lcQry = lcQry + " scripemailid,islocked,lockedby,lockedon,unlockedby,unlockedon,oldscrip,holding,--scripemailid,\n";
+                    lcQry = lcQry + " ltpdate,vdmname,isrecalledmark,asondate,--dematmobileno,branchmobileno,\n";
                     lcQry = lcQry + "";
-                    lcQry = lcQry + " branchphoneno,branchemailid,subcustodycode,mtf_branch,--wmname,lastbilldate,mnemoniccode,";
-                    lcQry = lcQry + " syscreatedby_location,sysedit_location,syscreatedby_branch,sysedit_branch,--syscreatedby_dept,sysedit_dept,";
-                    lcQry = lcQry + " entities,advise_id,qrycode,kycverifiedon,kycverifiedby,programid,--fmp,";
+                    lcQry = lcQry + " branchphoneno,branchemailid,subcustodycode,mtf_branch,--wmname,lastbilldate,mnemoniccode,\n";
+                    lcQry = lcQry + " partipantcode,employerid,fillerscriptcode,partypin,syscreatedby,syscreatedon,sysedit,--isinchanged,advise_id,\n";
+                    lcQry = lcQry + " syscreatedby_location,sysedit_location,syscreatedby_branch,sysedit_branch,--syscreatedby_dept,sysedit_dept,\n";
+                    lcQry = lcQry + " entities,advise_id,qrycode,kycverifiedon,kycverifiedby,programid,--fmp,\n";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
@@ -278,10 +279,9 @@ namespace commonregister
                     lcQry = lcQry + " from v_pr_details a,subbroker b where a.firmnumber=b.firmnumber and a.subbroker=b.subbrokercode " + lcTemp + lcCondition;
                     if (tlIgnoredate == false)
                     {
-                        lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd MMM yyyy") + "', 'dd/mm/yyyy') ";
-                        lcQry = lcQry + " and a.recorddate<=TO_DATE('" + tdEnddate.ToString("dd MMM yyyy") + "', 'dd/mm/yyyy') ";
+                        lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
+                        lcQry = lcQry + " and a.recorddate<=TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
                     }
-                    lcQry = lcQry + " union all ";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
@@ -293,7 +293,6 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
-                    lcQry = lcQry + "" + loLdcommon.gcFirmnumber + "'";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
@@ -375,15 +374,17 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
-                    lcQry = lcQry + "" + loLdcommon.gcFirmnumber + "'";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
-                    lcQry = lcQry + "" + loLdcommon.gcFirmnumber + "'";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
-                    lcQry = lcQry + "" + loLdcommon.gcFirmnumber + "'";
+                    lcQry = lcQry + "";
+                    lcQry = lcQry + "";
+                    lcQry = lcQry + "";
+                    lcQry = lcQry + "";
+                    lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     if (tcRecordtype.Trim() == "RECALLED")
                     {
@@ -402,13 +403,13 @@ namespace commonregister
                     switch (tcRecordtype.Trim().ToUpper())
                     {
                         case "BOTH":
-                            lcTemp += " and (a.qty + a.prinqty+iif(nvl(knockofqty,0)<0,knockofqty,0)) > 0";
+                            lcTemp += " and (a.qty + a.prinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
                             break;
                         case "PLEDGE":
                             lcTemp += " and (a.qty) > 0";
                             break;
                         case "MARGIN":
-                            lcTemp += " and (a.prinqty+iif(nvl(knockofqty,0)<0,knockofqty,0)) > 0";
+                            lcTemp += " and (a.prinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
                             break;
                         case "NET-OFF":
                         case "RECALLED":
@@ -418,26 +419,26 @@ namespace commonregister
                     }
 
                     lcQry = "select ";
-                    lcQry = lcQry + " firmname,recorddate,subbroker,name,";
-                    lcQry = lcQry + " a.id,scripid,pledgeno,scripcode,";
+                    lcQry = lcQry + " firmname,recorddate,a.subbroker,name,";
+                    lcQry = lcQry + " a.id,a.scripid,pledgeno,scripcode,";
                     lcQry = lcQry + " a.session_id,createdby,createdon,a.lupdate,";
                     lcQry = lcQry + " exchange,branch,series,bdpid,";
-                    lcQry = lcQry + " mode,--pledgeemailid,pledgemobileno,rpledgentorno,pledgeclienttype,";
-                    lcQry = lcQry + " pledgeremarks,sysdate,xpirydate,invtype,--receiptoffunds,";
+                    lcQry = lcQry + " mode,--pledgeemailid,pledgemobileno,rpledgentorno,pledgeclienttype,\n";
+                    lcQry = lcQry + " pledgeremarks,sysdate,xpirydate,invtype,--receiptoffunds,\n";
                     lcQry = lcQry + " prefix,firstsrc,editby,prevstatus||'->'|| status prevstatus,";
                     lcQry = lcQry + " a.status prevstatus1,to_char(status_change_date,'dd/mm/yyyy hh:mi:ss AM') status_change_date,broker_id,unitrate,f_securityname(scripcode) as securityname,";
                     lcQry = lcQry + " cm_desc,status,ebid,prevstatus2,totqty||'' totqty,";
                     lcQry = lcQry + " modify_rej_res,authorize_flag,createdby_branch,createdby_location,authorizeby_branch,";
                     lcQry = lcQry + " authorizeby_location,authorizeon,authorizeby,modify_flag,upload_flag,pr_exportid,";
-                    lcQry = lcQry + " remarkcode,--rpledgentorname,demessageid,bennumber,pr_startdate,pr_enddate,";
-                    lcQry = lcQry + " usrbrlocid,midname,lastname,grandfathername,custodianname,probability,custodian,--edemat,";
+                    lcQry = lcQry + " remarkcode,--rpledgentorname,demessageid,bennumber,pr_startdate,pr_enddate,\n";
+                    lcQry = lcQry + " usrbrlocid,midname,lastname,grandfathername,custodianname,probability,custodian,--edemat,\n";
                     lcQry = lcQry + " a.cmcustodian,subfamily,familycode,wmcode,settorappdate,settlementcode,tradeexpirydate,";
-                    lcQry = lcQry + " scripemailid,islocked,lockedby,lockedon,unlockedby,unlockedon,oldscrip,holding,--scripemailid,";
-                    lcQry = lcQry + " ltpdate,vdmname,isrecalledmark,asondate,--dematmobileno,branchmobileno,";
-                    lcQry = lcQry + " branchphoneno,branchemailid,subcustodycode,mtf_branch,--wmname,lastbilldate,mnemoniccode,";
-                    lcQry = lcQry + " partipantcode,employerid,fillerscriptcode,partypin,syscreatedby,syscreatedon,sysedit,--isinchanged,advise_id,";
-                    lcQry = lcQry + " syscreatedby_location,sysedit_location,syscreatedby_branch,sysedit_branch,--syscreatedby_dept,sysedit_dept,";
-                    lcQry = lcQry + " entities,advise_id,qrycode,kycverifiedon,kycverifiedby,programid,--fmp,";
+                    lcQry = lcQry + " scripemailid,islocked,lockedby,lockedon,unlockedby,unlockedon,oldscrip,holding,--scripemailid,\n";
+                    lcQry = lcQry + " ltpdate,vdmname,isrecalledmark,asondate,--dematmobileno,branchmobileno,\n";
+                    lcQry = lcQry + " branchphoneno,branchemailid,subcustodycode,mtf_branch,--wmname,lastbilldate,mnemoniccode,\n";
+                    lcQry = lcQry + " partipantcode,employerid,fillerscriptcode,partypin,syscreatedby,syscreatedon,sysedit,--isinchanged,advise_id,\n";
+                    lcQry = lcQry + " syscreatedby_location,sysedit_location,syscreatedby_branch,sysedit_branch,--syscreatedby_dept,sysedit_dept,\n";
+                    lcQry = lcQry + " entities,advise_id,qrycode,kycverifiedon,kycverifiedby,programid,--fmp,\n";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
@@ -458,35 +459,36 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + " f_curr_bal(c.isin,'" + loLdcommon.gcFirmnumber + "') as currbal ";
                     lcQry = lcQry + " from pledgeregister a,subbroker b,scripmaster c ";
-                    lcQry = lcQry + " and a.subbroker=b.subbrokercode " + lcTemp + lcCondition;
+                    lcQry = lcQry + " where a.firmnumber=b.firmnumber and a.firmnumber=c.firmnumber and a.scripid=c.scripid and a.subbroker=b.subbrokercode " + lcTemp + lcCondition;
                     if (tlIgnoredate == false)
                     {
-                        lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd MMM yyyy") + "', 'dd/mm/yyyy') ";
-                        lcQry = lcQry + " and a.recorddate<=TO_DATE('" + tdEnddate.ToString("dd MMM yyyy") + "', 'dd/mm/yyyy') ";
+                        lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
+                        lcQry = lcQry + " and a.recorddate<=TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
                     }
                     lcQry = lcQry + " union all ";
                     lcQry = lcQry + "";
                     lcQry = lcQry + " select ";
-                    lcQry = lcQry + " firmname,recorddate,subbroker,name,";
-                    lcQry = lcQry + " a.id,scripid,pledgeno,scripcode,";
+                    lcQry = lcQry + " firmname,recorddate,a.subbroker,name,";
+                    lcQry = lcQry + " a.id,a.scripid,pledgeno,scripcode,";
                     lcQry = lcQry + " a.session_id,createdby,createdon,a.lupdate,";
                     lcQry = lcQry + " exchange,branch,series,bdpid,";
-                    lcQry = lcQry + " mode,--pledgeemailid,pledgemobileno,rpledgentorno,pledgeclienttype,";
-                    lcQry = lcQry + " pledgeremarks,sysdate,xpirydate,invtype,--receiptoffunds,";
+                    lcQry = lcQry + " mode,--pledgeemailid,pledgemobileno,rpledgentorno,pledgeclienttype,\n";
+                    lcQry = lcQry + " pledgeremarks,sysdate,xpirydate,invtype,--receiptoffunds,\n";
                     lcQry = lcQry + " prefix,firstsrc,editby,prevstatus||'->'|| status prevstatus,";
                     lcQry = lcQry + " a.status prevstatus1,to_char(status_change_date,'dd/mm/yyyy hh:mi:ss AM') status_change_date,broker_id,unitrate,f_securityname(scripcode) as securityname,";
                     lcQry = lcQry + " cm_desc,status,ebid,prevstatus2,totqty||'' totqty,";
                     lcQry = lcQry + " modify_rej_res,authorize_flag,createdby_branch,createdby_location,authorizeby_branch,";
                     lcQry = lcQry + " authorizeby_location,authorizeon,authorizeby,modify_flag,upload_flag,pr_exportid,";
-                    lcQry = lcQry + " remarkcode,--rpledgentorname,demessageid,bennumber,pr_startdate,pr_enddate,";
-                    lcQry = lcQry + " usrbrlocid,midname,lastname,grandfathername,custodianname,probability,custodian,--edemat,";
+                    lcQry = lcQry + " remarkcode,--rpledgentorname,demessageid,bennumber,pr_startdate,pr_enddate,\n";
+                    lcQry = lcQry + " usrbrlocid,midname,lastname,grandfathername,custodianname,probability,custodian,--edemat,\n";
                     lcQry = lcQry + " a.cmcustodian,subfamily,familycode,wmcode,settorappdate,settlementcode,tradeexpirydate,";
-                    lcQry = lcQry + " scripemailid,islocked,lockedby,lockedon,unlockedby,unlockedon,oldscrip,holding,--scripemailid,";
-                    lcQry = lcQry + " ltpdate,vdmname,isrecalledmark,asondate,--dematmobileno,branchmobileno,";
+                    lcQry = lcQry + " scripemailid,islocked,lockedby,lockedon,unlockedby,unlockedon,oldscrip,holding,--scripemailid,\n";
+                    lcQry = lcQry + " ltpdate,vdmname,isrecalledmark,asondate,--dematmobileno,branchmobileno,\n";
                     lcQry = lcQry + "";
-                    lcQry = lcQry + " branchphoneno,branchemailid,subcustodycode,mtf_branch,--wmname,lastbilldate,mnemoniccode,";
-                    lcQry = lcQry + " syscreatedby_location,sysedit_location,syscreatedby_branch,sysedit_branch,--syscreatedby_dept,sysedit_dept,";
-                    lcQry = lcQry + " entities,advise_id,qrycode,kycverifiedon,kycverifiedby,programid,--fmp,";
+                    lcQry = lcQry + " branchphoneno,branchemailid,subcustodycode,mtf_branch,--wmname,lastbilldate,mnemoniccode,\n";
+                    lcQry = lcQry + " partipantcode,employerid,fillerscriptcode,partypin,syscreatedby,syscreatedon,sysedit,--isinchanged,advise_id,\n";
+                    lcQry = lcQry + " syscreatedby_location,sysedit_location,syscreatedby_branch,sysedit_branch,--syscreatedby_dept,sysedit_dept,\n";
+                    lcQry = lcQry + " entities,advise_id,qrycode,kycverifiedon,kycverifiedby,programid,--fmp,\n";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
@@ -509,10 +511,9 @@ namespace commonregister
                     lcQry = lcQry + " from v_pr_details a,subbroker b,scripmaster c where a.firmnumber=b.firmnumber and a.firmnumber=c.firmnumber and a.scripid=c.scripid and a.subbroker=b.subbrokercode " + lcTemp + lcCondition;
                     if (tlIgnoredate == false)
                     {
-                        lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd MMM yyyy") + "', 'dd/mm/yyyy') ";
-                        lcQry = lcQry + " and a.recorddate<=TO_DATE('" + tdEnddate.ToString("dd MMM yyyy") + "', 'dd/mm/yyyy') ";
+                        lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
+                        lcQry = lcQry + " and a.recorddate<=TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
                     }
-                    lcQry = lcQry + " union all ";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
@@ -578,13 +579,14 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
-                    lcQry = lcQry + "" + loLdcommon.gcFirmnumber + "'";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
-                    lcQry = lcQry + "" + loLdcommon.gcFirmnumber + "'";
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
-                    lcQry = lcQry + "" + loLdcommon.gcFirmnumber + "'";
+                    lcQry = lcQry + "";
+                    lcQry = lcQry + "";
+                    lcQry = lcQry + "";
+                    lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     if (tcRecordtype.Trim() == "RECALLED")
                     {

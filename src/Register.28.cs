@@ -60,16 +60,15 @@ namespace commonregister
                         // list.
                         if (loLdcommon.gaSubbranchho.Length > 75 && loLdcommon.gnIndividuallogin != 1)
                         {
-                            lcBranchho = "(Branches in (Select Subbranchid ";
+                            lcBranchho = " And (Branches in (Select Subbranchid ";
                             lcBranchho = lcBranchho + " From   Usersubbranches Where Comp_Cd = '" + loLdcommon.gcFirmnumber + "' And User_Id = '" + loLdcommon.gcUserid + "'";
                             lcBranchho += "))";
                         }
                         else
                         {
-                            lcBranchho = "(Branches In (";
-                            // The list stops at the first blank entry after index 0 and closes
-                            // there. If no blank follows, the loop ends without a closing ")", so
-                            // only the blank-entry path produces balanced brackets.
+                            lcBranchho = " And (Branches In (";
+                            // The list stops at the first blank entry after index 0, and is closed
+                            // after the loop.
                             for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                             {
                                 lcBranchho = lcBranchho + "'" + loLdcommon.gaSubbranchho[i] + "'";
@@ -81,7 +80,6 @@ namespace commonregister
                                         lcBranchho += ",";
                                     else
                                     {
-                                        lcBranchho += ")";
                                         break;
 
                                     }
@@ -89,6 +87,7 @@ namespace commonregister
                                 }
 
                             }//For Cannot Be Append After Last Subbranch
+                            lcBranchho += "))";
 
                             //++++++++++++Start Client Filters 
                             if ((loLdcommon.gnFamilyfilter == 1) || (loLdcommon.gnSubFamilyfilter == 1)
@@ -160,8 +159,8 @@ namespace commonregister
                     }
                     else
                     {
-                        // This fragment starts with "And". The sub-branch fragments above do not,
-                        // yet all of them are appended straight after the Comp_Cd condition.
+                        // Like the sub-branch fragments above, this fragment starts with "And", as
+                        // all of them are appended straight after the Comp_Cd condition.
                         lcBranchho = "And BRANCHCODE ='" + loLdcommon.gcBranchcode + "'";
                     }
                 }
@@ -190,16 +189,16 @@ namespace commonregister
                 {
                     if (tnAngleselection == 1)
                     {
-                        lcShareclientfilter += "And CLTCODE In (" + BuildInList(tcClientfilter, "pClt", loFilterparams) + ")";
+                        lcShareclientfilter += "And M.CLTCODE In (" + BuildInList(tcClientfilter, "pClt", loFilterparams) + ")";
                     }
                     else
                     {
-                        lcShareclientfilter += "And CLTCODE Not In (" + BuildInList(tcClientfilter, "pClt", loFilterparams) + ")";
+                        lcShareclientfilter += "And M.CLTCODE Not In (" + BuildInList(tcClientfilter, "pClt", loFilterparams) + ")";
                     }
                 }
 
                 DataTable loTestdt = new DataTable();
-                lsSql = "Select Count(emailsms) As emailsms  ";
+                lsSql = "Select emailsms As emailsms  ";
                 lsSql += " From   Systemsetup ";
                 lsSql += " Where  Eff_Todt = (Select Max(Z.Eff_Todt) As Eff_Todt ";
                 lsSql += " From Systemsetup Z ";
@@ -226,12 +225,11 @@ namespace commonregister
                 }
                 string emailsms = string.Empty;
 
-                // The query is a COUNT, so it returns exactly one row. The value is the number of
-                // matching Systemsetup rows, not the setting itself. That means the Rows.Count ==
-                // 0 check above never fires.
+                // The setting of the firm's latest Systemsetup row for the financial year; with no
+                // such row the check above returns null.
                 uint testflag = Convert.ToUInt32(loTestdt.Rows[0]["emailsms"]);
-                // Only the count 5 and the default case give a non-empty fragment. The counts 2,
-                // 6, 7, 10 and 11 give an empty string. The fragment is later appended to mobile
+                // Only the setting 5 and the default case give a non-empty fragment. The settings
+                // 2, 6, 7, 10 and 11 give an empty string. The fragment is later appended to mobile
                 // numbers as text and is never used as SQL here.
                 switch (testflag)
                 {
@@ -291,8 +289,6 @@ namespace commonregister
                 lsSql += " , Status, Msgid, Msgrefid, M.Printed, M.Flag, M.Filename, Entryid ";
                 lsSql += " From   Confirmationmessage M ";
                 lsSql = lsSql + " Left Join Client1 C On C.Cltcode=M.Cltcode And C.Comp_Cd = '" + loLdcommon.gcFirmnumber + "'";
-                lsSql += " Left Join Systemsetup S On S.Comp_Cd = M.Comp_Cd ";
-                lsSql = lsSql + " And S.Comp_Cd = '" + loLdcommon.gcFirmnumber + "'";
                 lsSql += " Where  Status > 0 And Confirmationtype = 'PET' And Updatedby<>0 ";
                 lsSql = lsSql + " And M.Comp_Cd = '" + loLdcommon.gcFirmnumber + "'" + lcBranchho;
                 lsSql = lsSql + " " + lcShareclientfilter + " ";

@@ -13,3 +13,9 @@ create operator oracle.|| (leftarg = text, rightarg = anynonarray, function = or
 create function oracle.replace(text, text) returns text language sql immutable as $$ select replace($1, $2, '') $$;
 -- one-argument TO_DATE of a date goes through text in the default DD-MON-RR format, which drops the time
 create function oracle.to_date(oracle.date) returns oracle.date language sql immutable as $$ select trunc($1) $$;
+-- DATE - DATE is a number of days, also where orafce's date functions (trunc, add_months, date + n) return a timestamp
+create function oracle.days_between(timestamp, timestamp) returns numeric language sql immutable
+  as $$ select extract(epoch from $1 operator(pg_catalog.-) $2) / 86400 $$;
+create operator oracle.- (leftarg = timestamp, rightarg = timestamp, function = oracle.days_between);
+create or replace function oracle.subtract(oracle.date, oracle.date) returns double precision language sql immutable
+  as $$ select oracle.days_between($1, $2)::double precision $$;
