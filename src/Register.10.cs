@@ -70,7 +70,7 @@ namespace commonregister
                             
                                 if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                                 {
-                                    lcBranchsqlfilter = "wm_wsubb_ca IN (";
+                                    lcBranchsqlfilter = " AND wm_wsubb_ca IN (";
                                     i = 0;
                                     for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                     {
@@ -91,7 +91,7 @@ namespace commonregister
                                     if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                     {
                                         i = 0;
-                                        lcSubbranchsqlfilter = lcSubbranchsqlfilter + "wm_wsubb_ca IN (";
+                                        lcSubbranchsqlfilter = lcSubbranchsqlfilter + " AND (";
                                         i = 0;
                                         for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                         {
@@ -131,7 +131,7 @@ namespace commonregister
                                             {
                                                 if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                                 {
-                                                    lcSubbranchsqlfilter = lcSubbranchsqlfilter + ", ";
+                                                    lcSubbranchsqlfilter = lcSubbranchsqlfilter + " OR ";
                                                 }
                                                 else
                                                 {
@@ -144,14 +144,14 @@ namespace commonregister
                                 }
                                 else
                                 {
-                                    lcBranchsqlfilter = "wm_wsubb_ca IN (";
+                                    lcBranchsqlfilter = " AND wm_wsubb_ca IN (";
                                     lcBranchsqlfilter = lcBranchsqlfilter + " SELECT wm_cbrnchcd_ca FROM  tbbbranch_pk WHERE wm_cfirmno_ca='" + loLdcommon.gcFirmnumber + "'  and wm_crmndby_ca in ('" + loLdcommon.gcUserid + "'))";
                                     lcBranchsqlfilter += loLdcommon.gaSearchCondition;
                                 }
                             }
                         else
                         {
-                            lcBranchsqlfilter = "wm_wsubb_ca='" + loLdcommon.gcBranchcode + "'";
+                            lcBranchsqlfilter = " AND wm_wsubb_ca='" + loLdcommon.gcBranchcode + "'";
                         }
                     }
                 }
@@ -159,41 +159,41 @@ namespace commonregister
                 
                 if (!string.IsNullOrEmpty(tcFirmfilter))
                 {
-                    lcFirmfilter = lcFirmfilter + " AND (TB.wm_cfirmno_ca " + tcFirmfilter.Replace("IN", "in") + ") ";
+                    lcFirmfilter = lcFirmfilter + " AND (TB.wm_cfirmno_ca " + tcFirmfilter + ") ";
                 }
                 if (tnEntireBranch == 0)
                 {
                     if (!string.IsNullOrEmpty(tcBranchfilter))
                     {
-                        lcBranchfilter = lcBranchfilter + " AND (TB.wm_cbrnchcd_ca " + tcBranchfilter.Replace("IN", "in") + ") ";
+                        lcBranchfilter = lcBranchfilter + " AND (TB.wm_cbrnchcd_ca " + tcBranchfilter + ") ";
                     }
                 }
                 if (tnEntireclient == 0)
                 {
                     if (!string.IsNullOrEmpty(tcClientcode))
                     {
-                        lcClientfilter = lcClientfilter + " AND (TL.wm_ccd_ca " + tcClientcode.Replace("IN", "in") + ") ";
+                        lcClientfilter = lcClientfilter + " AND (TL.wm_ccd_ca " + tcClientcode + ") ";
                     }
                 }
                 if (tnEntirescrip == 0)
                 {
                     if (!string.IsNullOrEmpty(tcScripcode))
                     {
-                        lcClientfilter = lcClientfilter + " AND (TC.wm_cscrip_ca " + tcScripcode.Replace("IN", "in") + ") ";
+                        lcClientfilter = lcClientfilter + " AND (TC.wm_cscrip_ca " + tcScripcode + ") ";
                     }
                 }
                 if (tnEntiredp == 0)
                 {
                     if (tcDpcode.Trim() != string.Empty)
                     {
-                        lcDpfilter = lcDpfilter + " and (TL.wm_cdpcode_ca " + tcDpcode.Replace("IN", "in") + ") ";
+                        lcDpfilter = lcDpfilter + " and (TL.wm_cdpcode_ca " + tcDpcode + ") ";
                     }
                 }
                 if (tnEntiredp == 0)
                 {
                     if (tcDpid.Trim() != string.Empty)
                     {
-                        lcDpidfilter = lcDpidfilter + " and (TL.wm_cdpid_ca " + tcDpid.Replace("IN", "in") + ") ";
+                        lcDpidfilter = lcDpidfilter + " and (TL.wm_cdpid_ca " + tcDpid + ") ";
                     }
                 }
                 lsSqlquery = "";
@@ -259,11 +259,11 @@ namespace commonregister
                 lsSqlquery += " MINUS";
                 lsSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk WHERE wm_cbrnchid_ca IS NULL AND wm_cbrnchcd_ca<> '" + loLdcommon.gcBranchid + "'";
                 lsSqlquery += " ) TA ON TG.wm_cfirmno_ca=TA.wm_cfirmno_ca AND TG.wm_cbrnchcd_ca=TA.wm_cbrnchcd_ca";
-                lsSqlquery += " INNER JOIN tbbfirm_mast TF ON TA.wm_cfirmno_ca=TF.wm_cfirmno_ca";
+                lsSqlquery += " INNER JOIN tbbfirm_mast TFM ON TA.wm_cfirmno_ca=TFM.wm_cfirmno_ca";
                 lsSqlquery += " WHERE TL.wm_dactusdt_dt BETWEEN ";
                 lsSqlquery += "to_date('" + tdStartdate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
                 lsSqlquery += " AND to_date('" + tdEnddate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
-                lsSqlquery += " AND TF.wm_cbillethrunsebi_ca = 'N'";
+                lsSqlquery += " AND TFM.wm_cbillethrunsebi_ca = 'N'";
                 lsSqlquery += lcFirmfilter + lcBranchfilter + lcClientfilter + lcDpfilter + lcDpidfilter + lcBranchsqlfilter + lcSubbranchsqlfilter;
                 lsSqlquery += " AND TL.wm_cfirmno_ca = '" + loLdcommon.gcFirmnumber + "'";
                 lsSqlquery += " UNION";
@@ -330,11 +330,11 @@ namespace commonregister
                 lsSqlquery += " MINUS";
                 lsSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk WHERE wm_cbrnchid_ca IS NULL AND wm_cbrnchcd_ca<>'" + loLdcommon.gcBranchid + "'";
                 lsSqlquery += " ) TA ON TG.wm_cfirmno_ca=TA.wm_cfirmno_ca AND TG.wm_cbrnchcd_ca=TA.wm_cbrnchcd_ca";
-                lsSqlquery += " INNER JOIN tbbfirm_mast TF ON TA.wm_cfirmno_ca=TF.wm_cfirmno_ca";
+                lsSqlquery += " INNER JOIN tbbfirm_mast TFM ON TA.wm_cfirmno_ca=TFM.wm_cfirmno_ca";
                 lsSqlquery += " WHERE TL.wm_dactusdt_dt BETWEEN ";
                 lsSqlquery += "to_date('" + tdStartdate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
                 lsSqlquery += " AND to_date('" + tdEnddate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
-                lsSqlquery += " AND TF.wm_cbillethrunsebi_ca = 'N'";
+                lsSqlquery += " AND TFM.wm_cbillethrunsebi_ca = 'N'";
                 lsSqlquery += lcFirmfilter + lcBranchfilter + lcClientfilter + lcDpfilter + lcDpidfilter + lcBranchsqlfilter + lcSubbranchsqlfilter;
                 lsSqlquery += " AND TL.wm_cfirmno_ca = '" + loLdcommon.gcFirmnumber + "'";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lsSqlquery, loLdcommon.gcConn);

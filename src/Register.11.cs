@@ -100,7 +100,7 @@ namespace commonregister
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            cFilterCondition = cFilterCondition + " f1.subfamily_code=:pSubbranchcode" + i + " ";
+                                            cFilterCondition = cFilterCondition + " subfamily_code=:pSubbranchcode" + i + " ";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {

@@ -72,46 +72,46 @@ namespace commonregister
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
                                 n = 0;
-                                lcSubbranchcode = lcSubbranchcode + " AND coho in (";
+                                lcSubbranchcode = lcSubbranchcode + " AND (";
                                 for (n = 0; n <= loLdcommon.gaSubbranchcode.Length - 1; n++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MFAMILYCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                        lcSubbranchcode = lcSubbranchcode + "MFAMILYCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                         if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MSUBFAMILYCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                        lcSubbranchcode = lcSubbranchcode + "MSUBFAMILYCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                             if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                        lcSubbranchcode = lcSubbranchcode + "MDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                                 if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MCURDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                        lcSubbranchcode = lcSubbranchcode + "MCURDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                                     if (loLdcommon.gnCrossdealerfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "' OR MCROSSCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                        lcSubbranchcode = lcSubbranchcode + "MDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "' OR MCROSSCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                                         if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MTEAMLEADERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                        lcSubbranchcode = lcSubbranchcode + "MTEAMLEADERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                                             if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MINTRODUCERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                        lcSubbranchcode = lcSubbranchcode + "MINTRODUCERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MRELATIONCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "')";
+                                        lcSubbranchcode = lcSubbranchcode + "MRELATIONCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     if ((n + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
@@ -138,40 +138,40 @@ namespace commonregister
                 switch (tnAngleselection)
                 {
                     case 1:
-                        lcLdsql = "select *,(CASE WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NOT NULL) THEN (CLMOBILENO || '# ' || CLPHONENO)  WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NULL) THEN (CLMOBILENO)  WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NOT NULL) THEN CLPHONENO WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NULL) THEN '' END) AS VIEWMOBILENO,";
+                        lcLdsql = "select t.*,(CASE WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NOT NULL) THEN (CLMOBILENO || '# ' || CLPHONENO)  WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NULL) THEN (CLMOBILENO)  WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NOT NULL) THEN CLPHONENO WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NULL) THEN '' END) AS VIEWMOBILENO,";
                         lcLdsql = lcLdsql + " (CASE WHEN (CLREGFROM=1) THEN 'Company' WHEN (CLREGFROM=2) THEN 'Customer Portal'  WHEN (CLREGFROM=3) THEN 'Showroom'  ELSE '' END) AS CLREGFROMNAME,";
                         lcLdsql = lcLdsql + " 0 AS REJECTSTATUS, (CASE WHEN (SELECT COUNT(MENQUIRYID) FROM " + loLdcommon.gcTableprefix + "MST_TTRN_FIRMANGLES_ENQUIRY WHERE MENQUIRYID=RSTRID)>0 then 'Regisgtered' ELSE '' END) AS ENQUIRYSTATUS";
                         if (loLdcommon.gnAccessControl == 1)
                         {
                             lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlValue(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
                         }
-                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "'";
+                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY t WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "'";
                         lcLdsql = lcLdsql + tcMainstring + tcSubstring + lcSubbranchho + lcSubbranchcode;
                         lcLdsql = lcLdsql + " ORDER BY clregfrom DESC,";
                         lcLdsql = lcLdsql + "UPPER(CLCOMPANY)";
                         break;
                     case 2:
-                        lcLdsql = "SELECT *,(CASE WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NOT NULL) THEN (CLMOBILENO || '# ' || CLPHONENO)  WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NULL) THEN (CLMOBILENO)  WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NOT NULL) THEN CLPHONENO WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NULL) THEN '' END) AS VIEWMOBILENO,";
+                        lcLdsql = "SELECT t.*,(CASE WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NOT NULL) THEN (CLMOBILENO || '# ' || CLPHONENO)  WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NULL) THEN (CLMOBILENO)  WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NOT NULL) THEN CLPHONENO WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NULL) THEN '' END) AS VIEWMOBILENO,";
                         lcLdsql = lcLdsql + " (CASE WHEN (CLREGFROM=1) THEN 'Company' WHEN (CLREGFROM=2) THEN 'Customer Portal'  WHEN (CLREGFROM=3) THEN 'Showroom'  ELSE '' END) AS CLREGFROMNAME,";
                         lcLdsql = lcLdsql + " 0 AS REJECTSTATUS, (CASE WHEN (SELECT COUNT(MENQUIRYID) FROM " + loLdcommon.gcTableprefix + "MST_TTRN_FIRMANGLES_ENQUIRY WHERE MENQUIRYID=RSTRID)>0 then 'Regisgtered' ELSE '' END) AS ENQUIRYSTATUS";
                         if (loLdcommon.gnAccessControl == 1)
                         {
                             lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlValue(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
                         }
-                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "'";
+                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY t WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "'";
                         lcLdsql = lcLdsql + tcMainstring + tcSubstring + lcSubbranchho + lcSubbranchcode;
                         lcLdsql = lcLdsql + " ORDER BY clregfrom DESC,";
                         lcLdsql = lcLdsql + "UPPER(CLCOMPANY)";
                         break;
                     case 3:
-                        lcLdsql = "SELECT *,(CASE WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NOT NULL) THEN (CLMOBILENO || '# ' || CLPHONENO)  WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NULL) THEN (CLMOBILENO)  WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NOT NULL) THEN CLPHONENO WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NULL) THEN '' END) AS VIEWMOBILENO,";
+                        lcLdsql = "SELECT t.*,(CASE WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NOT NULL) THEN (CLMOBILENO || '# ' || CLPHONENO)  WHEN (CLMOBILENO IS NOT NULL AND CLPHONENO IS NULL) THEN (CLMOBILENO)  WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NOT NULL) THEN CLPHONENO WHEN (CLMOBILENO IS NULL AND CLPHONENO IS NULL) THEN '' END) AS VIEWMOBILENO,";
                         lcLdsql = lcLdsql + " (CASE WHEN (CLREGFROM=1) THEN 'Company' WHEN (CLREGFROM=2) THEN 'Customer Portal'  WHEN (CLREGFROM=3) THEN 'Showroom'  ELSE '' END) AS CLREGFROMNAME,";
                         lcLdsql = lcLdsql + " 0 AS REJECTSTATUS, (CASE WHEN (SELECT COUNT(MENQUIRYID) FROM " + loLdcommon.gcTableprefix + "MST_TTRN_FIRMANGLES_ENQUIRY WHERE MENQUIRYID=RSTRID)>0 then 'Regisgtered' ELSE '' END) AS ENQUIRYSTATUS";
                         if (loLdcommon.gnAccessControl == 1)
                         {
                             lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlValue(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
                         }
-                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) +"'";
+                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY t WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) +"'";
                         lcLdsql = lcLdsql + tcMainstring + tcSubstring + lcSubbranchho + lcSubbranchcode;
                         lcLdsql = lcLdsql + " ORDER BY clregfrom DESC,";
                         lcLdsql = lcLdsql + "UPPER(CLCOMPANY)";

@@ -146,7 +146,7 @@ namespace commonregister
 			string lnregion_lookup = "";
 			if(tnEntireregion==0)
 			{
-				lnregion_lookup=" and y1.INSREGION in (select distinct a.inscode from comaspsbranch a,comaspsoffice b where Firmnumber='"+tcRegionfilter.Replace("'","''") +"' )";	
+				lnregion_lookup=" and y1.INSREGION in (select distinct a.inscode from comaspsbranch a,comaspsoffice b where a.Firmnumber='"+tcRegionfilter.Replace("'","''") +"' )";	
 			}
 			string lnzone_lookup = "";
 			if(tnEntirezone==0)
@@ -177,7 +177,7 @@ namespace commonregister
 			}
 			else
 			{
-				FirmFilter = FirmFilter + " and y1.FIRMNUMBER in ("+ loLdcommon.gcFirmnumber +")"	;
+				FirmFilter = FirmFilter + " and y1.FIRMNUMBER in ('"+ loLdcommon.gcFirmnumber +"')"	;
 			}
 
 			 
@@ -186,18 +186,18 @@ namespace commonregister
 											(case y1.FORMATCODE when 'SMSSTANDARD' Then 'Regular SMS'  when 'SMSSPECIAL' Then 'Special SMS' ELSE '' END) as SMSTYPE,
 											y1.MESSAGECODE,M1.MESSAGEDETAIL,y1.messagebody,         
 											y1.REFERENCETYPE,y1.SUBROGATENO,y1.INSBRANCH,
-			(case y1.INSBRANCH when null then '' else Y1.INSBRANCH ||'-'|| (select distinct B.insname from  comaspsbranch B Where   B.inscode=y1.insbranch and B.firmnumber=y1.firmnumber) END) as BRANCHNAME ,(case y1.INSUNIT when null then '' else Y1.INSUNIT ||'-'|| (select distinct C.insname from comaspsoffice C Where C.inscode=y1.insunit and C.firmnumber=y1.firmnumber) END) as UNITNAME,y1.INSZONE ,
+			(case when y1.INSBRANCH is null then '' else Y1.INSBRANCH ||'-'|| (select distinct B.insname from  comaspsbranch B Where   B.inscode=y1.insbranch and B.firmnumber=y1.firmnumber) END) as BRANCHNAME ,(case when y1.INSUNIT is null then '' else Y1.INSUNIT ||'-'|| (select distinct C.insname from comaspsoffice C Where C.inscode=y1.insunit and C.firmnumber=y1.firmnumber) END) as UNITNAME,y1.INSZONE ,
 			y1.INSREGION,y1.CHDRNUM,y1.CHDRSTATUS,y1.MOBILECODE,Y1.ISSUEDBY,to_char(Y1.ISSUEDDATE,'dd/mm/yyyy hh:mi:ss am')   as ISSUEDDATE, to_char(Y1.ACTREPLYDATE,'dd/mm/yyyy hh:mi:ss am')   as ACTREPLYDATE, Y1.REPLYTIME, Y1.REPLYSTATUS, Y1.REPLYERRORCODE,
 			(Select distinct D.message from  commsgmast D Where   D.FIRMNUMBER=y1.firmnumber and    D.msgcode=y1.MESSAGECODE  and D.language='ENG' ) as MESSAGE,
 			(Select distinct R.REASONDET from  comclscertstafas  R Where  R.firmnumber=y1.firmnumber and  R.REASONNUM=(select HFCLSREASON from POSPF where chdrnum=y1.chdrnum and SUBROGATENO=y1.SUBROGATENO)) as CLOSINGREASON,cfbank.bankdesc BANKNAME " +
-      @" ,   (case when y1.oth_clntnum is not null and y1.oth_clntnum<>'' then 'YES' else 'NO' END) as  LANDLINEORNOT , C2.SESALUTATION,
+      @" ,   (case when y1.oth_clntnum is not null then 'YES' else 'NO' END) as  LANDLINEORNOT , C2.SESALUTATION,
 	cast(' ' as VARCHAR(100 CHAR)) as software_version, cast(' ' as VARCHAR(100 CHAR)) as MessageText_En,cast(' ' as VARCHAR(100 CHAR)) as MessageText_Ar  " +
 			@"  From  sms_outboundlog Y1 left outer join comaspscltpf c1 on c1.cltcode=y1.cltcode and c1.firmnumber=y1.firmnumber " +
 			@" left outer join commsgmast m1 on  y1.messagecode=m1.msgcode and m1.firmnumber=y1.firmnumber and m1.language='ENG'   " +
 			@"  left outer join comaspscltpf c2 on c1.sesalutation=c2.cltcode and c2.firmnumber=y1.firmnumber "+
 			@" left join lifebankpf cfbank on y1.bankcode=cfbank.bankcode  where Y1.FORMATCODE in('SMSSTANDARD','SMSSPECIAL') and Y1.REPLYSTATUS='Y'   " ;
-			lcSql = lcSql + " and (date(Y1.SENDDATE)>='" + tdStartdate.ToString("yyyy-M-d") + "'";
-			lcSql = lcSql + " And date(Y1.SENDDATE)<='" + tdEnddate.ToString("yyyy-M-d") + "'";
+			lcSql = lcSql + " and (trunc(Y1.SENDDATE)>=to_date('" + tdStartdate.ToString("yyyy-M-d") + "','yyyy-mm-dd')";
+			lcSql = lcSql + " And trunc(Y1.SENDDATE)<=to_date('" + tdEnddate.ToString("yyyy-M-d") + "','yyyy-mm-dd')";
 			lcSql = lcSql + ")" + FirmFilter ;
 			lcSql = lcSql + " " + tcuser1 + tcuser ; 
 			lcSql = lcSql + " " + lcmessagecode_lookup + lcclient_lookup + " " + lcbranch_lookup + " " + lnregion_lookup + " " + lnzone_lookup;

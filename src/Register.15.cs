@@ -72,7 +72,7 @@ namespace commonregister
 								
 								for (lnCnt = 0; lnCnt <= loLdcommon.gaSubbranchho.Length - 1; lnCnt++)
 								{
-									lcBranchcode = lcBranchcode + "'" + lfQuote(loLdcommon.gaSubbranchho[lnCnt]) + "',";
+									lcBranchcode = lcBranchcode + "'" + lfQuote(loLdcommon.gaSubbranchho[lnCnt]) + "'";
 									// The list ends at the first blank entry, where it is closed
 									// with ")" and the loop stops.
 									if (lnCnt + 1 <= loLdcommon.gaSubbranchho.Length - 1)
@@ -102,41 +102,41 @@ namespace commonregister
 									{
 										if (loLdcommon.gnFamilyfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from famdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "',";
+											lcBranchitems = lcBranchitems + " select item_id from famdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnSubFamilyfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from subfamdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "',";
+											lcBranchitems = lcBranchitems + " select item_id from subfamdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnDealerfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from dealerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "',";
+											lcBranchitems = lcBranchitems + " select item_id from dealerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnCurDealerfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from curdealerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "',";
+											lcBranchitems = lcBranchitems + " select item_id from curdealerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnCrossdealerfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from dealerdet_vw where firm_number=thp.firm_number and  branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "') and  cross_branch_code not IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "',";
+											lcBranchitems = lcBranchitems + " select item_id from dealerdet_vw where firm_number=thp.firm_number and  branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "') and  cross_branch_code not IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnTeamleaderfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from teamleaderdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "',";
+											lcBranchitems = lcBranchitems + " select item_id from teamleaderdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnIntroducerfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from introducerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "',";
+											lcBranchitems = lcBranchitems + " select item_id from introducerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else
 										{
-											lcBranchitems = lcBranchitems + "  select item_id from istddet where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "',";
+											lcBranchitems = lcBranchitems + "  select item_id from istddet where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										if (lnCnt + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
 										{
 											if (loLdcommon.gaSubbranchcode[lnCnt + 1].Trim() != String.Empty)
 											{
-												lcBranchitems += ",";
+												lcBranchitems += " union ";
 											}
 											else
 											{
@@ -167,7 +167,7 @@ namespace commonregister
 				// two take unclosed items with a positive amount due. Because UNION ALL keeps
 				// duplicates, one item can appear more than once.
 				strsqlSelect += "select  item_id  from (";
-				strsqlSelect += "select thpp.firm_number,thpp.item_id from welcome_letter_details_vw  thp,";
+				strsqlSelect += "select thpp.firm_number,thpp.item_id,thpp.branch_code from welcome_letter_details_vw  thp,";
 				strsqlSelect += "thpp_incomereport_vw thpp where  ";
 				strsqlSelect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
 				// Dates are compared as text, for example 5 March 2024 becomes "05-Mar-2024". The
@@ -176,7 +176,7 @@ namespace commonregister
 				strsqlSelect += "thpp.firm_number = thp.firm_number and  ";
 				strsqlSelect += "thpp.angle_number = thp.angle_number and  ";
 				strsqlSelect += "thpp.closed is null  union all ";
-				strsqlSelect += "select thpp.firm_number,thpp.item_id  from welcome_letter_details_mv   thp,";
+				strsqlSelect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_mv   thp,";
 				strsqlSelect += "thpp_incomereport_vw thpp where  ";
 				strsqlSelect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
 				strsqlSelect += "thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
@@ -184,7 +184,7 @@ namespace commonregister
 				strsqlSelect += "thpp.angle_number = thp.angle_number and  ";
 				strsqlSelect += "thpp.closed is null  ";
 				strsqlSelect += "union all ";
-				strsqlSelect += "select thpp.firm_number,thpp.item_id  from welcome_letter_details_vw  thp,";
+				strsqlSelect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_vw  thp,";
 				strsqlSelect += "thpp_incomereport_vw thpp where  ";
 				strsqlSelect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
 				strsqlSelect += "thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
@@ -193,13 +193,13 @@ namespace commonregister
 				// Uses arrear_amount, falling back to due_amount only when arrear_amount is null.
 				strsqlSelect += "nvl(thpp.arrear_amount,thpp.due_amount)>0 and thpp.closed is null";
 				strsqlSelect += " union all ";
-				strsqlSelect += "select thpp.firm_number,thpp.item_id  from welcome_letter_details_mv  thp,";
+				strsqlSelect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_mv  thp,";
 				strsqlSelect += "thpp_incomereport_vw thpp where  ";
 				strsqlSelect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' ";
 				strsqlSelect += "and thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
 				strsqlSelect += "thpp.firm_number = thp.firm_number and  ";
 				strsqlSelect += "thpp.angle_number = thp.angle_number and  ";
-				strsqlSelect += "nvl(thpp.arrear_amount,thpp.due_amount)>0 and thpp.closed is null)";
+				strsqlSelect += "nvl(thpp.arrear_amount,thpp.due_amount)>0 and thpp.closed is null) thp";
 				// The outer filters apply to the union's columns: the firm number again, then the
 				// branch and item restrictions built above.
 				strsqlSelect += " where  firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' ";

@@ -13,3 +13,11 @@ create operator oracle.|| (leftarg = text, rightarg = anynonarray, function = or
 create function oracle.replace(text, text) returns text language sql immutable as $$ select replace($1, $2, '') $$;
 -- one-argument TO_DATE of a date goes through text in the default DD-MON-RR format, which drops the time
 create function oracle.to_date(oracle.date) returns oracle.date language sql immutable as $$ select trunc($1) $$;
+-- text compared with a number is converted to a number, as Oracle does (an error where it is none)
+do $$ declare o text[]; begin
+  foreach o slice 1 in array array[['=', 'eq'], ['<>', 'ne'], ['<', 'lt'], ['<=', 'le'], ['>', 'gt'], ['>=', 'ge']] loop
+    execute format('create function oracle.tn_%s(text, numeric) returns bool language sql immutable as ''select $1::numeric %s $2''', o[2], o[1]);
+    execute format('create function oracle.tn_%s(numeric, text) returns bool language sql immutable as ''select $1 %s $2::numeric''', o[2], o[1]);
+    execute format('create operator oracle.%s (leftarg = text, rightarg = numeric, function = oracle.tn_%s)', o[1], o[2]);
+    execute format('create operator oracle.%s (leftarg = numeric, rightarg = text, function = oracle.tn_%s)', o[1], o[2]);
+  end loop; end $$;

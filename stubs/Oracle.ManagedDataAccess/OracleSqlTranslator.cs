@@ -128,6 +128,7 @@ namespace Oracle.ManagedDataAccess.Client
             foreach (Node loNode in taItems.Where(n => n.Kind == "g")) RewriteGroup(loNode.Items);
             AliasDerivedTables(taItems);
             OuterJoins(taItems);
+            ConnectBy(taItems);
         }
 
         /// <summary>PostgreSQL 15 wants an alias on every derived table; Oracle does not.</summary>
@@ -245,6 +246,86 @@ namespace Oracle.ManagedDataAccess.Client
             laNew.Add(new Node { Kind = "w", Text = loSql.ToString() });
             laNew.AddRange(taBlock.GetRange(lnEnd, taBlock.Count - lnEnd));
             return laNew;
+        }
+
+        private static readonly HashSet<string> oConditionWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        { "AND", "OR", "NOT", "IS", "NULL", "IN", "LIKE", "BETWEEN", "TRUE", "FALSE", "CASE", "WHEN", "THEN", "ELSE", "END", "ESCAPE" };
+
+        /// <summary>A hierarchical query on one table, SELECT .. FROM t [a] [WHERE w] START WITH s CONNECT BY [NOCYCLE]
+        /// c (either order), reads the table through a recursive WITH: the rows that meet s, then each row whose c holds
+        /// with a row already read as PRIOR; w filters the result, as in Oracle.</summary>
+        private static void ConnectBy(List<Node> taItems)
+        {
+            int lnStart = 0;
+            for (int i = 0; i <= taItems.Count; i++)
+            {
+                if (i < taItems.Count && !(taItems[i].Kind == "i" && oSetOperators.Contains(taItems[i].Text))) continue;
+                List<Node> laBlock = taItems.GetRange(lnStart, i - lnStart);
+                List<Node> laNew = ConnectByBlock(laBlock);
+                if (laNew != null)
+                {
+                    taItems.RemoveRange(lnStart, laBlock.Count);
+                    taItems.InsertRange(lnStart, laNew);
+                    i += laNew.Count - laBlock.Count;
+                }
+                lnStart = i + 1;
+            }
+        }
+
+        private static List<Node> ConnectByBlock(List<Node> taBlock)
+        {
+            int After(int tnAt) { for (int k = tnAt + 1; k < taBlock.Count; k++) if (!taBlock[k].Blank) return k; return taBlock.Count; }
+            int Find(string tcWord, string tcNext) => taBlock.FindIndex(n => n.Is(tcWord)) is int k && k >= 0 && After(k) < taBlock.Count && taBlock[After(k)].Is(tcNext) ? k : -1;
+            int Body(int tnWord) => After(After(tnWord));
+            int lnConnect = Find("CONNECT", "BY"), lnStartWith = Find("START", "WITH"), lnFrom = taBlock.FindIndex(n => n.Is("FROM"));
+            if (lnConnect < 0 || lnFrom < 0) return null;
+            int lnHier = lnStartWith >= 0 ? Math.Min(lnStartWith, lnConnect) : lnConnect;
+            int lnWhere = taBlock.FindIndex(lnFrom, lnHier - lnFrom, n => n.Is("WHERE"));
+            int lnEnd = taBlock.FindIndex(lnHier, n => n.Is("GROUP") || n.Is("ORDER") || n.Is("HAVING"));
+            if (lnEnd < 0) lnEnd = taBlock.Count;
+            List<Node> laTable = taBlock.GetRange(lnFrom + 1, (lnWhere >= 0 ? lnWhere : lnHier) - lnFrom - 1).Where(n => !n.Blank).ToList();
+            if (laTable.Count == 0 || laTable.Any(n => n.Text == "," || n.Is("JOIN"))) return null;
+            bool llAlias = laTable.Count > 1 && laTable[^2].Text != ".";
+            string lcAlias = laTable[^1].ToString(), lcTable = Join(llAlias ? laTable.Take(laTable.Count - 1) : laTable) + " " + lcAlias;
+            int lnBy = Body(lnConnect);
+            if (lnBy < taBlock.Count && taBlock[lnBy].Is("NOCYCLE")) lnBy = After(lnBy);
+            string lcCondition = Prior(taBlock.GetRange(lnBy, (lnStartWith > lnConnect ? lnStartWith : lnEnd) - lnBy), lcAlias);
+            string lcStartWith = lnStartWith < 0 ? string.Empty : " WHERE " + Join(taBlock.GetRange(Body(lnStartWith), (lnConnect > lnStartWith ? lnConnect : lnEnd) - Body(lnStartWith))).Trim();
+            var laNew = taBlock.GetRange(0, lnFrom + 1);
+            laNew.Add(new Node { Kind = "w", Text = " (WITH RECURSIVE cb_h AS (SELECT * FROM " + lcTable + lcStartWith + " UNION ALL SELECT " + lcAlias +
+                ".* FROM " + lcTable + " JOIN cb_h ON " + lcCondition.Trim() + ") SELECT * FROM cb_h) " + lcAlias + " " });
+            if (lnWhere >= 0) laNew.AddRange(taBlock.GetRange(lnWhere, lnHier - lnWhere));
+            laNew.AddRange(taBlock.GetRange(lnEnd, taBlock.Count - lnEnd));
+            return laNew;
+        }
+
+        /// <summary>The CONNECT BY condition for the join of a row with its parent cb_h: PRIOR's column is the parent's,
+        /// every other column the row's (<paramref name="tcAlias"/>).</summary>
+        private static string Prior(List<Node> taNodes, string tcAlias)
+        {
+            var loSql = new StringBuilder();
+            bool llPrior = false;
+            Node loPrevious = null;
+            for (int i = 0; i < taNodes.Count; i++)
+            {
+                Node loNode = taNodes[i];
+                Node loNext = taNodes.Skip(i + 1).FirstOrDefault(n => !n.Blank);
+                if (loNode.Is("PRIOR")) { llPrior = true; continue; }
+                if (loNode.Kind == "g") loSql.Append('(').Append(Prior(loNode.Items, tcAlias)).Append(')');
+                else if (loNode.Kind == "i" && loPrevious?.Text != "." && loNext?.Text != "(" && !oConditionWords.Contains(loNode.Text) && Regex.IsMatch(loNode.Text, @"^[A-Za-z_][\w$#]*$"))
+                {
+                    if (loNext?.Text == ".") loSql.Append(llPrior ? "cb_h" : loNode.Text);
+                    else loSql.Append(llPrior ? "cb_h." : tcAlias + ".").Append(loNode.Text);
+                    if (loNext?.Text != ".") llPrior = false;
+                }
+                else
+                {
+                    loSql.Append(loNode.Text);
+                    if (loNode.Kind == "i" && loPrevious?.Text == ".") llPrior = false;
+                }
+                if (!loNode.Blank) loPrevious = loNode;
+            }
+            return loSql.ToString();
         }
     }
 }
