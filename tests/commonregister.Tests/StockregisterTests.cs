@@ -74,6 +74,15 @@ namespace commonregister.Tests
         }
 
         [Fact]
+        public void AnEndBeforeTheStartReturnsNull()
+        {
+            var loSession = Db.Session("4A", "B99999");
+
+            Assert.Null(new Register().getStockregister("", 1, 1, 1, "", "", "", "", "", new DateTime(2024, 3, 2), new DateTime(2024, 3, 1), loSession, 0, 1, ""));
+            Assert.Equal("End date shouldn't be less than start date", loSession.gcErrormessage);
+        }
+
+        [Fact]
         public void TheCorporateReasonColumnsNameTablesTheStatementLacks()
         {
             var loSession = Db.Session("4A", "B99999");
