@@ -21,3 +21,11 @@ create function oracle.days_between(timestamp, timestamp) returns numeric langua
 create operator oracle.- (leftarg = timestamp, rightarg = timestamp, function = oracle.days_between);
 create or replace function oracle.subtract(oracle.date, oracle.date) returns double precision language sql immutable
   as $$ select oracle.days_between($1, $2)::double precision $$;
+-- text compared with a number is converted to a number, as Oracle does (an error where it is none)
+do $$ declare o text[]; begin
+  foreach o slice 1 in array array[['=', 'eq'], ['<>', 'ne'], ['<', 'lt'], ['<=', 'le'], ['>', 'gt'], ['>=', 'ge']] loop
+    execute format('create function oracle.tn_%s(text, numeric) returns bool language sql immutable as ''select $1::numeric %s $2''', o[2], o[1]);
+    execute format('create function oracle.tn_%s(numeric, text) returns bool language sql immutable as ''select $1 %s $2::numeric''', o[2], o[1]);
+    execute format('create operator oracle.%s (leftarg = text, rightarg = numeric, function = oracle.tn_%s)', o[1], o[2]);
+    execute format('create operator oracle.%s (leftarg = numeric, rightarg = text, function = oracle.tn_%s)', o[1], o[2]);
+  end loop; end $$;
