@@ -63,8 +63,8 @@ namespace commonregister
                                 lccRptbranchhosearch = " and (";
                                 loI = 0;
                                 // Each code becomes one psubhoN placeholder, joined by OR. A blank
-                                // next entry closes the group and ends the list, so codes after a
-                                // blank are ignored.
+                                // next entry, or the last one, closes the group and ends the list,
+                                // so codes after a blank are ignored.
                                 for (loI = 0; loI <= loLdcommon.gaSubbranchho.Length - 1; loI++)
                                 {
                                     lccRptbranchhosearch = lccRptbranchhosearch + " b.chobranchcode = :psubho" + loI;
@@ -79,6 +79,7 @@ namespace commonregister
                                             break;
                                         }
                                     }
+                                    else lccRptbranchhosearch += ")";
                                 }
 
                                 // Only one hierarchy column is used for the sub-branch filter.
@@ -120,6 +121,7 @@ namespace commonregister
                                                 break;
                                             }
                                         }
+                                        else lccRptbranchsearch += ")";
                                     }
                                 }
                             }
@@ -172,7 +174,7 @@ namespace commonregister
                     // rate of 0. Example: amounts summing to 5000 over 100 shares give value1 =
                     // -5000, so the rate is 5000 / 100 = 50. Percent uses the same formula.
                     sqlcommand += @"select a1.pledgeclienttrcode, a1.pledgeclientfirstname ,
-      decode(a1.pledgeclientlegalflag,1,a.value1,('Etd Of '|| a1.pledgeclientfirstname)) pledgename,
+      decode(a1.pledgeclientlegalflag,1,to_char(a.value1),('Etd Of '|| a1.pledgeclientfirstname)) pledgename,
        a.valueqty pledgeqty,decode(a.valueqty,0,0,nvl(-a.value1/a.valueqty,0)) pledgerate,
        decode(a.valueqty,0,0,nvl(-a.value1/a.valueqty,0)) PLEDGEPERCENT,
        a.mtmamount pledgevalue,a.startqty fdqty
@@ -208,12 +210,12 @@ namespace commonregister
                     // it is rewritten to the scrip-master alias c, because this block has several
                     // tables named near a.
                     sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "c.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "c.trcode") + @" ";
-                    sqlcommand += @"group by a.credittrcode )
-               a
+                    sqlcommand += @")
+               a group by a.credittrcode
         union all
          (select credittrcode,
        0 valueqty,
-       0 value1,nvl(sum(a.startqty),0) startqty,0 pamount,0 mtmamount  from (select credittrcode,sum(a.qty) startqty from vyaspotopenning a
+       0 value1,nvl(sum(a.startqty),0) startqty,0 mtmamount  from (select credittrcode,sum(a.qty) startqty, 0 fdqty from vyaspotopenning a
         join vyasscripmast d on d.trcode = a.credittrcode
         ";
                     sqlcommand = sqlcommand + @" join vhabranch k on k.branchcode = a.branchcode and k.firmnumber = :pfirmnumber";
@@ -222,7 +224,7 @@ namespace commonregister
                     sqlcommand = sqlcommand + @" a.firmnumber = :pfirmnumber";
                     sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
                     sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @"    " + lccRptbranchhosearch + lccRptbranchsearch;
+                    sqlcommand = sqlcommand + @"    ";
                     sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "d.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "d.trcode") + @" ";
                     sqlcommand += @"
 and a.transtype = 'R'  
@@ -241,12 +243,12 @@ left join vhapackettrail db3 on
               a.firmnumber = :pfirmnumber";
                     sqlcommand = sqlcommand + @" and db4.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
                     sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @"   " + lccRptbranchhosearch + lccRptbranchsearch;
+                    sqlcommand = sqlcommand + @"   ";
                     // The movement table itself is aliased a here, so the filter text is used
                     // unchanged.
                     sqlcommand = sqlcommand + @" " + tcBondcode + @" " + tcPennydropcode + @" ";
                     sqlcommand += @"
-and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty)
+and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty) a
      group by credittrcode
 )";
                     sqlcommand += @"
@@ -262,7 +264,7 @@ and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty)
                 else
                 {
                     sqlcommand += @"select a1.pledgeclienttrcode, a1.pledgeclientfirstname,
-       decode(a1.pledgeclientlegalflag,1,a.value1, ('Etd Of ' ||a1.pledgeclientfirstname)) pledgename,
+       decode(a1.pledgeclientlegalflag,1,to_char(a.value1), ('Etd Of ' ||a1.pledgeclientfirstname)) pledgename,
        a.valueqty pledgeqty,decode(a.valueqty,0,0,nvl(-a.value1/a.valueqty,0)) pledgerate,
        decode(a.valueqty,0,0,nvl(-a.value1/a.valueqty,0)) PLEDGEPERCENT,
        a.mtmamount pledgevalue, a.startqty fdqty
@@ -287,12 +289,12 @@ and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty)
                     sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
                     sqlcommand = sqlcommand + @"  " + lccRptbranchhosearch + lccRptbranchsearch;
                     sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "c.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "c.trcode") + @" ";
-                    sqlcommand += @"group by a.credittrcode )
-               a
+                    sqlcommand += @")
+               a group by a.credittrcode
         union all
          (select credittrcode,
        0 valueqty,
-       0        value1,sum(a.startqty) startqty,0 pamount,0 mtmamount   from (select credittrcode,sum(a.qty) startqty from vyaspotopenning a
+       0        value1,sum(a.startqty) startqty,0 mtmamount   from (select credittrcode,sum(a.qty) startqty, 0 fdqty from vyaspotopenning a
         join vyasscripmast d on d.trcode = a.credittrcode
         left join vyaspotredeemdet db2 on db2.documentnumber = a.documentnumber and db2.tradecode = a.tradecode 
 ";
@@ -302,7 +304,7 @@ and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty)
                     sqlcommand = sqlcommand + @" a.firmnumber = :pfirmnumber";
                     sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
                     sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @"    " + lccRptbranchhosearch + lccRptbranchsearch;
+                    sqlcommand = sqlcommand + @"    ";
                     sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "d.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "d.trcode") + @" ";
                     sqlcommand += @"
 and a.transtype = 'R'   
@@ -322,10 +324,10 @@ left join vhapackettrail db3 on
               a.firmnumber = :pfirmnumber";
                     sqlcommand = sqlcommand + @" and db4.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
                     sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @"   " + lccRptbranchhosearch + lccRptbranchsearch;
+                    sqlcommand = sqlcommand + @"   ";
                     sqlcommand = sqlcommand + @" " + tcBondcode + @" " + tcPennydropcode + @" ";
                     sqlcommand += @"
-and a.transtype = 'R' group by a.credittrcode,a.qty)
+and a.transtype = 'R' group by a.credittrcode,a.qty) a
      group by credittrcode
 )";
                     sqlcommand += @"
@@ -435,7 +437,7 @@ and a.transtype = 'R' group by a.credittrcode,a.qty)
                 // Runs on every exit, including the early returns. The connection is disposed and
                 // set to null, so the caller must supply a new connection before calling any
                 // method again.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

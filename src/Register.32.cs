@@ -64,9 +64,9 @@ namespace commonregister
                                 {
                                     lcBranchFilter = lcBranchFilter + "  BRANCHID IN ('" + EscapeSqlValue(loLdcommon.gaSubbranchho[lnJloop]) + "') ";
 
-                                    // Entries are joined with OR until the next entry is blank. At
-                                    // that point the group is closed and the loop stops, so blanks
-                                    // mark the end of the used part of the array.
+                                    // Entries are joined with OR until the next entry is blank or the
+                                    // last entry; there the group is closed and the loop stops, so
+                                    // blanks mark the end of the used part of the array.
                                     if (lnJloop + 1 <= loLdcommon.gaSubbranchho.Length - 1)//last value checking
                                     {
                                         if (loLdcommon.gaSubbranchho[lnJloop + 1].Trim() != string.Empty)
@@ -79,6 +79,7 @@ namespace commonregister
                                             break;
                                         }
                                     }
+                                    else lcBranchFilter = lcBranchFilter + " ) ";
                                 }
 
                                 //************************** In the case of Family Dealer Individual logins  ***************************//
@@ -135,6 +136,7 @@ namespace commonregister
                                                 break;
                                             }
                                         }
+                                        else lcBranchFilter = lcBranchFilter + " ) ";
                                     }
                                 }
                             }
@@ -263,13 +265,13 @@ namespace commonregister
             catch (Exception ex)
             {
                 int intline = 0;
-                // The parsed number is the text after the first ":line " in the stack trace. It
+                // The parsed number is the digits after the first ":line " in the stack trace. It
                 // stays 0 when the trace has no line information.
                 if (Regex.IsMatch(ex.StackTrace, @":line \d+"))
                 {
                     if (Regex.Match(ex.StackTrace, @":line \d+").Index > 0)
                     {
-                        intline = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ") + 6));
+                        intline = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "ERROR:" + ex.Message + Environment.NewLine + "ERROR in :" + MethodBase.GetCurrentMethod().Name + " : LINE :" + intline.ToString();

@@ -128,6 +128,7 @@ namespace Oracle.ManagedDataAccess.Client
             foreach (Node loNode in taItems.Where(n => n.Kind == "g")) RewriteGroup(loNode.Items);
             AliasDerivedTables(taItems);
             OuterJoins(taItems);
+            DecodeToCase(taItems);
         }
 
         /// <summary>PostgreSQL 15 wants an alias on every derived table; Oracle does not.</summary>
@@ -245,6 +246,34 @@ namespace Oracle.ManagedDataAccess.Client
             laNew.Add(new Node { Kind = "w", Text = loSql.ToString() });
             laNew.AddRange(taBlock.GetRange(lnEnd, taBlock.Count - lnEnd));
             return laNew;
+        }
+
+        /// <summary>DECODE(e, s1, r1, ..., [default]) becomes a CASE: orafce's DECODE wants one type for e and the
+        /// searches and one for the results, where Oracle converts (a numeric column against an integer literal, ...);
+        /// like DECODE, a NULL search matches a NULL e.</summary>
+        private static void DecodeToCase(List<Node> taItems)
+        {
+            for (int i = 0; i < taItems.Count; i++)
+            {
+                if (!taItems[i].Is("DECODE") || (i > 0 && taItems[i - 1].Text == ".")) continue;
+                int lnGroup = i + 1;
+                while (lnGroup < taItems.Count && taItems[lnGroup].Blank) lnGroup++;
+                if (lnGroup >= taItems.Count || taItems[lnGroup].Kind != "g") continue;
+                var laArgs = new List<string> { string.Empty };
+                foreach (Node loNode in taItems[lnGroup].Items)
+                {
+                    if (loNode.Text == ",") laArgs.Add(string.Empty); else laArgs[^1] += loNode.ToString();
+                }
+                if (laArgs.Count < 3) continue;
+                var loCase = new StringBuilder("CASE");
+                int k = 1;
+                for (; k + 1 < laArgs.Count; k += 2)
+                    loCase.Append(" WHEN (").Append(laArgs[0].Trim()).Append(") IS NOT DISTINCT FROM (").Append(laArgs[k].Trim()).Append(") THEN ").Append(laArgs[k + 1].Trim());
+                if (k < laArgs.Count) loCase.Append(" ELSE ").Append(laArgs[k].Trim());
+                loCase.Append(" END");
+                taItems.RemoveRange(i, lnGroup - i + 1);
+                taItems.Insert(i, new Node { Kind = "g", Items = new List<Node> { new Node { Kind = "w", Text = loCase.ToString() } } });
+            }
         }
     }
 }
