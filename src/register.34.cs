@@ -70,8 +70,8 @@ namespace commonregister
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcFamilyselectionsalesreturn = @" IN (";
-                                // The list stops at the first blank entry, which also closes the
-                                // parenthesis. For example, ["B1","B2",""] gives " IN
+                                // The list stops at the first blank entry or the last one, which
+                                // also closes the parenthesis. For example, ["B1","B2",""] gives " IN
                                 // ('B1','B2')".
                                 for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
@@ -88,6 +88,7 @@ namespace commonregister
                                             break;
                                         }
                                     }
+                                    else lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + @")";
                                 }
 
                                 // Only the first set flag in this order picks the column: family,
@@ -151,8 +152,8 @@ namespace commonregister
                             else
                             {
                                 // The subquery form starts with " (SELECT", not " IN (", so the
-                                // later Replace leaves it untouched. It is then wrapped as "in (
-                                // (SELECT ...))".
+                                // later Replace leaves it untouched. It is then written as "in
+                                // (SELECT ...)".
                                 lcFamilyselectionsalesreturn = @" (SELECT branch_code FROM user_branch_mapping WHERE";
                                 lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + " firm_code =(select firm_code from firm_master where firm_id='" + SqlText(loLdcommon.gcFirmnumber) + @"') and User_id='" + SqlText(loLdcommon.gcUserid) + @"'";
                                 lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + @")";
@@ -184,7 +185,7 @@ namespace commonregister
 					ELSE(CASE WHEN nvl(trnh_A.SRET, 0) = 2 THEN round(trnh_A.GROSS_WEIGHT, 3) * - 1 END) END) END) GROSSWEIGHT
 		      ,sum(CASE WHEN nvl(SRET ,0)= 0
 					THEN(CASE WHEN nvl(SOLD_STOCK ,0)= 0
-	 						THEN round(CASE WHEN trnd_A.gross_weight < = trnd_A.gross_less
+	 						THEN round(CASE WHEN trnd_A.gross_weight <= trnd_A.gross_less
 						 						THEN 0
 			   				 				ELSE (trnd_A.gross_weight - trnd_A.gross_less - (trnd_A.wastage_less * trnd_A.gross_weight / 100) - (trnd_A.mc_less * trnd_A.gross_weight / 100) + trnd_A.less_weight)
 					 						END, 3)
@@ -257,7 +258,7 @@ namespace commonregister
 		      ,sum(CASE WHEN nvl(trnd_A.sold_status, 'Y') = 'Y'
 					THEN 0
 				ELSE nvl(gross_weight, 0) - round(CASE 
-							WHEN gross_weight < = gross_less
+							WHEN gross_weight <= gross_less
 					THEN nvl(gross_weight, 0) - 0
 				ELSE nvl(gross_weight, 0) - nvl(gross_less, 0) + ((nvl(gross_weight, 0) - nvl(gross_less, 0)) * round(nvl(wastage_less, 0), 3)) / 100
 					END) END) purewt
@@ -328,62 +329,62 @@ from(select trnh_A.FIRM_ID firmcode,
 		               INNER JOIN METAL_TYPE_MASTER MTM ON TRAN_MELTING_DTL_ISS.metal_type_code = MTM.metal_type_code AND MTM.metal_type_code = '3'
 		               WHERE to_date(TRANH_MELTING_HDR.MELT_DATE, 'yyyy/mm/dd') = trunc(sysdate) AND TRANH_MELTING_HDR.firm_id = '" + SqlText(loLdcommon.gcFirmnumber) + @"'
 				     ),3) PURECVAR
-		      ,trnd.LABOUR_AMT labouramount
+		      ,trnd_A.LABOUR_AMT labouramount
 		      ,CASE WHEN nvl(SRET, 0) = 0
 					THEN(CASE WHEN nvl(TRNH_A.SOLD_STOCK, 0) = 0
-							THEN Round(nvl(trnd.CGST_AMT, 0) + nvl(LESS_CGST, 0), 3)
+							THEN Round(nvl(trnd_A.CGST_AMT, 0) + nvl(LESS_CGST, 0), 3)
 						ELSE 0
 						END)
 				ELSE(CASE WHEN nvl(SRET, 0) = 1
 						THEN(CASE WHEN nvl(trnh_A.SOLD_STOCK, 0) = 0
-								THEN Round(nvl(trnd.CGST_AMT, 0) + nvl(LESS_CGST, 0), 3)
+								THEN Round(nvl(trnd_A.CGST_AMT, 0) + nvl(LESS_CGST, 0), 3)
 							ELSE 0
 							END)
-					ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN(Round(nvl(trnd.CGST_AMT, 0) + nvl(LESS_CGST, 0), 3) * - 1) END) END) END cgst
+					ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN(Round(nvl(trnd_A.CGST_AMT, 0) + nvl(LESS_CGST, 0), 3) * - 1) END) END) END cgst
 		      ,CASE WHEN nvl(SRET, 0) = 0
 					THEN(CASE WHEN nvl(trnh_A.SOLD_STOCK, 0) = 0
-							THEN Round(nvl(trnd.SGST_AMT, 0) + nvl(LESS_SGST, 0), 3)
+							THEN Round(nvl(trnd_A.SGST_AMT, 0) + nvl(LESS_SGST, 0), 3)
 						ELSE 0
 						END)
 				ELSE(CASE WHEN nvl(SRET, 0) = 1
 						THEN(CASE WHEN nvl(trnh_A.SOLD_STOCK, 0) = 0
-								THEN Round(nvl(trnd.SGST_AMT, 0) + nvl(LESS_SGST, 0), 3)
+								THEN Round(nvl(trnd_A.SGST_AMT, 0) + nvl(LESS_SGST, 0), 3)
 							ELSE 0
 							END)
-					ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN (Round(nvl(trnd.SGST_AMT, 0) + nvl(LESS_SGST, 0), 3) * - 1) END) END) END sgst
+					ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN (Round(nvl(trnd_A.SGST_AMT, 0) + nvl(LESS_SGST, 0), 3) * - 1) END) END) END sgst
 		      ,CASE WHEN nvl(SRET, 0) = 0
 					THEN(CASE WHEN nvl(trnh_A.SOLD_STOCK, 0) = 0
-							THEN Round(nvl(trnd.IGST_AMT, 0) + nvl(LESS_IGST, 0), 3)
+							THEN Round(nvl(trnd_A.IGST_AMT, 0) + nvl(LESS_IGST, 0), 3)
 						ELSE 0
 						END)
 				ELSE(CASE WHEN nvl(SRET, 0) = 1
 						THEN(CASE WHEN nvl(trnh_A.SOLD_STOCK, 0) = 0
-								THEN Round(nvl(trnd.IGST_AMT, 0) + nvl(LESS_IGST, 0), 3)
+								THEN Round(nvl(trnd_A.IGST_AMT, 0) + nvl(LESS_IGST, 0), 3)
 							ELSE 0
 							END)
-					ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN (Round(nvl(trnd.IGST_AMT, 0) + nvl(LESS_IGST, 0), 3) * - 1) END) END) END igst
+					ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN (Round(nvl(trnd_A.IGST_AMT, 0) + nvl(LESS_IGST, 0), 3) * - 1) END) END) END igst
 		      ,CASE WHEN nvl(SRET, 0) = 0
 					THEN(CASE WHEN nvl(trnh_A.SOLD_STOCK, 0) = 0
-							THEN Round(nvl(trnd.STONE_AMT, 0), 3)
+							THEN Round(nvl(trnd_A.STONE_AMT, 0), 3)
 						ELSE 0
 						END)
 				ELSE(CASE WHEN nvl(SRET, 0) = 1
 						THEN(CASE WHEN nvl(trnh_A.SOLD_STOCK, 0) = 0
-								THEN Round(nvl(trnd.STONE_AMT, 0), 3)
+								THEN Round(nvl(trnd_A.STONE_AMT, 0), 3)
 							ELSE 0
 							END)
-					ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN (Round(nvl(trnd.STONE_AMT, 0), 3) * - 1) END) END) END STONEAMOUNT
+					ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN (Round(nvl(trnd_A.STONE_AMT, 0), 3) * - 1) END) END) END STONEAMOUNT
 		      ,CASE WHEN nvl(SRET, 0) = 0
 					THEN(CASE WHEN nvl(trnh_A.SOLD_STOCK, 0) = 0
-							THEN Round(nvl(trnd.LABOUR_AMT, 0), 3)
+							THEN Round(nvl(trnd_A.LABOUR_AMT, 0), 3)
 						ELSE 0
 						END)
 				ELSE(CASE WHEN nvl(SRET, 0) = 1
 						THEN(CASE WHEN nvl(trnh_A.SOLD_STOCK, 0) = 0
-								THEN Round(nvl(trnd.LABOUR_AMT, 0), 3)
+								THEN Round(nvl(trnd_A.LABOUR_AMT, 0), 3)
 							ELSE 0
 							END)
-					ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN (Round(nvl(trnd.LABOUR_AMT, 0), 3) * - 1) END) END) END lessamount
+					ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN (Round(nvl(trnd_A.LABOUR_AMT, 0), 3) * - 1) END) END) END lessamount
 		      ,'D' DETAIL_TYPE
 		      ,daing.dtl_id
 		      ,uselot.lot_id
@@ -435,7 +436,7 @@ from(select trnh_A.FIRM_ID firmcode,
 			AND sales.firm_id = trnh_A.firm_id
 			AND levr.firm_id = sales.firm_id
 			AND trnh_A.SOLD_OUT = 'N'
-			AND sll.transaction_date(+) = sales.transaction_date and sll.transaction_date(+) <= trnh_A.TRANSACTION_DATE
+			AND sll.transaction_date = sales.transaction_date and sll.transaction_date <= trnh_A.TRANSACTION_DATE
 			AND	nvl(sales.reference_code, 'A') = nvl(levr.reference_code, nvl(sales.reference_code, 'A'))
 		      LEFT JOIN (SELECT BRANCH_METAL_TYPE.metal_type_code metal_id
 				               ,BRANCH_METAL_TYPE.metal_type_code
@@ -444,10 +445,10 @@ from(select trnh_A.FIRM_ID firmcode,
 		               UNION
 		               SELECT ''
 			               ,'A'
- 					       ,'ALL') BMT ON BMT.metal_type_code = CASE WHEN nvl(trnd_A.metal_type_code, '@') = '@' AND daing.metal_short_code IS NOT NULL THEN TRIM(daing.metal_short_code) ELSE trnd_A.metal_type_code END
+ 					       ,'ALL' FROM DUAL) BMT ON BMT.metal_type_code = CASE WHEN nvl(trnd_A.metal_type_code, '@') = '@' AND daing.metal_short_code IS NOT NULL THEN TRIM(daing.metal_short_code) ELSE trnd_A.metal_type_code END
 		      INNER JOIN BRANCH_SUBMETAL BST ON BST.submetal_id = trnh_CHD.kachaorjuna
-		WHERE upper(trnh_A.TRANSACTION_STATUS) != 'CANCEL' AND trunc(trnh_A.transaction_date) = TO_DATE('" + tdTransactiondate.ToString("yyyy/MM/dd") + @"', 'yyyy/MM/dd') and trnh_A.firm_id = '" + SqlText(loLdcommon.gcFirmnumber) + @"' and trnh_A.branch_code in (" + lcFamilyselectionsalesreturn.Replace(" IN (", " (") + @")
-		GROUP BY trnh_A.firm_id ,MRR_PUNCHNO ,trnh_A.punchorder ,trnh_A.branch_code ,MRR_CODE ,names.CUSTOMER_GST ,names.CUSTOMER_NAME ,names.cust_ref_code ,names.CUST_REF_CODE ,names.INTRODUCER ,names.locality_id ,DOCKET_NUMBER ,ITEM_NAME ,daing.item_id ,PURITY ,CRAFT_ID ,STOCK_TYPE ,trnd.LABOUR_AMT ,trnd.CGST_AMT ,trnd.SGST_AMT ,trnd.IGST_AMT ,trnd.STONE_AMT ,names.PRIMARY_CONTACT ,names.introducer_code ,BMT.metal_id ,BST.SUBMETAL ,daing.sort_id ,daing.SORT_DESCRIPTION ,daing.dtl_id ,uselot.lot_id ,daing.stock_short_code ,lcstate.new_state_code,trnh_CHD.per_gram,CASE WHEN levr.link_code IN (13,25,26) THEN levr.reference_code ELSE NULL END,CASE WHEN levr.link_code IN (13,25,26) THEN (SELECT customer_name || CASE WHEN nvl(DEALER_TYPE,'A') = 'A' THEN ' (In House Dealer)' ELSE NULL END FROM customer_master WHERE cust_ref_code = levr.reference_code AND active = 'Y' and rownum = '1') ELSE NULL END,CASE WHEN levr.link_code IN ('4') THEN (CASE WHEN levr.reference_code IS NOT NULL THEN levr.reference_code ELSE sll.sold_cust END) ELSE NULL END,trnh_CHD.PURITYCODE)trnh_A
+		WHERE upper(trnh_A.TRANSACTION_STATUS) != 'CANCEL' AND trunc(trnh_A.transaction_date) = TO_DATE('" + tdTransactiondate.ToString("yyyy/MM/dd") + @"', 'yyyy/MM/dd') and trnh_A.firm_id = '" + SqlText(loLdcommon.gcFirmnumber) + @"' " + (lcFamilyselectionsalesreturn == "" ? "" : " and trnh_A.branch_code in" + lcFamilyselectionsalesreturn.Replace(" IN (", " (")) + @"
+		GROUP BY trnh_A.firm_id ,MRR_PUNCHNO ,trnh_A.punchorder ,trnh_A.branch_code ,MRR_CODE ,names.CUSTOMER_GST ,names.CUSTOMER_NAME ,names.cust_ref_code ,names.CUST_REF_CODE ,names.INTRODUCER ,names.locality_id ,DOCKET_NUMBER ,ITEM_NAME ,daing.item_id ,PURITY ,CRAFT_ID ,STOCK_TYPE ,trnd_A.LABOUR_AMT ,trnd_A.CGST_AMT ,trnd_A.SGST_AMT ,trnd_A.IGST_AMT ,trnd_A.STONE_AMT ,names.PRIMARY_CONTACT ,names.introducer_code ,BMT.metal_id ,BST.SUBMETAL ,daing.sort_id ,daing.SORT_DESCRIPTION ,daing.dtl_id ,uselot.lot_id ,daing.stock_short_code ,lcstate.new_state_code,trnh_CHD.per_gram,CASE WHEN levr.link_code IN ('13','25','26') THEN levr.reference_code ELSE NULL END,CASE WHEN levr.link_code IN ('13','25','26') THEN (SELECT customer_name || CASE WHEN nvl(DEALER_TYPE,'A') = 'A' THEN ' (In House Dealer)' ELSE NULL END FROM customer_master WHERE cust_ref_code = levr.reference_code AND active = 'Y' and rownum = '1') ELSE NULL END,CASE WHEN levr.link_code IN ('4') THEN (CASE WHEN levr.reference_code IS NOT NULL THEN levr.reference_code ELSE sll.sold_cust END) ELSE NULL END,trnh_CHD.PURITYCODE)trnh_A
 		GROUP BY firmcode ,MRR_CODE ,entryid ,branch_code ,punchorder ,docket_number ,customer_gst ,cust_ref_code ,customer_name ,customer_id ,introducer ,introducer_name ,locality ,itemname ,item_id ,purity ,craftcode ,itemtype ,labouramount ,current_dealer ,current_dealer_name ,sold_dealer ,primary_contact ,metalcode ,submetal ,sort_id ,sort_description ,designation";
 
                 // The adapter is kept on loLdcommon, so the finally block can dispose it through
@@ -497,7 +498,7 @@ from(select trnh_A.FIRM_ID firmcode,
                 // This runs on every return path, including the early null returns. Both the
                 // adapter and the connection are disposed and cleared, so loLdcommon needs a new
                 // connection before its next call.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -127,8 +127,9 @@ namespace Oracle.ManagedDataAccess.Client
         {
             foreach (Node loNode in taItems.Where(n => n.Kind == "g")) RewriteGroup(loNode.Items);
             AliasDerivedTables(taItems);
-            OuterJoins(taItems);
             DecodeToCase(taItems);
+            RownumToLimit(taItems);
+            OuterJoins(taItems);
         }
 
         /// <summary>PostgreSQL 15 wants an alias on every derived table; Oracle does not.</summary>
@@ -273,6 +274,30 @@ namespace Oracle.ManagedDataAccess.Client
                 loCase.Append(" END");
                 taItems.RemoveRange(i, lnGroup - i + 1);
                 taItems.Insert(i, new Node { Kind = "g", Items = new List<Node> { new Node { Kind = "w", Text = loCase.ToString() } } });
+            }
+        }
+
+        /// <summary>A WHERE conjunct ROWNUM = n, ROWNUM &lt;= n or ROWNUM &lt; n (n a number or a quoted number) of a
+        /// query block with no GROUP BY, ORDER BY or set operator becomes TRUE, and the block ends in LIMIT.</summary>
+        private static void RownumToLimit(List<Node> taItems)
+        {
+            int lnWhere = taItems.FindIndex(n => n.Is("WHERE"));
+            if (lnWhere < 0 || taItems.Skip(lnWhere).Any(n => n.Kind == "i" && oClauseEnd.Contains(n.Text) && !n.Is("WHERE"))) return;
+            var laSolid = Enumerable.Range(lnWhere, taItems.Count - lnWhere).Where(k => !taItems[k].Blank).ToList();
+            for (int j = 1; j + 2 < laSolid.Count; j++)
+            {
+                Node loRownum = taItems[laSolid[j]], loOperator = taItems[laSolid[j + 1]], loValue = taItems[laSolid[j + 2]];
+                Node loBefore = taItems[laSolid[j - 1]], loAfter = j + 3 < laSolid.Count ? taItems[laSolid[j + 3]] : null;
+                Match loNumber = Regex.Match(loValue.Text ?? string.Empty, @"^'?(\d+)'?$");
+                if (!loRownum.Is("ROWNUM") || !(loBefore.Is("WHERE") || loBefore.Is("AND")) || !(loAfter == null || loAfter.Is("AND") || loAfter.Text == ";")
+                    || !new[] { "=", "<=", "<" }.Contains(loOperator.Text) || !loNumber.Success) continue;
+                int lnValue = int.Parse(loNumber.Groups[1].Value);
+                int lnLimit = loOperator.Text == "<=" ? lnValue : loOperator.Text == "<" ? Math.Max(lnValue - 1, 0) : lnValue == 1 ? 1 : 0;
+                loRownum.Text = "TRUE";
+                loOperator.Text = loValue.Text = string.Empty;
+                int lnEnd = taItems.Count > 0 && taItems[^1].Text == ";" ? taItems.Count - 1 : taItems.Count;
+                taItems.Insert(lnEnd, new Node { Kind = "w", Text = " LIMIT " + lnLimit + " " });
+                return;
             }
         }
     }
