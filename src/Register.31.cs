@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Ldcommon;
@@ -179,7 +180,7 @@ namespace commonregister
        decode(a.valueqty,0,0,nvl(-a.value1/a.valueqty,0)) PLEDGEPERCENT,
        a.mtmamount pledgevalue,a.startqty fdqty
         from 
-        ( ";
+        ( select * from ";
 
                     // The transfer branch supplies quantity, amount and market value. The opening
                     // and movement branches below supply only startqty, with zeros in the other
@@ -203,8 +204,8 @@ namespace commonregister
                     sqlcommand = sqlcommand + @" a.firmnumber = :pfirmnumber";
                     // Dates are inlined as text in dd-MMM-yyyy form, unlike the other filters,
                     // which are bound parameters.
-                    sqlcommand = sqlcommand + @" and d1.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
+                    sqlcommand = sqlcommand + @" and d1.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @"  " + lccRptbranchhosearch + lccRptbranchsearch;
                     // The client and security filter text is written against a.credittrcode. Here
                     // it is rewritten to the scrip-master alias c, because this block has several
@@ -222,8 +223,8 @@ namespace commonregister
                     sqlcommand += @"
         where ";
                     sqlcommand = sqlcommand + @" a.firmnumber = :pfirmnumber";
-                    sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
+                    sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @"    ";
                     sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "d.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "d.trcode") + @" ";
                     sqlcommand += @"
@@ -241,8 +242,8 @@ left join vhapackettrail db3 on
                     sqlcommand = sqlcommand + @"
         where 
               a.firmnumber = :pfirmnumber";
-                    sqlcommand = sqlcommand + @" and db4.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
+                    sqlcommand = sqlcommand + @" and db4.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @"   ";
                     // The movement table itself is aliased a here, so the filter text is used
                     // unchanged.
@@ -269,7 +270,7 @@ and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty) a
        decode(a.valueqty,0,0,nvl(-a.value1/a.valueqty,0)) PLEDGEPERCENT,
        a.mtmamount pledgevalue, a.startqty fdqty
         from 
-        ( ";
+        ( select * from ";
 
                     sqlcommand += "(select  a.credittrcode,  sum(a.qty) valueqty, -sum(a.amount) value1,sum(a.startqty) startqty, "
                           + "sum(a.qty * a.mtmrate) mtmamount   from (select  a.credittrcode, a.qty, a.amount,0 startqty ,0 pamount,0 mtmrate   from "
@@ -285,8 +286,8 @@ and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty) a
                     sqlcommand += @"
         where ";
                     sqlcommand = sqlcommand + @" a.firmnumber = :pfirmnumber";
-                    sqlcommand = sqlcommand + @" and d.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
+                    sqlcommand = sqlcommand + @" and d.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @"  " + lccRptbranchhosearch + lccRptbranchsearch;
                     sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "c.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "c.trcode") + @" ";
                     sqlcommand += @")
@@ -302,8 +303,8 @@ and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty) a
                     sqlcommand += @"
         where ";
                     sqlcommand = sqlcommand + @" a.firmnumber = :pfirmnumber";
-                    sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
+                    sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @"    ";
                     sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "d.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "d.trcode") + @" ";
                     sqlcommand += @"
@@ -322,8 +323,8 @@ left join vhapackettrail db3 on
                     sqlcommand = sqlcommand + @"
         where 
               a.firmnumber = :pfirmnumber";
-                    sqlcommand = sqlcommand + @" and db4.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
+                    sqlcommand = sqlcommand + @" and db4.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @"   ";
                     sqlcommand = sqlcommand + @" " + tcBondcode + @" " + tcPennydropcode + @" ";
                     sqlcommand += @"
@@ -370,7 +371,7 @@ and a.transtype = 'R' group by a.credittrcode,a.qty) a
                 sqlcommand = sqlcommand + @"
           and d.firmnumber = :pfirmnumber";
                 sqlcommand = sqlcommand + @"
-       and closingdate = '" + tdMarketdate.ToString("dd-MMM-yyyy") + "'";
+       and closingdate = '" + tdMarketdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                 // Each closing-balance row for the trade period covering tdVardate adds one line
                 // with every figure set to 0. Only the latest documentdate in the whole table is
                 // used, not one limited to the firm.
@@ -384,7 +385,7 @@ and a.transtype = 'R' group by a.credittrcode,a.qty) a
         where a.firmnumber = :pfirmnumber";
                 sqlcommand += @"
         and a.tradecode in (select tradecode from vyastranfo";
-                sqlcommand = sqlcommand + @" where '" + tdVardate.ToString("dd-MMM-yyyy") + "'";
+                sqlcommand = sqlcommand + @" where '" + tdVardate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                 sqlcommand += @" between begindate and enddate)";
                 sqlcommand += @"
         and a.documentdate = (select max(documentdate) documentdate from vyasblconclosingbalancence) ";

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Data.Common;
 using System.Data.OleDb;
 using System.Diagnostics;
@@ -177,8 +178,8 @@ namespace commonregister
                         // Both ends of the date range are inclusive. Each date is sent as
                         // day-month name-year text and turned back into a date by Oracle's
                         // TO_DATE.
-                        lcSQL = lcSQL + " AND eod_main.dealingdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY') ";
-                        lcSQL = lcSQL + " AND eod_main.dealingdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY') ";
+                        lcSQL = lcSQL + " AND eod_main.dealingdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','DD-MON-YYYY') ";
+                        lcSQL = lcSQL + " AND eod_main.dealingdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','DD-MON-YYYY') ";
                         // A value of 1 selects pledges. Any other value selects unpledges.
                         if (tnPledgeunpledge == 1)
                         {
@@ -208,8 +209,8 @@ namespace commonregister
                         lcSQL = lcSQL + "  FROM eod_main, stock ";
                         lcSQL = lcSQL + " WHERE eod_main.slcountry = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' ";
                         lcSQL = lcSQL + lcBranchFilter;
-                        lcSQL = lcSQL + " AND eod_main.dealingdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY') ";
-                        lcSQL = lcSQL + " AND eod_main.dealingdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY') ";
+                        lcSQL = lcSQL + " AND eod_main.dealingdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','DD-MON-YYYY') ";
+                        lcSQL = lcSQL + " AND eod_main.dealingdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','DD-MON-YYYY') ";
 
                         if (tnPledgeunpledge == 1)
                         {
