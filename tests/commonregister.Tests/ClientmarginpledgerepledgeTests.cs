@@ -16,7 +16,7 @@ namespace commonregister.Tests
                 ("C1", "PG1", 100, "2024-01-10", "B1", "P", "Pledge (Online) ok"), ("C2", "PG1", 50, "2024-01-11", "B2", "U", "Unpledge (Conversion)"),
                 ("C3", "PG2", 70, "2024-01-12", "B3", "P", "Pledge (Conversion)"), ("C4", "PG1", 80, "2024-02-01", "B1", "P", "Pledge (Online)"),
                 ("C5", "PG1", 90, "2024-01-13", "B1", "P", "Pledge (Offline)") })
-                Db.Exec($"INSERT INTO EOD_MAIN (CLIENTCODE, PLEDGEEID, BALQTY, DEALINGDATE, SCRIPCODE, BRANCHID, SLCOUNTRY, PLFLAG, SYCHNOTES, GENERATEDNAME) VALUES ('{lcClient}', '{lcPledgee}', {lnQty}, :d, '{f}S', '{lcBranch}', '{f}', '{lcFlag}', '{lcNotes}', 'G{lcClient}')", DateTime.Parse(lcDate));
+                Db.Exec($"INSERT INTO EOD_MAIN (CLIENTCODE, PLEDGEEID, BALQTY, DEALINGDATE, SCRIPCODE, BRANCHID, SLCOUNTRY, PLFLAG, SYCHNOTES, GENERATEDNAME, FAMILY_CODE) VALUES ('{lcClient}', '{lcPledgee}', {lnQty}, :d, '{f}S', '{lcBranch}', '{f}', '{lcFlag}', '{lcNotes}', 'G{lcClient}', 'F{lcBranch}')", DateTime.Parse(lcDate));
         }
 
         private static DataTable Run(ldclasslibrary toSession, int tnAngle, string tcPledgees, int tnPledgeunpledge) =>
@@ -43,15 +43,18 @@ namespace commonregister.Tests
         }
 
         [Theory]
-        [InlineData("8I", 0, "C3")]    // a branch login sees its own branch
-        [InlineData("8J", 1, "C1")]    // a sub-HO login its listed branches
-        public void ABranchLoginSeesItsBranches(string tcFirm, int tnSubho, string tcClients)
+        [InlineData("8I", 0, "B1", null, "C3")]        // a branch login sees its own branch
+        [InlineData("8J", 1, "B1,B2", null, "C1")]     // a sub-HO login its listed branches
+        [InlineData("8M", 1, "B1,B3", "FB3", "C3")]    // and its families among them
+        public void ABranchLoginSeesItsBranches(string tcFirm, int tnSubho, string tcBranches, string tcFamilies, string tcClients)
         {
             Seed(tcFirm);
             ldclasslibrary loSession = Db.Session(tcFirm, "L01");
             loSession.gcBranchcode = "B3";
             loSession.gnSubho = tnSubho;
-            loSession.gaSubbranchho = new[] { "B1", "B2" };
+            loSession.gaSubbranchho = tcBranches.Split(',');
+            loSession.gnFamilyfilter = tcFamilies == null ? 0 : 1;
+            loSession.gaSubbranchcode = new[] { tcFamilies };
 
             Assert.Equal(tcClients, Clients(Run(loSession, 1, "'PG1','PG2'", 1)));
         }

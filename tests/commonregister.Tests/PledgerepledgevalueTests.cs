@@ -18,7 +18,7 @@ namespace commonregister.Tests
                 string c = f + lcScrip, p = f[1] * 10 + lnPacket + "";
                 Db.Exec($"INSERT INTO VYASSCRIPMAST (TRCODE) VALUES ('{c}')");
                 Db.Exec($"INSERT INTO VYASRIPTRANFO VALUES ('{f}', '{f}BR', '{c}', :q, :a, 'D{c}', 'T', {p}, 1, 'U')", lnQty, lnAmount);
-                Db.Exec($"INSERT INTO VHAINDSPANALYSIS3 (SLIPNUMBER, SERIESREFNO, SCRIPCODE, PACKETNUMBER, LOTNUMBER, CHOBRANCHCODE) VALUES ('D{c}', 'S{f}', '{c}', {p}, 1, '{lcCho}')");
+                Db.Exec($"INSERT INTO VHAINDSPANALYSIS3 (SLIPNUMBER, SERIESREFNO, SCRIPCODE, PACKETNUMBER, LOTNUMBER, CHOBRANCHCODE, FAMILYBRANCHCODE) VALUES ('D{c}', 'S{f}', '{c}', {p}, 1, '{lcCho}', 'F{lcCho}')");
                 Db.Exec($"INSERT INTO VHAPACKETTRAIL VALUES ({p}, 'S{f}')");
                 Db.Exec($"INSERT INTO VHAPLEDGECLIENTMAST VALUES ('{c}', '{lcName}', {lnFlag})");
             }
@@ -54,15 +54,18 @@ namespace commonregister.Tests
         }
 
         [Theory]
-        [InlineData("8C", 0, "CH2", "2")]           // a branch login sees its own branch's transfers
-        [InlineData("8D", 1, "CH1", "1")]           // a sub-HO login those of its listed branches
-        public void ABranchLoginSeesItsBranchesTransfers(string tcFirm, int tnSubho, string tcBranch, string tcScrip)
+        [InlineData("8C", 0, "CH2", null, "2")]           // a branch login sees its own branch's transfers
+        [InlineData("8D", 1, "CH1", null, "1")]           // a sub-HO login those of its listed branches
+        [InlineData("8N", 1, "CH1,CH2", "FCH2", "2")]     // and of its families among them
+        public void ABranchLoginSeesItsBranchesTransfers(string tcFirm, int tnSubho, string tcBranches, string tcFamilies, string tcScrip)
         {
             Seed(tcFirm);
             ldclasslibrary loSession = Db.Session(tcFirm, "S01");
             loSession.gnSubho = tnSubho;
-            loSession.gcBranchcode = tcBranch;
-            loSession.gaSubbranchho = new[] { tcBranch };
+            loSession.gcBranchcode = tcBranches;
+            loSession.gaSubbranchho = tcBranches.Split(',');
+            loSession.gnFamilyfilter = tcFamilies == null ? 0 : 1;
+            loSession.gaSubbranchcode = new[] { tcFamilies };
 
             DataTable loRows = Run(loSession, 1);
 
