@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Ldcommon;
@@ -63,8 +64,8 @@ namespace commonregister
                                 lccRptbranchhosearch = " and (";
                                 loI = 0;
                                 // Each code becomes one psubhoN placeholder, joined by OR. A blank
-                                // next entry closes the group and ends the list, so codes after a
-                                // blank are ignored.
+                                // next entry, or the last one, closes the group and ends the list,
+                                // so codes after a blank are ignored.
                                 for (loI = 0; loI <= loLdcommon.gaSubbranchho.Length - 1; loI++)
                                 {
                                     lccRptbranchhosearch = lccRptbranchhosearch + " b.chobranchcode = :psubho" + loI;
@@ -79,6 +80,7 @@ namespace commonregister
                                             break;
                                         }
                                     }
+                                    else lccRptbranchhosearch += ")";
                                 }
 
                                 // Only one hierarchy column is used for the sub-branch filter.
@@ -120,6 +122,7 @@ namespace commonregister
                                                 break;
                                             }
                                         }
+                                        else lccRptbranchsearch += ")";
                                     }
                                 }
                             }
@@ -172,12 +175,12 @@ namespace commonregister
                     // rate of 0. Example: amounts summing to 5000 over 100 shares give value1 =
                     // -5000, so the rate is 5000 / 100 = 50. Percent uses the same formula.
                     sqlcommand += @"select a1.pledgeclienttrcode, a1.pledgeclientfirstname ,
-      decode(a1.pledgeclientlegalflag,1,a.value1,('Etd Of '|| a1.pledgeclientfirstname)) pledgename,
+      decode(a1.pledgeclientlegalflag,1,to_char(a.value1),('Etd Of '|| a1.pledgeclientfirstname)) pledgename,
        a.valueqty pledgeqty,decode(a.valueqty,0,0,nvl(-a.value1/a.valueqty,0)) pledgerate,
        decode(a.valueqty,0,0,nvl(-a.value1/a.valueqty,0)) PLEDGEPERCENT,
        a.mtmamount pledgevalue,a.startqty fdqty
         from 
-        ( ";
+        ( select * from ";
 
                     // The transfer branch supplies quantity, amount and market value. The opening
                     // and movement branches below supply only startqty, with zeros in the other
@@ -201,28 +204,28 @@ namespace commonregister
                     sqlcommand = sqlcommand + @" a.firmnumber = :pfirmnumber";
                     // Dates are inlined as text in dd-MMM-yyyy form, unlike the other filters,
                     // which are bound parameters.
-                    sqlcommand = sqlcommand + @" and d1.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
+                    sqlcommand = sqlcommand + @" and d1.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @"  " + lccRptbranchhosearch + lccRptbranchsearch;
                     // The client and security filter text is written against a.credittrcode. Here
                     // it is rewritten to the scrip-master alias c, because this block has several
                     // tables named near a.
                     sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "c.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "c.trcode") + @" ";
-                    sqlcommand += @"group by a.credittrcode )
-               a
+                    sqlcommand += @")
+               a group by a.credittrcode
         union all
          (select credittrcode,
        0 valueqty,
-       0 value1,nvl(sum(a.startqty),0) startqty,0 pamount,0 mtmamount  from (select credittrcode,sum(a.qty) startqty from vyaspotopenning a
+       0 value1,nvl(sum(a.startqty),0) startqty,0 mtmamount  from (select credittrcode,sum(a.qty) startqty, 0 fdqty from vyaspotopenning a
         join vyasscripmast d on d.trcode = a.credittrcode
         ";
                     sqlcommand = sqlcommand + @" join vhabranch k on k.branchcode = a.branchcode and k.firmnumber = :pfirmnumber";
                     sqlcommand += @"
         where ";
                     sqlcommand = sqlcommand + @" a.firmnumber = :pfirmnumber";
-                    sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @"    " + lccRptbranchhosearch + lccRptbranchsearch;
+                    sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @"    ";
                     sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "d.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "d.trcode") + @" ";
                     sqlcommand += @"
 and a.transtype = 'R'  
@@ -239,14 +242,14 @@ left join vhapackettrail db3 on
                     sqlcommand = sqlcommand + @"
         where 
               a.firmnumber = :pfirmnumber";
-                    sqlcommand = sqlcommand + @" and db4.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @"   " + lccRptbranchhosearch + lccRptbranchsearch;
+                    sqlcommand = sqlcommand + @" and db4.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @"   ";
                     // The movement table itself is aliased a here, so the filter text is used
                     // unchanged.
                     sqlcommand = sqlcommand + @" " + tcBondcode + @" " + tcPennydropcode + @" ";
                     sqlcommand += @"
-and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty)
+and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty) a
      group by credittrcode
 )";
                     sqlcommand += @"
@@ -262,12 +265,12 @@ and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty)
                 else
                 {
                     sqlcommand += @"select a1.pledgeclienttrcode, a1.pledgeclientfirstname,
-       decode(a1.pledgeclientlegalflag,1,a.value1, ('Etd Of ' ||a1.pledgeclientfirstname)) pledgename,
+       decode(a1.pledgeclientlegalflag,1,to_char(a.value1), ('Etd Of ' ||a1.pledgeclientfirstname)) pledgename,
        a.valueqty pledgeqty,decode(a.valueqty,0,0,nvl(-a.value1/a.valueqty,0)) pledgerate,
        decode(a.valueqty,0,0,nvl(-a.value1/a.valueqty,0)) PLEDGEPERCENT,
        a.mtmamount pledgevalue, a.startqty fdqty
         from 
-        ( ";
+        ( select * from ";
 
                     sqlcommand += "(select  a.credittrcode,  sum(a.qty) valueqty, -sum(a.amount) value1,sum(a.startqty) startqty, "
                           + "sum(a.qty * a.mtmrate) mtmamount   from (select  a.credittrcode, a.qty, a.amount,0 startqty ,0 pamount,0 mtmrate   from "
@@ -283,16 +286,16 @@ and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty)
                     sqlcommand += @"
         where ";
                     sqlcommand = sqlcommand + @" a.firmnumber = :pfirmnumber";
-                    sqlcommand = sqlcommand + @" and d.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
+                    sqlcommand = sqlcommand + @" and d.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @"  " + lccRptbranchhosearch + lccRptbranchsearch;
                     sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "c.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "c.trcode") + @" ";
-                    sqlcommand += @"group by a.credittrcode )
-               a
+                    sqlcommand += @")
+               a group by a.credittrcode
         union all
          (select credittrcode,
        0 valueqty,
-       0        value1,sum(a.startqty) startqty,0 pamount,0 mtmamount   from (select credittrcode,sum(a.qty) startqty from vyaspotopenning a
+       0        value1,sum(a.startqty) startqty,0 mtmamount   from (select credittrcode,sum(a.qty) startqty, 0 fdqty from vyaspotopenning a
         join vyasscripmast d on d.trcode = a.credittrcode
         left join vyaspotredeemdet db2 on db2.documentnumber = a.documentnumber and db2.tradecode = a.tradecode 
 ";
@@ -300,9 +303,9 @@ and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty)
                     sqlcommand += @"
         where ";
                     sqlcommand = sqlcommand + @" a.firmnumber = :pfirmnumber";
-                    sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @"    " + lccRptbranchhosearch + lccRptbranchsearch;
+                    sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @"    ";
                     sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "d.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "d.trcode") + @" ";
                     sqlcommand += @"
 and a.transtype = 'R'   
@@ -320,12 +323,12 @@ left join vhapackettrail db3 on
                     sqlcommand = sqlcommand + @"
         where 
               a.firmnumber = :pfirmnumber";
-                    sqlcommand = sqlcommand + @" and db4.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
-                    sqlcommand = sqlcommand + @"   " + lccRptbranchhosearch + lccRptbranchsearch;
+                    sqlcommand = sqlcommand + @" and db4.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
+                    sqlcommand = sqlcommand + @"   ";
                     sqlcommand = sqlcommand + @" " + tcBondcode + @" " + tcPennydropcode + @" ";
                     sqlcommand += @"
-and a.transtype = 'R' group by a.credittrcode,a.qty)
+and a.transtype = 'R' group by a.credittrcode,a.qty) a
      group by credittrcode
 )";
                     sqlcommand += @"
@@ -368,7 +371,7 @@ and a.transtype = 'R' group by a.credittrcode,a.qty)
                 sqlcommand = sqlcommand + @"
           and d.firmnumber = :pfirmnumber";
                 sqlcommand = sqlcommand + @"
-       and closingdate = '" + tdMarketdate.ToString("dd-MMM-yyyy") + "'";
+       and closingdate = '" + tdMarketdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                 // Each closing-balance row for the trade period covering tdVardate adds one line
                 // with every figure set to 0. Only the latest documentdate in the whole table is
                 // used, not one limited to the firm.
@@ -382,7 +385,7 @@ and a.transtype = 'R' group by a.credittrcode,a.qty)
         where a.firmnumber = :pfirmnumber";
                 sqlcommand += @"
         and a.tradecode in (select tradecode from vyastranfo";
-                sqlcommand = sqlcommand + @" where '" + tdVardate.ToString("dd-MMM-yyyy") + "'";
+                sqlcommand = sqlcommand + @" where '" + tdVardate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                 sqlcommand += @" between begindate and enddate)";
                 sqlcommand += @"
         and a.documentdate = (select max(documentdate) documentdate from vyasblconclosingbalancence) ";
@@ -435,7 +438,7 @@ and a.transtype = 'R' group by a.credittrcode,a.qty)
                 // Runs on every exit, including the early returns. The connection is disposed and
                 // set to null, so the caller must supply a new connection before calling any
                 // method again.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Data.Common;
 using System.Data.OleDb;
 using System.Diagnostics;
@@ -64,9 +65,9 @@ namespace commonregister
                                 {
                                     lcBranchFilter = lcBranchFilter + "  BRANCHID IN ('" + EscapeSqlValue(loLdcommon.gaSubbranchho[lnJloop]) + "') ";
 
-                                    // Entries are joined with OR until the next entry is blank. At
-                                    // that point the group is closed and the loop stops, so blanks
-                                    // mark the end of the used part of the array.
+                                    // Entries are joined with OR until the next entry is blank or the
+                                    // last entry; there the group is closed and the loop stops, so
+                                    // blanks mark the end of the used part of the array.
                                     if (lnJloop + 1 <= loLdcommon.gaSubbranchho.Length - 1)//last value checking
                                     {
                                         if (loLdcommon.gaSubbranchho[lnJloop + 1].Trim() != string.Empty)
@@ -79,6 +80,7 @@ namespace commonregister
                                             break;
                                         }
                                     }
+                                    else lcBranchFilter = lcBranchFilter + " ) ";
                                 }
 
                                 //************************** In the case of Family Dealer Individual logins  ***************************//
@@ -135,6 +137,7 @@ namespace commonregister
                                                 break;
                                             }
                                         }
+                                        else lcBranchFilter = lcBranchFilter + " ) ";
                                     }
                                 }
                             }
@@ -175,8 +178,8 @@ namespace commonregister
                         // Both ends of the date range are inclusive. Each date is sent as
                         // day-month name-year text and turned back into a date by Oracle's
                         // TO_DATE.
-                        lcSQL = lcSQL + " AND eod_main.dealingdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY') ";
-                        lcSQL = lcSQL + " AND eod_main.dealingdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY') ";
+                        lcSQL = lcSQL + " AND eod_main.dealingdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','DD-MON-YYYY') ";
+                        lcSQL = lcSQL + " AND eod_main.dealingdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','DD-MON-YYYY') ";
                         // A value of 1 selects pledges. Any other value selects unpledges.
                         if (tnPledgeunpledge == 1)
                         {
@@ -206,8 +209,8 @@ namespace commonregister
                         lcSQL = lcSQL + "  FROM eod_main, stock ";
                         lcSQL = lcSQL + " WHERE eod_main.slcountry = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' ";
                         lcSQL = lcSQL + lcBranchFilter;
-                        lcSQL = lcSQL + " AND eod_main.dealingdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY') ";
-                        lcSQL = lcSQL + " AND eod_main.dealingdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY') ";
+                        lcSQL = lcSQL + " AND eod_main.dealingdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','DD-MON-YYYY') ";
+                        lcSQL = lcSQL + " AND eod_main.dealingdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','DD-MON-YYYY') ";
 
                         if (tnPledgeunpledge == 1)
                         {
@@ -263,13 +266,13 @@ namespace commonregister
             catch (Exception ex)
             {
                 int intline = 0;
-                // The parsed number is the text after the first ":line " in the stack trace. It
+                // The parsed number is the digits after the first ":line " in the stack trace. It
                 // stays 0 when the trace has no line information.
                 if (Regex.IsMatch(ex.StackTrace, @":line \d+"))
                 {
                     if (Regex.Match(ex.StackTrace, @":line \d+").Index > 0)
                     {
-                        intline = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ") + 6));
+                        intline = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "ERROR:" + ex.Message + Environment.NewLine + "ERROR in :" + MethodBase.GetCurrentMethod().Name + " : LINE :" + intline.ToString();

@@ -129,6 +129,8 @@ namespace Oracle.ManagedDataAccess.Client
             foreach (Node loNode in taItems.Where(n => n.Kind == "g")) RewriteGroup(loNode.Items);
             TablesInParentheses(taItems);
             AliasDerivedTables(taItems);
+            DecodeToCase(taItems);
+            RownumToLimit(taItems);
             OuterJoins(taItems);
             ConnectBy(taItems);
         }
@@ -367,6 +369,58 @@ namespace Oracle.ManagedDataAccess.Client
                 if (!loNode.Blank) loPrevious = loNode;
             }
             return loSql.ToString();
+        }
+
+        /// <summary>DECODE(e, s1, r1, ..., [default]) becomes a CASE: orafce's DECODE wants one type for e and the
+        /// searches and one for the results, where Oracle converts (a numeric column against an integer literal, ...);
+        /// like DECODE, a NULL search matches a NULL e.</summary>
+        private static void DecodeToCase(List<Node> taItems)
+        {
+            for (int i = 0; i < taItems.Count; i++)
+            {
+                if (!taItems[i].Is("DECODE") || (i > 0 && taItems[i - 1].Text == ".")) continue;
+                int lnGroup = i + 1;
+                while (lnGroup < taItems.Count && taItems[lnGroup].Blank) lnGroup++;
+                if (lnGroup >= taItems.Count || taItems[lnGroup].Kind != "g") continue;
+                var laArgs = new List<string> { string.Empty };
+                foreach (Node loNode in taItems[lnGroup].Items)
+                {
+                    if (loNode.Text == ",") laArgs.Add(string.Empty); else laArgs[^1] += loNode.ToString();
+                }
+                if (laArgs.Count < 3) continue;
+                var loCase = new StringBuilder("CASE");
+                int k = 1;
+                for (; k + 1 < laArgs.Count; k += 2)
+                    loCase.Append(" WHEN (").Append(laArgs[0].Trim()).Append(") IS NOT DISTINCT FROM (").Append(laArgs[k].Trim()).Append(") THEN ").Append(laArgs[k + 1].Trim());
+                if (k < laArgs.Count) loCase.Append(" ELSE ").Append(laArgs[k].Trim());
+                loCase.Append(" END");
+                taItems.RemoveRange(i, lnGroup - i + 1);
+                taItems.Insert(i, new Node { Kind = "g", Items = new List<Node> { new Node { Kind = "w", Text = loCase.ToString() } } });
+            }
+        }
+
+        /// <summary>A WHERE conjunct ROWNUM = n, ROWNUM &lt;= n or ROWNUM &lt; n (n a number or a quoted number) of a
+        /// query block with no GROUP BY, ORDER BY or set operator becomes TRUE, and the block ends in LIMIT.</summary>
+        private static void RownumToLimit(List<Node> taItems)
+        {
+            int lnWhere = taItems.FindIndex(n => n.Is("WHERE"));
+            if (lnWhere < 0 || taItems.Skip(lnWhere).Any(n => n.Kind == "i" && oClauseEnd.Contains(n.Text) && !n.Is("WHERE"))) return;
+            var laSolid = Enumerable.Range(lnWhere, taItems.Count - lnWhere).Where(k => !taItems[k].Blank).ToList();
+            for (int j = 1; j + 2 < laSolid.Count; j++)
+            {
+                Node loRownum = taItems[laSolid[j]], loOperator = taItems[laSolid[j + 1]], loValue = taItems[laSolid[j + 2]];
+                Node loBefore = taItems[laSolid[j - 1]], loAfter = j + 3 < laSolid.Count ? taItems[laSolid[j + 3]] : null;
+                Match loNumber = Regex.Match(loValue.Text ?? string.Empty, @"^'?(\d+)'?$");
+                if (!loRownum.Is("ROWNUM") || !(loBefore.Is("WHERE") || loBefore.Is("AND")) || !(loAfter == null || loAfter.Is("AND") || loAfter.Text == ";")
+                    || !new[] { "=", "<=", "<" }.Contains(loOperator.Text) || !loNumber.Success) continue;
+                int lnValue = int.Parse(loNumber.Groups[1].Value);
+                int lnLimit = loOperator.Text == "<=" ? lnValue : loOperator.Text == "<" ? Math.Max(lnValue - 1, 0) : lnValue == 1 ? 1 : 0;
+                loRownum.Text = "TRUE";
+                loOperator.Text = loValue.Text = string.Empty;
+                int lnEnd = taItems.Count > 0 && taItems[^1].Text == ";" ? taItems.Count - 1 : taItems.Count;
+                taItems.Insert(lnEnd, new Node { Kind = "w", Text = " LIMIT " + lnLimit + " " });
+                return;
+            }
         }
     }
 }
