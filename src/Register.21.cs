@@ -127,16 +127,15 @@ namespace commonregister
                     {
                         ldt_data = new DataTable();
                         // The next contract number is the highest lContractno for the transaction
-                        // date plus one. If no rows match, MAX returns NULL and Convert.ToInt64
-                        // throws on DBNull, which lands in the catch block with nothing written.
+                        // date plus one, or 1 when no rows match.
                         // Inserts happen only after the loop, so every query in one run sees the
                         // same table state and returns the same value.
-                        lcSql = "select MAX(NVL(lContractno, 0))+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'dd/MM/yyyy')";
+                        lcSql = "select NVL(MAX(lContractno), 0)+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                         loLdcommon.moDataadapter.Fill(ldt_data);
                         lnContractno = Convert.ToInt64(ldt_data.Rows[0]["lContractno"]);
                         ldt_data.Clear();
-                        lcSql = "select MAX(NVL(lContractno, 0))+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'dd/MM/yyyy')";
+                        lcSql = "select NVL(MAX(lContractno), 0)+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                         loLdcommon.moDataadapter.Fill(ldt_data);
                         laBranchcode.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["branchcode"]));
@@ -170,12 +169,12 @@ namespace commonregister
                     if (lnAmount > 0)
                     {
                         ldt_data = new DataTable();
-                        lcSql = "select MAX(NVL(lContractno, 0))+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'dd/MM/yyyy')";
+                        lcSql = "select NVL(MAX(lContractno), 0)+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                         loLdcommon.moDataadapter.Fill(ldt_data);
                         lnContractno = Convert.ToInt64(ldt_data.Rows[0]["lContractno"]);
                         ldt_data.Clear();
-                        lcSql = "select MAX(NVL(lContractno, 0))+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'dd/MM/yyyy')";
+                        lcSql = "select NVL(MAX(lContractno), 0)+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                         loLdcommon.moDataadapter.Fill(ldt_data);
                         laBranchcode.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["branchcode"]));
@@ -223,6 +222,7 @@ namespace commonregister
                 OracleParameter laEntrydoneatParam = new OracleParameter("p_ENTEREDDONEAT", OracleDbType.Varchar2);
                 OracleParameter laEnteredbyidParam = new OracleParameter("p_ENTEREDBYID", OracleDbType.Varchar2);
                 OracleParameter laMachineipParam = new OracleParameter("p_MACHINEIP", OracleDbType.Varchar2);
+                OracleParameter laContractflagParam = new OracleParameter("p_CONTRACTFLAG", OracleDbType.Int32);
 
                 // The transaction opens only after the file has been fully read and every contract
                 // number fetched. All entries are then committed or rolled back together.
@@ -244,11 +244,11 @@ namespace commonregister
                         btscripcode, ldatentime, idnamesrno, sdefault, lscripcode1, diler_id, cltdpno, turnovertaxableamount, sclearer, ENTEREDDONEAT,HOTRECONCILIATION,ENTRYTYPE,COHAREAD,CONTRACTFLAG,ENTEREDBYID,MACHINEIP,ENTRYTIME,ENTRYDATE)
                     VALUES ( :p_CONTRACTNUMBER, :p_CONTRACTSRNO , ' ', :p_EXCHCODE, :p_SEGCODE, 0, '0', 'PCB', 'G', 0, 0, 0, '0001',
                          '0001', 'F', 'N', '9001', 'Y', :p_LDATE, '9001', :p_dxdate, '0003',
-                         :p_DTTIMESTAMP, '1004', '-1', '0', '0', '0', TO_CHAR(:p_RDATE, 'J'),
-                         :p_EXCHCODENUMBER, 'C', 'Y', 'B', :p_AMOUNT,
+                         :p_DTTIMESTAMP, '1004', '-1', '0', '0', '0', TO_CHAR(:p_LDATE, 'J'),
+                         :p_EXCHCODE, 'C', 'Y', 'B', :p_AMOUNT,
                           :p_SCRIPCODE , :p_SCTP, :p_DPID, :p_BLSAVINGSACCOUNTNUMBER, :p_BLSAVINGSBRANCHCODE,
                          :p_CONTRACTNUMBER, '3', :p_BSECASHSEGMENT, :p_NSECASHSEGMENT, :p_BLDPCLIENTID,
-                         'F', :p_DTTIMESTAMP, 10, 'B', :p_SCRIPCODE , '0', :p_CLTDPNO, :p_TURNOVERTAXABLEAMOUNT, 'Y',:p_ENTEREDDONEAT,'Y', '		I','O',:p_CONTRACTFLAG,:p_ENTEREDBYID,:p_MACHINEIP,to_Char(sysdate,'HH:MM'),sysdate)";
+                         'F', :p_DTTIMESTAMP, 10, 'B', :p_SCRIPCODE , '0', :p_CLTDPNO, :p_TURNOVERTAXABLEAMOUNT, 'Y',:p_ENTEREDDONEAT,'Y', '		I','O',:p_CONTRACTFLAG,:p_ENTEREDBYID,:p_MACHINEIP,to_Char(sysdate,'HH:MI'),sysdate)";
 
                     loCmd.CommandType = CommandType.Text;
                     loCmd.CommandText = lcSql;
@@ -268,10 +268,10 @@ namespace commonregister
                     laDxdateParam.Value = laLDate.ToArray();
                     laLDateParam.Value = laLDate.ToArray();
                     laBranchcodeParam.Value = laBranchcode.ToArray();
-                    laBsecashsegmentParam.Value = laBldpclientid.ToArray();
-                    laNsecashsegmentParam.Value = laCltdpno.ToArray();
-                    laBldpclientidParam.Value = laBsecashsegment.ToArray();
-                    laCltdpnoParam.Value = laNsecashsegment.ToArray();
+                    laBsecashsegmentParam.Value = laBsecashsegment.ToArray();
+                    laNsecashsegmentParam.Value = laNsecashsegment.ToArray();
+                    laBldpclientidParam.Value = laBldpclientid.ToArray();
+                    laCltdpnoParam.Value = laCltdpno.ToArray();
                     laSegCodeParam.Value = laSegcode.ToArray();
                     laAmountParam.Value = laAmount.ToArray();
                     laTurnoverTaxableamountParam.Value = laTurnoverTaxableamount.ToArray();
@@ -281,6 +281,7 @@ namespace commonregister
                     laBlsavingsbranchcodeParam.Value = laBlsavingsbranchcode.ToArray();
                     laContractnumberParam.Value = laContractnumber.ToArray();
                     laContractsrno.Value = laSrno.ToArray();
+                    laContractflagParam.Value = lanContractflag.ToArray();
                     // These values are the same for every entry, so each is repeated to the
                     // array-bind length.
                     laEntrydoneatParam.Value = Enumerable.Repeat(tcEntryDoneAt, laBranchcode.Count()).ToArray();
@@ -289,7 +290,6 @@ namespace commonregister
 
                     loCmd.Parameters.Add(laBlsavingsbranchcodeParam);
                     loCmd.Parameters.Add(laDxdateParam);
-                    loCmd.Parameters.Add(laBranchcodeParam);
                     loCmd.Parameters.Add(laExchcodeParam);
                     loCmd.Parameters.Add(laSegCodeParam);
                     loCmd.Parameters.Add(laNsecashsegmentParam);
@@ -309,6 +309,7 @@ namespace commonregister
                     loCmd.Parameters.Add(laEntrydoneatParam);
                     loCmd.Parameters.Add(laEnteredbyidParam);
                     loCmd.Parameters.Add(laMachineipParam);
+                    loCmd.Parameters.Add(laContractflagParam);
 
                     loCmd.ExecuteNonQuery();
 
@@ -432,7 +433,7 @@ namespace commonregister
                 {
                     if (Regex.Match(ex.StackTrace, @"(?<=line )\d+").Index > 0)
                     {
-                        lnLineNo = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" line", 0) + 6));
+                        lnLineNo = Convert.ToInt32(Regex.Match(ex.StackTrace, @"(?<=line )\d+").Value);
                     }
                 }
 
@@ -452,7 +453,7 @@ namespace commonregister
             finally
             {
                 //Releasing objects.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

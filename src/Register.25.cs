@@ -168,9 +168,9 @@ namespace commonregister
                 if (lcClientCodes.Count() > 0)
                 {
                     //===================================Margin Collateral=======================================//
-                    lcSql = "UPDATE Tradetest.Loanmargingaddressproofmapping SET ExecutionDate=:ExecutionDate, ClientCode=:ClientCode, ScriptType=:ScriptType, ";
-                    lcSql += "ScriptCode=:ScriptCode, Quantity=:Quantity, TransStatus=:TransStatus, MarginType=:MarginType, Pledgedealer=:Pledgedealer, SecurityStatus=:SecurityStatus, ";
-                    lcSql += "SecuritySerno=:SecuritySerno, Pledgerejectcode=:Pledgerejectcode,Releaserejectcode=:Releaserejectcode ";
+                    lcSql = "UPDATE Tradetest.Loanmargingaddressproofmapping SET ExecutionDate=:AvailableDate, ClientCode=:ClientCode, ScriptType=:ScripType, ";
+                    lcSql += "ScriptCode=:ScripCode, Quantity=:Quantity, TransStatus=:TransStatus, MarginType=:MarginType, Pledgedealer=:Pledgedealer, SecurityStatus=:SecurityStatus, ";
+                    lcSql += "SecuritySerno=:SerialNo, Pledgerejectcode=:PledgeSerialNo ";
                     lcSql += ",LastUpdatedDateTime=SYSDATE";
                     lcSql += " WHERE AddressProofTypeCode in ('THU')";
                     lcSql = lcSql + " AND FirmNumber=:FIRMNUMBER";
@@ -288,7 +288,7 @@ namespace commonregister
                 {
                     if (Regex.Match(ex.StackTrace, @":line (\d+)").Index > 0)
                     {
-                        LineNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        LineNumber = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error - " + ex.Message + System.Environment.NewLine +

@@ -111,7 +111,7 @@ namespace commonregister
                     // The file name uses characters 2 to 7 of the last eligible FROMREGCODE,
                     // padded to 8 so Substring(2, 6) cannot overrun a short code; e.g. "12034567"
                     // gives "034567_CDSL_25-03-2024.txt" for a 25 March 2024 run.
-                    lcFilename = lcExportpath + @"\" + fromregcode.Trim().PadRight(8, ' ').Substring(2, 6) + @"_CDSL_"
+                    lcFilename = lcExportpath + Path.DirectorySeparatorChar + fromregcode.Trim().PadRight(8, ' ').Substring(2, 6) + @"_CDSL_"
                                 + tdExecutiondate.ToString(@"dd-MM-yyyy") + ".txt";
                     try
                     {

@@ -50,7 +50,7 @@ namespace commonregister
                     if (!Environment.Is64BitProcess)
                     {
 
-                        loLdcommon.gcErrormessage = "connect to QUASANO failed. \nplease change your build to x86(32bits) and try again";
+                        loLdcommon.gcErrormessage = "connect to QUASANO failed. \nplease change your build to x64(64bits) and try again";
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                         {
                             loLdcommon.gcConn.Close();
@@ -147,13 +147,13 @@ namespace commonregister
 
 
 
-                // GetTempPath already ends with a backslash, so the added one doubles it, which
-                // Windows accepts. With user id "U1" the name is malphad_<yyyyMMdd>U1cn.dat. A
+                // GetTempPath already ends with a separator, so the added one doubles it, which
+                // the file system accepts. With user id "U1" the name is malphad_<yyyyMMdd>U1cn.dat. A
                 // second run by the same user on the same day overwrites the file.
-                lccfdatapath = lcFilepath + @"\malphad_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "cn.dat";
+                lccfdatapath = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphad_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "cn.dat";
                 gofilewrite = new System.IO.StreamWriter(lccfdatapath);
 
-                lccfdatapath1 = lcFilepath + @"\malphad_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "en.dat";
+                lccfdatapath1 = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphad_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "en.dat";
                 gofilewrite1 = new System.IO.StreamWriter(lccfdatapath1);
 
                 // Path rows are added before any record is read, so empty files are still listed.
@@ -229,12 +229,12 @@ namespace commonregister
                 }
 
 
-                // The second pass writes to malphod_tieup_ names, with the same date and user
-                // suffix.
-                lccfdatapath = lcFilepath + @"\malphod_tieup_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "cn.dat";
+                // The second pass writes the tie-up rows (chktieup not 0) to malphod_tieup_ names,
+                // with the same date and user suffix.
+                lccfdatapath = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphod_tieup_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "cn.dat";
                 gofilewrite = new System.IO.StreamWriter(lccfdatapath);
 
-                lccfdatapath1 = lcFilepath + @"\malphod_tieup_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "en.dat";
+                lccfdatapath1 = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphod_tieup_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "en.dat";
                 gofilewrite1 = new System.IO.StreamWriter(lccfdatapath1);
 
                 loTempr6 = lotemps4.NewRow();
@@ -254,7 +254,7 @@ namespace commonregister
                     {
                         if (System.Convert.ToString(lotemps.Rows[SR]["ctype"]).Trim() == "15")
                         {
-                            if (System.Convert.ToInt16(lotemps.Rows[SR]["chktieup"]) == 0)
+                            if (System.Convert.ToInt16(lotemps.Rows[SR]["chktieup"]) != 0)
                             {
                                 if (System.Convert.ToDouble(lotemps.Rows[SR]["theamount"]) != 0)
                                 {

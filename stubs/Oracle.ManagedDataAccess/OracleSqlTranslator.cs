@@ -128,6 +128,7 @@ namespace Oracle.ManagedDataAccess.Client
             foreach (Node loNode in taItems.Where(n => n.Kind == "g")) RewriteGroup(loNode.Items);
             AliasDerivedTables(taItems);
             OuterJoins(taItems);
+            ParenlessFunctions(taItems);
         }
 
         /// <summary>PostgreSQL 15 wants an alias on every derived table; Oracle does not.</summary>
@@ -245,6 +246,29 @@ namespace Oracle.ManagedDataAccess.Client
             laNew.Add(new Node { Kind = "w", Text = loSql.ToString() });
             laNew.AddRange(taBlock.GetRange(lnEnd, taBlock.Count - lnEnd));
             return laNew;
+        }
+
+        /// <summary>In a SELECT whose only FROM item is DUAL, a dotted name in the select list (schema.function,
+        /// package.function) can only be a function call, which Oracle takes without parentheses: add them.</summary>
+        private static void ParenlessFunctions(List<Node> taItems)
+        {
+            int lnSelect = -1;
+            for (int i = 0; i < taItems.Count; i++)
+            {
+                if (taItems[i].Is("SELECT")) lnSelect = i;
+                if (!taItems[i].Is("FROM") || lnSelect < 0) continue;
+                List<Node> laRest = taItems.Skip(i + 1).Where(n => !n.Blank).Take(2).ToList();
+                if (laRest.Count == 0 || !laRest[0].Is("DUAL") || laRest.Count > 1 && !(laRest[1].Kind == "i" && oClauseEnd.Contains(laRest[1].Text))) continue;
+                for (int k = lnSelect + 1; k + 2 < i; k++)
+                {
+                    if (taItems[k].Kind != "i" || taItems[k].Is("DUAL") || taItems[k + 1].Text != "." || taItems[k + 2].Kind != "i" || k > 0 && taItems[k - 1].Text == ".") continue;
+                    int lnEnd = k + 2;
+                    while (lnEnd + 2 < i && taItems[lnEnd + 1].Text == "." && taItems[lnEnd + 2].Kind == "i") lnEnd += 2;
+                    if (taItems.Skip(lnEnd + 1).FirstOrDefault(n => !n.Blank) is not { Kind: "g" }) taItems[lnEnd].Text += "()";
+                    k = lnEnd;
+                }
+                lnSelect = -1;
+            }
         }
     }
 }
