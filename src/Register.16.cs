@@ -62,7 +62,7 @@ namespace commonregister
 							// individual login, the codes are written inline into an IN list.
 							if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
 							{
-								text = "SELECT REGIONSHO, ZONESHO, BRANCHSHO, BRANCHCODE || '  -- ' || BRANCHNAME BRANCHNAME FROM FA_BRANCH WHERE BRANCHCODE IN (";
+								text = " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE IN (";
 								index = 0;
 								// Single quotes are doubled so each code stays one SQL string
 								// literal, and a null entry becomes an empty string. The list
@@ -79,7 +79,7 @@ namespace commonregister
 										}
 										else
 										{
-											text += ") ";
+											text += ")) ";
 											break;
 										}
 									}
@@ -89,7 +89,7 @@ namespace commonregister
 								// on. Each code is quoted the same way as in the first list.
 								if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
 								{
-									text2 += "SELECT REGIONSHO, ZONESHO, BRANCHSHO, BRANCHCODE || '  -- ' || BRANCHNAME BRANCHNAME FROM FA_BRANCH WHERE BRANCHCODE IN (";
+									text2 += " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE IN (";
 									index = 0;
 									for (; index < loLdcommon.gaSubbranchcode.Length; index++)
 									{
@@ -136,7 +136,7 @@ namespace commonregister
 											}
 											else
 											{
-												text2 += ") ";
+												text2 += ")) ";
 												break;
 											}
 										}
@@ -145,15 +145,13 @@ namespace commonregister
 							}
 							else
 							{
-								text = "E211: ";
-								text = text + "SELECT REGIONSHO, ZONESHO, BRANCHSHO, BRANCHCODE || '  -- ' || BRANCHNAME BRANCHNAME FROM FA_BRANCH WHERE BRANCHCODE = :firmnumber AND USER_ID = :userid)";
+								text = " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE = :firmnumber AND USER_ID = :userid)";
 								oracleCommand.Parameters.Add(new OracleParameter("userid", loLdcommon.gcUserid ?? string.Empty));
-								text += " ORDER BY ZONESHO ";
 							}
 						}
 						else
 						{
-							text = "SELECT REGIONSHO, ZONESHO, BRANCHSHO, BRANCHCODE || '  -- ' || BRANCHNAME BRANCHNAME FROM FA_BRANCH WHERE BRANCHCODE = :branchcode)";
+							text = " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE = :branchcode)";
 							oracleCommand.Parameters.Add(new OracleParameter("branchcode", loLdcommon.gcBranchcode ?? string.Empty));
 						}
 					}
@@ -192,20 +190,20 @@ namespace commonregister
 				cmdStr = string.Empty;
 				cmdStr += "SELECT ";
 				cmdStr += "      FA_TRANS_MASTER.ZONESHO || '/' || SUBSTR(FA_TRANS_MASTER.BRANCHSHO,2,2) || '/' || FA_TRANS_MASTER.BRANCHCODE DEALERTOTAL, ";
-				cmdStr += "      SUM(SUBSTR(TO_CHAR(FA_TRANS_MASTER.TRANSDATE,'YYYYMMDD'),1,6) || '-20') PAYMDATE, ";
+				cmdStr += "      MAX(SUBSTR(TO_CHAR(FA_TRANS_MASTER.TRANSDATE,'YYYYMMDD'),1,6) || '-20') PAYMDATE, ";
 				cmdStr += "      FA_TRANS_MASTER.SERIALID || '-' || FA_TRANS_MASTER.DOCUMENTNO SERIALDOCNO, ";
 				cmdStr += "      SUBSTR(FA_TRANS_MASTER.ZONESHO,3,1) || '/' ||  ";
-				cmdStr += "      SUM(SUBSTR(FA_TRANS_MASTER.BRANCHSHO,2,2)) || '/' ||  ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.BRANCHCODE) SCRDEALERNO, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.DOCUMENTNO) DOCUMENTNO, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.TRANSDATE) SYSTEMDATE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.ACIBSNOTE) BSNOTE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.FGROUP|| '-' ||FA_TRANS_MASTER.TGROUP) KINDPAYMENT, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.INSCLASS) INSCLASS, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CLASSCODE) CLASSCODE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CLNTNAME) CLNTNAME, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.SCNOID) SCNOID, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.RQFORMNO) POLICYNO, ";
+				cmdStr += "      MAX(SUBSTR(FA_TRANS_MASTER.BRANCHSHO,2,2)) || '/' ||  ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.BRANCHCODE) SCRDEALERNO, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.DOCUMENTNO) DOCUMENTNO, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.TRANSDATE) SYSTEMDATE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.ACIBSNOTE) BSNOTE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.FGROUP|| '-' ||FA_TRANS_MASTER.TGROUP) KINDPAYMENT, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.INSCLASS) INSCLASS, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CLASSCODE) CLASSCODE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CLNTNAME) CLNTNAME, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.SCNOID) SCNOID, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.RQFORMNO) POLICYNO, ";
 				cmdStr += "      SUM(0) ENDORSENO, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.CHARGEAMT) CHARGEAMT, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.WHTAX) WHTAX, ";
@@ -214,33 +212,33 @@ namespace commonregister
 				cmdStr += "      SUM(FA_TRANS_MASTER.VAT) VAT, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.NETPREMIUM+FA_TRANS_MASTER.ADJUSTPMSUM) NETPREMIUM, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.TOTALPREMIUM) TOTALPREMIUM, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.ACTCLASSCODE) ACTCLASSCODE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CHDRPYPRMTYPE) CHDRPYPRMTYPE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.BSTATUS) BSTATUS, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CLENTCODE) CLENTCODE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.USER_ID) USER_ID, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.BILLTYPE) BILLTYPE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.RQFORMNO1) RQFORMNO1, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.RQFORMNO2) RQFORMNO2, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CFEEPACKAGE) CFEEPACKAGE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.ACTCLASSCODE) ACTCLASSCODE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CHDRPYPRMTYPE) CHDRPYPRMTYPE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.BSTATUS) BSTATUS, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CLENTCODE) CLENTCODE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.USER_ID) USER_ID, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.BILLTYPE) BILLTYPE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.RQFORMNO1) RQFORMNO1, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.RQFORMNO2) RQFORMNO2, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CFEEPACKAGE) CFEEPACKAGE, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.CFEE) CFEE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.ISSUEDATE) ISSUEDATE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.RISKDATE) RISKDATE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.SIGNDATE) SIGNDATE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.SCTYPEINC) SCTYPEINC, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.DOCUMENTNO) POLICYID, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.BRANCHSHO) BRANCHSHO, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.BRANCHCODE) BRANCHCODE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.SERIALID) SERIALID, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.RECEIVETYPE) RECEIVETYPE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.ISSUEDATE) ISSUEDATE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.RISKDATE) RISKDATE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.SIGNDATE) SIGNDATE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.SCTYPEINC) SCTYPEINC, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.DOCUMENTNO) POLICYID, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.BRANCHSHO) BRANCHSHO, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.BRANCHCODE) BRANCHCODE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.SERIALID) SERIALID, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.RECEIVETYPE) RECEIVETYPE, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.ADJUSTPMSUM) ADJUSTPMSUM, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.CWPFEE) CWPFEE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.DISCOUNTNO) DISCOUNTNO, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.DISCOUNTNO) DISCOUNTNO, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.OFFICEFEE) OFFICEFEE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CLASSNAME) COURIERNAME, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CLASSNAME) COURIERNAME, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.SUMINSURED) SUMINSURED, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.PACKAGENO) COURIERNO, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.PRODTYPE) PRODTYPE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.PACKAGENO) COURIERNO, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.PRODTYPE) PRODTYPE, ";
 				cmdStr += "      SUM(0) AS ACTUALCLTREF, ";
 				cmdStr += "      SUM(0) INSURERPREFIX, ";
 				cmdStr += "      SUM(0) INSURERREF, ";
@@ -249,46 +247,46 @@ namespace commonregister
 				cmdStr += "      SUM(0) CHKODECODE, ";
 				cmdStr += "      SUM(0) APNAME, ";
 				cmdStr += "      SUM(0) APTELNO, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CUSTOMERORPER) CUSTOMERORPER, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.REQTYPE) REQTYPE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CUSTOMERORPER) CUSTOMERORPER, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.REQTYPE) REQTYPE, ";
 				cmdStr += "      SUM(0) ISSUERDATE, ";
 				cmdStr += "      SUM(0) CHECKERDATE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.ISSUERNAME) ISSUERNAME, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CHECKERNAME) CHECKERNAME, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CLIENTEMAIL) CLIENTEMAIL, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CLIENTMOBILENO) CLIENTMOBILENO, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.BILLREFNO) BILLREFNO, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.EPFEENO) EPFEENO, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.ISSUERNAME) ISSUERNAME, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CHECKERNAME) CHECKERNAME, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CLIENTEMAIL) CLIENTEMAIL, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CLIENTMOBILENO) CLIENTMOBILENO, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.BILLREFNO) BILLREFNO, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.EPFEENO) EPFEENO, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.HRTBCHARGEAMT) HRTBCHARGEAMT, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.FGROUP) FGROUP, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.FGROUP) FGROUP, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.EPFEEAMT) EPFEEAMT, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.SCFEE) SCFEE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.TGROUP) TGROUP, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.REGIONSHO) REGIONSHO, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.ZONESHO) ZONESHO, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.OTHERDISCFLAG) OTHERDISCFLAG, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.TGROUP) TGROUP, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.REGIONSHO) REGIONSHO, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.ZONESHO) ZONESHO, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.OTHERDISCFLAG) OTHERDISCFLAG, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.OTHERDISCAMT) OTHERDISCAMT, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.PAYMENTDUE) PAYMENTDUE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.SPECIALFLAG) SPECIALFLAG, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.SPECIALFLAG) SPECIALFLAG, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.LDEFEE) LDEFEE, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.LDEFEEAMT) LDEFEEAMT, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.SLAVECLASSCODE) SLAVECLASSCODE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.STOPSENDSMSFLAG) STOPSENDSMSFLAG, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.MATCHTRANSFLAG) MATCHTRANSFLAG, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.TRANSDATE) TRANSDATE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CASTATECODE) CASTATECODE, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.CASTATEDESC) CASTATEDESC, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.OFTDISCOUNTFLAG) OFTDISCOUNTFLAG, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.SLAVECLASSCODE) SLAVECLASSCODE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.STOPSENDSMSFLAG) STOPSENDSMSFLAG, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.MATCHTRANSFLAG) MATCHTRANSFLAG, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.TRANSDATE) TRANSDATE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CASTATECODE) CASTATECODE, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.CASTATEDESC) CASTATEDESC, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.OFTDISCOUNTFLAG) OFTDISCOUNTFLAG, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.OFTDISCOUNT) OFTDISCOUNT, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.OFTILFLAG) OFTILFLAG, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.OFTILFLAG) OFTILFLAG, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.OFTILMINPREMIUM) OFTILMINPREMIUM, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.OFTILDISCOUNT) OFTILDISCOUNT, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.OFTILDISCOUNTAPP) OFTILDISCOUNTAPP, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.OFTILDISCOUNTAPP) OFTILDISCOUNTAPP, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.OFTILCHRGAMT) OFTILCHRGAMT, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.TELLERNO) TELLERNO, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.RECEIVETIME) RECEIVETIME, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.USER_ID) AS CASHIER, ";
-				cmdStr += "      SUM(FA_TRANS_MASTER.REMARK) REMARKS1, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.TELLERNO) TELLERNO, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.RECEIVETIME) RECEIVETIME, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.USER_ID) AS CASHIER, ";
+				cmdStr += "      MAX(FA_TRANS_MASTER.REMARK) REMARKS1, ";
 				cmdStr += "      SUM(FA_TRANS_MASTER.ACHRGAMT) AS ACHRGAMT ";
 				cmdStr += " FROM ";
 				cmdStr += "   FA_TRANS_MASTER ";

@@ -56,7 +56,7 @@ namespace commonregister
                             // list; larger sets use the rule-based subquery below.
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                cSbqueryho = "IN(";
+                                cSbqueryho = " AND SUB_KEY IN(";
                                 loi = 0;
                                 for (loi = 0; loi <= loLdcommon.gaSubbranchho.Length - 1; loi++)
                                 {
@@ -81,12 +81,11 @@ namespace commonregister
                                     }
                                 }
                                 // The filter list is built only when one of these modes is set; it
-                                // is appended straight after cSbqueryho with nothing joining them,
-                                // so its text must fit as a continuation of the branch condition.
+                                // narrows SUB_KEY further, after cSbqueryho.
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
                                     loi = 0;
-                                    cSbqueryfilter += "IN(";
+                                    cSbqueryfilter += " AND SUB_KEY IN(";
                                     loi = 0;
                                     for (loi = 0; loi <= loLdcommon.gaSubbranchcode.Length - 1; loi++)
                                     {
@@ -154,7 +153,7 @@ namespace commonregister
                                 // The subquery selects sub-branches reviewed under rule RGMRPOT
                                 // and limits underwriting artefacts to those of the firm and of
                                 // the current user.
-                                cSbqueryho = "IN (SELECT SUB_KEY FROM ORW_USER_REVIEW_SUBS WHERE RULE_CODE = " + (char)39 + "RGMRPOT" + (char)39 + ")";
+                                cSbqueryho = " AND SUB_KEY IN (SELECT SUB_KEY FROM ORW_USER_REVIEW_SUBS WHERE RULE_CODE = " + (char)39 + "RGMRPOT" + (char)39 + ")";
                                 cSbqueryho = cSbqueryho + " AND UP_WRIT_ARTF  IN (SELECT TRIM(POL_SUBS_UP_WRIT_ARTF) FROM AHS_FIRM WHERE FIRM_NO =" + (char)39 + QuoteSafe(loLdcommon.gcFirmnumber) + (char)39 + " UNION SELECT TRIM(USER_UP_WRIT_ARTF) USER_ID FROM ORW_USER WHERE USER_ID = " + (char)39 + QuoteSafe(loLdcommon.gcUserid) + (char)39 + ")";
                                 cSbqueryho += "  AND TM_LDR_CODE_NO <> " + (char)39 + "99000" + (char)39;
                             }
@@ -163,7 +162,7 @@ namespace commonregister
                         {
                             // Without sub-branch head office rights, the query is limited to the
                             // user's own branch code.
-                            cSbqueryho = "= " + (char)39 + QuoteSafe(loLdcommon.gcBranchcode) + (char)39;
+                            cSbqueryho = " AND SUB_KEY = " + (char)39 + QuoteSafe(loLdcommon.gcBranchcode) + (char)39;
                         }
                     }
                 }
@@ -178,9 +177,8 @@ namespace commonregister
                 cStatement += "       POL_STATUS,/* Poliçe Durumu Combo */";
                 cStatement += "       POL_STATUS_CHANGE_DATE/* Poliçe İptal Tarihi */";
                 // Dates are sent as dd-MM-yyyy text, for example 5 March 2024 becomes
-                // '05-03-2024'. The comparison therefore depends on the column type and session
-                // date format; string comparison in this format does not follow calendar order.
-                cStatement += " FROM ARF_POLICY_OVERVIEW WHERE FIRM_NO = " + (char)39 + QuoteSafe(loLdcommon.gcFirmnumber) + (char)39 + cSbqueryho + cSbqueryfilter + " AND POL_STATUS IN (1,3,5) AND POL_STATUS_CHANGE_DATE BETWEEN " + (char)39 + tdStartdate.ToString("dd-MM-yyyy") + (char)39 + " AND " + (char)39 + tdEnddate.ToString("dd-MM-yyyy") + (char)39;
+                // '05-03-2024', and the column's dd-MM-yyyy text is read with the same TO_DATE mask.
+                cStatement += " FROM ARF_POLICY_OVERVIEW WHERE FIRM_NO = " + (char)39 + QuoteSafe(loLdcommon.gcFirmnumber) + (char)39 + cSbqueryho + cSbqueryfilter + " AND POL_STATUS IN (1,3,5) AND TO_DATE(POL_STATUS_CHANGE_DATE,'DD-MM-YYYY') BETWEEN TO_DATE(" + (char)39 + tdStartdate.ToString("dd-MM-yyyy") + (char)39 + ",'DD-MM-YYYY') AND TO_DATE(" + (char)39 + tdEnddate.ToString("dd-MM-yyyy") + (char)39 + ",'DD-MM-YYYY')";
                 // Ordering converts the column with TO_DATE so rows come out in calendar order,
                 // not text order.
                 cStatement += " ORDER BY TO_DATE(POL_STATUS_CHANGE_DATE,'DD-MM-YYYY')";

@@ -70,11 +70,11 @@ namespace commonregister
                             // database from L3COMRM by firm and user.
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                filterStr1 = " AND VW_CUSTOMERHOLDING.C_COMBCODE IN \r\n";
+                                filterStr1 = " AND VW_CUSTOMERHOLDING.C_COMBCODE IN (\r\n";
                                 i = 0;
                                 for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
-                                    filterStr1 = filterStr1 + "('" + EscapeSqlValue(loLdcommon.gaSubbranchho[i]) + "')";
+                                    filterStr1 = filterStr1 + "'" + EscapeSqlValue(loLdcommon.gaSubbranchho[i]) + "'";
                                     // A blank entry ends the list. The closing text is appended
                                     // and the loop stops, so any entries after the first blank one
                                     // are ignored.
@@ -82,7 +82,7 @@ namespace commonregister
                                     {
                                         if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                         {
-                                            filterStr1 = filterStr1 + "\r\n UNION ALL";
+                                            filterStr1 = filterStr1 + ",";
                                         }
                                         else
                                         {
@@ -102,7 +102,7 @@ namespace commonregister
                                     // filterStr2 is emitted after filterStr1 inside the holding
                                     // subquery. It therefore narrows the summed holding value, and
                                     // through the inner join it narrows the pledge rows too.
-                                    filterStr2 = filterStr2 + " AND L3CUSTRMAND.C_CUSTCODE IN (\r\n";
+                                    filterStr2 = filterStr2 + " AND VW_CUSTOMERHOLDING.C_CUSTCODE IN (\r\n";
                                     for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                     {
 
@@ -205,7 +205,7 @@ namespace commonregister
                         sqlstr = " SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO, \r\n" +
                                    "PLEDGER.C_ISIN,PLEDGER.C_SECNAME,PLEDGER.C_TYPEOFSEC,PLEDGER.C_FUNDCODE, \r\n" +
                                    "PLEDGER.C_NAME,PLEDGER.N_PLEDGEBAL,PLEDGER.C_STATUS,PLEDGER.ADDR1, \r\n" +
-                                   "PLEEDGER.ADDR2 AS ADDR2,PLEEDGER.ADDR3 AS ADDR3,PLEEDGER.ADDR4 AS ADDR4,PLEEDGER.MOBILE_NO,PLEEDGER.C_COMBCODE, \r\n" +
+                                   "PLEDGER.ADDR2 AS ADDR2,PLEDGER.ADDR3 AS ADDR3,PLEDGER.ADDR4 AS ADDR4,PLEDGER.MOBILE_NO,PLEDGER.C_COMBCODE, \r\n" +
                                    "L3CUSTRMAND.C_PRODUCT_TYPE,PLEDGEE.C_CUSTCODE,MARGIN.LOBALA \r\n" +
                                    "FROM L3CUSTRMAND \r\n" +
                                    "INNER JOIN mumbai_tempdb.L3PLEDGEBALANCESUMMARY PLEDGER ON PLEDGER.C_CUSTCODE = L3CUSTRMAND.C_CUSTCODE \r\n" +
@@ -230,7 +230,7 @@ namespace commonregister
                         sqlstr = " SELECT   PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO,  \r\n" +
                                        "PLEDGER.C_ISIN,PLEDGER.C_SECNAME,PLEDGER.C_TYPEOFSEC,PLEDGER.C_FUNDCODE,  \r\n" +
                                        "PLEDGER.C_NAME,PLEDGER.N_PLEDGEBAL,PLEDGER.C_STATUS,PLEDGER.ADDR1,  \r\n" +
-                                       "PLEEDGER.ADDR2 AS ADDR2,PLEEDGER.ADDR3 AS ADDR3,PLEEDGER.ADDR4 AS ADDR4,PLEEDGER.MOBILE_NO,PLEEDGER.C_COMBCODE,  \r\n" +
+                                       "PLEDGER.ADDR2 AS ADDR2,PLEDGER.ADDR3 AS ADDR3,PLEDGER.ADDR4 AS ADDR4,PLEDGER.MOBILE_NO,PLEDGER.C_COMBCODE,  \r\n" +
                                        "L3CUSTRMAND.C_PRODUCT_TYPE,PLEDGEE.C_CUSTCODE,MARGIN.LOBALA  \r\n" +
                                        "FROM L3CUSTRMAND  \r\n" +
                                        "INNER JOIN mumbai_tempdb.L3PLEDGEBALANCESUMMARY PLEDGER ON PLEDGER.C_CUSTCODE = L3CUSTRMAND.C_CUSTCODE  \r\n" +
@@ -255,7 +255,7 @@ namespace commonregister
                         sqlstr = "SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO, \r\n" +
                                        " PLEDGER.C_ISIN,PLEDGER.C_SECNAME,PLEDGER.C_TYPEOFSEC,PLEDGER.C_FUNDCODE,  \r\n" +
                                        " PLEDGER.C_NAME,PLEDGER.N_PLEDGEBAL,PLEDGER.C_STATUS,PLEDGER.ADDR1,  \r\n" +
-                                       " PLEEDGER.ADDR2 AS ADDR2,PLEEDGER.ADDR3 AS ADDR3,PLEEDGER.ADDR4 AS ADDR4,PLEEDGER.MOBILE_NO,PLEEDGER.C_COMBCODE,  \r\n" +
+                                       " PLEDGER.ADDR2 AS ADDR2,PLEDGER.ADDR3 AS ADDR3,PLEDGER.ADDR4 AS ADDR4,PLEDGER.MOBILE_NO,PLEDGER.C_COMBCODE,  \r\n" +
                                        " L3CUSTRMAND.C_PRODUCT_TYPE,PLEDGEE.C_CUSTCODE,MARGIN.LOBALA  \r\n" +
                                        " FROM L3CUSTRMAND  \r\n" +
                                        " INNER JOIN mumbai_tempdb.L3PLEDGEBALANCESUMMARY PLEDGER ON PLEDGER.C_CUSTCODE = L3CUSTRMAND.C_CUSTCODE  \r\n" +
@@ -280,7 +280,7 @@ namespace commonregister
                         sqlstr = "SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO,  \r\n" +
                                        " PLEDGER.C_ISIN,PLEDGER.C_SECNAME,PLEDGER.C_TYPEOFSEC,PLEDGER.C_FUNDCODE,  \r\n" +
                                        " PLEDGER.C_NAME,PLEDGER.N_PLEDGEBAL,PLEDGER.C_STATUS,PLEDGER.ADDR1,  \r\n" +
-                                       " PLEEDGER.ADDR2 AS ADDR2,PLEEDGER.ADDR3 AS ADDR3,PLEEDGER.ADDR4 AS ADDR4,PLEEDGER.MOBILE_NO,PLEEDGER.C_COMBCODE,  \r\n" +
+                                       " PLEDGER.ADDR2 AS ADDR2,PLEDGER.ADDR3 AS ADDR3,PLEDGER.ADDR4 AS ADDR4,PLEDGER.MOBILE_NO,PLEDGER.C_COMBCODE,  \r\n" +
                                        " L3CUSTRMAND.C_PRODUCT_TYPE,PLEDGEE.C_CUSTCODE,MARGIN.LOBALA  \r\n" +
                                        " FROM L3CUSTRMAND  \r\n" +
                                        " INNER JOIN mumbai_tempdb.L3PLEDGEBALANCESUMMARY PLEDGER ON PLEDGER.C_CUSTCODE = L3CUSTRMAND.C_CUSTCODE  \r\n" +
@@ -307,7 +307,7 @@ namespace commonregister
                         sqlstr = "SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO,  \r\n" +
                                        " PLEDGER.C_ISIN,PLEDGER.C_SECNAME,PLEDGER.C_TYPEOFSEC,PLEDGER.C_FUNDCODE,  \r\n" +
                                        " PLEDGER.C_NAME,PLEDGER.N_PLEDGEBAL,PLEDGER.C_STATUS,PLEDGER.ADDR1,  \r\n" +
-                                       " PLEEDGER.ADDR2 AS ADDR2,PLEEDGER.ADDR3 AS ADDR3,PLEEDGER.ADDR4 AS ADDR4,PLEEDGER.MOBILE_NO,PLEEDGER.C_COMBCODE,  \r\n" +
+                                       " PLEDGER.ADDR2 AS ADDR2,PLEDGER.ADDR3 AS ADDR3,PLEDGER.ADDR4 AS ADDR4,PLEDGER.MOBILE_NO,PLEDGER.C_COMBCODE,  \r\n" +
                                        " L3CUSTRMAND.C_PRODUCT_TYPE,PLEDGEE.C_CUSTCODE,MARGIN.LOBALA  \r\n" +
                                        " FROM L3CUSTRMAND  \r\n" +
                                        " INNER JOIN mumbai_tempdb.L3PLEDGEBALANCESUMMARY PLEDGER ON PLEDGER.C_CUSTCODE = L3CUSTRMAND.C_CUSTCODE  \r\n" +
