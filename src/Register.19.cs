@@ -44,6 +44,8 @@ namespace commonregister
                 }
 
                 lcUnionqy = string.Empty;
+                // The FOLIO_DT select list has no FROM in the source, so it stays out of the command.
+                /*
                 lcUnionqy = "select CUSTCODE, RTRIM (ltrim(RETURN_PAYMENT_ACCTNO))||'/'||";
                 lcUnionqy = lcUnionqy + "('DT: '||to_char(TRAN_DATE,'dd')||'/'||to_char(TRAN_DATE,'mm')||'/'||to_char(TRAN_DATE,'yyyy')||'  '||";
                 // A brul_termno of 0 shows ONLINE in place of the terminal, branch and user
@@ -55,6 +57,7 @@ namespace commonregister
                 // "1,234.50" and 0.5 as "0.50". The trims strip the blank that to_char reserves
                 // for the sign.
                 lcUnionqy = lcUnionqy + "when (TRAN_CODE='MRP' AND REFERENCE!='IPO PAYMENT') then ' | PAY: ' end||(ltrim(rtrim(to_char(case when TRAN_CODE='MRD' then SCRIP_QTY else TRAN_AMT end,'999,999,999,990.99'))))) FOLIO_DT,";
+                */
                 lcUnionqy = lcUnionqy + "select 'ZODN2','DND '||ORDER_NO||'-'|| ORDERVALIDITY||'/'||QTYTYPE COLUMN12,'DND '||ORDER_NO||'-'|| ORDERVALIDITY  COLUMN13,'' COLUMN14,CUSTCODE,overdue_amount,ORDER_VALIDITY,COM_ODWORDER_FLAG FROM(";
                 lcUnionqy = lcUnionqy + " select RTRIM(LTRIM(ODWORDER.CUSTCODE)) CUSTCODE,ORDER_NO, overdue_amount,DECODE(ORDERVALIDITY,'I','IOC','F','FILL OR KILL') ORDERVALIDITY,";
                 lcUnionqy = lcUnionqy + " decode(odwoqty,NULL,'',DECODE(QTYTYPE,'D','DISCLOSED QTY ',(CASE WHEN QTYTYPE='M' AND (sign(minfillqty-nvl(USED_OTWODAYS_LIMIT_AMOUNT,'0'))=-1) THEN 'MF BAL QTY/3rdPartyCID: '||NVL(USED_OTWODAYS_LIMIT_AMOUNT,0)";
@@ -62,7 +65,7 @@ namespace commonregister
                 lcUnionqy = lcUnionqy + " ORDERVALIDITY ORDER_VALIDITY,com_odworder_flag from V_WO_CLIENTS_ORDER_WITH_USERID_BR ODWORDER WHERE okcxltrplflg !='D' AND STATUS='ACTIVE'";
                 // When tshhmmss is null, the order stays valid until 23:59:59 of its from-date.
                 lcUnionqy = lcUnionqy + " AND (CASE WHEN tshhmmss IS NOT NULL THEN TO_DATE(ORDAUTH_ODWFROMTIME ||(tshhmmss)) ELSE TO_DATE(ORDAUTH_ODWFROMTIME||'23:59:59','DD-MM-YYYY HH24:MI:SS') END >= OBTAIN_SYSDATETIM)";
-                lcUnionqy = lcUnionqy + " ) odworder ORDER BY DECODE(QTYTYPE,NULL,'',ROUND(sign(round(TO_DATE(ORDAUTH_ORDOWTIME,'HH24:MI:SS')-OBTAIN_SYSDATETIM,3)),2)) DESC,ROUND(TO_DATE(ORDAUTH_ORDOWTIME,'HH24:MI:SS')-OBTAIN_SYSDATETIM,2) ASC,COM_ODWORDER_FLAG DESC,to_date(ORDAUTH_ODWFROMTIME) ASC,to_date(ORDAUTH_ODWFROMTIME||tshhmmss) ASC,ORDER_NO";
+                lcUnionqy = lcUnionqy + " ORDER BY DECODE(QTYTYPE,NULL,'',ROUND(sign(round(TO_DATE(ORDAUTH_ORDOWTIME,'HH24:MI:SS')-OBTAIN_SYSDATETIM,3)),2)) DESC,ROUND(TO_DATE(ORDAUTH_ORDOWTIME,'HH24:MI:SS')-OBTAIN_SYSDATETIM,2) ASC,COM_ODWORDER_FLAG DESC,to_date(ORDAUTH_ODWFROMTIME) ASC,to_date(ORDAUTH_ODWFROMTIME||tshhmmss) ASC,ORDER_NO";
                 lcUnionqy = lcUnionqy + ") ORDERTABLE WHERE ORDER_NO IN ((select max(order_no) from ORDAUTH_LOG where    apparea='AA' and CLTORD_STAT = 3 HAVING SUM(CASE";
                 lcUnionqy = lcUnionqy + " WHEN (apparea='AA' and apprstatus='PENDING' AND (tempcxl='N' or (tempcxl='Y' AND lastactiontu='N'))) OR (RAGRSW_ACTION IN ('L','D','E','S')";
                 lcUnionqy = lcUnionqy + " AND RAGRSW_FLAG='PENDING') or (bill_flag='1' and apparea!='AA') THEN 1 ELSE 0 END)=0  GROUP BY ORDER_NO) union all SELECT distinct ";
@@ -72,12 +75,12 @@ namespace commonregister
                 lcUnionqy = lcUnionqy + " UNION  ALL ";
                 lcUnionqy = lcUnionqy + " SELECT distinct  order_no   FROM   HTDFORM_NET    WHERE  (attchecker1 = 'Y' OR wo_sauda_done = 0) ";
                 lcUnionqy = lcUnionqy + " AND order_source = 'INTERNET' and dp_id is null and order_validity_time_stamp >= OBTAIN_SYSDATETIM) ";
-                lcUnionqy = lcUnionqy + " ORDER BY 13 ASC,14 ASC,2 ASC, to_date(ORDER_VALIDITY,'dd/mm/yyyy') ASC, case when COM_ODWORDER_FLAG='ONTO.COM' then '1' else '0' end asc,overdue_amount asc |*^*|";
-                lcUnionqy = lcUnionqy + "SELECT '','- PLACED SELL ORDERS - DP : '||DP_ID||'CLTID. : '||CLTDPID COLUMN2,CMBP_ID_DPCLTNO,DP_ID,''  FROM( ";
+                lcUnionqy = lcUnionqy + " ORDER BY 3 ASC,4 ASC,2 ASC, to_date(ORDER_VALIDITY,'dd/mm/yyyy') ASC, case when COM_ODWORDER_FLAG='ONTO.COM' then '1' else '0' end asc,overdue_amount asc |*^*|";
+                lcUnionqy = lcUnionqy + "SELECT '','- PLACED SELL ORDERS - DP : '||DP_ID||'CLTID. : '||CMBP_ID_DPCLTNO COLUMN2,CMBP_ID_DPCLTNO,DP_ID,''  FROM( ";
                 lcUnionqy = lcUnionqy + " SELECT T1.PROCESS_DATE, ORDER_NO, T1.CMBP_ID_DPCLTNO, TRDSELL, BS, COLTNO, QTY_REQUIRED,DP_ID,to_date(format_date('dd/mm/yyyy','ddmmyy',ORDERVALIDITY_DATE)) ORDERVALIDITY_DATE  FROM TKIIQS_SELL_BIDS_NET T1 JOIN TKIIQS_COLLATERAL_SELL_BIDS_NET T2 ON T1.BS = T2.BIDS_SEQNO ";
                 // Keeps only rows processed today whose validity date is today or later, and drops
                 // cancelled bids.
-                lcUnionqy = lcUnionqy + " WHERE T1.PROCESS_DATE = TRUNC(SYSDATE) and T1.ORDERVALIDITY IN ('N','D','I','F') AND T1.ORDERVALIDITY_DATE - TRUNC(SYSDATE) >= 0 AND T1.BS_Status <> 'CXLED') ";
+                lcUnionqy = lcUnionqy + " WHERE T1.PROCESS_DATE = TRUNC(SYSDATE) and T1.ORDERVALIDITY IN ('N','D','I','F') AND T1.ORDERVALIDITY_DATE - TRUNC(SYSDATE) >= 0 AND T1.BS_Status <> 'CXLED' ";
                 lcUnionqy = lcUnionqy + " GROUP BY T1.PROCESS_DATE, ORDER_NO, T1.CMBP_ID_DPCLTNO, TRDSELL, BS, COLTNO, QTY_REQUIRED,DP_ID,T1.ORDERVALIDITY,T1.ORDERVALIDITY_DATE  ";
                 // This is the only bind variable, so ODP.NET's default positional binding still
                 // matches it to the parameter added below.
@@ -92,10 +95,15 @@ namespace commonregister
                 lcUnionqy = lcUnionqy + " and cdate<to_char(sysdate+1,'dd-mon-yyyy') group by order_no)";
 
 
-                loLdcommon.moDataadapter = new OracleDataAdapter(lcUnionqy, loLdcommon.gcConn);
-                loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
                 DataTable loDt = new DataTable();
-                int lnFilldtbl = loLdcommon.moDataadapter.Fill(loDt);
+                // The three sections, split at the |*^*| markers, fill the one table in turn.
+                foreach (string lcSection in lcUnionqy.Split("|*^*|"))
+                {
+                    loLdcommon.moDataadapter?.Dispose();
+                    loLdcommon.moDataadapter = new OracleDataAdapter(lcSection, loLdcommon.gcConn);
+                    if (lcSection.Contains(":firmnumber")) loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
+                    loLdcommon.moDataadapter.Fill(loDt);
+                }
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
@@ -133,7 +141,7 @@ namespace commonregister
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -128,6 +128,8 @@ namespace Oracle.ManagedDataAccess.Client
             foreach (Node loNode in taItems.Where(n => n.Kind == "g")) RewriteGroup(loNode.Items);
             AliasDerivedTables(taItems);
             OuterJoins(taItems);
+            HavingBeforeGroupBy(taItems);
+            NvlNumberLiteral(taItems);
         }
 
         /// <summary>PostgreSQL 15 wants an alias on every derived table; Oracle does not.</summary>
@@ -245,6 +247,38 @@ namespace Oracle.ManagedDataAccess.Client
             laNew.Add(new Node { Kind = "w", Text = loSql.ToString() });
             laNew.AddRange(taBlock.GetRange(lnEnd, taBlock.Count - lnEnd));
             return laNew;
+        }
+
+        /// <summary>Oracle takes HAVING before GROUP BY; PostgreSQL wants the GROUP BY first.</summary>
+        private static void HavingBeforeGroupBy(List<Node> taItems)
+        {
+            bool IsClause(Node n) => n.Kind == "i" && (oClauseEnd.Contains(n.Text) || n.Is("HAVING"));
+            for (int lnHaving = taItems.FindIndex(n => n.Is("HAVING")); lnHaving >= 0; lnHaving = taItems.FindIndex(lnHaving + 1, n => n.Is("HAVING")))
+            {
+                int lnGroup = taItems.FindIndex(lnHaving + 1, IsClause);
+                if (lnGroup < 0 || !taItems[lnGroup].Is("GROUP")) continue;
+                int lnEnd = taItems.FindIndex(lnGroup + 1, IsClause);
+                if (lnEnd < 0) lnEnd = taItems.Count;
+                List<Node> laGroup = taItems.GetRange(lnGroup, lnEnd - lnGroup);
+                taItems.RemoveRange(lnGroup, laGroup.Count);
+                laGroup.Add(new Node { Kind = "w", Text = " " });
+                taItems.InsertRange(lnHaving, laGroup);
+                lnHaving += laGroup.Count;
+            }
+        }
+
+        /// <summary>NVL(text, 0): Oracle turns the number into text when the first argument is text. A quoted
+        /// number takes the first argument's type in PostgreSQL, as Oracle converts the second argument.</summary>
+        private static void NvlNumberLiteral(List<Node> taItems)
+        {
+            for (int i = 0; i + 1 < taItems.Count; i++)
+            {
+                if (!taItems[i].Is("NVL")) continue;
+                Node loArgs = taItems.Skip(i + 1).FirstOrDefault(n => !n.Blank);
+                if (loArgs?.Kind != "g") continue;
+                List<Node> laLast = loArgs.Items.Where(n => !n.Blank).Reverse().TakeWhile(n => n.Text != ",").ToList();
+                if (laLast.Count == 1 && laLast[0].Kind == "n" && loArgs.Items.Any(n => n.Text == ",")) laLast[0].Text = "'" + laLast[0].Text + "'";
+            }
         }
     }
 }
