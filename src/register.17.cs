@@ -124,7 +124,7 @@ namespace commonregister
                 String lcFilterBranch = String.Empty;
                 if (tnEntirebranch == 0)
                 {
-                    lcFilterBranch = " and b.branchcode in ( " + BindInList(tcBranchfilter, "fb", laFilterParams) + ")";
+                    lcFilterBranch = " and branch.branchcode in ( " + BindInList(tcBranchfilter, "fb", laFilterParams) + ")";
                 }
 
                 String lcFilterRegion = String.Empty;
@@ -136,23 +136,23 @@ namespace commonregister
                 String lcFilterzone = String.Empty;
                 if (tnEntirezone == 0)
                 {
-                    lcFilterzone = " and bz.branchcode in ( " + BindInList(tcZonefilter, "fz", laFilterParams) + ")";
+                    lcFilterzone = " and branch.zonecode in ( " + BindInList(tcZonefilter, "fz", laFilterParams) + ")";
                 }
 
                 lcSql = string.Empty;
                 lcSql += "Select sk1,C.CHEQUE,AMSSKEYC,''||'D-' sk5,x.SK,x.sk14, FIRMD2.newic ";
-                lcSql += ",F.FIRMNAME,F.MASTER,D.ASSETTYPE,D.ASSETNO,D.ORDERACCDATE ";
-                lcSql += ",decode(firmmp.statusact,3,decode(sign(F.CANCEL-sysdate),-1,26,firmd.statusact),firmmp.statusact) statusact";
+                lcSql += ",f1.FIRMNAME,f1.MASTER,fOt.ASSETTYPE,fOt.ASSETNO,fOt.ORDERACCDATE ";
+                lcSql += ",decode(firmmp.statusact,3,decode(sign(f1.CANCEL-sysdate),-1,26,firmd.statusact),firmmp.statusact) statusact";
                 lcSql += ",logActivation.decision appdecision,x.clearatob,x.clearatoba,x.atob,x.statusact statusactivation,x.RECYCLECOUNT,C.ISCLEAR";
                 if (tdTodaydate != null)
                 {
-                    lcSql += ",case when firmp.packageexpirydate<'" + tdTodaydate.ToString("dd/MMM/yyyy") + "' THEN NVL(BMGROUPNEW,'OTHERS') ELSE null end groupcode2 ";
+                    lcSql += ",case when firmd.packageexpirydate<'" + tdTodaydate.ToString("dd/MMM/yyyy") + "' THEN NVL(BMGROUPNEW,'OTHERS') ELSE null end groupcode2 ";
                 }
-                lcSql += ",d.bmgroup groupcode";
-                lcSql += ",d.bmgroup groupbranch";
+                lcSql += ",bmg.bmgroup groupcode";
+                lcSql += ",bmg.bmgroup groupbranch";
 
                 lcSql += ",X.LASTSUBACTDATE";
-                lcSql += ",X.INTRODUCERBR,X.INTRODUCER";
+                lcSql += ",intro.INTRODUCERBR,intro.INTRODUCER";
                 lcSql += ",X.COUNT1";
                 lcSql += ",CASE WHEN WIC_CHEQUE LIKE '%DCG-003%' THEN 'Check' ELSE NULL END AS CHEQUE2";
                 lcSql += ",X.newDate";
@@ -170,16 +170,16 @@ namespace commonregister
                 lcSql += ",x.clearpnp, x.clearpnpreject";
                 lcSql += ",firmd2.newic, firmd2.addrzipc";
 
-                lcSql += ",X.FIRMTEAM";
+                lcSql += ",intro.FIRMTEAM";
 
-                lcSql += ",DECODE(fin_inst.fin_pteb2u,'true','B2u','false','b1u','') as b2u";
+                lcSql += ",DECODE(fin_pteb2u.pteb2u,'true','B2u','false','b1u','') as b2u";
 
                 lcSql += " from ";
                 lcSql += "( ";
-                lcSql += " Select ams.privateno sk1,AMSDESC,SEQNUM,AMSKEY1,AMSKEY2,AMSKEY3,AMSKEY4,AMSKEY5,AMSKEY6,AMSKEY7,AMSKEY8,AMSKEY9,AMSKEY10 ";
+                lcSql += " Select ams.privateno sk1,AMSDESC,SEQNUM,AMSKEY1,AMSKEY2,AMSKEY3,AMSKEY4,AMSKEY5,AMSKEY6,AMSKEY7,AMSKEY8,AMSKEY9,AMSKEY10,AMSSKEYC,SK,sk14,clearatob,clearatoba,atob,statusact,RECYCLECOUNT,LASTSUBACTDATE,COUNT1,newDate,approvedbill,cr_mode,clearpnp,clearpnpreject,col_size ";
                 lcSql += " from ams where amsdesc=0 and SEQNUM=100";
                 lcSql += " )x LEFT JOIN ";
-                lcSql += "(SELECT ASSETTYPE,ASSETNO,ORDERACCDATE,FIRMNUMBER FROM FIRMOTHER ";
+                lcSql += "(SELECT ASSETTYPE,ASSETNO,ORDERACCDATE,FIRMNUMBER,MASTER FROM FIRMOTHER ";
                 lcSql += " WHERE ORDERACCDATE IS NOT NULL ) ";
                 lcSql += " fOt ON fOt.Firmnumber = case when seqnum=100 then sk1 else SUBSTR(x.sk1,0,9) end ";
 
@@ -202,7 +202,6 @@ namespace commonregister
                 lcSql += " FROM gtee_cheque where description like '%DCG-003%' and cancel is null AND (canceldebit is null or canceldebit  >= '" + tdTodaydate.ToString("dd/MMM/yyyy") + "')) W2";
                 lcSql += " ON W2.firmnumber = x.sk1";
                 lcSql += " left join FIRMMP On FIRMMP.FIRMNUMBER=x.sk1";
-                lcSql += " left join FIRMD FIRMD2 on FIRMD2.FIRMNUMBER=fOt.MASTER";
                 lcSql += " left join STATUSACTIVATION statusd ON firmd.statusact = statusd.statusact";
                 lcSql += " left join STATUSACTIVATION statusdmp ON firmmp.statusact = statusdmp.statusact";
                 lcSql += " left JOIN SALEREGNBLDOWNER ON decode(seqnum,300,'SBCC',decode(x.amskey3,'ALL',null, lpad(TO_CHAR(x.amskey3),X.col_size, '0'))) is null";
@@ -210,7 +209,7 @@ namespace commonregister
                 lcSql += " = SALEREGNBLDOWNER.VARIABLE";
                 lcSql += " LEFT JOIN (SELECT CODE, DECISION, WHENAPPROVED FROM ODSENT ODSENT WHERE ODSENT.BC IS NULL AND ODSENT.STTLC_LTR_DELIVERED IS NULL)logActivation ON decode(seqnum,100,'',substr(amsdesc,0,9)) = logActivation.CODE";
 
-                lcSql += "LEFT JOIN (SELECT FIRMNUMBER FROM FIRMOTHER WHERE ORDERACCDATE IS NOT NULL AND CANCEL IS NULL) newDate on newDate.firmnumber = x.sk1";
+                lcSql += " LEFT JOIN (SELECT FIRMNUMBER FROM FIRMOTHER WHERE ORDERACCDATE IS NOT NULL AND CANCEL IS NULL) newDate on newDate.firmnumber = x.sk1";
 
                 //Introducing agency
                 lcSql += " LEFT JOIN ";
@@ -249,7 +248,7 @@ namespace commonregister
                 lcSql +=" and logActivation.bc is null and logActivation.sttlc_ltr_delivered is null";
                 lcSql +=" and to_char(logActivation.WHENINSERTED,'yyyymmdd') >= '20190901'";
 
-                lcSql +=" ) logActivation on logActivation.ocode = substr(AMSDESC,0,9)"
+                lcSql +=" ) logActivation on logActivation.ocode = FINPROD.CODE) intro on intro.FIRMNUMBER = substr(AMSDESC,0,9)"
 
                     + " left join FINPRODFACILITEM FINPRODFACILITEM on FINPRODFACILITEM.CODE=x.sk1"
 
@@ -257,7 +256,7 @@ namespace commonregister
                     + " LEFT JOIN documentalert1 da ON da.firmnumber = x.sk1"
                     + " left join FINPRODCOLL1 FINPRODCOLL1 on FINPRODCOLL1.firmnumber=x.sk1"
                     + " left join FINPRODFACIL FINPRODFACIL on FINPRODFACIL.CODE=x.sk1 and (FINPRODFACIL.inspeccode in ('992','970') or FINPRODFACIL.commonfacilitytype in ('2320','2121') or FINPRODFACIL.generalfacilitytype in ('2320','2121')) and FINPRODFACIL.definuse=1 and FINPRODFACIL.userchar5 is not null and FINPRODFACIL.userchar5 not like '00000000%' ";
-                lcSql = lcSql + " inner JOIN FIRMD ON FIRMD.FIRMNUMBER=x.sk1"
+                lcSql = lcSql + " inner JOIN FIRMD FIRMD3 ON FIRMD3.FIRMNUMBER=x.sk1"
 
                     + " left join FINPRODCLOSEDT fclosedt on fclosedt.firmnumber=x.sk1"
 
@@ -280,7 +279,7 @@ namespace commonregister
 
                 if (tdTodaydate != null)
                 {
-                    lcSql += " where NVL(B.xchannel, '0')<> '000'";
+                    lcSql += " where NVL(branch.xchannel, '0')<> '000'";
 
                     if (tnEntirebranch == 0)
                     {
@@ -299,13 +298,12 @@ namespace commonregister
 
                     lcSql += " and branch.regcode <> '020' ";
 
-                    lcSql = lcSql + " where ((FIRMMP.STATUSACT='3' and FIRMD.PACKAGEEXPIRYDATE>='" + tdTodaydate.ToString("dd/MMM/yyyy") + "') or ((FIRMMP.STATUSACT='3' or FIRMMP.STATUSACT='41')and FIRMD.STATUSACT<>3 and FIRMD.STATUSACT<>26)"
+                    lcSql = lcSql + " and ((FIRMMP.STATUSACT='3' and FIRMD.PACKAGEEXPIRYDATE>='" + tdTodaydate.ToString("dd/MMM/yyyy") + "') or ((FIRMMP.STATUSACT='3' or FIRMMP.STATUSACT='41')and FIRMD.STATUSACT<>3 and FIRMD.STATUSACT<>26)"
                     + " or (FIRMMP.STATUSACT='41' and FIRMD.STATUSACT<>3 and FIRMD.STATUSACT<>26)"
                     + " or (FIRMMP.STATUSACT='3' and FIRMD.STATUSACT<>3 and FIRMD.FIRMSTATUSDATE>'" + tdTodaydate.ToString("dd/MMM/yyyy") + "')) "
                     + " or (FIRMMP.PLANCODE='U')";
                 }
                 lcSql += " order by sk1";
-                lcSql += ")";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 foreach (OracleParameter loParam in laFilterParams)

@@ -129,7 +129,8 @@ namespace Oracle.ManagedDataAccess.Client
             AliasDerivedTables(taItems);
             OuterJoins(taItems);
             HavingBeforeGroupBy(taItems);
-            NvlNumberLiteral(taItems);
+            NumberLiteralsTakeFirstArgumentType(taItems);
+            ListaggWithinGroup(taItems);
         }
 
         /// <summary>PostgreSQL 15 wants an alias on every derived table; Oracle does not.</summary>
@@ -267,17 +268,46 @@ namespace Oracle.ManagedDataAccess.Client
             }
         }
 
-        /// <summary>NVL(text, 0): Oracle turns the number into text when the first argument is text. A quoted
-        /// number takes the first argument's type in PostgreSQL, as Oracle converts the second argument.</summary>
-        private static void NvlNumberLiteral(List<Node> taItems)
+        /// <summary>NVL(x, 0) and DECODE(x, 3, ...): Oracle converts a number given as NVL's second argument or as a
+        /// DECODE search value to the type of the first argument. Quoted, the number takes that type in PostgreSQL too.</summary>
+        private static void NumberLiteralsTakeFirstArgumentType(List<Node> taItems)
         {
             for (int i = 0; i + 1 < taItems.Count; i++)
             {
-                if (!taItems[i].Is("NVL")) continue;
+                if (!taItems[i].Is("NVL") && !taItems[i].Is("DECODE")) continue;
                 Node loArgs = taItems.Skip(i + 1).FirstOrDefault(n => !n.Blank);
                 if (loArgs?.Kind != "g") continue;
-                List<Node> laLast = loArgs.Items.Where(n => !n.Blank).Reverse().TakeWhile(n => n.Text != ",").ToList();
-                if (laLast.Count == 1 && laLast[0].Kind == "n" && loArgs.Items.Any(n => n.Text == ",")) laLast[0].Text = "'" + laLast[0].Text + "'";
+                var laArgs = new List<List<Node>> { new List<Node>() };
+                foreach (Node loNode in loArgs.Items.Where(n => !n.Blank))
+                {
+                    if (loNode.Text == ",") laArgs.Add(new List<Node>()); else laArgs[^1].Add(loNode);
+                }
+                for (int k = 1; k < laArgs.Count - (taItems[i].Is("NVL") ? 0 : 1); k += 2)
+                {
+                    List<Node> laArg = laArgs[k];
+                    if (laArg.Count == 2 && laArg[0].Text == "-" && laArg[1].Kind == "n") { laArg[0].Text = string.Empty; laArg[1].Text = "'-" + laArg[1].Text + "'"; }
+                    else if (laArg.Count == 1 && laArg[0].Kind == "n") laArg[0].Text = "'" + laArg[0].Text + "'";
+                }
+            }
+        }
+
+        /// <summary>LISTAGG(x, sep) WITHIN GROUP (ORDER BY o): PostgreSQL writes the order inside the call, and as an
+        /// analytic function (OVER) in the window, over the whole partition.</summary>
+        private static void ListaggWithinGroup(List<Node> taItems)
+        {
+            for (int i = 0; i < taItems.Count; i++)
+            {
+                if (!taItems[i].Is("LISTAGG")) continue;
+                List<int> laAt = new List<int>();
+                for (int k = i + 1; k < taItems.Count && laAt.Count < 5; k++) if (!taItems[k].Blank) laAt.Add(k);
+                if (laAt.Count < 4 || taItems[laAt[0]].Kind != "g" || !taItems[laAt[1]].Is("WITHIN") || !taItems[laAt[2]].Is("GROUP") || taItems[laAt[3]].Kind != "g") continue;
+                Node loArgs = taItems[laAt[0]], loOrder = taItems[laAt[3]];
+                Node loOver = laAt.Count == 5 && taItems[laAt[4]].Is("OVER") ? taItems.Skip(laAt[4] + 1).FirstOrDefault(n => !n.Blank) : null;
+                if (loOver?.Kind == "g")
+                    loOver.Items.AddRange(new[] { new Node { Kind = "w", Text = " " } }.Concat(loOrder.Items).Append(new Node { Kind = "w", Text = " ROWS BETWEEN UNBOUNDED PRECEDING AND UNBOUNDED FOLLOWING" }));
+                else
+                    loArgs.Items.AddRange(new[] { new Node { Kind = "w", Text = " " } }.Concat(loOrder.Items));
+                taItems.RemoveRange(laAt[0] + 1, laAt[3] - laAt[0]);
             }
         }
     }
