@@ -44,4 +44,5 @@ create or replace function oracle.concat_skip_null(text, anynonarray) returns te
     then trim_scale($2::text::numeric)::text else $2::text end) $$;
 -- TO_CHAR of a text is the text; LPAD takes its length as a NUMBER
 create function oracle.to_char(text) returns text language sql immutable as $$ select $1 $$;
-create function oracle.lpad(text, numeric, text) returns text language sql immutable as $$ select pg_catalog.lpad($1, $2::integer, $3) $$;
+create function oracle.lpad(text, numeric, text) returns text language sql immutable
+  as $$ select pg_catalog.lpad($1, $2::integer, $3) $$;

@@ -254,7 +254,8 @@ namespace Oracle.ManagedDataAccess.Client
         private static void HavingBeforeGroupBy(List<Node> taItems)
         {
             bool IsClause(Node n) => n.Kind == "i" && (oClauseEnd.Contains(n.Text) || n.Is("HAVING"));
-            for (int lnHaving = taItems.FindIndex(n => n.Is("HAVING")); lnHaving >= 0; lnHaving = taItems.FindIndex(lnHaving + 1, n => n.Is("HAVING")))
+            for (int lnHaving = taItems.FindIndex(n => n.Is("HAVING")); lnHaving >= 0;
+                 lnHaving = taItems.FindIndex(lnHaving + 1, n => n.Is("HAVING")))
             {
                 int lnGroup = taItems.FindIndex(lnHaving + 1, IsClause);
                 if (lnGroup < 0 || !taItems[lnGroup].Is("GROUP")) continue;
@@ -282,10 +283,15 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     if (loNode.Text == ",") laArgs.Add(new List<Node>()); else laArgs[^1].Add(loNode);
                 }
+                if (laArgs[0].Count == 1 && "bsn".Contains(laArgs[0][0].Kind)) continue;  // no typed first argument
                 for (int k = 1; k < laArgs.Count - (taItems[i].Is("NVL") ? 0 : 1); k += 2)
                 {
                     List<Node> laArg = laArgs[k];
-                    if (laArg.Count == 2 && laArg[0].Text == "-" && laArg[1].Kind == "n") { laArg[0].Text = string.Empty; laArg[1].Text = "'-" + laArg[1].Text + "'"; }
+                    if (laArg.Count == 2 && laArg[0].Text == "-" && laArg[1].Kind == "n")
+                    {
+                        laArg[0].Text = string.Empty;
+                        laArg[1].Text = "'-" + laArg[1].Text + "'";
+                    }
                     else if (laArg.Count == 1 && laArg[0].Kind == "n") laArg[0].Text = "'" + laArg[0].Text + "'";
                 }
             }
@@ -300,13 +306,18 @@ namespace Oracle.ManagedDataAccess.Client
                 if (!taItems[i].Is("LISTAGG")) continue;
                 List<int> laAt = new List<int>();
                 for (int k = i + 1; k < taItems.Count && laAt.Count < 5; k++) if (!taItems[k].Blank) laAt.Add(k);
-                if (laAt.Count < 4 || taItems[laAt[0]].Kind != "g" || !taItems[laAt[1]].Is("WITHIN") || !taItems[laAt[2]].Is("GROUP") || taItems[laAt[3]].Kind != "g") continue;
+                if (laAt.Count < 4 || taItems[laAt[0]].Kind != "g" || !taItems[laAt[1]].Is("WITHIN") || !taItems[laAt[2]].Is("GROUP")
+                    || taItems[laAt[3]].Kind != "g") continue;
                 Node loArgs = taItems[laAt[0]], loOrder = taItems[laAt[3]];
                 Node loOver = laAt.Count == 5 && taItems[laAt[4]].Is("OVER") ? taItems.Skip(laAt[4] + 1).FirstOrDefault(n => !n.Blank) : null;
+                var laOrder = new List<Node> { new Node { Kind = "w", Text = " " } };
+                laOrder.AddRange(loOrder.Items);
                 if (loOver?.Kind == "g")
-                    loOver.Items.AddRange(new[] { new Node { Kind = "w", Text = " " } }.Concat(loOrder.Items).Append(new Node { Kind = "w", Text = " ROWS BETWEEN UNBOUNDED PRECEDING AND UNBOUNDED FOLLOWING" }));
-                else
-                    loArgs.Items.AddRange(new[] { new Node { Kind = "w", Text = " " } }.Concat(loOrder.Items));
+                {
+                    laOrder.Add(new Node { Kind = "w", Text = " ROWS BETWEEN UNBOUNDED PRECEDING AND UNBOUNDED FOLLOWING" });
+                    loOver.Items.AddRange(laOrder);
+                }
+                else loArgs.Items.AddRange(laOrder);
                 taItems.RemoveRange(laAt[0] + 1, laAt[3] - laAt[0]);
             }
         }
