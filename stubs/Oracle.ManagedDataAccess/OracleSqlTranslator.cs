@@ -134,6 +134,9 @@ namespace Oracle.ManagedDataAccess.Client
             OuterJoins(taItems);
             ConnectBy(taItems);
             ParenlessFunctions(taItems);
+            HavingBeforeGroupBy(taItems);
+            NumberLiteralsTakeFirstArgumentType(taItems);
+            ListaggWithinGroup(taItems);
         }
 
         /// <summary>PostgreSQL 15 wants an alias on every derived table; Oracle does not.</summary>
@@ -444,6 +447,78 @@ namespace Oracle.ManagedDataAccess.Client
                     k = lnEnd;
                 }
                 lnSelect = -1;
+            }
+        }
+
+        /// <summary>Oracle takes HAVING before GROUP BY; PostgreSQL wants the GROUP BY first.</summary>
+        private static void HavingBeforeGroupBy(List<Node> taItems)
+        {
+            bool IsClause(Node n) => n.Kind == "i" && (oClauseEnd.Contains(n.Text) || n.Is("HAVING"));
+            for (int lnHaving = taItems.FindIndex(n => n.Is("HAVING")); lnHaving >= 0;
+                 lnHaving = taItems.FindIndex(lnHaving + 1, n => n.Is("HAVING")))
+            {
+                int lnGroup = taItems.FindIndex(lnHaving + 1, IsClause);
+                if (lnGroup < 0 || !taItems[lnGroup].Is("GROUP")) continue;
+                int lnEnd = taItems.FindIndex(lnGroup + 1, IsClause);
+                if (lnEnd < 0) lnEnd = taItems.Count;
+                List<Node> laGroup = taItems.GetRange(lnGroup, lnEnd - lnGroup);
+                taItems.RemoveRange(lnGroup, laGroup.Count);
+                laGroup.Add(new Node { Kind = "w", Text = " " });
+                taItems.InsertRange(lnHaving, laGroup);
+                lnHaving += laGroup.Count;
+            }
+        }
+
+        /// <summary>NVL(x, 0) and DECODE(x, 3, ...): Oracle converts a number given as NVL's second argument or as a
+        /// DECODE search value to the type of the first argument. Quoted, the number takes that type in PostgreSQL too.</summary>
+        private static void NumberLiteralsTakeFirstArgumentType(List<Node> taItems)
+        {
+            for (int i = 0; i + 1 < taItems.Count; i++)
+            {
+                if (!taItems[i].Is("NVL") && !taItems[i].Is("DECODE")) continue;
+                Node loArgs = taItems.Skip(i + 1).FirstOrDefault(n => !n.Blank);
+                if (loArgs?.Kind != "g") continue;
+                var laArgs = new List<List<Node>> { new List<Node>() };
+                foreach (Node loNode in loArgs.Items.Where(n => !n.Blank))
+                {
+                    if (loNode.Text == ",") laArgs.Add(new List<Node>()); else laArgs[^1].Add(loNode);
+                }
+                if (laArgs[0].Count == 1 && "bsn".Contains(laArgs[0][0].Kind)) continue;  // no typed first argument
+                for (int k = 1; k < laArgs.Count - (taItems[i].Is("NVL") ? 0 : 1); k += 2)
+                {
+                    List<Node> laArg = laArgs[k];
+                    if (laArg.Count == 2 && laArg[0].Text == "-" && laArg[1].Kind == "n")
+                    {
+                        laArg[0].Text = string.Empty;
+                        laArg[1].Text = "'-" + laArg[1].Text + "'";
+                    }
+                    else if (laArg.Count == 1 && laArg[0].Kind == "n") laArg[0].Text = "'" + laArg[0].Text + "'";
+                }
+            }
+        }
+
+        /// <summary>LISTAGG(x, sep) WITHIN GROUP (ORDER BY o): PostgreSQL writes the order inside the call, and as an
+        /// analytic function (OVER) in the window, over the whole partition.</summary>
+        private static void ListaggWithinGroup(List<Node> taItems)
+        {
+            for (int i = 0; i < taItems.Count; i++)
+            {
+                if (!taItems[i].Is("LISTAGG")) continue;
+                List<int> laAt = new List<int>();
+                for (int k = i + 1; k < taItems.Count && laAt.Count < 5; k++) if (!taItems[k].Blank) laAt.Add(k);
+                if (laAt.Count < 4 || taItems[laAt[0]].Kind != "g" || !taItems[laAt[1]].Is("WITHIN") || !taItems[laAt[2]].Is("GROUP")
+                    || taItems[laAt[3]].Kind != "g") continue;
+                Node loArgs = taItems[laAt[0]], loOrder = taItems[laAt[3]];
+                Node loOver = laAt.Count == 5 && taItems[laAt[4]].Is("OVER") ? taItems.Skip(laAt[4] + 1).FirstOrDefault(n => !n.Blank) : null;
+                var laOrder = new List<Node> { new Node { Kind = "w", Text = " " } };
+                laOrder.AddRange(loOrder.Items);
+                if (loOver?.Kind == "g")
+                {
+                    laOrder.Add(new Node { Kind = "w", Text = " ROWS BETWEEN UNBOUNDED PRECEDING AND UNBOUNDED FOLLOWING" });
+                    loOver.Items.AddRange(laOrder);
+                }
+                else loArgs.Items.AddRange(laOrder);
+                taItems.RemoveRange(laAt[0] + 1, laAt[3] - laAt[0]);
             }
         }
     }
