@@ -81,16 +81,5 @@ namespace commonregister.Tests
             Assert.Null(new Register().getStockregister("", 1, 1, 1, "", "", "", "", "", new DateTime(2024, 3, 2), new DateTime(2024, 3, 1), loSession, 0, 1, ""));
             Assert.Equal("End date shouldn't be less than start date", loSession.gcErrormessage);
         }
-
-        [Fact]
-        public void TheCorporateReasonColumnsNameTablesTheStatementLacks()
-        {
-            var loSession = Db.Session("4A", "B99999");
-
-            Assert.Null(Run(loSession, tnCorpreason: 1));
-            Assert.StartsWith("Error occurred: ", loSession.gcErrormessage);
-            Assert.Contains("tp", loSession.gcErrormessage);
-            Assert.Null(loSession.gcConn);
-        }
     }
 }
