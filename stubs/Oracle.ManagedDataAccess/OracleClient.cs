@@ -14,7 +14,7 @@ using NpgsqlTypes;
 
 namespace Oracle.ManagedDataAccess.Client
 {
-    public enum OracleDbType { Char, NChar, Varchar2, NVarchar2, Date, Double, Decimal, Int16, Int32, Int64 }
+    public enum OracleDbType { Char, NChar, Varchar2, Date, Double, Decimal, Int32, Int64 }
 
     public sealed class OracleConnection : DbConnection
     {

@@ -469,13 +469,13 @@ namespace Oracle.ManagedDataAccess.Client
             }
         }
 
-        /// <summary>NVL(x, 0) and DECODE(x, 3, ...): Oracle converts a number given as NVL's second argument or as a
-        /// DECODE search value to the type of the first argument. Quoted, the number takes that type in PostgreSQL too.</summary>
+        /// <summary>NVL(x, 0): Oracle converts a number given as NVL's second argument to the type of the first argument.
+        /// Quoted, the number takes that type in PostgreSQL too. (DECODE has become a CASE by then.)</summary>
         private static void NumberLiteralsTakeFirstArgumentType(List<Node> taItems)
         {
             for (int i = 0; i + 1 < taItems.Count; i++)
             {
-                if (!taItems[i].Is("NVL") && !taItems[i].Is("DECODE")) continue;
+                if (!taItems[i].Is("NVL")) continue;
                 Node loArgs = taItems.Skip(i + 1).FirstOrDefault(n => !n.Blank);
                 if (loArgs?.Kind != "g") continue;
                 var laArgs = new List<List<Node>> { new List<Node>() };
@@ -484,7 +484,7 @@ namespace Oracle.ManagedDataAccess.Client
                     if (loNode.Text == ",") laArgs.Add(new List<Node>()); else laArgs[^1].Add(loNode);
                 }
                 if (laArgs[0].Count == 1 && "bsn".Contains(laArgs[0][0].Kind)) continue;  // no typed first argument
-                for (int k = 1; k < laArgs.Count - (taItems[i].Is("NVL") ? 0 : 1); k += 2)
+                for (int k = 1; k < laArgs.Count; k += 2)
                 {
                     List<Node> laArg = laArgs[k];
                     if (laArg.Count == 2 && laArg[0].Text == "-" && laArg[1].Kind == "n")
