@@ -3,11 +3,14 @@
 create function oracle.concat_skip_null(text, text) returns text language sql immutable
   as $$ select nullif(pg_catalog.textcat(coalesce($1, ''), coalesce($2, '')), '') $$;
 create operator oracle.|| (leftarg = text, rightarg = text, function = oracle.concat_skip_null);
+-- a NUMBER joined with || turns into text as Oracle writes it: no trailing zeros after the point (5.00 -> 5)
 create function oracle.concat_skip_null(anynonarray, text) returns text language sql immutable
-  as $$ select oracle.concat_skip_null($1::text, $2) $$;
+  as $$ select oracle.concat_skip_null(case when pg_typeof($1) = 'numeric'::regtype
+    then trim_scale($1::text::numeric)::text else $1::text end, $2) $$;
 create operator oracle.|| (leftarg = anynonarray, rightarg = text, function = oracle.concat_skip_null);
 create function oracle.concat_skip_null(text, anynonarray) returns text language sql immutable
-  as $$ select oracle.concat_skip_null($1, $2::text) $$;
+  as $$ select oracle.concat_skip_null($1, case when pg_typeof($2) = 'numeric'::regtype
+    then trim_scale($2::text::numeric)::text else $2::text end) $$;
 create operator oracle.|| (leftarg = text, rightarg = anynonarray, function = oracle.concat_skip_null);
 -- two-argument REPLACE removes the searched text
 create function oracle.replace(text, text) returns text language sql immutable as $$ select replace($1, $2, '') $$;
@@ -44,13 +47,6 @@ begin
 exception when datetime_field_overflow then
   return to_timestamp($1, regexp_replace($2, '(YYYY)[^A-Za-z0-9]+', '\1', 'gi'))::oracle.date;
 end $$;
--- a NUMBER joined with || turns into text as Oracle writes it: no trailing zeros after the point (5.00 -> 5)
-create or replace function oracle.concat_skip_null(anynonarray, text) returns text language sql immutable
-  as $$ select oracle.concat_skip_null(case when pg_typeof($1) = 'numeric'::regtype
-    then trim_scale($1::text::numeric)::text else $1::text end, $2) $$;
-create or replace function oracle.concat_skip_null(text, anynonarray) returns text language sql immutable
-  as $$ select oracle.concat_skip_null($1, case when pg_typeof($2) = 'numeric'::regtype
-    then trim_scale($2::text::numeric)::text else $2::text end) $$;
 -- TO_CHAR of a text is the text; LPAD takes its length as a NUMBER
 create function oracle.to_char(text) returns text language sql immutable as $$ select $1 $$;
 create function oracle.lpad(text, numeric, text) returns text language sql immutable

@@ -41,6 +41,17 @@ namespace Oracle.ManagedDataAccess.Client
 
         private static string Join(IEnumerable<Node> toNodes) => string.Concat(toNodes.Select(n => n.ToString()));
 
+        /// <summary>The nodes between the commas of a list (FROM items, a call's arguments).</summary>
+        private static List<List<Node>> SplitAtCommas(IEnumerable<Node> toNodes)
+        {
+            var laParts = new List<List<Node>> { new List<Node>() };
+            foreach (Node loNode in toNodes)
+            {
+                if (loNode.Text == ",") laParts.Add(new List<Node>()); else laParts[^1].Add(loNode);
+            }
+            return laParts;
+        }
+
         /// <summary>Translates <paramref name="tcSql"/>; <paramref name="taBinds"/> gets the bind names in order of
         /// appearance, each replaced by $1, $2, ...</summary>
         public static string Translate(string tcSql, out List<string> taBinds)
@@ -205,11 +216,7 @@ namespace Oracle.ManagedDataAccess.Client
             }
 
             // the FROM items and their aliases
-            var laFrom = new List<List<Node>> { new List<Node>() };
-            foreach (Node loNode in taBlock.GetRange(lnFrom + 1, lnWhere - lnFrom - 1))
-            {
-                if (loNode.Text == ",") laFrom.Add(new List<Node>()); else laFrom[^1].Add(loNode);
-            }
+            List<List<Node>> laFrom = SplitAtCommas(taBlock.GetRange(lnFrom + 1, lnWhere - lnFrom - 1));
             if (laFrom.Any(f => f.Any(n => n.Is("JOIN")))) return null;
             string AliasOf(List<Node> toItem) => toItem.LastOrDefault(n => n.Kind == "i" || n.Kind == "q")?.Text.Trim('"').ToUpperInvariant();
             List<string> laAliases = laFrom.Select(AliasOf).ToList();
@@ -386,11 +393,7 @@ namespace Oracle.ManagedDataAccess.Client
                 int lnGroup = i + 1;
                 while (lnGroup < taItems.Count && taItems[lnGroup].Blank) lnGroup++;
                 if (lnGroup >= taItems.Count || taItems[lnGroup].Kind != "g") continue;
-                var laArgs = new List<string> { string.Empty };
-                foreach (Node loNode in taItems[lnGroup].Items)
-                {
-                    if (loNode.Text == ",") laArgs.Add(string.Empty); else laArgs[^1] += loNode.ToString();
-                }
+                List<string> laArgs = SplitAtCommas(taItems[lnGroup].Items).Select(Join).ToList();
                 if (laArgs.Count < 3) continue;
                 var loCase = new StringBuilder("CASE");
                 int k = 1;
@@ -478,11 +481,7 @@ namespace Oracle.ManagedDataAccess.Client
                 if (!taItems[i].Is("NVL")) continue;
                 Node loArgs = taItems.Skip(i + 1).FirstOrDefault(n => !n.Blank);
                 if (loArgs?.Kind != "g") continue;
-                var laArgs = new List<List<Node>> { new List<Node>() };
-                foreach (Node loNode in loArgs.Items.Where(n => !n.Blank))
-                {
-                    if (loNode.Text == ",") laArgs.Add(new List<Node>()); else laArgs[^1].Add(loNode);
-                }
+                List<List<Node>> laArgs = SplitAtCommas(loArgs.Items.Where(n => !n.Blank));
                 if (laArgs[0].Count == 1 && "bsn".Contains(laArgs[0][0].Kind)) continue;  // no typed first argument
                 for (int k = 1; k < laArgs.Count; k += 2)
                 {
