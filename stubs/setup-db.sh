@@ -24,7 +24,6 @@ export PGPASSWORD=cr
 run() { psql -v ON_ERROR_STOP=1 -q -h 127.0.0.1 -p 5432 -U cr -d "$db" "$@"; }
 run -c 'create extension orafce'
 run -c "alter database $db set search_path = public, oracle, pg_catalog"
-run -c "alter database $db set orafce.varchar2_null_safe_concat = true"
 run -f "$here/oracle-compat.sql"
 # NUMBER(p,s) has no PostgreSQL type of that name, and Npgsql reads no orafce varchar2: the schema's NUMBER columns
 # load as numeric, its VARCHAR2 columns as varchar

@@ -1,7 +1,7 @@
 // Stand-in for the ODP.NET client (Oracle.ManagedDataAccess.Client): no Oracle server can be had here, so these
 // classes carry only the members that src/ calls and hand the given Oracle SQL, translated by OracleSqlTranslator,
 // on to a local PostgreSQL 15 with the orafce extension through Npgsql. Results come back as ODP.NET gives them:
-// upper-case column names, NUMBER as decimal, DATE as DateTime.
+// upper-case column names, NUMBER as decimal without trailing zeros, DATE as DateTime.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,8 +19,6 @@ namespace Oracle.ManagedDataAccess.Client
     public sealed class OracleConnection : DbConnection
     {
         private string oConnectionString = string.Empty;
-
-        public OracleConnection() { }
 
         public OracleConnection(string tcConnectionString) { ConnectionString = tcConnectionString; }
 
@@ -101,7 +99,7 @@ namespace Oracle.ManagedDataAccess.Client
         public override void Rollback() { Inner.Rollback(); oConnection.Current = null; }
     }
 
-    public sealed class OracleParameter : DbParameter, IDisposable
+    public sealed class OracleParameter : DbParameter
     {
         private object oValue;
 
@@ -154,10 +152,6 @@ namespace Oracle.ManagedDataAccess.Client
                     loParameter.NpgsqlDbType = NpgsqlDbType.Unknown;
                     loParameter.Value = toValue.ToString();
                     break;
-                case bool llFlag:
-                    loParameter.NpgsqlDbType = NpgsqlDbType.Numeric;
-                    loParameter.Value = llFlag ? 1m : 0m;
-                    break;
                 default:
                     loParameter.NpgsqlDbType = NpgsqlDbType.Numeric;
                     loParameter.Value = Convert.ToDecimal(toValue);
@@ -207,8 +201,6 @@ namespace Oracle.ManagedDataAccess.Client
     public sealed class OracleCommand : DbCommand
     {
         public OracleCommand() { }
-
-        public OracleCommand(string tcText) { CommandText = tcText; }
 
         public OracleCommand(string tcText, OracleConnection toConnection) { CommandText = tcText; Connection = toConnection; }
 
@@ -286,8 +278,9 @@ namespace Oracle.ManagedDataAccess.Client
                     object[] laRow = new object[loReader.FieldCount];
                     for (int i = 0; i < laRow.Length; i++)
                     {
+                        // a NUMBER comes back without trailing zeros (the division by 1.000... drops them)
                         object loValue = loReader.GetValue(i);
-                        laRow[i] = loValue is DBNull || loTable.Columns[i].DataType != typeof(decimal) ? loValue : Convert.ToDecimal(loValue);
+                        laRow[i] = loValue is DBNull || loTable.Columns[i].DataType != typeof(decimal) ? loValue : Convert.ToDecimal(loValue) / 1.000000000000000000000000000000000m;
                     }
                     loTable.Rows.Add(laRow);
                 }
@@ -298,8 +291,6 @@ namespace Oracle.ManagedDataAccess.Client
 
     public sealed class OracleDataAdapter : DbDataAdapter
     {
-        public OracleDataAdapter() { }
-
         public OracleDataAdapter(OracleCommand toCommand) { SelectCommand = toCommand; }
 
         public OracleDataAdapter(string tcText, OracleConnection toConnection) { SelectCommand = new OracleCommand(tcText, toConnection); }

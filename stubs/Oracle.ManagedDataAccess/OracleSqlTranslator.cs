@@ -1,5 +1,5 @@
 // Part of the ODP.NET stand-in (see OracleClient.cs): turns the Oracle SQL that src/ sends into SQL that
-// PostgreSQL 15 with orafce (search path oracle, pg_catalog, public) runs with the same meaning. Only the Oracle
+// PostgreSQL 15 with orafce (search path public, oracle, pg_catalog) runs with the same meaning. Only the Oracle
 // syntax that PostgreSQL + orafce can't take is rewritten, each rule in a general form.
 using System;
 using System.Collections.Generic;
@@ -87,7 +87,7 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     loNode.Text = "NULL";      // Oracle reads '' as NULL
                 }
-                else if ((loNode.Is("SYSDATE") || loNode.Is("SYSTIMESTAMP")) && loNext?.Text != "(")
+                else if (loNode.Is("SYSDATE") && loNext?.Text != "(")
                 {
                     loNode.Text = "sysdate()";
                 }
@@ -99,22 +99,22 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     loNode.Text = "numeric";
                 }
-                else if (loNode.Is("VARCHAR2") || loNode.Is("NVARCHAR2"))
+                else if (loNode.Is("VARCHAR2"))
                 {
                     loNode.Text = "varchar";
                 }
-                else if ((loNode.Is("CHAR") || loNode.Is("BYTE")) && loNext?.Text == ")" && i > 0 && taTokens.Take(i).Last(n => !n.Blank).Kind == "n")
+                else if (loNode.Is("CHAR") && loNext?.Text == ")" && i > 0 && taTokens.Take(i).Last(n => !n.Blank).Kind == "n")
                 {
                     loNode.Text = string.Empty;  // VARCHAR2(n CHAR)
                 }
-                else if ((loNode.Is("NEXTVAL") || loNode.Is("CURRVAL")) && i >= 2 && taTokens[i - 1].Text == ".")
+                else if (loNode.Is("NEXTVAL") && i >= 2 && taTokens[i - 1].Text == ".")
                 {
                     int lnStart = i - 2;
                     while (lnStart >= 2 && taTokens[lnStart - 1].Text == "." && taTokens[lnStart - 2].Kind == "i") lnStart -= 2;
                     string lcSequence = string.Concat(taTokens.Skip(lnStart).Take(i - 1 - lnStart).Select(n => n.Text));
                     taTokens.RemoveRange(lnStart, i - lnStart);
                     i = lnStart;
-                    taTokens[i].Text = loNode.Text.ToLowerInvariant() + "('" + lcSequence + "')";
+                    taTokens[i].Text = "nextval('" + lcSequence + "')";
                 }
             }
             PackageFunctions(taTokens);
@@ -141,7 +141,6 @@ namespace Oracle.ManagedDataAccess.Client
             TablesInParentheses(taItems);
             AliasDerivedTables(taItems);
             DecodeToCase(taItems);
-            RownumToLimit(taItems);
             OuterJoins(taItems);
             ConnectBy(taItems);
             ParenlessFunctions(taItems);
@@ -173,14 +172,18 @@ namespace Oracle.ManagedDataAccess.Client
 
         /// <summary>Oracle's (+) outer joins in a comma join become ANSI LEFT JOINs, each conjunct that carries the (+)
         /// of a table moving into that table's ON clause.</summary>
-        private static void OuterJoins(List<Node> taItems)
+        private static void OuterJoins(List<Node> taItems) => EachQueryBlock(taItems, OuterJoinBlock);
+
+        /// <summary>Hands each query block between set operators to <paramref name="toRewrite"/>, and puts what it
+        /// returns (null: no change) in the block's place.</summary>
+        private static void EachQueryBlock(List<Node> taItems, Func<List<Node>, List<Node>> toRewrite)
         {
             int lnStart = 0;
             for (int i = 0; i <= taItems.Count; i++)
             {
                 if (i < taItems.Count && !(taItems[i].Kind == "i" && oSetOperators.Contains(taItems[i].Text))) continue;
                 List<Node> laBlock = taItems.GetRange(lnStart, i - lnStart);
-                List<Node> laNew = OuterJoinBlock(laBlock);
+                List<Node> laNew = toRewrite(laBlock);
                 if (laNew != null)
                 {
                     taItems.RemoveRange(lnStart, laBlock.Count);
@@ -305,26 +308,9 @@ namespace Oracle.ManagedDataAccess.Client
         private static readonly HashSet<string> oConditionWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         { "AND", "OR", "NOT", "IS", "NULL", "IN", "LIKE", "BETWEEN", "TRUE", "FALSE", "CASE", "WHEN", "THEN", "ELSE", "END", "ESCAPE" };
 
-        /// <summary>A hierarchical query on one table, SELECT .. FROM t [a] [WHERE w] START WITH s CONNECT BY [NOCYCLE]
-        /// c (either order), reads the table through a recursive WITH: the rows that meet s, then each row whose c holds
+        /// <summary>A hierarchical query on one table, SELECT .. FROM t [a] [WHERE w] [START WITH s] CONNECT BY c, reads the table through a recursive WITH: the rows that meet s, then each row whose c holds
         /// with a row already read as PRIOR; w filters the result, as in Oracle.</summary>
-        private static void ConnectBy(List<Node> taItems)
-        {
-            int lnStart = 0;
-            for (int i = 0; i <= taItems.Count; i++)
-            {
-                if (i < taItems.Count && !(taItems[i].Kind == "i" && oSetOperators.Contains(taItems[i].Text))) continue;
-                List<Node> laBlock = taItems.GetRange(lnStart, i - lnStart);
-                List<Node> laNew = ConnectByBlock(laBlock);
-                if (laNew != null)
-                {
-                    taItems.RemoveRange(lnStart, laBlock.Count);
-                    taItems.InsertRange(lnStart, laNew);
-                    i += laNew.Count - laBlock.Count;
-                }
-                lnStart = i + 1;
-            }
-        }
+        private static void ConnectBy(List<Node> taItems) => EachQueryBlock(taItems, ConnectByBlock);
 
         private static List<Node> ConnectByBlock(List<Node> taBlock)
         {
@@ -333,7 +319,7 @@ namespace Oracle.ManagedDataAccess.Client
             int Body(int tnWord) => After(After(tnWord));
             int lnConnect = Find("CONNECT", "BY"), lnStartWith = Find("START", "WITH"), lnFrom = taBlock.FindIndex(n => n.Is("FROM"));
             if (lnConnect < 0 || lnFrom < 0) return null;
-            int lnHier = lnStartWith >= 0 ? Math.Min(lnStartWith, lnConnect) : lnConnect;
+            int lnHier = lnStartWith >= 0 ? lnStartWith : lnConnect;
             int lnWhere = taBlock.FindIndex(lnFrom, lnHier - lnFrom, n => n.Is("WHERE"));
             int lnEnd = taBlock.FindIndex(lnHier, n => n.Is("GROUP") || n.Is("ORDER") || n.Is("HAVING"));
             if (lnEnd < 0) lnEnd = taBlock.Count;
@@ -341,10 +327,8 @@ namespace Oracle.ManagedDataAccess.Client
             if (laTable.Count == 0 || laTable.Any(n => n.Text == "," || n.Is("JOIN"))) return null;
             bool llAlias = laTable.Count > 1 && laTable[^2].Text != ".";
             string lcAlias = laTable[^1].ToString(), lcTable = Join(llAlias ? laTable.Take(laTable.Count - 1) : laTable) + " " + lcAlias;
-            int lnBy = Body(lnConnect);
-            if (lnBy < taBlock.Count && taBlock[lnBy].Is("NOCYCLE")) lnBy = After(lnBy);
-            string lcCondition = Prior(taBlock.GetRange(lnBy, (lnStartWith > lnConnect ? lnStartWith : lnEnd) - lnBy), lcAlias);
-            string lcStartWith = lnStartWith < 0 ? string.Empty : " WHERE " + Join(taBlock.GetRange(Body(lnStartWith), (lnConnect > lnStartWith ? lnConnect : lnEnd) - Body(lnStartWith))).Trim();
+            string lcCondition = Prior(taBlock.GetRange(Body(lnConnect), lnEnd - Body(lnConnect)), lcAlias);
+            string lcStartWith = lnStartWith < 0 ? string.Empty : " WHERE " + Join(taBlock.GetRange(Body(lnStartWith), lnConnect - Body(lnStartWith))).Trim();
             var laNew = taBlock.GetRange(0, lnFrom + 1);
             laNew.Add(new Node { Kind = "w", Text = " (WITH RECURSIVE cb_h AS (SELECT * FROM " + lcTable + lcStartWith + " UNION ALL SELECT " + lcAlias +
                 ".* FROM " + lcTable + " JOIN cb_h ON " + lcCondition.Trim() + ") SELECT * FROM cb_h) " + lcAlias + " " });
@@ -403,30 +387,6 @@ namespace Oracle.ManagedDataAccess.Client
                 loCase.Append(" END");
                 taItems.RemoveRange(i, lnGroup - i + 1);
                 taItems.Insert(i, new Node { Kind = "g", Items = new List<Node> { new Node { Kind = "w", Text = loCase.ToString() } } });
-            }
-        }
-
-        /// <summary>A WHERE conjunct ROWNUM = n, ROWNUM &lt;= n or ROWNUM &lt; n (n a number or a quoted number) of a
-        /// query block with no GROUP BY, ORDER BY or set operator becomes TRUE, and the block ends in LIMIT.</summary>
-        private static void RownumToLimit(List<Node> taItems)
-        {
-            int lnWhere = taItems.FindIndex(n => n.Is("WHERE"));
-            if (lnWhere < 0 || taItems.Skip(lnWhere).Any(n => n.Kind == "i" && oClauseEnd.Contains(n.Text) && !n.Is("WHERE"))) return;
-            var laSolid = Enumerable.Range(lnWhere, taItems.Count - lnWhere).Where(k => !taItems[k].Blank).ToList();
-            for (int j = 1; j + 2 < laSolid.Count; j++)
-            {
-                Node loRownum = taItems[laSolid[j]], loOperator = taItems[laSolid[j + 1]], loValue = taItems[laSolid[j + 2]];
-                Node loBefore = taItems[laSolid[j - 1]], loAfter = j + 3 < laSolid.Count ? taItems[laSolid[j + 3]] : null;
-                Match loNumber = Regex.Match(loValue.Text ?? string.Empty, @"^'?(\d+)'?$");
-                if (!loRownum.Is("ROWNUM") || !(loBefore.Is("WHERE") || loBefore.Is("AND")) || !(loAfter == null || loAfter.Is("AND") || loAfter.Text == ";")
-                    || !new[] { "=", "<=", "<" }.Contains(loOperator.Text) || !loNumber.Success) continue;
-                int lnValue = int.Parse(loNumber.Groups[1].Value);
-                int lnLimit = loOperator.Text == "<=" ? lnValue : loOperator.Text == "<" ? Math.Max(lnValue - 1, 0) : lnValue == 1 ? 1 : 0;
-                loRownum.Text = "TRUE";
-                loOperator.Text = loValue.Text = string.Empty;
-                int lnEnd = taItems.Count > 0 && taItems[^1].Text == ";" ? taItems.Count - 1 : taItems.Count;
-                taItems.Insert(lnEnd, new Node { Kind = "w", Text = " LIMIT " + lnLimit + " " });
-                return;
             }
         }
 
@@ -496,27 +456,20 @@ namespace Oracle.ManagedDataAccess.Client
             }
         }
 
-        /// <summary>LISTAGG(x, sep) WITHIN GROUP (ORDER BY o): PostgreSQL writes the order inside the call, and as an
-        /// analytic function (OVER) in the window, over the whole partition.</summary>
+        /// <summary>LISTAGG(x, sep) WITHIN GROUP (ORDER BY o) OVER (w), the analytic form: PostgreSQL writes the order
+        /// in the window, over the whole partition.</summary>
         private static void ListaggWithinGroup(List<Node> taItems)
         {
             for (int i = 0; i < taItems.Count; i++)
             {
                 if (!taItems[i].Is("LISTAGG")) continue;
                 List<int> laAt = new List<int>();
-                for (int k = i + 1; k < taItems.Count && laAt.Count < 5; k++) if (!taItems[k].Blank) laAt.Add(k);
-                if (laAt.Count < 4 || taItems[laAt[0]].Kind != "g" || !taItems[laAt[1]].Is("WITHIN") || !taItems[laAt[2]].Is("GROUP")
-                    || taItems[laAt[3]].Kind != "g") continue;
-                Node loArgs = taItems[laAt[0]], loOrder = taItems[laAt[3]];
-                Node loOver = laAt.Count == 5 && taItems[laAt[4]].Is("OVER") ? taItems.Skip(laAt[4] + 1).FirstOrDefault(n => !n.Blank) : null;
-                var laOrder = new List<Node> { new Node { Kind = "w", Text = " " } };
-                laOrder.AddRange(loOrder.Items);
-                if (loOver?.Kind == "g")
-                {
-                    laOrder.Add(new Node { Kind = "w", Text = " ROWS BETWEEN UNBOUNDED PRECEDING AND UNBOUNDED FOLLOWING" });
-                    loOver.Items.AddRange(laOrder);
-                }
-                else loArgs.Items.AddRange(laOrder);
+                for (int k = i + 1; k < taItems.Count && laAt.Count < 6; k++) if (!taItems[k].Blank) laAt.Add(k);
+                if (laAt.Count < 6 || taItems[laAt[0]].Kind != "g" || !taItems[laAt[1]].Is("WITHIN") || !taItems[laAt[2]].Is("GROUP")
+                    || taItems[laAt[3]].Kind != "g" || !taItems[laAt[4]].Is("OVER") || taItems[laAt[5]].Kind != "g") continue;
+                taItems[laAt[5]].Items.Add(new Node { Kind = "w", Text = " " });
+                taItems[laAt[5]].Items.AddRange(taItems[laAt[3]].Items);
+                taItems[laAt[5]].Items.Add(new Node { Kind = "w", Text = " ROWS BETWEEN UNBOUNDED PRECEDING AND UNBOUNDED FOLLOWING" });
                 taItems.RemoveRange(laAt[0] + 1, laAt[3] - laAt[0]);
             }
         }

@@ -17,12 +17,12 @@ namespace commonregister.Tests
             foreach ((string lcFirm, string lcHeader, string lcText) in new[] { ("3S", null, null), ("3T", "Dear #CLIENTNAME#,", "Order #ORDERNO# #SCRIP# #QTY#;") })
             {
                 Db.Exec("INSERT INTO mom.tm_sms (msi_fi_code, msi_financialyear, msi_cp_orgidentity, msi_cp_exchangetype, msi_cp_smsheader, msi_cp_smstext, msi_cp_smsfooter) VALUES (:f, '2024', 'A&B', 5, :h, :t, ' From #ORGID#')", lcFirm, lcHeader, lcText);
-                foreach ((string lcMember, string lcName, string lcMobile, string lcBranch, string lcDealer, string lcScrip, int lnQty, string lcType) in new[] {
-                    ("M1", "Ann", "900", "B1", "D1", "INFY", 10, "BUY"), ("M2", "Bob", "901", "B2", "D2", "TCS", 5, "CREDIT"), ("M3", "Cy", null, "B1", "D1", "WIPRO", 1, "BUY") })
+                foreach ((string lcMember, string lcName, string lcMobile, string lcBranch, string lcDealer, string lcScrip, int lnQty, string lcType, decimal lnAmount) in new[] {
+                    ("M1", "Ann", "900", "B1", "D1", "INFY", 10, "BUY", 500m), ("M2", "Bob", "901", "B2", "D2", "TCS", 5, "CREDIT", 900.5m), ("M3", "Cy", null, "B1", "D1", "WIPRO", 1, "BUY", 50m) })
                 {
                     Db.Exec("INSERT INTO mom.tm_members (mpi_memberid, mpi_fi_code, mpi_cp_membername, mpi_smsmobileno) VALUES (:m, :f, :n, :p)", lcFirm + lcMember, lcFirm, lcName, lcMobile);
                     Db.Exec("INSERT INTO Orderstatement (memberid, branchcode, commonsmscheck, ordernumber, dealercode, scripname, series, quantity, settlementdate, transactiontype, amount) " +
-                        "VALUES (:m, :b, 'Y', :o, :d, :s, 'EQ', :q, DATE '2024-01-15', :t, :a)", lcFirm + lcMember, lcFirm + lcBranch, "O" + lcMember, lcDealer, lcScrip, lnQty, lcType, lnQty * 50);
+                        "VALUES (:m, :b, 'Y', :o, :d, :s, 'EQ', :q, DATE '2024-01-15', :t, :a)", lcFirm + lcMember, lcFirm + lcBranch, "O" + lcMember, lcDealer, lcScrip, lnQty, lcType, lnAmount);
                 }
             }
             Db.Exec("INSERT INTO mom.tm_branch (mbr_agn_code, mbr_agn_status, mbr_jc_entc, mbr_fi_code, mbr_marketingsubvalue) VALUES ('3SB2', 'A', '02', '3S', 'TESTER')");
@@ -39,8 +39,8 @@ namespace commonregister.Tests
 
             DataTable loRows = Run(loSession);
 
-            Assert.Equal(new object[] { "Member : 3SM1Pending settlementsScrip : INFY EQ 10Order : OM1 Dealer : D1 BUY500.00 From A&amp;B",
-                "Member : 3SM2Pending settlementsScrip : TCS EQ 5Order : OM2 Dealer : D2 CREDIT 250.00 From A&amp;B", DBNull.Value }, loRows.Rows.Cast<DataRow>().Select(r => r["smstext"]));
+            Assert.Equal(new object[] { "Member : 3SM1Pending settlementsScrip : INFY EQ 10Order : OM1 Dealer : D1 BUY500 From A&amp;B",
+                "Member : 3SM2Pending settlementsScrip : TCS EQ 5Order : OM2 Dealer : D2 CREDIT 900.5 From A&amp;B", DBNull.Value }, loRows.Rows.Cast<DataRow>().Select(r => r["smstext"]));
             Assert.Equal("Rows count is - 3", loSession.gcErrormessage);
         }
 
