@@ -7,6 +7,7 @@ namespace commonregister
     using System.Data.SqlClient;
     using Oracle.ManagedDataAccess.Client;
     using Microsoft.VisualBasic;
+    using initconnect;
     public partial class Register : BLL.BllDisposable
     {
         public System.Data.DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring, string tcBackend, Ldcommon.ldclasslibrary loLdcommon)

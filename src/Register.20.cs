@@ -153,9 +153,9 @@ namespace commonregister
                                             filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM L3CUSTRMAND \r\n" +
                                                 " WHERE TRIM(C_CUSTCODE) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
-                                        // This follows the same rule as the sub-branch list: each
-                                        // non-blank next code adds a UNION ALL, and the first
-                                        // blank code closes the IN list and stops the loop.
+                                        // Each non-blank next code adds a UNION ALL between the
+                                        // SELECTs, and the first blank code closes the IN list and
+                                        // stops the loop, as a blank entry ends the sub-branch list.
                                         if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
                                             if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)

@@ -76,7 +76,7 @@ namespace commonregister
                                     i = 0;
                                     // Entries are joined with commas until the first blank entry,
                                     // which closes the list and stops the loop. For example,
-                                    // {"X","Y",""} gives " in ( 'X'  ,'Y'  )".
+                                    // {"X","Y",""} gives " and c.branchcode in ( 'X'  ,'Y'  )".
                                     for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                     {
                                         lcsqlclientcode = lcsqlclientcode + "'" + EscapeSql(loLdcommon.gaSubbranchho[i]) + "'  ";

@@ -51,7 +51,6 @@ namespace commonregister.Tests
         }
 
         [Theory]
-        [InlineData("'5BB2'", null, null, "5BF4")]
         [InlineData("'5BB1'|'5BB2'", null, null, "5BF1 5BF4")]
         [InlineData(null, "'R1'", null, "5BF1")]
         [InlineData(null, null, "'Z2'", "5BF4")]

@@ -1,7 +1,7 @@
+using System;
 using System.Data;
 using System.Linq;
 using Xunit;
-using static commonregister.Tests.Issue4Rows;
 
 namespace commonregister.Tests
 {
@@ -13,9 +13,9 @@ namespace commonregister.Tests
             foreach ((string b, string m, string p, int r, int id, string c, string h, string f) in new[] {
                 ("BR", "999", "020", 1, 101, "beta", "HO1", "F1"), ("BR", null, "021", 3, 102, "Alpha", "HO1", "F2"), ("BR", null, null, 5, 103, "gamma", "HO2", "F1"),
                 ("BR", "998", null, 2, 104, "delta", "HO1", "F9"), (null, "997", null, 1, 105, "nobranch", "HO1", "F1") })
-                Ins("TMP_MST_FIRMANGLES_ENQUIRY (BRANCHCODE, CONFIRMNUMBER, CLMOBILENO, CLPHONENO, CLREGFROM, RSTRID, CLCOMPANY, CLASSIGNEDPROJECTS, COHO, MFAMILYCODE)", b, "4C", m, p, r, id, c, "P" + id, h, f);
-            Ins("MST_TTRN_FIRMANGLES_ENQUIRY", 101);
-            Ins("MST_TTRN_USERCREATION", 7, "D7", "alice");
+                Db.InsertRow("TMP_MST_FIRMANGLES_ENQUIRY (BRANCHCODE, CONFIRMNUMBER, CLMOBILENO, CLPHONENO, CLREGFROM, RSTRID, CLCOMPANY, CLASSIGNEDPROJECTS, COHO, MFAMILYCODE)", b, "4C", m, p, r, id, c, "P" + id, h, f);
+            Db.InsertRow("MST_TTRN_FIRMANGLES_ENQUIRY", 101);
+            Db.InsertRow("MST_TTRN_USERCREATION", 7, "D7", "alice");
         }
 
         private static DataTable Run(Ldcommon.ldclasslibrary loSession) => new Register().getClientlisttable(1, 0, "", "", "", "", "", loSession);
@@ -59,7 +59,7 @@ namespace commonregister.Tests
 
             Assert.Null(Run(loSession));
             Assert.StartsWith("Error while fetching client registration list information", loSession.gcErrormessage);
-            Assert.Contains("nosuch_tmp_mst_firmangles_enquiry", loSession.gcErrormessage);
+            Assert.Contains("NOSUCH_TMP_MST_FIRMANGLES_ENQUIRY", loSession.gcErrormessage, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

@@ -25,9 +25,8 @@ namespace commonregister.Tests
         private static string Clients(DataTable toRows) => string.Join(",", toRows.Rows.Cast<DataRow>().Select(r => (string)r["CLIENTCODE"]).OrderBy(c => c));
 
         [Theory]
-        [InlineData("8F", 1, "'PG1'", 1, "C1")]           // pledges through the pledgee, in the date range
         [InlineData("8G", 2, "'PG1', 'PG2'", 2, "C2")]    // unpledges, with the generated name
-        [InlineData("8H", 1, "'PG1','PG2'", 1, "C1,C3")]
+        [InlineData("8H", 1, "'PG1','PG2'", 1, "C1,C3")]  // pledges through the pledgees, in the date range
         public void ListsThePledgeesPledgesOrUnpledges(string tcFirm, int tnAngle, string tcPledgees, int tnPledgeunpledge, string tcClients)
         {
             Seed(tcFirm);

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 
@@ -42,6 +43,11 @@ namespace commonregister.Tests
             foreach (object loValue in taValues) loCommand.Parameters.Add(new OracleParameter("p", loValue));
             return loCommand.ExecuteNonQuery();
         }
+
+        /// <summary>Inserts one row of the given values into <paramref name="tcInto"/>: "TABLE (COLUMNS)", or "TABLE"
+        /// for all its columns in order.</summary>
+        public static int InsertRow(string tcInto, params object[] taValues) =>
+            Exec("INSERT INTO " + tcInto + " VALUES (" + string.Join(",", taValues.Select((v, i) => ":p" + i)) + ")", taValues);
 
         public static DataTable Query(string tcSql, params object[] taValues)
         {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using Xunit;
-using static commonregister.Tests.Issue4Rows;
 
 namespace commonregister.Tests
 {
@@ -15,17 +14,17 @@ namespace commonregister.Tests
                 ("K1", "BR1", 5, (int?)1, (int?)null, (int?)1, "D1", "D9", "SF1"), ("K2", "BR2", 6, null, 1, null, "D8", "D1", "SF2"), ("K3", "BR3", 7, null, null, null, "D7", "D7", "SF3"),
                 ("K4", "BR1", 40, 1, 1, 1, "D1", "D1", "SF1"), ("K5", "BR1", 8, 1, 1, 1, "D1", "D1", "SF1") })
             {
-                Ins("VW_DEMATACCOUNTREQUEST_FT2 (FIRMNUMBER, CLIENTCODE, DPTYPE, SUBBROKER_CODE, BRANCHCODE, EFFECTIVEDATE, MAKERID, CHECKERID, ENTRYDATE, BLOGGEDRDEALERACCESS, BLODGEDBYCLIENTORTO, BLCUSTOMERAPPROVAL, ACCOUNTTYPECODE, DEALERCODE, CUR_DEALER_CODE, SUBFAMILY_CODE)",
+                Db.InsertRow("VW_DEMATACCOUNTREQUEST_FT2 (FIRMNUMBER, CLIENTCODE, DPTYPE, SUBBROKER_CODE, BRANCHCODE, EFFECTIVEDATE, MAKERID, CHECKERID, ENTRYDATE, BLOGGEDRDEALERACCESS, BLODGEDBYCLIENTORTO, BLCUSTOMERAPPROVAL, ACCOUNTTYPECODE, DEALERCODE, CUR_DEALER_CODE, SUBFAMILY_CODE)",
                     "4B", c, "CDSL", "SB", b, new DateTime(2024, 2, 29).AddDays(d), "MK", "CK", new DateTime(2024, 3, 4), a, l, p, " IND ", dl, cd, sf);
-                Ins("VW_DEMATACCOUNTREQUEST (FIRMNUMBER, CLIENTCODE, USERNAME)", "4B", c, "User " + c);
+                Db.InsertRow("VW_DEMATACCOUNTREQUEST (FIRMNUMBER, CLIENTCODE, USERNAME)", "4B", c, "User " + c);
             }
-            Ins("VW_DPHEADERDETAILS", "4B", "CDSL", "SB", "4S", "Ship firm", 1, new DateTime(2024, 12, 31));
-            Ins("ACCOUNTSLOCALCODEMAPPING", "CD", 1, "DP TYPE", "IND", "4B");
-            Ins("SYSCMUSERNEW_VW", "Maker", "4B", "MK");
-            Ins("SYSCMUSERNEW_VW", "Checker", "0", "CK");
-            Ins("DCLIENT", "K5", "4B", "5");
-            Ins("VW_USERBRANCHES", "BR1", "4B", "TESTER");
-            Ins("VW_USERBRANCHES", "BR2", "4B", "TESTER");
+            Db.InsertRow("VW_DPHEADERDETAILS", "4B", "CDSL", "SB", "4S", "Ship firm", 1, new DateTime(2024, 12, 31));
+            Db.InsertRow("ACCOUNTSLOCALCODEMAPPING", "CD", 1, "DP TYPE", "IND", "4B");
+            Db.InsertRow("SYSCMUSERNEW_VW", "Maker", "4B", "MK");
+            Db.InsertRow("SYSCMUSERNEW_VW", "Checker", "0", "CK");
+            Db.InsertRow("DCLIENT", "K5", "4B", "5");
+            Db.InsertRow("VW_USERBRANCHES", "BR1", "4B", "TESTER");
+            Db.InsertRow("VW_USERBRANCHES", "BR2", "4B", "TESTER");
         }
 
         private static DataTable Run(Ldcommon.ldclasslibrary loSession, int tnAngle = 1, string tcClient = "") =>

@@ -8,9 +8,6 @@ namespace commonregister.Tests
 {
     public class DpTransactionTests
     {
-        internal static void Insert(string tcTable, string tcColumns, params object[] taValues) =>
-            Db.Exec("INSERT INTO " + tcTable + " (" + tcColumns + ") VALUES (" + string.Join(",", taValues.Select((v, i) => ":p" + i)) + ")", taValues);
-
         private static readonly DateTime dDay = new DateTime(2024, 1, 15);
 
         [Theory]
@@ -18,11 +15,11 @@ namespace commonregister.Tests
         [InlineData("PSN1", 1)]
         public void DepositoryRecordsOfTheIsinAccountAndDate(string tcPsn, int tnRows)
         {
-            const string lcCols = "SCRIPCODE, DPCODE, PROCDAT, CLINO, DPTYPE, CRENTAMT, CREDAMT, DEBRENTAMT, DEBAMT";
+            const string lcInto = "TDSCLIENT7 (SCRIPCODE, DPCODE, PROCDAT, CLINO, DPTYPE, CRENTAMT, CREDAMT, DEBRENTAMT, DEBAMT)";
             string lcDpcode = "C7A" + tnRows;
-            Insert("TDSCLIENT7", lcCols, "INE7A01", lcDpcode, dDay, "PSN1", "D", 100, 50, 30, 20);
-            Insert("TDSCLIENT7", lcCols, "INE7A01", lcDpcode, dDay, "PSN2", "E", 10, 0, 0, 0);
-            Insert("TDSCLIENT7", lcCols, "INE7A01", lcDpcode, dDay.AddDays(1), "PSN1", "D", 1, 0, 0, 0);
+            Db.InsertRow(lcInto, "INE7A01", lcDpcode, dDay, "PSN1", "D", 100, 50, 30, 20);
+            Db.InsertRow(lcInto, "INE7A01", lcDpcode, dDay, "PSN2", "E", 10, 0, 0, 0);
+            Db.InsertRow(lcInto, "INE7A01", lcDpcode, dDay.AddDays(1), "PSN1", "D", 1, 0, 0, 0);
             ldclasslibrary loSession = Db.Session("7A");
 
             DataTable loRows = new Register().DpTransaction(1, dDay, loSession, "INE7A01", "IN300007", lcDpcode, tcPsn);
@@ -36,11 +33,11 @@ namespace commonregister.Tests
         [Fact]
         public void OtherDpidsReadTheCdslHoldings()
         {
-            const string lcCols = "DPID, ISINCODE, TDSDATE, TOTALCQTY, REMATQTY, TOTALDQTY, INITDEMATQTY, TDSRECTYPE";
-            Insert("VWDEMATHOLDINGSCDSL", lcCols, "1200000700001234", "INE7B01", dDay, 80, 20, 30, 10, "R");
-            Insert("VWDEMATHOLDINGSCDSL", lcCols, "1200000700001234", "INE7B01", dDay, 80, 20, 30, 10, "T");
-            Insert("VWDEMATHOLDINGSCDSL", lcCols, "1200000700001234", "INE7B01", dDay, 0, 0, 30, 10, "R");
-            Insert("VWTDSISINMASTER", "ISINCODE, PRODUCTDESC", "INE7B01", "Bond 7B");
+            const string lcInto = "VWDEMATHOLDINGSCDSL (DPID, ISINCODE, TDSDATE, TOTALCQTY, REMATQTY, TOTALDQTY, INITDEMATQTY, TDSRECTYPE)";
+            Db.InsertRow(lcInto, "1200000700001234", "INE7B01", dDay, 80, 20, 30, 10, "R");
+            Db.InsertRow(lcInto, "1200000700001234", "INE7B01", dDay, 80, 20, 30, 10, "T");
+            Db.InsertRow(lcInto, "1200000700001234", "INE7B01", dDay, 0, 0, 30, 10, "R");
+            Db.InsertRow("VWTDSISINMASTER (ISINCODE, PRODUCTDESC)", "INE7B01", "Bond 7B");
             ldclasslibrary loSession = Db.Session("7B");
 
             DataRow loRow = new Register().DpTransaction(1, dDay, loSession, "INE7B01", "12000007 ", "00001234", null).Rows.Cast<DataRow>().Single();

@@ -13,8 +13,8 @@ namespace commonregister.Tests
         private static ldclasslibrary Seed(string tcFirm, int tnYear, string tcBranchid = "HO")
         {
             DateTime ldStart = new DateTime(tnYear, 1, 1);
-            DpTransactionTests.Insert("SUBBROKER", "FIRMNUMBER, SUBBROKERCODE", tcFirm, "SB" + tcFirm);
-            DpTransactionTests.Insert("SCRIPMASTER", "FIRMNUMBER, SCRIPID, ISIN, SUBBROKER, SCRIPNAME, CURRBAL", tcFirm, 1, "INE" + tcFirm, "SUBX", "Scrip " + tcFirm, 9);
+            Db.InsertRow("SUBBROKER (FIRMNUMBER, SUBBROKERCODE)", tcFirm, "SB" + tcFirm);
+            Db.InsertRow("SCRIPMASTER (FIRMNUMBER, SCRIPID, ISIN, SUBBROKER, SCRIPNAME, CURRBAL)", tcFirm, 1, "INE" + tcFirm, "SUBX", "Scrip " + tcFirm, 9);
             foreach (object[] laRow in new[]
             {   // table, id, scripcode, branch, day, qty, totqty, totprinqty, knockofqty, unitrate
                 new object[] { "PLEDGEREGISTER", 1, "INE" + tcFirm, "BR1", 10, 3, 5, 0, 0, 10 },
@@ -23,7 +23,7 @@ namespace commonregister.Tests
                 new object[] { "V_PR_DETAILS", 4, "INE" + tcFirm, "BR2", 13, 1, 2, 0, DBNull.Value, 0 },
                 new object[] { "PLEDGEREGISTER", 5, "INE" + tcFirm, "BR1", 40, 1, 1, 0, 0, 10 },
             })
-                DpTransactionTests.Insert((string)laRow[0], "FIRMNUMBER, SUBBROKER, ID, SCRIPID, SCRIPCODE, FILLERSCRIPTCODE, BRANCH, RECORDDATE, QTY, TOTQTY, TOTPRINQTY, KNOCKOFQTY, UNITRATE, STATUS",
+                Db.InsertRow((string)laRow[0] + " (FIRMNUMBER, SUBBROKER, ID, SCRIPID, SCRIPCODE, FILLERSCRIPTCODE, BRANCH, RECORDDATE, QTY, TOTQTY, TOTPRINQTY, KNOCKOFQTY, UNITRATE, STATUS)",
                     tcFirm, "SB" + tcFirm, laRow[1], 1, laRow[2], laRow[2], laRow[3], ldStart.AddDays((int)laRow[4] - 1), laRow[5], laRow[6], laRow[7], laRow[8], laRow[9], "A");
             return Db.Session(tcFirm, tcBranchid);
         }

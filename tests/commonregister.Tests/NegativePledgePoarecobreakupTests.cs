@@ -14,11 +14,11 @@ namespace commonregister.Tests
         /// L3, whose status leaves it out; the user's division is BR1/SB1 under H7.</summary>
         private static ldclasslibrary Seed(string tcFirm, string tcBranchid = "HO")
         {
-            DpTransactionTests.Insert("DA_DEALERMASTER", "FIRMNUMBER, DEALER, FAMILYNAME", tcFirm, "DL" + tcFirm, "FAM" + tcFirm);
-            DpTransactionTests.Insert("PRODUCTMASTER", "PRODUCTGROUP", "FAM" + tcFirm);
-            DpTransactionTests.Insert("DIVMASTER", "FIRMNUMBER, BRANCH, BRANCHHO, SUBBRANCH, STATUS, USERNAME", tcFirm, "BR1", "H7", "SB1", 1, "TESTER");
+            Db.InsertRow("DA_DEALERMASTER (FIRMNUMBER, DEALER, FAMILYNAME)", tcFirm, "DL" + tcFirm, "FAM" + tcFirm);
+            Db.InsertRow("PRODUCTMASTER (PRODUCTGROUP)", "FAM" + tcFirm);
+            Db.InsertRow("DIVMASTER (FIRMNUMBER, BRANCH, BRANCHHO, SUBBRANCH, STATUS, USERNAME)", tcFirm, "BR1", "H7", "SB1", 1, "TESTER");
             foreach ((string lcLoan, string lcBranch, int lnStatus) in new[] { ("L1", "1", 1), ("L2", "2", 6), ("L3", "1", 3) })
-                DpTransactionTests.Insert("HOMSWEB.DA_VW_REGISTRATION", "FIRMNUMBER, LOANNO, BRANCH, BRANCHHO, SUBBRANCH, DEALER, REGN_DATE, HP_TERMINATION, AGREEMENTDATE, STATUS, RCPTSTATUS, BFWFLAG, MODEOFENTRY",
+                Db.InsertRow("HOMSWEB.DA_VW_REGISTRATION (FIRMNUMBER, LOANNO, BRANCH, BRANCHHO, SUBBRANCH, DEALER, REGN_DATE, HP_TERMINATION, AGREEMENTDATE, STATUS, RCPTSTATUS, BFWFLAG, MODEOFENTRY)",
                     tcFirm, lcLoan, "BR" + lcBranch, "HB" + lcBranch, "SB" + lcBranch, "DL" + tcFirm, dRegistered, dRegistered.AddDays(40), DateTime.Today.AddMonths(-3), lnStatus, 1, 0, 0);
             return Db.Session(tcFirm, tcBranchid);
         }

@@ -13,10 +13,10 @@ namespace commonregister.Tests
         /// <summary>For a head-office login, the firm's settings of two years (2024's is 6), and PET messages of clients C1 (Alpha, branch BR1) and C2 (Beta, BR2).</summary>
         private static ldclasslibrary Seed(string tcFirm, string tcBranchid = "H00000")
         {
-            DpTransactionTests.Insert("SYSTEMSETUP", "COMP_CD, FINANCIALYEAR, EFF_TODT, EMAILSMS", tcFirm, "2024", new DateTime(2025, 3, 31), 6);
-            DpTransactionTests.Insert("SYSTEMSETUP", "COMP_CD, FINANCIALYEAR, EFF_TODT, EMAILSMS", tcFirm, "2023", new DateTime(2024, 3, 31), 5);
-            DpTransactionTests.Insert("CLIENT1", "COMP_CD, CLTCODE, CLIENTNAME, BRANCHES", tcFirm, "C1", "Alpha", "BR1");
-            DpTransactionTests.Insert("CLIENT1", "COMP_CD, CLTCODE, CLIENTNAME, BRANCHES", tcFirm, "C2", "Beta", "BR2");
+            Db.InsertRow("SYSTEMSETUP (COMP_CD, FINANCIALYEAR, EFF_TODT, EMAILSMS)", tcFirm, "2024", new DateTime(2025, 3, 31), 6);
+            Db.InsertRow("SYSTEMSETUP (COMP_CD, FINANCIALYEAR, EFF_TODT, EMAILSMS)", tcFirm, "2023", new DateTime(2024, 3, 31), 5);
+            Db.InsertRow("CLIENT1 (COMP_CD, CLTCODE, CLIENTNAME, BRANCHES)", tcFirm, "C1", "Alpha", "BR1");
+            Db.InsertRow("CLIENT1 (COMP_CD, CLTCODE, CLIENTNAME, BRANCHES)", tcFirm, "C2", "Beta", "BR2");
             foreach (object[] laRow in new[]
             {   // client, type, day, mobile, entryid
                 new object[] { "C1", "PET", 10, "9000", 0 },
@@ -24,7 +24,7 @@ namespace commonregister.Tests
                 new object[] { "C2", "PET", 40, "9002", 5 },
                 new object[] { "C1", "XYZ", 12, "9003", 5 },
             })
-                DpTransactionTests.Insert("CONFIRMATIONMESSAGE", "COMP_CD, CLTCODE, CONFIRMATIONTYPE, TRANSDT, ENT_SMSMOBILENO, ENTRYID, STATUS, UPDATEDBY, PRINTED, FLAG",
+                Db.InsertRow("CONFIRMATIONMESSAGE (COMP_CD, CLTCODE, CONFIRMATIONTYPE, TRANSDT, ENT_SMSMOBILENO, ENTRYID, STATUS, UPDATEDBY, PRINTED, FLAG)",
                     tcFirm, laRow[0], laRow[1], dStart.AddDays((int)laRow[2] - 1), laRow[3], laRow[4], 1, 1, 0, 0);
             return Db.Session(tcFirm, tcBranchid);
         }

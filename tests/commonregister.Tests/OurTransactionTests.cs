@@ -11,11 +11,11 @@ namespace commonregister.Tests
         [Fact]
         public void TheFirmsEntriesOfTheClientIsinAndTradeDate()
         {
-            const string lcCols = "SPCODE, CLIENT, ISIN_CODE, QTY, STATE, DIST, ENTDT, TRADEDT";
-            DpTransactionTests.Insert("UFEMATTMP", lcCols, "7C", "CL7C", "INE7C01", 25, "S7C", "D7C", new DateTime(2024, 1, 15, 14, 5, 9), new DateTime(2024, 1, 15, 10, 0, 0));
-            DpTransactionTests.Insert("UFEMATTMP", lcCols, "7X", "CL7C", "INE7C01", 40, "S7C", "D7C", new DateTime(2024, 1, 15), new DateTime(2024, 1, 15));
-            DpTransactionTests.Insert("UFEMATTMP", lcCols, "7C", "CL7C", "INE7C01", 50, "S7C", "D7C", new DateTime(2024, 1, 16), new DateTime(2024, 1, 16));
-            DpTransactionTests.Insert("UDORGCODE", "ORGCODE, ORGNAME", "S7C", "State 7C");
+            const string lcInto = "UFEMATTMP (SPCODE, CLIENT, ISIN_CODE, QTY, STATE, DIST, ENTDT, TRADEDT)";
+            Db.InsertRow(lcInto, "7C", "CL7C", "INE7C01", 25, "S7C", "D7C", new DateTime(2024, 1, 15, 14, 5, 9), new DateTime(2024, 1, 15, 10, 0, 0));
+            Db.InsertRow(lcInto, "7X", "CL7C", "INE7C01", 40, "S7C", "D7C", new DateTime(2024, 1, 15), new DateTime(2024, 1, 15));
+            Db.InsertRow(lcInto, "7C", "CL7C", "INE7C01", 50, "S7C", "D7C", new DateTime(2024, 1, 16), new DateTime(2024, 1, 16));
+            Db.InsertRow("UDORGCODE (ORGCODE, ORGNAME)", "S7C", "State 7C");
             ldclasslibrary loSession = Db.Session("7C");
 
             DataRow loRow = new Register().OurTransaction(1, new DateTime(2024, 1, 15), loSession, "INE7C01", "CL7C", null).Rows.Cast<DataRow>().Single();

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using Xunit;
-using static commonregister.Tests.Issue4Rows;
 
 namespace commonregister.Tests
 {
@@ -10,17 +9,17 @@ namespace commonregister.Tests
     {
         static PledgepickupvalueTests()
         {
-            Ins("WELCOME_LETTER_DETAILS_VW", "4E", new DateTime(2024, 3, 1), "A1");
-            Ins("WELCOME_LETTER_DETAILS_VW", "4E", new DateTime(2024, 3, 10), "A2");
-            Ins("WELCOME_LETTER_DETAILS_MV", "4E", new DateTime(2024, 3, 2), "A3");
+            Db.InsertRow("WELCOME_LETTER_DETAILS_VW", "4E", new DateTime(2024, 3, 1), "A1");
+            Db.InsertRow("WELCOME_LETTER_DETAILS_VW", "4E", new DateTime(2024, 3, 10), "A2");
+            Db.InsertRow("WELCOME_LETTER_DETAILS_MV", "4E", new DateTime(2024, 3, 2), "A3");
             // item, branch, angle, closed, arrear, due
             foreach ((string i, string b, string a, string c, int? r, int? d) in new (string, string, string, string, int?, int?)[] { ("I1", "BR1", "A1", null, 5, null), ("I2", "BR2", "A1", null, null, 0),
                 ("I3", "BR1", "A1", "Y", 5, 5), ("I4", "BR1", "A2", null, 5, 5), ("I5", "BR2", "A3", null, null, 3), ("I6", "BR1", "A1", null, 5, 5), ("I7", "BR3", "A1", null, null, null) })
-                Ins("THPP_INCOMEREPORT_VW", "4E", i, b, a, c, r, d);
-            Ins("DELETED_ITEMS", "4E", "I6", null, new DateTime(2024, 3, 1));
-            Ins("HO_BRANCHES", "4E", "BR2", "TESTER");
-            Ins("FAMDET_VW", "I2", "4E", "F1");
-            Ins("FAMDET_VW", "I5", "4E", "F2");
+                Db.InsertRow("THPP_INCOMEREPORT_VW", "4E", i, b, a, c, r, d);
+            Db.InsertRow("DELETED_ITEMS", "4E", "I6", null, new DateTime(2024, 3, 1));
+            Db.InsertRow("HO_BRANCHES", "4E", "BR2", "TESTER");
+            Db.InsertRow("FAMDET_VW", "I2", "4E", "F1");
+            Db.InsertRow("FAMDET_VW", "I5", "4E", "F2");
         }
 
         private static string Items(Ldcommon.ldclasslibrary loSession) =>

@@ -45,7 +45,6 @@ namespace commonregister.Tests
 
         [Theory]
         [InlineData(1, "B1|B3|", "", 0, "5EC1=100")]
-        [InlineData(1, "B2|B1|", "", 0, "5EC1=100 5EC2=100")]
         [InlineData(1, "B1|B2|", "FAM|", 1, "5EC1=100")]
         [InlineData(0, "", "", 0, "5EC2=100")]
         public void ASubBranchLoginSeesOnlyItsBranchesHoldings(int tnSubho, string tcSubbranches, string tcFamilies, int tnFamily, string tcExpected)

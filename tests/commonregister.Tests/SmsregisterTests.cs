@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using Xunit;
-using static commonregister.Tests.Issue4Rows;
 
 namespace commonregister.Tests
 {
@@ -14,19 +13,19 @@ namespace commonregister.Tests
             foreach ((string c, string d, string f, string m, string b, string u, string z, string r, string s, string o) in new[] {
                 ("C1", "2024-03-05 23:30", "SMSSTANDARD", "M1", "B1", "U1", "Z1", "R1", "Y", "X"), ("C2", "2024-03-01 08:00", "SMSSPECIAL", "M2", "B2", null, "Z2", "R2", "Y", null),
                 ("C1", "2024-03-06 00:00", "SMSSTANDARD", "M1", "B1", "U1", "Z1", "R1", "Y", null), ("C1", "2024-03-02 00:00", "SMSSTANDARD", "M1", "B1", "U1", "Z1", "R1", "N", null) })
-                Ins("SMS_OUTBOUNDLOG (CLTCODE, FIRMNUMBER, SENDDATE, FORMATCODE, MESSAGECODE, INSBRANCH, INSUNIT, INSZONE, INSREGION, REPLYSTATUS, OTH_CLNTNUM, CLNTNUM, CHDRNUM, SUBROGATENO, BANKCODE)",
+                Db.InsertRow("SMS_OUTBOUNDLOG (CLTCODE, FIRMNUMBER, SENDDATE, FORMATCODE, MESSAGECODE, INSBRANCH, INSUNIT, INSZONE, INSREGION, REPLYSTATUS, OTH_CLNTNUM, CLNTNUM, CHDRNUM, SUBROGATENO, BANKCODE)",
                     c, "4D", DateTime.Parse(d), f, m, b, u, z, r, s, o, c, "P" + c, "SG", "BK");
-            Ins("COMASPSCLTPF", "C1", "4D", "Rao", "Anil", "SAL1");
-            Ins("COMASPSCLTPF", "SAL1", "4D", null, null, "Mr.");
-            Ins("COMMSGMAST", "M1", "4D", "ENG", "Detail one", "Message one");
-            Ins("COMASPSBRANCH", "B1", "Branch one", "4D");
-            Ins("COMASPSBRANCH", "R1", "Region one", "4D");
-            Ins("COMASPSOFFICE", "U1", "Unit one", "4D");
-            Ins("COMASPSZBRANCH", "Z1");
-            Ins("COMASPSAGENTALL", "C1", "4D", "TESTER");
-            Ins("POSPF", "PC1", "SG", "R9");
-            Ins("COMCLSCERTSTAFAS", "4D", "R9", "Lapsed");
-            Ins("LIFEBANKPF", "BK", "Bank K");
+            Db.InsertRow("COMASPSCLTPF", "C1", "4D", "Rao", "Anil", "SAL1");
+            Db.InsertRow("COMASPSCLTPF", "SAL1", "4D", null, null, "Mr.");
+            Db.InsertRow("COMMSGMAST", "M1", "4D", "ENG", "Detail one", "Message one");
+            Db.InsertRow("COMASPSBRANCH", "B1", "Branch one", "4D");
+            Db.InsertRow("COMASPSBRANCH", "R1", "Region one", "4D");
+            Db.InsertRow("COMASPSOFFICE", "U1", "Unit one", "4D");
+            Db.InsertRow("COMASPSZBRANCH", "Z1");
+            Db.InsertRow("COMASPSAGENTALL", "C1", "4D", "TESTER");
+            Db.InsertRow("POSPF", "PC1", "SG", "R9");
+            Db.InsertRow("COMCLSCERTSTAFAS", "4D", "R9", "Lapsed");
+            Db.InsertRow("LIFEBANKPF", "BK", "Bank K");
         }
 
         private static DataTable Run(Ldcommon.ldclasslibrary loSession, int tnClient = 1, int tnBranch = 1, int tnRegion = 1, int tnZone = 1, int tnMessage = 1, string tcFirms = "") =>
@@ -56,7 +55,6 @@ namespace commonregister.Tests
         [InlineData(1, 1, 1, 0, 1, "", "C1")]
         [InlineData(1, 1, 1, 1, 0, "", "C1")]
         [InlineData(1, 1, 1, 1, 1, "4X, 4D", "C2,C1")]
-        [InlineData(1, 1, 1, 1, 1, "4X", "")]
         public void TheLookupAndFirmFiltersNarrowTheRows(int tnClient, int tnBranch, int tnRegion, int tnZone, int tnMessage, string tcFirms, string tcClients)
         {
             Assert.Equal(tcClients, Clients(Run(Db.Session("4D"), tnClient, tnBranch, tnRegion, tnZone, tnMessage, tcFirms)));

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using Xunit;
-using static commonregister.Tests.Issue4Rows;
 
 namespace commonregister.Tests
 {
@@ -10,23 +9,23 @@ namespace commonregister.Tests
     {
         static StockregisterTests()
         {
-            Ins("TBBBRANCH_PK", "4A", "B99999", null, "ADMIN", "Head office", null);
-            Ins("TBBBRANCH_PK", "4A", "B00001", "B99999", "ADMIN", "Branch one", null);
-            Ins("TBBBRANCH_PK", "4A", "B00002", "B99999", "ADMIN", "Branch two", null);
-            Ins("TBBFIRM_MAST", "4A", "N");
-            Ins("TBBSTATUSNAME_MAST", "A4", "Y");
-            Ins("TBBSCRIPCAT_MAST", "CAT4", "Four Ltd", "Equity", 10);
-            Ins("TBBSCRIP_MAST", "S4", "A4", "CAT4", "FOUR");
-            Ins("TBBTRASFRAGENT_MAST", "TF4", "4A", "Registrar four");
-            Ins("TBBISIN_MAST", "IS4", "4A", "A4", "INE004A01", "BRX");
-            foreach (string lcDp in new[] { "IN300214", "IN300999" }) Ins("TBBDP_MAST", lcDp, new DateTime(2024, 1, 1), "Pune", "411001");
+            Db.InsertRow("TBBBRANCH_PK", "4A", "B99999", null, "ADMIN", "Head office", null);
+            Db.InsertRow("TBBBRANCH_PK", "4A", "B00001", "B99999", "ADMIN", "Branch one", null);
+            Db.InsertRow("TBBBRANCH_PK", "4A", "B00002", "B99999", "ADMIN", "Branch two", null);
+            Db.InsertRow("TBBFIRM_MAST", "4A", "N");
+            Db.InsertRow("TBBSTATUSNAME_MAST", "A4", "Y");
+            Db.InsertRow("TBBSCRIPCAT_MAST", "CAT4", "Four Ltd", "Equity", 10);
+            Db.InsertRow("TBBSCRIP_MAST", "S4", "A4", "CAT4", "FOUR");
+            Db.InsertRow("TBBTRASFRAGENT_MAST", "TF4", "4A", "Registrar four");
+            Db.InsertRow("TBBISIN_MAST", "IS4", "4A", "A4", "INE004A01", "BRX");
+            foreach (string lcDp in new[] { "IN300214", "IN300999" }) Db.InsertRow("TBBDP_MAST", lcDp, new DateTime(2024, 1, 1), "Pune", "411001");
             // client, branch, sub-branch, family
             foreach ((string c, string b, string s, string f) in new[] { ("C1", "B00001", "SB1", "F1"), ("C2", "B00002", "SB2", "F2"), ("C3", "B00001", "SB1", "F3") })
-                Ins("TBWCLIENT_DETAILS (WM_CCLIENTCODE_CA, WM_CNAME_CA, WM_SBRIID_CA, WM_CFIRMNO_CA, WM_CSTATCDE_CA, WM_CBRANCHCD_CA, WM_WSUBB_CA, WM_FMLY_CA)", c, "Name " + c, "SB", "4A", "A4", b, s, f);
+                Db.InsertRow("TBWCLIENT_DETAILS (WM_CCLIENTCODE_CA, WM_CNAME_CA, WM_SBRIID_CA, WM_CFIRMNO_CA, WM_CSTATCDE_CA, WM_CBRANCHCD_CA, WM_WSUBB_CA, WM_FMLY_CA)", c, "Name " + c, "SB", "4A", "A4", b, s, f);
             foreach ((string t, string c, string dp, int d, decimal begin, decimal end) in new[] { ("TBSBO_SETTOCCUR_TRN", "C1", "IN300214", 5, 10.1234m, -2m),
                 ("TBSBO_SETTOCCUR_TRN", "C2", "IN300999", 6, 4m, 4m), ("TBHBOFMSETTOCCUR_TRN", "C2", "IN300999", 1, 7m, 7m), ("TBSBO_SETTOCCUR_TRN", "C3", "IN300214", 31, 1m, 1m),
                 ("TBSBO_SETTOCCUR_TRN", "C1", "IN300214", 40, 9m, 9m) })
-                Ins(t + " (WM_CFIRMNO_CA, WM_CCD_CA, WM_CSCRIPID_CA, WM_CSTATCDE_CA, WM_CTFCODE_CA, WM_SISINID_CA, WM_CDPID_CA, WM_SBRIID_CA, WM_DUSRTRCKDT_DT, WM_DACTUSDT_DT, WM_DCLOSED_DT, WM_NBEGBAL_NU, WM_NENDBAL_NU)",
+                Db.InsertRow(t + " (WM_CFIRMNO_CA, WM_CCD_CA, WM_CSCRIPID_CA, WM_CSTATCDE_CA, WM_CTFCODE_CA, WM_SISINID_CA, WM_CDPID_CA, WM_SBRIID_CA, WM_DUSRTRCKDT_DT, WM_DACTUSDT_DT, WM_DCLOSED_DT, WM_NBEGBAL_NU, WM_NENDBAL_NU)",
                     "4A", c, "S4", "A4", "TF4", "IS4", dp, "SB", new DateTime(2024, 1, 1), new DateTime(2024, 2, 29).AddDays(d), new DateTime(2024, 3, 20), begin, end);
         }
 
