@@ -308,8 +308,9 @@ namespace Oracle.ManagedDataAccess.Client
         private static readonly HashSet<string> oConditionWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         { "AND", "OR", "NOT", "IS", "NULL", "IN", "LIKE", "BETWEEN", "TRUE", "FALSE", "CASE", "WHEN", "THEN", "ELSE", "END", "ESCAPE" };
 
-        /// <summary>A hierarchical query on one table, SELECT .. FROM t [a] [WHERE w] [START WITH s] CONNECT BY c, reads the table through a recursive WITH: the rows that meet s, then each row whose c holds
-        /// with a row already read as PRIOR; w filters the result, as in Oracle.</summary>
+        /// <summary>A hierarchical query on one table, SELECT .. FROM t [a] [WHERE w] [START WITH s] CONNECT BY c, reads
+        /// the table through a recursive WITH: the rows that meet s, then each row whose c holds with a row already read
+        /// as PRIOR; w filters the result, as in Oracle.</summary>
         private static void ConnectBy(List<Node> taItems) => EachQueryBlock(taItems, ConnectByBlock);
 
         private static List<Node> ConnectByBlock(List<Node> taBlock)
