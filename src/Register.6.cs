@@ -49,12 +49,12 @@ namespace commonregister
 
                 if (string.IsNullOrEmpty(tcCashsettlementfilter))
                 {
-                    tcCashsettlementfilter = "select settlementno,settlementtype from vwwsettlement where trunc(sysdate)>=trunc(stdate) and trunc(sysdate)<=trunc(enddate)";
+                    tcCashsettlementfilter = " and (settlementno,settlementtype) in (select settlementno,settlementtype from vwwsettlement where trunc(sysdate)>=trunc(stdate) and trunc(sysdate)<=trunc(enddate))";
                 }
 
                 if (string.IsNullOrEmpty(tcFosettlementfilter))
                 {
-                    tcFosettlementfilter = "select settlementno,settlementtype from vwwsettlement where trunc(sysdate)>=trunc(stdate) and trunc(sysdate)<=trunc(enddate) and settlementno like '1%'";
+                    tcFosettlementfilter = " and (settlementno,settlementtype) in (select settlementno,settlementtype from vwwsettlement where trunc(sysdate)>=trunc(stdate) and trunc(sysdate)<=trunc(enddate) and settlementno like '1%')";
                 }
 
                 lcBranch = "";
@@ -76,10 +76,10 @@ namespace commonregister
 
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcBranch = "(";
-                                lcAltfilter = "(";
+                                lcBranch = " where substr(trim(branch_code),0,1) in (";
+                                lcAltfilter = " and sessionno in(";
                                 lcFilter = "(";
-                                lcAltfilte = "(";
+                                lcAltfilte = " and branchcode in (";
                                 for (lnI = 0; lnI <= loLdcommon.gaSubbranchho.Length - 1; lnI++)
                                 {
                                     string lcSubbranch = EscapeSaudaregisterLiteral(loLdcommon.gaSubbranchho[lnI]);
@@ -88,23 +88,20 @@ namespace commonregister
                                     lcFilter = lcFilter + "'" + lcSubbranch + "'";
                                     lcAltfilte = lcAltfilte + "'" + lcSubbranch + "'";
 
-                                    if (lnI + 1 <= loLdcommon.gaSubbranchho.Length - 1)
+                                    if (lnI + 1 <= loLdcommon.gaSubbranchho.Length - 1 && loLdcommon.gaSubbranchho[lnI + 1].Trim() != string.Empty)
                                     {
-                                        if (loLdcommon.gaSubbranchho[lnI + 1].Trim() != string.Empty)
-                                        {
-                                            lcBranch += ",";
-                                            lcAltfilter += ",";
-                                            lcFilter += ",";
-                                            lcAltfilte += ",";
-                                        }
-                                        else
-                                        {
-                                            lcBranch += ")";
-                                            lcAltfilter += ")";
-                                            lcFilter += ")";
-                                            lcAltfilte += ")";
-                                            break;
-                                        }
+                                        lcBranch += ",";
+                                        lcAltfilter += ",";
+                                        lcFilter += ",";
+                                        lcAltfilte += ",";
+                                    }
+                                    else
+                                    {
+                                        lcBranch += ")";
+                                        lcAltfilter += ")";
+                                        lcFilter += ")";
+                                        lcAltfilte += ")";
+                                        break;
                                     }
                                 }
                             }
@@ -165,17 +162,14 @@ namespace commonregister
                                         lcFilteraltql = lcFilteraltql + " select branchcode from vwwbranch where clientcode='" + lcSubbranchcode + "'";
                                     }
 
-                                    if (lnI + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
+                                    if (lnI + 1 <= loLdcommon.gaSubbranchcode.Length - 1 && loLdcommon.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
                                     {
-                                        if (loLdcommon.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
-                                        {
-                                            lcFilteraltql += ",";
-                                        }
-                                        else
-                                        {
-                                            lcFilteraltql += ")";
-                                            break;
-                                        }
+                                        lcFilteraltql += ",";
+                                    }
+                                    else
+                                    {
+                                        lcFilteraltql += ")";
+                                        break;
                                     }
                                 }
                             }
@@ -183,10 +177,10 @@ namespace commonregister
                         else
                         {
                             string lcBranchcode = EscapeSaudaregisterLiteral(loLdcommon.gcBranchcode);
-                            lcBranch = " where substr(trim(branch_code),0,1) in ('" + lcBranchcode + "'";
-                            lcAltfilter = " and sessionno in('" + lcBranchcode + "'";
-                            lcFilter = "('" + lcBranchcode + "'";
-                            lcAltfilte = " and branchcode in('" + lcBranchcode + "'";
+                            lcBranch = " where substr(trim(branch_code),0,1) in ('" + lcBranchcode + "')";
+                            lcAltfilter = " and sessionno in('" + lcBranchcode + "')";
+                            lcFilter = "('" + lcBranchcode + "')";
+                            lcAltfilte = " and branchcode in('" + lcBranchcode + "')";
                         }
                     }
                 }
@@ -194,17 +188,17 @@ namespace commonregister
                 bool llFamilyfilter = loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1;
 
                 lcQuery = string.Empty;
-                lcQuery += "with titan_execution_temp as (select sellerlocation,buyerlocation, ordernumber,remarks,orderpolicy,cmdtransactionid from vwmirctl where firmnumber='=lcFirmnumber' and executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate))";
-                lcQuery += ",titan_execution as(select sellerlocation,buyerlocation,ordernumber,remarks,orderpolicy from titan_execution_temp a inner join intraday.vwmettransaction b on b.firmnumber='=lcFirmnumber' and a.cmdtransactionid=b.transactionid)";
-                lcQuery += ",cteb as(select clientcode,settlementno,scripcode,saudatype,buysell,branchcode,sum(quantity) quantity from vwwsaudapending where firmnumber='=lcFirmnumber' and buysell='B' and scripgroup<>'" + "FO" + "'" + " group by clientcode,settlementno,scripcode,saudatype,buysell,branchcode)";
-                lcQuery += ",ctes as(select clientcode,settlementno,scripcode,saudatype,buysell,branchcode,sum(quantity) quantity from vwwsaudapending where firmnumber='=lcFirmnumber' and buysell='S' and scripgroup<>'" + "FO" + "'" + " group by clientcode,settlementno,scripcode,saudatype,buysell,branchcode)";
+                lcQuery += "with titan_execution_temp as (select sellerlocation,buyerlocation, ordernumber,remarks,orderpolicy,cmdtransactionid from vwmirctl where firmnumber='" + lcFirmnumber + "' and executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate))";
+                lcQuery += ",titan_execution as(select sellerlocation,buyerlocation,ordernumber,remarks,orderpolicy from titan_execution_temp a inner join intraday.vwmettransaction b on b.firmnumber='" + lcFirmnumber + "' and a.cmdtransactionid=b.transactionid)";
+                lcQuery += ",cteb as(select clientcode,settlementno,scripcode,saudatype,buysell,branchcode,sum(quantity) quantity from vwwsaudapending where firmnumber='" + lcFirmnumber + "' and buysell='B' and scripgroup<>'" + "FO" + "'" + " group by clientcode,settlementno,scripcode,saudatype,buysell,branchcode)";
+                lcQuery += ",ctes as(select clientcode,settlementno,scripcode,saudatype,buysell,branchcode,sum(quantity) quantity from vwwsaudapending where firmnumber='" + lcFirmnumber + "' and buysell='S' and scripgroup<>'" + "FO" + "'" + " group by clientcode,settlementno,scripcode,saudatype,buysell,branchcode)";
                 lcQuery += " select a.clientcode,dealingclientcode,a.scripcode,sectortype2 ssh,upsidecktsymbol upsh,a.settlementno,periodcode,quantity adjustedquantity,quantity,debitrate,creditrate,debitvalue,creditvalue,-(debitvalue-creditvalue) tradingamount,";
                 lcQuery += " 0 settlementrate,0 settlementamount,sysdate settlementdate,sysdate voucherdate,sysdate payoutdate,saudatype,instrumentgroup,duedate expirydate,optiontype,strikeprice,brokragescheme,branchcodeorg,'' firmcode,'' logid,0 systemid ";
                 lcQuery += ",debitcost,debitbrokerage,(debitcost-debitbrokerage) debitothercharges";
                 lcQuery += ",b.orderpolicy";
-                lcQuery += ",(select cmdgrouporderid from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) strategyid";
-                lcQuery += ",(select remarks from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) ordertag";
-                lcQuery += ",(select forecasttype from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) intradaytag";
+                lcQuery += ",(select cmdgrouporderid from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) strategyid";
+                lcQuery += ",(select remarks from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) ordertag";
+                lcQuery += ",(select forecasttype from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) intradaytag";
                 lcQuery += ",(select orderpolicy from titan_execution where ordernumber=a.linkid and remarks=substr(a.scripcode,1,instr(a.scripcode,'=COVER=')-1)) coverorderpolicy ";
                 lcQuery += ",(select sellerlocation from titan_execution where ordernumber=a.linkid) sellerlocation";
                 lcQuery += ",(select buyerlocation from titan_execution where ordernumber=a.linkid) buyerlocation";
@@ -230,17 +224,17 @@ namespace commonregister
                 }
                 lcQuery = lcQuery + " and scripgroup='" + "INTRADAY" + "' and firmnumber='" + lcFirmnumber + "'" + tcCashsettlementfilter.Replace("django_choice_field_0_placeholder ", "");
                 lcQuery = lcQuery + " " + lcFilteraltql + " " + lcFilter;
-                lcQuery += " ) clientdetail inner join vwwscrip on vwwscrip.firmnumber='=lcFirmnumber' and clientdetail.scripcode=vwwscrip.scripcode";
+                lcQuery += " ) clientdetail inner join vwwscrip on vwwscrip.firmnumber='" + lcFirmnumber + "' and clientdetail.scripcode=vwwscrip.scripcode";
                 lcQuery += ")django_choice_field_0_placeholder clientcode_main_filtered,settlementno,scripcode,duedate,instrumentgroup,optiontype,strikeprice,periodcode,sectortype2,upsidecktsymbol,saudatype,brokragescheme,linkid,debitcost,debitbrokerage";
-                lcQuery += " ) a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='=lcFirmnumber' ";
+                lcQuery += " ) a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='" + lcFirmnumber + "' ";
                 lcQuery += " union all";
                 lcQuery += " select a.clientcode,dealingclientcode,a.scripcode,sectortype2 ssh,upsidecktsymbol upsh,a.settlementno,periodcode,quantity adjustedquantity,quantity,debitrate,creditrate,debitvalue,creditvalue,-(debitvalue-creditvalue) tradingamount,";
                 lcQuery += " 0 settlementrate,0 settlementamount,sysdate settlementdate,sysdate voucherdate,sysdate payoutdate,saudatype,instrumentgroup,duedate expirydate,optiontype,strikeprice,brokragescheme,branchcodeorg,'' firmcode,'' logid,0 systemid ";
                 lcQuery += ",debitcost,debitbrokerage,(debitcost-debitbrokerage) debitothercharges";
                 lcQuery += ",b.orderpolicy";
-                lcQuery += ",(select cmdgrouporderid from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) strategyid";
-                lcQuery += ",(select remarks from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) ordertag";
-                lcQuery += ",(select forecasttype from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) intradaytag";
+                lcQuery += ",(select cmdgrouporderid from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) strategyid";
+                lcQuery += ",(select remarks from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) ordertag";
+                lcQuery += ",(select forecasttype from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) intradaytag";
                 lcQuery += ",(select orderpolicy from titan_execution where ordernumber=a.linkid and remarks=substr(a.scripcode,1,instr(a.scripcode,'=COVER=')-1)) coverorderpolicy ";
                 lcQuery += ",(select sellerlocation from titan_execution where ordernumber=a.linkid) sellerlocation";
                 lcQuery += ",(select buyerlocation from titan_execution where ordernumber=a.linkid) buyerlocation";
@@ -266,16 +260,16 @@ namespace commonregister
                 }
                 lcQuery = lcQuery + " and scripgroup='" + "INTRADAY" + "' and firmnumber='" + lcFirmnumber + "'" + tcCashsettlementfilter.Replace("django_choice_field_0_placeholder ", "");
                 lcQuery = lcQuery + ") " + lcFilteraltql + lcFilter;
-                lcQuery += " ) clientdetail inner join vwwscrip on vwwscrip.firmnumber='=lcFirmnumber' and clientdetail.scripcode=vwwscrip.scripcode";
+                lcQuery += " ) clientdetail inner join vwwscrip on vwwscrip.firmnumber='" + lcFirmnumber + "' and clientdetail.scripcode=vwwscrip.scripcode";
                 lcQuery += ")django_choice_field_0_placeholder clientcode_main_filtered,settlementno,scripcode,duedate,instrumentgroup,optiontype,strikeprice,periodcode,sectortype2,upsidecktsymbol,saudatype,brokragescheme,linkid,debitcost,debitbrokerage";
-                lcQuery += " ) a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='=lcFirmnumber' ";
+                lcQuery += " ) a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='" + lcFirmnumber + "' ";
                 lcQuery += " union all";
                 lcQuery += " select dealingclientcode clientcode,dealingclientcode,a.scripcode,sectortype2 ssh,upsidecktsymbol upsh,a.settlementno,periodcode,quantity adjustedquantity,quantity,debitrate,creditrate,debitvalue,creditvalue,-(debitvalue-creditvalue) tradingamount,";
                 lcQuery += " 0 settlementrate,0 settlementamount,expirydate settlementdate,expirydate voucherdate,a.payoutdate,settlementtype saudatype,instrumentgroup,duedate expirydate,case when instrumentgroup like '" + "FUT" + "%' then '" + "XX" + "' else optiontype end optiontype,strikeprice,brokragescheme,branchcodeorg,'' firmcode,'' logid,0 systemid,debitrecievable debitcost,debitrecievable-brokerage debitbrokerage,debitrecievable-brokerage debitothercharges";
                 lcQuery += ",b.orderpolicy";
-                lcQuery += ",(select cmdgrouporderid from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) strategyid";
-                lcQuery += ",(select remarks from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) ordertag";
-                lcQuery += ",(select forecasttype from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) forecasttype";
+                lcQuery += ",(select cmdgrouporderid from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) strategyid";
+                lcQuery += ",(select remarks from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) ordertag";
+                lcQuery += ",(select forecasttype from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) forecasttype";
                 lcQuery += ",(select orderpolicy from titan_execution where ordernumber=a.linkid and remarks=substr(a.scripcode,1,instr(a.scripcode,'=COVER=')-1)) coverorderpolicy";
                 lcQuery += ",(select sellerlocation from titan_execution where ordernumber=a.linkid) sellerlocation";
                 lcQuery += ",(select buyerlocation from titan_execution where ordernumber=a.linkid) buyerlocation";
@@ -284,16 +278,16 @@ namespace commonregister
                 lcQuery += " with cte_option_chain_output as (";
                 lcQuery += " select a.sectorcode,a.instrumentgroup,a.duedate,settlementdate,cast(a.strikeprice as Integer) strikeprice,rate";
                 lcQuery += ",lag(a.strikeprice,1)over(partition by a.sectorcode,a.instrumentgroup,a.settlementdate order by a.strikeprice) previousstrikeprice,lead(a.strikeprice,1)over(partition by a.sectorcode,a.instrumentgroup,a.settlementdate order by a.strikeprice) nextstrikeprice";
-                lcQuery += " from vwwbrandrate a where rateentryid = '=lcFirmnumber'||'U0000000000000'";
+                lcQuery += " from vwwbrandrate a where rateentryid = '" + lcFirmnumber + "'||'U0000000000000'";
                 lcQuery += " and instrumentgroup like substr(a.scripcode,4,3)||'%'";
                 lcQuery += " and duedate=a.duedate";
-                lcQuery += " and d.sectorcode=nvl((select d.cashsectorcode from vwwscrip d where d.firmnumber='=lcFirmnumber' and d.scripcode=a.scripcode),(select sectorcode from vwwstitch where scripcodetitch=a.scripcode))";
-                lcQuery += " and instrumentgroup=nvl((select substr(d.upsidecktsymbol,7,3) from vwwscrip d where d.firmnumber='=lcFirmnumber' and d.scripcode=a.scripcode),(select instrumentgroup from vwwstitch where scripcodetitch=a.scripcode))";
+                lcQuery += " and d.sectorcode=nvl((select d.cashsectorcode from vwwscrip d where d.firmnumber='" + lcFirmnumber + "' and d.scripcode=a.scripcode),(select sectorcode from vwwstitch where scripcodetitch=a.scripcode))";
+                lcQuery += " and instrumentgroup=nvl((select substr(d.upsidecktsymbol,7,3) from vwwscrip d where d.firmnumber='" + lcFirmnumber + "' and d.scripcode=a.scripcode),(select instrumentgroup from vwwstitch where scripcodetitch=a.scripcode))";
                 lcQuery += " and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
                 lcQuery += " ),cte_previous_indicator_output as (";
                 lcQuery += " select sectorcode,instrumentgroup,duedate,settlementdate,cast(strikeprice as Integer) strikeprice,rate,strikeprice";
                 lcQuery += ",lag(rate,1)for update over(order by strikeprice,confighead desc) previous_rate,lead(rate,1)for update over(order by strikeprice,confighead desc) next_rate,confighead";
-                lcQuery += " from vwwbrandrate where rateentryid='=lcFirmnumber'||'M' and instrumentgroup=d.upsidecktsymbol and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
+                lcQuery += " from vwwbrandrate where rateentryid='" + lcFirmnumber + "'||'M' and instrumentgroup=d.upsidecktsymbol and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
                 lcQuery += " )";
 
                 #region atm_iv_output
@@ -342,16 +336,16 @@ namespace commonregister
                 lcQuery += " with cte_option_chain_output as (";
                 lcQuery += " select a.sectorcode,a.instrumentgroup,a.duedate,settlementdate,cast(a.strikeprice as Integer) strikeprice,rate";
                 lcQuery += ",lag(a.strikeprice,1)over(partition by a.sectorcode,a.instrumentgroup,a.settlementdate order by a.strikeprice) previousstrikeprice,lead(a.strikeprice,1)over(partition by a.sectorcode,a.instrumentgroup,a.settlementdate order by a.strikeprice) nextstrikeprice";
-                lcQuery += " from vwwbrandrate a where rateentryid = '=lcFirmnumber'||'F0000000000000'";
+                lcQuery += " from vwwbrandrate a where rateentryid = '" + lcFirmnumber + "'||'F0000000000000'";
                 lcQuery += " and instrumentgroup like substr(a.scripcode,4,3)||'%'";
                 lcQuery += " and duedate=a.duedate";
-                lcQuery += " and d.sectorcode=nvl((select d.cashsectorcode from vwwscrip d where d.firmnumber='=lcFirmnumber' and d.scripcode=a.scripcode),(select sectorcode from vwwstitch where scripcodetitch=a.scripcode))";
-                lcQuery += " and instrumentgroup=nvl((select substr(d.upsidecktsymbol,7,3) from vwwscrip d where d.firmnumber='=lcFirmnumber' and d.scripcode=a.scripcode),(select instrumentgroup from vwwstitch where scripcodetitch=a.scripcode))";
+                lcQuery += " and d.sectorcode=nvl((select d.cashsectorcode from vwwscrip d where d.firmnumber='" + lcFirmnumber + "' and d.scripcode=a.scripcode),(select sectorcode from vwwstitch where scripcodetitch=a.scripcode))";
+                lcQuery += " and instrumentgroup=nvl((select substr(d.upsidecktsymbol,7,3) from vwwscrip d where d.firmnumber='" + lcFirmnumber + "' and d.scripcode=a.scripcode),(select instrumentgroup from vwwstitch where scripcodetitch=a.scripcode))";
                 lcQuery += " and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
                 lcQuery += " ),cte_previous_indicator_output as (";
                 lcQuery += " select sectorcode,instrumentgroup,duedate,settlementdate,cast(strikeprice as Integer) strikeprice,rate,strikeprice";
                 lcQuery += ",lag(rate,1)for update over(order by strikeprice,confighead desc) previous_rate,lead(rate,1)for update over(order by strikeprice,confighead desc) next_rate,confighead";
-                lcQuery += " from vwwbrandrate where rateentryid='=lcFirmnumber'||'M' and instrumentgroup=d.upsidecktsymbol and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
+                lcQuery += " from vwwbrandrate where rateentryid='" + lcFirmnumber + "'||'M' and instrumentgroup=d.upsidecktsymbol and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
                 lcQuery += " )";
 
                 #region atm_iv_output
@@ -415,18 +409,18 @@ namespace commonregister
                     lcQuery += " )";
                 }
                 lcQuery = lcQuery + " and substr(scripcode,4,1) in('F','O') and firmnumber='" + lcFirmnumber + "'" + tcFosettlementfilter.Replace("django_choice_field_0_placeholder ", "");
-                lcQuery = lcQuery + " ) c where c.firmnumber='=lcFirmnumber'" + lcAltfilte;
-                lcQuery += " group by c.dealingclientcode,c.clientcode,c.settlementno,c.scripcode,c.expirydate,c.settlementtype,c.periodcode,c.settlementrate,c.branchcode,c.debitcost,c.payoutdate,c.brokragescheme,c.linkid order by c.clientcode,c.scripcode,c.expirydate) clientmaster inner join vwwscrip on vwwscrip.firmnumber='=lcFirmnumber' and clientmaster.scripcode=vwwscrip.scripcode";
+                lcQuery = lcQuery + " ) c where c.firmnumber='" + lcFirmnumber + "'" + lcAltfilte;
+                lcQuery += " group by c.dealingclientcode,c.clientcode,c.settlementno,c.scripcode,c.expirydate,c.settlementtype,c.periodcode,c.settlementrate,c.branchcode,c.debitcost,c.payoutdate,c.brokragescheme,c.linkid order by c.clientcode,c.scripcode,c.expirydate) clientmaster inner join vwwscrip on vwwscrip.firmnumber='" + lcFirmnumber + "' and clientmaster.scripcode=vwwscrip.scripcode";
                 lcQuery += ")django_choice_field_0_placeholder clientcode_main_filtered,scripcode,expirydate,settlementtype,periodcode,branchcode,sectortype2,upsidecktsymbol,debitcost,debitrecievable,brokragescheme,linkid,payoutdate";
-                lcQuery += ") a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='=lcFirmnumber' ";
-                lcQuery += " left outer join vwwfogroup d on a.scripcode=d.scripcode and d.firmnumber='=lcFirmnumber' ";
+                lcQuery += ") a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='" + lcFirmnumber + "' ";
+                lcQuery += " left outer join vwwfogroup d on a.scripcode=d.scripcode and d.firmnumber='" + lcFirmnumber + "' ";
                 lcQuery += " union all";
                 lcQuery += " select dealingclientcode clientcode,dealingclientcode,a.scripcode,sectortype2 ssh,upsidecktsymbol upsh,a.settlementno,periodcode,quantity adjustedquantity,quantity,debitrate,creditrate,debitvalue,creditvalue,-(debitvalue-creditvalue) tradingamount,";
                 lcQuery += " 0 settlementrate,0 settlementamount,expirydate settlementdate,expirydate voucherdate,a.payoutdate,settlementtype saudatype,instrumentgroup,duedate expirydate,case when instrumentgroup like '" + "FUT" + "%' then '" + "XX" + "' else optiontype end optiontype,strikeprice,brokragescheme,branchcodeorg,'' firmcode,'' logid,0 systemid,debitrecievable debitcost,debitrecievable-brokerage debitbrokerage,debitrecievable-brokerage debitothercharges";
                 lcQuery += ",b.orderpolicy";
-                lcQuery += ",(select cmdgrouporderid from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) strategyid";
-                lcQuery += ",(select remarks from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) ordertag";
-                lcQuery += ",(select forecasttype from vwmirctl where firmnumber='=lcFirmnumber' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) forecasttype";
+                lcQuery += ",(select cmdgrouporderid from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) strategyid";
+                lcQuery += ",(select remarks from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) ordertag";
+                lcQuery += ",(select forecasttype from vwmirctl where firmnumber='" + lcFirmnumber + "' and ordernumber=a.linkid and  executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate)) forecasttype";
                 lcQuery += ",(select orderpolicy from titan_execution where ordernumber=a.linkid and remarks=substr(a.scripcode,1,instr(a.scripcode,'=COVER=')-1)) coverorderpolicy";
                 lcQuery += ",(select sellerlocation from titan_execution where ordernumber=a.linkid) sellerlocation";
                 lcQuery += ",(select buyerlocation from titan_execution where ordernumber=a.linkid) buyerlocation";
@@ -435,16 +429,16 @@ namespace commonregister
                 lcQuery += " with cte_option_chain_output as (";
                 lcQuery += " select a.sectorcode,a.instrumentgroup,a.duedate,settlementdate,cast(a.strikeprice as Integer) strikeprice,rate";
                 lcQuery += ",lag(a.strikeprice,1)over(partition by a.sectorcode,a.instrumentgroup,a.settlementdate order by a.strikeprice) previousstrikeprice,lead(a.strikeprice,1)over(partition by a.sectorcode,a.instrumentgroup,a.settlementdate order by a.strikeprice) nextstrikeprice";
-                lcQuery += " from vwwbrandrate a where rateentryid = '=lcFirmnumber'||'U0000000000000'";
+                lcQuery += " from vwwbrandrate a where rateentryid = '" + lcFirmnumber + "'||'U0000000000000'";
                 lcQuery += " and instrumentgroup like substr(a.scripcode,4,3)||'%'";
                 lcQuery += " and duedate=a.duedate";
-                lcQuery += " and d.sectorcode=nvl((select d.cashsectorcode from vwwscrip d where d.firmnumber='=lcFirmnumber' and d.scripcode=a.scripcode),(select sectorcode from vwwstitch where scripcodetitch=a.scripcode))";
-                lcQuery += " and instrumentgroup=nvl((select substr(d.upsidecktsymbol,7,3) from vwwscrip d where d.firmnumber='=lcFirmnumber' and d.scripcode=a.scripcode),(select instrumentgroup from vwwstitch where scripcodetitch=a.scripcode))";
+                lcQuery += " and d.sectorcode=nvl((select d.cashsectorcode from vwwscrip d where d.firmnumber='" + lcFirmnumber + "' and d.scripcode=a.scripcode),(select sectorcode from vwwstitch where scripcodetitch=a.scripcode))";
+                lcQuery += " and instrumentgroup=nvl((select substr(d.upsidecktsymbol,7,3) from vwwscrip d where d.firmnumber='" + lcFirmnumber + "' and d.scripcode=a.scripcode),(select instrumentgroup from vwwstitch where scripcodetitch=a.scripcode))";
                 lcQuery += " and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
                 lcQuery += " ),cte_previous_indicator_output as (";
                 lcQuery += " select sectorcode,instrumentgroup,duedate,settlementdate,cast(strikeprice as Integer) strikeprice,rate,strikeprice";
                 lcQuery += ",lag(rate,1)for update over(order by strikeprice,confighead desc) previous_rate,lead(rate,1)for update over(order by strikeprice,confighead desc) next_rate,confighead";
-                lcQuery += " from vwwbrandrate where rateentryid='=lcFirmnumber'||'M' and instrumentgroup=d.upsidecktsymbol and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
+                lcQuery += " from vwwbrandrate where rateentryid='" + lcFirmnumber + "'||'M' and instrumentgroup=d.upsidecktsymbol and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
                 lcQuery += " )";
 
                 #region atm_iv_output
@@ -493,16 +487,16 @@ namespace commonregister
                 lcQuery += " with cte_option_chain_output as (";
                 lcQuery += " select a.sectorcode,a.instrumentgroup,a.duedate,settlementdate,cast(a.strikeprice as Integer) strikeprice,rate";
                 lcQuery += ",lag(a.strikeprice,1)over(partition by a.sectorcode,a.instrumentgroup,a.settlementdate order by a.strikeprice) previousstrikeprice,lead(a.strikeprice,1)over(partition by a.sectorcode,a.instrumentgroup,a.settlementdate order by a.strikeprice) nextstrikeprice";
-                lcQuery += " from vwwbrandrate a where rateentryid = '=lcFirmnumber'||'F0000000000000'";
+                lcQuery += " from vwwbrandrate a where rateentryid = '" + lcFirmnumber + "'||'F0000000000000'";
                 lcQuery += " and instrumentgroup like substr(a.scripcode,4,3)||'%'";
                 lcQuery += " and duedate=a.duedate";
-                lcQuery += " and d.sectorcode=nvl((select d.cashsectorcode from vwwscrip d where d.firmnumber='=lcFirmnumber' and d.scripcode=a.scripcode),(select sectorcode from vwwstitch where scripcodetitch=a.scripcode))";
-                lcQuery += " and instrumentgroup=nvl((select substr(d.upsidecktsymbol,7,3) from vwwscrip d where d.firmnumber='=lcFirmnumber' and d.scripcode=a.scripcode),(select instrumentgroup from vwwstitch where scripcodetitch=a.scripcode))";
+                lcQuery += " and d.sectorcode=nvl((select d.cashsectorcode from vwwscrip d where d.firmnumber='" + lcFirmnumber + "' and d.scripcode=a.scripcode),(select sectorcode from vwwstitch where scripcodetitch=a.scripcode))";
+                lcQuery += " and instrumentgroup=nvl((select substr(d.upsidecktsymbol,7,3) from vwwscrip d where d.firmnumber='" + lcFirmnumber + "' and d.scripcode=a.scripcode),(select instrumentgroup from vwwstitch where scripcodetitch=a.scripcode))";
                 lcQuery += " and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
                 lcQuery += " ),cte_previous_indicator_output as (";
                 lcQuery += " select sectorcode,instrumentgroup,duedate,settlementdate,cast(strikeprice as Integer) strikeprice,rate,strikeprice";
                 lcQuery += ",lag(rate,1)for update over(order by strikeprice,confighead desc) previous_rate,lead(rate,1)for update over(order by strikeprice,confighead desc) next_rate,confighead";
-                lcQuery += " from vwwbrandrate where rateentryid='=lcFirmnumber'||'M' and instrumentgroup=d.upsidecktsymbol and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
+                lcQuery += " from vwwbrandrate where rateentryid='" + lcFirmnumber + "'||'M' and instrumentgroup=d.upsidecktsymbol and settlementdate=(decode(to_char(sysdate, 'D'), '7', trunc(sysdate - 1), '1', trunc(sysdate + 1), trunc(sysdate)))";
                 lcQuery += " )";
 
                 #region atm_iv_output
@@ -566,14 +560,14 @@ namespace commonregister
                     lcQuery += " )";
                 }
                 lcQuery = lcQuery + " and substr(scripcode,4,1) in('F','O') and firmnumber='" + lcFirmnumber + "'" + tcFosettlementfilter.Replace("django_choice_field_0_placeholder ", "");
-                lcQuery = lcQuery + " ) c where c.firmnumber='=lcFirmnumber'" + lcAltfilte;
-                lcQuery += " group by c.dealingclientcode,c.clientcode,c.settlementno,c.scripcode,c.expirydate,c.settlementtype,c.periodcode,c.settlementrate,c.branchcode,c.debitcost,c.payoutdate,c.brokragescheme,c.linkid order by c.clientcode,c.scripcode,c.expirydate) clientmaster inner join vwwscrip on vwwscrip.firmnumber='=lcFirmnumber' and clientmaster.scripcode=vwwscrip.scripcode";
+                lcQuery = lcQuery + " ) c where c.firmnumber='" + lcFirmnumber + "'" + lcAltfilte;
+                lcQuery += " group by c.dealingclientcode,c.clientcode,c.settlementno,c.scripcode,c.expirydate,c.settlementtype,c.periodcode,c.settlementrate,c.branchcode,c.debitcost,c.payoutdate,c.brokragescheme,c.linkid order by c.clientcode,c.scripcode,c.expirydate) clientmaster inner join vwwscrip on vwwscrip.firmnumber='" + lcFirmnumber + "' and clientmaster.scripcode=vwwscrip.scripcode";
                 lcQuery += ")django_choice_field_0_placeholder clientcode_main_filtered,scripcode,expirydate,settlementtype,periodcode,branchcode,sectortype2,upsidecktsymbol,debitcost,debitrecievable,brokragescheme,linkid,payoutdate";
-                lcQuery += ") a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='=lcFirmnumber' ";
-                lcQuery += " left outer join vwwfogroup d on a.scripcode=d.scripcode and d.firmnumber='=lcFirmnumber' ";
+                lcQuery += ") a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='" + lcFirmnumber + "' ";
+                lcQuery += " left outer join vwwfogroup d on a.scripcode=d.scripcode and d.firmnumber='" + lcFirmnumber + "' ";
                 lcQuery = lcQuery + " where b.firmnumber='" + lcFirmnumber + "'";
-                lcQuery += " and (coalesce(cancelfollowerorderno,0) is null or cancelfollowerorderno>0) ";
-                lcQuery = lcQuery + " where b.firmnumber='" + lcFirmnumber + "'";
+                lcQuery += " and (cancelfollowerorderno is null or cancelfollowerorderno>0) ";
+                lcQuery = lcQuery + " and b.firmnumber='" + lcFirmnumber + "'";
                 lcQuery += " and quantity<>0";
                 lcQuery = lcQuery + " and exists(select 1 from vwwscrip where vwwscrip.firmnumber='" + lcFirmnumber + "'";
                 lcQuery += " and vwwscrip.scripcode=a.scripcode)";
@@ -724,9 +718,9 @@ namespace commonregister
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
-                loLdcommon.gcConn.Dispose();
+                loLdcommon.gcConn?.Dispose();
                 loLdcommon.gcConn = null;
             }
         }

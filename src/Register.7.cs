@@ -86,31 +86,25 @@ namespace commonregister
                                 lcWhere = "and (";
                                 lcWheredirect = "and (";
 
-                                // Each entry adds "(col='x') or ". An empty next entry closes the
-                                // list with "1=0)" and stops the loop, so blank trailing slots in
-                                // the array are ignored.
+                                // Each entry adds "(col='x') or ". An empty next entry, or the end
+                                // of the array, closes the list with "1=0)" and stops the loop, so
+                                // blank trailing slots in the array are ignored.
                                 for (int lnI = 0; lnI <= loLdcommon.gaSubbranchho.Length - 1; lnI++)
                                 {
                                     lcWhere = lcWhere + "(a.svchobranchcode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchho[lnI]) + "'" + ")" + " or ";
                                     lcWheredirect = lcWheredirect + "( a1.svchobranchcode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchho[lnI]) + "'" + ")" + " or ";
 
-                                    // The last entry never reaches the closing step, so the text
-                                    // ends on "or ". This only forms a complete clause when an
-                                    // empty slot follows a real code.
-                                    if ((lnI + 1) <= loLdcommon.gaSubbranchho.Length - 1)
+                                    if ((lnI + 1) <= loLdcommon.gaSubbranchho.Length - 1 && loLdcommon.gaSubbranchho[lnI + 1].Trim() != string.Empty)
                                     {
-                                        if (loLdcommon.gaSubbranchho[lnI + 1].Trim() != string.Empty)
-                                        {
-                                        }
-                                        else
-                                        {
-                                            // "1=0" is always false, so it ends the OR chain
-                                            // without adding a match and gives the dangling "or "
-                                            // a right-hand side.
-                                            lcWhere += "1=0)";
-                                            lcWheredirect += "1=0)";
-                                            break;
-                                        }
+                                    }
+                                    else
+                                    {
+                                        // "1=0" is always false, so it ends the OR chain without
+                                        // adding a match and gives the dangling "or " a right-hand
+                                        // side.
+                                        lcWhere += "1=0)";
+                                        lcWheredirect += "1=0)";
+                                        break;
                                     }
                                 }
                             }
@@ -170,17 +164,14 @@ namespace commonregister
                                     }
 
                                     // Uses the same terminate rule as the branch list: "1=0)" plus
-                                    // stop on an empty next code.
-                                    if ((lnI + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
+                                    // stop on an empty next code or the end of the array.
+                                    if ((lnI + 1) <= loLdcommon.gaSubbranchcode.Length - 1 && loLdcommon.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
                                     {
-                                        if (loLdcommon.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
-                                        {
-                                        }
-                                        else
-                                        {
-                                            lcWheresub += "1=0)";
-                                            break;
-                                        }
+                                    }
+                                    else
+                                    {
+                                        lcWheresub += "1=0)";
+                                        break;
                                     }
                                 }
                             }

@@ -49,17 +49,14 @@ namespace commonregister
                                 for (laco = 0; (laco <= (loLdcommon.gaSubbranchho.Length - 1)); laco++)
                                 {
                                     lcBranchidentry = (lcBranchidentry + ("'" + (loLdcommon.gaSubbranchho[laco] + "'")));
-                                    if (((laco + 1) <= (loLdcommon.gaSubbranchho.Length - 1)))
+                                    if (((laco + 1) <= (loLdcommon.gaSubbranchho.Length - 1)) && (loLdcommon.gaSubbranchho[(laco + 1)].Trim() != string.Empty))
                                     {
-                                        if ((loLdcommon.gaSubbranchho[(laco + 1)].Trim() != string.Empty))
-                                        {
-                                            lcBranchidentry = (lcBranchidentry + ",");
-                                        }
-                                        else
-                                        {
-                                            lcBranchidentry = (lcBranchidentry + ")");
-                                            break;
-                                        }
+                                        lcBranchidentry = (lcBranchidentry + ",");
+                                    }
+                                    else
+                                    {
+                                        lcBranchidentry = (lcBranchidentry + ")");
+                                        break;
                                     }
                                 }
                                 if ((loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1 | loLdcommon.gnCrossdealerfilter == 1))
@@ -101,17 +98,14 @@ namespace commonregister
                                         {
                                             lcBranchack = (lcBranchack + ("'" + (loLdcommon.gaSubbranchcode[laco] + "'")));
                                         }
-                                        if (((laco + 1) <= (loLdcommon.gaSubbranchcode.Length - 1)))
+                                        if (((laco + 1) <= (loLdcommon.gaSubbranchcode.Length - 1)) && (loLdcommon.gaSubbranchcode[(laco + 1)].Trim() != string.Empty))
                                         {
-                                            if ((loLdcommon.gaSubbranchcode[(laco + 1)].Trim() != string.Empty))
-                                            {
-                                                lcBranchack = (lcBranchack + ",");
-                                            }
-                                            else
-                                            {
-                                                lcBranchack = (lcBranchack + ")");
-                                                break;
-                                            }
+                                            lcBranchack = (lcBranchack + ",");
+                                        }
+                                        else
+                                        {
+                                            lcBranchack = (lcBranchack + ")");
+                                            break;
                                         }
                                     }
                                 }

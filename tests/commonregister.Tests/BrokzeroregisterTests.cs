@@ -10,7 +10,8 @@ namespace commonregister.Tests
     {
         // clients 1-3 each hold a MAIN N2Y4 account of 2023-06-01 and a MULTIBILL payment of 2024-01-15 in branch B1-B3;
         // their zero-brokerage schemes run 2023-01-01 on, 2023-09-01 to 2024-06-30 and 2024-02-01 on; client 1 also
-        // has a receipt; client 4 qualifies too, but the short layout drops it: its non-MAIN N2Y4 account charges brokerage
+        // has a receipt; client 4 qualifies too, but the short layout drops it: its non-MAIN N2Y4 account charges brokerage;
+        // client 2's non-MAIN N2Y4 account is of family 3BF
         private static readonly bool oSeeded = Seed();
 
         private static bool Seed()
@@ -25,6 +26,7 @@ namespace commonregister.Tests
             }
             Db.Exec("INSERT INTO MULTIBILL (STYPE, DENTRY, NRNO, SCLICODE, SFORACC, NVALUE, SFIRMNUMBER) VALUES ('R', DATE '2024-01-16', 2, '3BC1', 'A', 50, '3B')");
             Db.Exec("INSERT INTO ACCOUNT (SCLICODE, DCREATION, SCHEMECODE, SIGHTYPE, NBROKRATE) VALUES ('3BC4', DATE '2023-07-01', 'N2Y4', 'SUB', 0.5)");
+            Db.Exec("INSERT INTO ACCOUNT (SCLICODE, DCREATION, SCHEMECODE, SIGHTYPE, SFAMILYCODE) VALUES ('3BC2', DATE '2023-07-01', 'N2Y4', 'SUB', '3BF')");
             Db.Exec("INSERT INTO TRANSACT (STYPE, DENTRY, SCLICODE, SFORACC, NVALUE, NTRNID, PAYIN_CHG_FLAG, DDEFAULT) VALUES ('P', DATE '2024-01-15', '3BC1', 'L', 700, 9, 'Y', 'N')");
             return true;
         }
@@ -65,6 +67,7 @@ namespace commonregister.Tests
 
         [Theory]
         [InlineData(1, "3BB1,3BB2,", "3BC1")]
+        [InlineData(1, "3BB1,3BB2", "3BC1")]
         [InlineData(0, "3BB3", "3BC3")]
         public void ABranchLoginSeesItsBranches(int tnSubho, string tcBranches, string tcClients)
         {
@@ -74,6 +77,18 @@ namespace commonregister.Tests
             loSession.gaSubbranchho = tcBranches.Split(',');
 
             Assert.Equal(tcClients, Clients(Run(loSession, 1, 1, ""), "Client_Code"));
+        }
+
+        [Fact]
+        public void AFamilyLoginSeesItsFamiliesWithNoBlankSlotAfterTheCodes()
+        {
+            ldclasslibrary loSession = Db.Session("3B", "1B");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "3BB1", "3BB2" };
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchcode = new[] { "3BF", "3BG" };
+
+            Assert.Equal("3BC2", Clients(Run(loSession, 1, 2, ""), "Client_Code"));
         }
 
         [Theory]
