@@ -75,9 +75,9 @@ namespace commonregister
                                 for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
                                     filterStr1 = filterStr1 + "'" + EscapeSqlValue(loLdcommon.gaSubbranchho[i]) + "'";
-                                    // A blank entry ends the list. The closing text is appended
-                                    // and the loop stops, so any entries after the first blank one
-                                    // are ignored.
+                                    // A blank entry ends the list. The loop stops there, so any
+                                    // entries after the first blank one are ignored, and the
+                                    // closing text is appended after the loop.
                                     if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
@@ -86,11 +86,11 @@ namespace commonregister
                                         }
                                         else
                                         {
-                                            filterStr1 = filterStr1 + "\r\n)";
                                             break;
                                         }
                                     }
                                 }
+                                filterStr1 = filterStr1 + "\r\n)";
 
                                 // gaSubbranchcode is read only when one of these filter flags is
                                 // set. Every selected code becomes one SELECT branch of a single
@@ -135,7 +135,7 @@ namespace commonregister
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
                                             filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM L3CUSTRMAND \r\n" +
-                                                " WHERE TRIM(C_DEALER) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "' AND TRIM(C_CROSSDEALER) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'  \r\n";
+                                                " WHERE TRIM(C_DEALER) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "' OR TRIM(C_CROSSDEALER) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'  \r\n";
                                         }
 
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
@@ -154,8 +154,9 @@ namespace commonregister
                                                 " WHERE TRIM(C_CUSTCODE) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
                                         // Each non-blank next code adds a UNION ALL between the
-                                        // SELECTs, and the first blank code closes the IN list and
-                                        // stops the loop, as a blank entry ends the sub-branch list.
+                                        // SELECTs, and the first blank code stops the loop, as a
+                                        // blank entry ends the sub-branch list. The IN list is
+                                        // closed after the loop.
                                         if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
                                             if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
@@ -164,11 +165,11 @@ namespace commonregister
                                             }
                                             else
                                             {
-                                                filterStr2 = filterStr2 + "\r\n)";
                                                 break;
                                             }
                                         }
                                     }
+                                    filterStr2 = filterStr2 + "\r\n)";
                                 }
                             }
                             else

@@ -129,13 +129,14 @@ namespace commonregister
                         // The next contract number is the highest lContractno for the transaction
                         // date plus one, or 1 when no rows match.
                         // Inserts happen only after the loop, so every query in one run sees the
-                        // same table state and returns the same value.
-                        lcSql = "select NVL(MAX(lContractno), 0)+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
+                        // same table state; the entries already listed are added, so each entry
+                        // gets the next number.
+                        lcSql = "select NVL(MAX(lContractno), 0)+" + (laBranchcode.Count + 1) + " AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                         loLdcommon.moDataadapter.Fill(ldt_data);
                         lnContractno = Convert.ToInt64(ldt_data.Rows[0]["lContractno"]);
                         ldt_data.Clear();
-                        lcSql = "select NVL(MAX(lContractno), 0)+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
+                        lcSql = "select NVL(MAX(lContractno), 0)+" + (laBranchcode.Count + 1) + " AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                         loLdcommon.moDataadapter.Fill(ldt_data);
                         laBranchcode.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["branchcode"]));
@@ -169,12 +170,12 @@ namespace commonregister
                     if (lnAmount > 0)
                     {
                         ldt_data = new DataTable();
-                        lcSql = "select NVL(MAX(lContractno), 0)+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
+                        lcSql = "select NVL(MAX(lContractno), 0)+" + (laBranchcode.Count + 1) + " AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                         loLdcommon.moDataadapter.Fill(ldt_data);
                         lnContractno = Convert.ToInt64(ldt_data.Rows[0]["lContractno"]);
                         ldt_data.Clear();
-                        lcSql = "select NVL(MAX(lContractno), 0)+1 AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
+                        lcSql = "select NVL(MAX(lContractno), 0)+" + (laBranchcode.Count + 1) + " AS lContractno from iNTegro3.liVertrans where dspeed='F' AND btTime='N' AND  LEXCHCODE='NSE' AND LSEGCODE='CM' AND coharead='Y' and dxdate=TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy')";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                         loLdcommon.moDataadapter.Fill(ldt_data);
                         laBranchcode.Add(Convert.ToString(ldt_Exchangefile.Rows[i]["branchcode"]));
@@ -282,6 +283,8 @@ namespace commonregister
                     laContractnumberParam.Value = laContractnumber.ToArray();
                     laContractsrno.Value = laSrno.ToArray();
                     laContractflagParam.Value = lanContractflag.ToArray();
+                    // No list holds an SCTP value, so every entry binds NULL for it.
+                    laSctpParam.Value = new string[laBranchcode.Count()];
                     // These values are the same for every entry, so each is repeated to the
                     // array-bind length.
                     laEntrydoneatParam.Value = Enumerable.Repeat(tcEntryDoneAt, laBranchcode.Count()).ToArray();

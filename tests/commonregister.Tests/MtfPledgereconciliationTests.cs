@@ -55,7 +55,8 @@ namespace commonregister.Tests
             DataRow[] laRows = Posted(ldDate);
             Assert.Equal(new[] { -700m, 500m }, laRows.Select(r => (decimal)r["AMOUNT"]));
             Assert.Equal(new[] { 700m, 500m }, laRows.Select(r => (decimal)r["TURNOVERTAXABLEAMOUNT"]));
-            Assert.All(laRows, r => Assert.Equal(1m, r["LCONTRACTNO"]));
+            Assert.Equal(new[] { 2m, 1m }, laRows.Select(r => (decimal)r["LCONTRACTNO"]));
+            Assert.Equal(new[] { 3m, 2m }, laRows.Select(r => (decimal)r["LCONTRACTSRNO"]));
         }
 
         [Theory]

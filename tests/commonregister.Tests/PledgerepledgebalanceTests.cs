@@ -21,6 +21,7 @@ namespace commonregister.Tests
                 Db.Exec("INSERT INTO VW_CUSTOMERHOLDING VALUES (:c, :b, DATE '2024-01-10', 100)", lcCust, lcComb);
             }
             Db.Exec("INSERT INTO VW_CUSTOMERHOLDING VALUES ('5EC5', 'B1', DATE '2024-01-20', 50)");
+            Db.Exec("UPDATE L3CUSTRMAND SET C_DEALER = 'D1', C_CROSSDEALER = 'XD' WHERE C_CUSTCODE = '5EC1'");
         }
 
         private static string Rows(DataTable toRows) =>
@@ -44,15 +45,19 @@ namespace commonregister.Tests
         }
 
         [Theory]
-        [InlineData(1, "B1|B3|", "", 0, "5EC1=100")]
-        [InlineData(1, "B1|B2|", "FAM|", 1, "5EC1=100")]
-        [InlineData(0, "", "", 0, "5EC2=100")]
-        public void ASubBranchLoginSeesOnlyItsBranchesHoldings(int tnSubho, string tcSubbranches, string tcFamilies, int tnFamily, string tcExpected)
+        [InlineData(1, "B1|B3|", "", 0, 0, "5EC1=100")]
+        [InlineData(1, "B1|B3", "", 0, 0, "5EC1=100")]
+        [InlineData(1, "B1|B2|", "FAM|", 1, 0, "5EC1=100")]
+        [InlineData(1, "B1|B2|", "FAM", 1, 0, "5EC1=100")]
+        [InlineData(1, "B1|B2|", "XD|", 0, 1, "5EC1=100")]
+        [InlineData(0, "", "", 0, 0, "5EC2=100")]
+        public void ASubBranchLoginSeesOnlyItsBranchesHoldings(int tnSubho, string tcSubbranches, string tcFamilies, int tnFamily, int tnCrossdealer, string tcExpected)
         {
             ldclasslibrary loSession = Db.Session("5E", "61");
             loSession.gcBranchcode = "B2";
             loSession.gnSubho = tnSubho;
             loSession.gnFamilyfilter = tnFamily;
+            loSession.gnCrossdealerfilter = tnCrossdealer;
             loSession.gaSubbranchho = tcSubbranches.Split('|');
             loSession.gaSubbranchcode = tcFamilies.Split('|');
 
