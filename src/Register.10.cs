@@ -87,6 +87,10 @@ namespace commonregister
                                                 break;
                                             }
                                         }
+                                        else
+                                        {
+                                            lcBranchsqlfilter = lcBranchsqlfilter + ")";
+                                        }
                                     }
                                     if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                     {
@@ -138,6 +142,10 @@ namespace commonregister
                                                     lcSubbranchsqlfilter = lcSubbranchsqlfilter + ")";
                                                     break;
                                                 }
+                                            }
+                                            else
+                                            {
+                                                lcSubbranchsqlfilter = lcSubbranchsqlfilter + ")";
                                             }
                                         }
                                     }

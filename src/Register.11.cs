@@ -83,6 +83,10 @@ namespace commonregister
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        cBranchcondition = cBranchcondition + " ) ";
+                                    }
                                 }
 
                                 // More than one flag can be set, but only the first match in the
@@ -145,6 +149,10 @@ namespace commonregister
                                                 cFilterCondition = cFilterCondition + " )";
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            cFilterCondition = cFilterCondition + " )";
                                         }
                                     }
                                 }

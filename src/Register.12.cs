@@ -62,6 +62,10 @@ namespace commonregister
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcSubbranchho = lcSubbranchho + ") ";
+                                    }
                                 }
                             }
                             else
@@ -125,6 +129,10 @@ namespace commonregister
                                             lcSubbranchcode = lcSubbranchcode + ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcSubbranchcode = lcSubbranchcode + ")";
                                     }
                                 }
                             }

@@ -62,6 +62,10 @@ namespace commonregister
 										break ;
 									}
 								}
+								else
+								{
+									tcuser=tcuser+")";
+								}
 							}	
 						
 							if(loLdcommon.gnFamilyfilter==1 ||loLdcommon.gnSubFamilyfilter==1 ||loLdcommon.gnDealerfilter==1||loLdcommon.gnTeamleaderfilter==1||loLdcommon.gnIntroducerfilter==1 || loLdcommon.gnRelationshipfilter==1||loLdcommon.gnCurDealerfilter==1||loLdcommon.gnCrossdealerfilter ==1)
@@ -115,6 +119,10 @@ namespace commonregister
 											break ;
 										}
 									}
+									else
+									{
+										tcuser1=tcuser1+")";
+									}
 								}
 							}
 						}
@@ -151,7 +159,7 @@ namespace commonregister
 			string lnzone_lookup = "";
 			if(tnEntirezone==0)
 			{
-				lnzone_lookup=" and y1.INSZONE in (select distinct a.inscode from comaspszbranch a,comaspsoffice b where Firmnumber='"+tcZonefilter.Replace("'","''") +"' )";	
+				lnzone_lookup=" and y1.INSZONE in (select distinct a.inscode from comaspszbranch a,comaspsoffice b where a.Firmnumber='"+tcZonefilter.Replace("'","''") +"' )";	
 			}
 			string lcmessagecode_lookup = "";
 			if(tnEntiremessage==0)

@@ -76,12 +76,16 @@ namespace commonregister
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcSubbranch_sql =lcSubbranch_sql + ")";
+                                    }
                                 }
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
                                     v = 0;
-                                    lcFamily_sql = lcFamily_sql + $"  AND BOOKING.CBRANCHCODE IN(";
+                                    lcFamily_sql = lcFamily_sql + $"  AND (";
                                     v = 0;
                                     for (; v <= loLdcommon.gaSubbranchcode.Length - 1; v++)
                                     {
@@ -121,13 +125,17 @@ namespace commonregister
                                         {
                                             if (loLdcommon.gaSubbranchcode[v + 1].Trim() != string.Empty)
                                             {
-                                                lcFamily_sql =lcFamily_sql + ",";
+                                                lcFamily_sql =lcFamily_sql + " OR ";
                                             }
                                             else
                                             {
                                                 lcFamily_sql =lcFamily_sql + ")";
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            lcFamily_sql =lcFamily_sql + ")";
                                         }
                                     }
                                 }

@@ -87,6 +87,10 @@ namespace commonregister
 											break;
 										}
 									}
+									else
+									{
+										lcBranchcode += ")";
+									}
 								}
 								// Item scoping only applies when at least one scope flag is 1.
 								// Inside the loop the first matching flag wins, in the order
@@ -143,6 +147,10 @@ namespace commonregister
 												lcBranchitems += ")";
 												break;
 											}
+										}
+										else
+										{
+											lcBranchitems += ")";
 										}
 									}
 								}

@@ -52,6 +52,17 @@ namespace commonregister.Tests
         }
 
         [Fact]
+        public void FullListsWithNoBlankEntryAreClosedToo()
+        {
+            var loSession = Db.Session("4C", "D1");
+            (loSession.gnSubho, loSession.gnFamilyfilter) = (1, 1);
+            loSession.gaSubbranchho = new[] { "HO1" };
+            loSession.gaSubbranchcode = new[] { "F1", "F2" };
+
+            Assert.Equal(new[] { "Alpha", "beta" }, Run(loSession).Rows.Cast<DataRow>().Select(r => (string)r["CLCOMPANY"]));
+        }
+
+        [Fact]
         public void TheTablesAreNamedAfterTheTablePrefix()
         {
             var loSession = Db.Session("4C");

@@ -70,5 +70,16 @@ namespace commonregister.Tests
 
             Assert.Equal(tcClients, Clients(Run(loSession)));
         }
+
+        [Fact]
+        public void FullListsWithNoBlankEntryAreClosedToo()
+        {
+            var loSession = Db.Session("4B", "H1");
+            (loSession.gnSubho, loSession.gnSubFamilyfilter) = (1, 1);
+            loSession.gaSubbranchho = new[] { "BR1", "BR2", "BR3" };
+            loSession.gaSubbranchcode = new[] { "SF1" };
+
+            Assert.Equal("K1", Clients(Run(loSession)));
+        }
     }
 }

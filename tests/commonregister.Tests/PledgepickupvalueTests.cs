@@ -49,5 +49,16 @@ namespace commonregister.Tests
 
             Assert.Equal(tcItems, Items(loSession));
         }
+
+        [Fact]
+        public void FullListsWithNoBlankEntryAreClosedToo()
+        {
+            var loSession = Db.Session("4E", "H1");
+            (loSession.gnSubho, loSession.gnFamilyfilter) = (1, 1);
+            loSession.gaSubbranchho = new[] { "BR1", "BR2" };
+            loSession.gaSubbranchcode = new[] { "F1", "F2" };
+
+            Assert.Equal("I2,I5,I5", Items(loSession));
+        }
     }
 }

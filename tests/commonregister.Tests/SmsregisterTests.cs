@@ -21,7 +21,8 @@ namespace commonregister.Tests
             Db.InsertRow("COMASPSBRANCH", "B1", "Branch one", "4D");
             Db.InsertRow("COMASPSBRANCH", "R1", "Region one", "4D");
             Db.InsertRow("COMASPSOFFICE", "U1", "Unit one", "4D");
-            Db.InsertRow("COMASPSZBRANCH", "Z1");
+            Db.InsertRow("COMASPSZBRANCH", "Z1", "4D");
+            Db.InsertRow("COMASPSZBRANCH", "Z2", "4X");
             Db.InsertRow("COMASPSAGENTALL", "C1", "4D", "TESTER");
             Db.InsertRow("POSPF", "PC1", "SG", "R9");
             Db.InsertRow("COMCLSCERTSTAFAS", "4D", "R9", "Lapsed");
@@ -72,6 +73,17 @@ namespace commonregister.Tests
             loSession.gaSubbranchho = tnUnits == 2 ? new[] { "U1", "" } : Enumerable.Repeat("X", tnUnits).ToArray();
 
             Assert.Equal(tcClients, Clients(Run(loSession)));
+        }
+
+        [Fact]
+        public void FullListsWithNoBlankEntryAreClosedToo()
+        {
+            var loSession = Db.Session("4D", "S1");
+            (loSession.gnSubho, loSession.gnFamilyfilter) = (1, 1);
+            loSession.gaSubbranchho = new[] { "U1" };
+            loSession.gaSubbranchcode = new[] { "C1" };
+
+            Assert.Equal("C1", Clients(Run(loSession)));
         }
     }
 }

@@ -64,6 +64,17 @@ namespace commonregister.Tests
             Assert.Equal(tcClients, Clients(Run(loSession)));
         }
 
+        [Fact]
+        public void FullListsWithNoBlankEntryAreClosedToo()
+        {
+            var loSession = Db.Session("4A", "B00001");
+            (loSession.gnSubho, loSession.gnFamilyfilter) = (1, 1);
+            loSession.gaSubbranchho = new[] { "SB1", "SB9" };
+            loSession.gaSubbranchcode = new[] { "F3", "F9" };
+
+            Assert.Equal("C3", Clients(Run(loSession)));
+        }
+
         [Theory]
         [InlineData("IN ('C3')", "", "C3")]
         [InlineData("", "IN ('IN300214')", "C1,C3")]
