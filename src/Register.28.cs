@@ -97,7 +97,7 @@ namespace commonregister
                             {
                                 i = 0;
 
-                                lcclnextquery += "(";
+                                lcclnextquery += " And (";
 
                                 for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                 {
@@ -143,13 +143,12 @@ namespace commonregister
                                             lcclnextquery += ")Or" + "(";
                                         else
                                         {
-                                            lcclnextquery += ")";
-
                                             break;
 
                                         }
                                     }
                                 }
+                                lcclnextquery += ")";
 
                             }
 
@@ -230,8 +229,8 @@ namespace commonregister
                 // such row the check above returns null.
                 uint testflag = Convert.ToUInt32(loTestdt.Rows[0]["emailsms"]);
                 // Only the setting 5 and the default case give a non-empty fragment. The settings
-                // 2, 6, 7, 10 and 11 give an empty string. The fragment is later appended to mobile
-                // numbers as text and is never used as SQL here.
+                // 2, 6, 7, 10 and 11 give an empty string. The fragment is used neither in the
+                // message query below nor in the mobile numbers it shows.
                 switch (testflag)
                 {
                     case 5:
@@ -291,7 +290,7 @@ namespace commonregister
                 lsSql += " From   Confirmationmessage M ";
                 lsSql = lsSql + " Left Join Client1 C On C.Cltcode=M.Cltcode And C.Comp_Cd = '" + loLdcommon.gcFirmnumber + "'";
                 lsSql += " Where  Status > 0 And Confirmationtype = 'PET' And Updatedby<>0 ";
-                lsSql = lsSql + " And M.Comp_Cd = '" + loLdcommon.gcFirmnumber + "'" + lcBranchho;
+                lsSql = lsSql + " And M.Comp_Cd = '" + loLdcommon.gcFirmnumber + "'" + lcBranchho + lcclnextquery;
                 lsSql = lsSql + " " + lcShareclientfilter + " ";
                 if (!tlIgnoredate)
                 {
@@ -325,8 +324,8 @@ namespace commonregister
                         if ((Convert.ToString(loOtconfdt.Rows[i]["flag"]) == "0"))
                         {
                             if ((Convert.ToString(loOtconfdt.Rows[i]["Printed"]) == "0"))
-                                loOtconfdt.Rows[i]["Smsmobileno"] = Convert.ToString(loOtconfdt.Rows[i]["Smsmobileno"]) + emailsms +
-                                    ((Convert.ToInt16(loOtconfdt.Rows[i]["Entryid"]) == 0) ? "<-Message Ref Not Found" + emailsms : "");
+                                loOtconfdt.Rows[i]["Smsmobileno"] = Convert.ToString(loOtconfdt.Rows[i]["Smsmobileno"]) +
+                                    ((Convert.ToInt64(loOtconfdt.Rows[i]["Entryid"]) == 0) ? "<-Message Ref Not Found" : "");
 
                         }
 

@@ -169,7 +169,7 @@ namespace commonregister
                                           ",01,"
                                         +
                                           osmDocNumber.ToString().PadLeft(6, '0') + "," + Convert.ToString(loXmltable.Rows[count]["ISIN"]).Trim() + "," +
-                                          Convert.ToString(loXmltable.Rows[count]["FROMREGCODE"]).Trim().Substring(3, 5) + "," +
+                                          Convert.ToString(loXmltable.Rows[count]["FROMREGCODE"]).Trim().PadRight(8, ' ').Substring(3, 5) + "," +
                                           Convert.ToString(loXmltable.Rows[count]["FROMACCTNO"]).Trim() + Convert.ToString(loXmltable.Rows[count]["FROMSUBACCTNO"]).Trim()
                                         + ","
                                         + Convert.ToString(loXmltable.Rows[count]["REASONCODE"]) + "," +

@@ -46,6 +46,18 @@ namespace commonregister.Tests
             Assert.Null(loSession.gcConn);
         }
 
+        [Fact]
+        public void AShortFromregcodeIsPaddedAsInTheFileName()
+        {
+            string lcFolder = Path.Combine(Path.GetTempPath(), "cr6c_" + Guid.NewGuid());
+            ldclasslibrary loSession = Db.Session("6E");
+
+            new Register().cdslexport(loSession, TransferFile(("1220", "0", "120345", 5, "INE111")), lcFolder, new DateTime(2024, 3, 25));
+
+            Assert.Equal("File Exported Successfully", loSession.gcErrormessage);
+            Assert.Contains(",INE111,345  ,", File.ReadAllLines(Path.Combine(lcFolder, "0345  _CDSL_25-03-2024.txt"))[1]);
+        }
+
         [Theory]
         [InlineData(false, "File : {0} not found Exiting the Process")]
         [InlineData(true, "File : {0} Does Not Contains any Data, Please Contact Support Team")]

@@ -64,6 +64,31 @@ namespace commonregister.Tests
         }
 
         [Fact]
+        public void ASubbranchLoginWithADealerFilterSeesItsDealersClients()
+        {
+            ldclasslibrary loSession = Seed("7N", "H7");
+            Db.Exec("UPDATE CLIENT1 SET DEALERCODE = 'D2' WHERE COMP_CD = '7N' AND CLTCODE = 'C2'");
+            loSession.gnSubho = 1;
+            loSession.gnDealerfilter = 1;
+            loSession.gaSubbranchho = new[] { "BR1", "BR2" };
+            loSession.gaSubbranchcode = new[] { "D2" };
+
+            Assert.Equal("Beta", Clients(new Register().getOtpPledgeconfirmation(1, loSession, dStart, dEnd, null, null, false, "")));
+        }
+
+        [Fact]
+        public void TheDefaultSettingShowsTheNumbersAloneAndTakesLargeEntryIds()
+        {
+            ldclasslibrary loSession = Seed("7P");
+            Db.Exec("UPDATE SYSTEMSETUP SET EMAILSMS = 1 WHERE COMP_CD = '7P'");
+            Db.Exec("UPDATE CONFIRMATIONMESSAGE SET ENTRYID = 40000 WHERE COMP_CD = '7P' AND ENTRYID = 5");
+
+            DataTable loRows = new Register().getOtpPledgeconfirmation(1, loSession, dStart, dEnd, null, null, false, "");
+
+            Assert.Equal(new object[] { "9000<-Message Ref Not Found", "9001" }, loRows.Rows.Cast<DataRow>().Select(r => r["SMSMOBILENO"]));
+        }
+
+        [Fact]
         public void NoSettingOfTheYearReturnsNull()
         {
             ldclasslibrary loSession = Db.Session("7M");
