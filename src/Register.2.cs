@@ -95,6 +95,10 @@ namespace commonregister
 											break;
 										}
 									}
+									else
+									{
+										lcCommonSubbrachcode += Variables.GetString(483);
+									}
 								}
 
 								if ((loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1 | loLdcommon.gnCrossdealerfilter == 1))
@@ -147,6 +151,10 @@ namespace commonregister
 												lcAllSubbrachcode += Variables.GetString(483);
 												break;
 											}
+										}
+										else
+										{
+											lcAllSubbrachcode += Variables.GetString(483);
 										}
 									}
 								}
@@ -252,12 +260,12 @@ namespace commonregister
 				}
 				if ((!string.IsNullOrEmpty(tcScripfilter)))
 				{
-					tcClientidwithsetcd = tcClientidwithsetcd + Variables.GetString(1675) + tcScripfilter.Replace(Variables.GetString(1720), Variables.GetString(1723)) + Variables.GetString(1766);
+					tcClientidwithsetcd = tcClientidwithsetcd + Variables.GetString(1675) + EscapeSqlLiteral(tcScripfilter).Replace(Variables.GetString(1720), Variables.GetString(1723)) + Variables.GetString(1766);
 				}
 
 				if ((!string.IsNullOrEmpty(tcClientfilter)))
 				{
-					tcClientidwithsetcd = tcClientidwithsetcd + Variables.GetString(1773) + tcClientfilter.Replace(Variables.GetString(1720), Variables.GetString(1824)) + Variables.GetString(1766);
+					tcClientidwithsetcd = tcClientidwithsetcd + Variables.GetString(1773) + EscapeSqlLiteral(tcClientfilter).Replace(Variables.GetString(1720), Variables.GetString(1824)) + Variables.GetString(1766);
 				}
 				lcSql = string.Empty;
 				if (tnAngleselection == 2)
@@ -721,9 +729,9 @@ namespace commonregister
 			finally
 			{
 				
-				loLdcommon.moDataadapter.Dispose();
+				loLdcommon.moDataadapter?.Dispose();
 				loLdcommon.moDataadapter = null;
-				loLdcommon.gcConn.Dispose();
+				loLdcommon.gcConn?.Dispose();
 				loLdcommon.gcConn = null;
 			}
 		}

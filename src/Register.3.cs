@@ -90,6 +90,10 @@ namespace commonregister
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcAngleBranchcodelist = lcAngleBranchcodelist + ")) ";
+                                    }
 
                                 }
 
@@ -144,6 +148,10 @@ namespace commonregister
                                                 lcSubbranchholist = lcSubbranchholist + ")) ";
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            lcSubbranchholist = lcSubbranchholist + ")) ";
                                         }
                                     }
                                 }
@@ -309,7 +317,7 @@ namespace commonregister
                                         loCCashSettlementL.Rows[s + 1]["smstext"] = lcSms.Replace('~', '&');
                                     }
                                     DateTime ldHeadersettlement = Convert.ToDateTime(loRow["settlementdate"]);
-                                    DateTime ldHeaderdate = DateTime.ParseExact(ldHeadersettlement.ToString("dd-MMM-yyyy"), "dd-MMM-yyyy", new CultureInfo("en-US"));
+                                    DateTime ldHeaderdate = DateTime.ParseExact(ldHeadersettlement.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture), "dd-MMM-yyyy", new CultureInfo("en-US"));
                                     if (loSmsstatus.Rows[0]["msi_cp_smsheader"].ToString().IndexOf("#CLIENTNAME#") >= 0)
                                     {
                                         lcSms = Convert.ToString(loSmsstatus.Rows[0]["msi_cp_smsheader"]).Replace("#CLIENTNAME#", Convert.ToString(loRow["clientname"]).Trim());
@@ -367,7 +375,7 @@ namespace commonregister
                             continue;
                         }
                         DateTime ldOrdersettlement = Convert.ToDateTime(loRow["settlementdate"]);
-                        DateTime ldOrderdate = DateTime.ParseExact(ldOrdersettlement.ToString("dd-MMM-yyyy"), "dd-MMM-yyyy", new CultureInfo("en-US"));
+                        DateTime ldOrderdate = DateTime.ParseExact(ldOrdersettlement.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture), "dd-MMM-yyyy", new CultureInfo("en-US"));
                         lcSms += Convert.ToString(loSmsstatus.Rows[0]["smstext"]).Replace("#ORDERNO#", Convert.ToString(loRow["ordernumber"]).Trim());
                         if (lcSms.IndexOf("#DEALER#") != -1)
                         {

@@ -75,8 +75,9 @@ namespace commonregister
                                     lcsqlclientcode = " and c.branchcode in ( ";
                                     i = 0;
                                     // Entries are joined with commas until the first blank entry,
-                                    // which closes the list and stops the loop. For example,
-                                    // {"X","Y",""} gives " and c.branchcode in ( 'X'  ,'Y'  )".
+                                    // which closes the list and stops the loop; the last entry closes
+                                    // it too. For example, {"X","Y",""} and {"X","Y"} give
+                                    // " and c.branchcode in ( 'X'  ,'Y'  )".
                                     for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                     {
                                         lcsqlclientcode = lcsqlclientcode + "'" + EscapeSql(loLdcommon.gaSubbranchho[i]) + "'  ";
@@ -92,6 +93,10 @@ namespace commonregister
                                                 break;
                                             }
                                         }
+                                        else
+                                        {
+                                            lcsqlclientcode += ")";
+                                        }
                                     }
                                     // The first flag set, in the order tested below, decides which
                                     // column each code is matched on. Only one kind of filter is
@@ -99,7 +104,7 @@ namespace commonregister
                                     if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                     {
                                         i = 0;
-                                        lcsqlclientcode1 += " in ( ";
+                                        lcsqlclientcode1 += " and ( ";
                                         i = 0;
                                         for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                         {
@@ -142,7 +147,8 @@ namespace commonregister
                                             }
 
                                             // Terms are joined with "or", and the first blank
-                                            // entry closes the group, just as in the list above.
+                                            // entry or the last entry closes the group, just as in
+                                            // the list above.
                                             if ((i + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
                                             {
                                                 if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
@@ -154,6 +160,10 @@ namespace commonregister
                                                     lcsqlclientcode1 += ")";
                                                     break;
                                                 }
+                                            }
+                                            else
+                                            {
+                                                lcsqlclientcode1 += ")";
                                             }
                                         }
                                     }
@@ -178,18 +188,20 @@ namespace commonregister
                 }
         
 
-                string lcstring = "";
+                string lcstring = "", lcstringpayout = "";
                 if (!string.IsNullOrEmpty(tcScripfilter))
                 {
                     // Quotes are escaped before commas are split, so a comma-separated input such
                     // as "P1,P2" becomes ('P1','P2') without the added quotes being doubled.
                     lcstring = lcstring + " and b.productcode in ('" + EscapeSql(tcScripfilter).Replace(",", "','") + "') ";
+                    lcstringpayout = lcstringpayout + " and e.productcode in ('" + EscapeSql(tcScripfilter).Replace(",", "','") + "') ";
                 }
                 if (!string.IsNullOrEmpty(tcClientfilter))
                 {
                     // The client filter uses the same comma-to-list expansion, applied to
                     // a.branchcode.
                     lcstring = lcstring + " and a.branchcode in ('" + EscapeSql(tcClientfilter).Replace(",", "','") + "') ";
+                    lcstringpayout = lcstringpayout + " and e.branchcode in ('" + EscapeSql(tcClientfilter).Replace(",", "','") + "') ";
                 }
 
                 lcSqlstr = string.Empty;
@@ -206,7 +218,7 @@ namespace commonregister
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code)";
                 // Dates are passed as yyyy-MM-dd, so any time of day is dropped and both ends of
                 // the range are inclusive. Only trdtype 'QPO' rows are selected.
-                lcSqlstr += "where (a.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + "  ";
+                lcSqlstr += "where (a.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + lcsqlclientcode1 + "  ";
                 lcSqlstr += "UNION ";
                 lcSqlstr += "select a.firmnumber,a.tdate,cast(a.trdno as number) voucherno,a.branchcode,c.longname,a.productcode,d.payoutrefno,d.payoutquantity,'C' transtype, ";
                 lcSqlstr += "d.payoutquantity quantitybf,d.payoutamount amountbf,d.payoutpurpose purpose,c.aadharnumber,e.pan_number, ";
@@ -215,7 +227,7 @@ namespace commonregister
                 lcSqlstr += "c.introducercode,c.currentexecutivecode,c.relationshipmgr ";
                 lcSqlstr += "from qpancakedetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno)";
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code)";
-                lcSqlstr += "where (a.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + "  ";
+                lcSqlstr += "where (a.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + lcsqlclientcode1 + "  ";
                 // Incomplete payouts are the qpayoutdetail rows in range, minus those already
                 // matched through either detail table. Both sides of the MINUS must list the same
                 // columns in the same order.
@@ -232,22 +244,22 @@ namespace commonregister
                 // table for unmatched payouts.
                 lcSqlstr += "'' branchcodebf,tdate tdatebf,trdno trdnobf,trdtype trdtypebf,'' disccode,subtrdtype,c.introducercode,c.currentexecutivecode,c.relationshipmgr from qpayoutdetail e ";
                 lcSqlstr += "inner join vmst c on (e.firmnumber=c.firmnumber and e.branchcode=c.branchcode) left outer join vclientmer x on (c.firmnumber=x.firmnumber and c.branchcode=x.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code) ";
-                // The product and client filters are not added to this first branch of the MINUS.
-                // They apply only to the rows being subtracted.
-                lcSqlstr += "where (e.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD')) and trdtype='QPO'  " + lcsqlclientcode + "  minus ";
+                // The product and client filters are taken here on the payout's own columns, as
+                // the rows being subtracted take them on the detail's.
+                lcSqlstr += "where (e.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD')) and trdtype='QPO'  " + lcstringpayout + lcsqlclientcode + "  minus ";
                 lcSqlstr += "select firmnumber,tdate,cast(trdno as number) voucherno,branchcode,longname,productcode,payoutrefno,payoutquantity,transtype, ";
                 lcSqlstr += "quantitybf,amountbf,purpose,aadharnumber,pan_number, ";
                 lcSqlstr += "basicid,associatecode,rsl_Relationname, ";
                 lcSqlstr += "branchcodebf,tdatebf,trdnobf,trdtypebf,disccode,subtrdtype,introducercode,currentexecutivecode,relationshipmgr from ( ";
                 lcSqlstr += "select a.firmnumber,a.tdate,a.trdno,a.branchcode,longname,a.productcode productcode,payoutrefno,payoutquantity,'C' transtype,payoutquantity quantitybf,payoutamount amountbf,payoutpurpose purpose,aadharnumber,pan_number, ";
                 lcSqlstr += "d.basicid basicid,a.associatecode,rsl_Relationname, ";
-                lcSqlstr += "a.branchcode branchcodebf,a.tdate tdatebf,a.trdno trdnobf,a.trdtype trdtypebf,a.disccode,a.subtrdtype,c.introducercode,c.currentexecutivecode,c.relationshipmgr from pholdingsdetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno) ";
+                lcSqlstr += "'' branchcodebf,a.tdate tdatebf,a.trdno trdnobf,a.trdtype trdtypebf,'' disccode,a.subtrdtype,c.introducercode,c.currentexecutivecode,c.relationshipmgr from pholdingsdetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno) ";
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code) ";
                 lcSqlstr += "where (a.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + "  ";
                 lcSqlstr += "UNION ";
                 lcSqlstr += "select a.firmnumber,a.tdate,a.trdno,a.branchcode,longname,a.productcode productcode,payoutrefno,payoutquantity,'C' transtype,payoutquantity quantitybf,payoutamount amountbf,payoutpurpose purpose,aadharnumber,pan_number, ";
                 lcSqlstr += "d.basicid basicid,a.associatecode,rsl_Relationname, ";
-                lcSqlstr += "a.branchcode branchcodebf,a.tdate tdatebf,a.trdno trdnobf,a.trdtype trdtypebf,a.disccode,a.subtrdtype,c.introducercode,c.currentexecutivecode,c.relationshipmgr from qpancakedetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno) ";
+                lcSqlstr += "'' branchcodebf,a.tdate tdatebf,a.trdno trdnobf,a.trdtype trdtypebf,'' disccode,a.subtrdtype,c.introducercode,c.currentexecutivecode,c.relationshipmgr from qpancakedetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno) ";
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code) ";
                 lcSqlstr += "where (a.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO'   " + lcstring + lcsqlclientcode + ")";
                 // This closes the outer parenthesis of the incomplete part built above.

@@ -85,6 +85,8 @@ namespace commonregister
                                             break;
                                         }
                                     }
+                                    else
+                                        lcBrachfilter += ")";
                                 }
 
                                 if (loLdcommon.gnFamilyfilter == 1 |
@@ -144,6 +146,8 @@ namespace commonregister
                                                 break;
                                             }
                                         }
+                                        else
+                                            lcRelationfilter += ")";
                                     }
                                 }
                             }
@@ -325,7 +329,7 @@ namespace commonregister
                 {
                     if (Regex.Match(ex.StackTrace, "  at ").Index > 0)
                     {
-                        lcStackClass = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, "  at ").Index + 6);
+                        lcStackClass = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, "  at ").Index + 5);
                     }
                 }
 

@@ -8,8 +8,8 @@ namespace commonregister.Tests
 {
     public class CusaregisterTests
     {
-        // payouts PO1 (client CL1, scrip PR1, with a holding detail and a holding), PO2 (CL2, PR2, with a pancake
-        // detail) and PO3 (CL1, PR3, with neither)
+        // payouts PO1 (client CL1, scrip PR1, with a holding detail and a holding of family F1), PO2 (CL2, PR2, with a
+        // pancake detail) and PO3 (CL1, PR3, with neither)
         private static readonly bool oSeeded = Seed();
 
         private static bool Seed()
@@ -18,7 +18,7 @@ namespace commonregister.Tests
                 Db.Exec("INSERT INTO VMST (FIRMNUMBER, BRANCHCODE, LONGNAME, BASICID, STATUS) VALUES ('3C', :c, :n, :b, 'A')", lcClient, lcName, lcBasic);
             Db.Exec("INSERT INTO VCLIENTMER (FIRMNUMBER, BRANCHCODE, PAN_NUMBER) VALUES ('3C', 'CL1', 'PAN1')");
             Db.Exec("INSERT INTO PHOLDINGSDETAIL (FIRMNUMBER, TDATE, TRDNO, BRANCHCODE, PRODUCTCODE, ISINNUMBER, ASSOCIATECODE, TRDTYPE, REFNUM, SLNO) VALUES ('3C', DATE '2024-01-10', 101, 'CL1', 'PR1', 'IS1', 'AS', 'QPO', 'R1', 1)");
-            Db.Exec("INSERT INTO PHOLDINGS (FIRMNUMBER, STARTDATE, ENDDATE, BRANCHCODE, PRODUCTCODE, ISINNUMBER, TRDNO, ASSOCIATECODE, TRDTYPE, REFNUM, SLNO) VALUES ('3C', DATE '2024-01-01', DATE '2024-12-31', 'CL1', 'PR1', 'IS1', 101, 'AS', 'QPO', 'R1', 1)");
+            Db.Exec("INSERT INTO PHOLDINGS (FIRMNUMBER, STARTDATE, ENDDATE, BRANCHCODE, PRODUCTCODE, ISINNUMBER, TRDNO, ASSOCIATECODE, TRDTYPE, REFNUM, SLNO, EQUITYCODE) VALUES ('3C', DATE '2024-01-01', DATE '2024-12-31', 'CL1', 'PR1', 'IS1', 101, 'AS', 'QPO', 'R1', 1, 'F1')");
             Db.Exec("INSERT INTO QPANCAKEDETAIL (FIRMNUMBER, TDATE, TRDNO, BRANCHCODE, PRODUCTCODE, ISINNUMBER, ASSOCIATECODE, TRDTYPE, REFNUM, SLNO) VALUES ('3C', DATE '2024-01-12', 102, 'CL2', 'PR2', 'IS2', 'AS', 'QPO', 'R2', 1)");
             foreach ((int lnNo, string lcClient, string lcScrip, string lcBasic, string lcDate) in new[] { (101, "CL1", "PR1", "B1", "2024-01-10"), (102, "CL2", "PR2", "B2", "2024-01-12"), (103, "CL1", "PR3", "B1", "2024-01-15") })
                 Db.Exec("INSERT INTO QPAYOUTDETAIL (FIRMNUMBER, VOUCHERNO, BRANCHCODE, PRODUCTCODE, BASICID, TDATE, TRDNO, TRDTYPE, ASSOCIATECODE, PAYOUTREFNO, PAYOUTQUANTITY, PAYOUTAMOUNT) " +
@@ -53,24 +53,29 @@ namespace commonregister.Tests
             Assert.Equal(tcPayouts, Payouts(Run(Db.Session("3C"), tcScrip, tcClient, 0)));
         }
 
-        [Fact]
-        public void ShowIncompleteAddsEveryPayoutAgainWithoutItsDetailBranch()
+        [Theory]
+        [InlineData(null, "PO1,PO2", "PO3")]
+        [InlineData("PR1", "PO1", "")]
+        public void ShowIncompleteAddsThePayoutsWithoutADetail(string tcScrip, string tcPayouts, string tcIncomplete)
         {
-            // the MINUS compares '' branchcodebf with the detail's branch code, so it takes no payout away
-            DataTable loRows = Run(Db.Session("3C"), null, null, 1);
+            DataTable loRows = Run(Db.Session("3C"), tcScrip, null, 1);
 
-            Assert.Equal(("PO1,PO2", "PO1,PO2,PO3"), (Payouts(loRows), Payouts(loRows, true)));
+            Assert.Equal((tcPayouts, tcIncomplete), (Payouts(loRows), Payouts(loRows, true)));
         }
 
         [Theory]
         [InlineData(0, "CL2", "PO2")]
         [InlineData(1, "CL1,", "PO1")]
-        public void ABranchLoginSeesItsClients(int tnSubho, string tcBranches, string tcPayouts)
+        [InlineData(1, "CL1", "PO1")]
+        [InlineData(1, "CL1,CL2", "PO1", "F1")]
+        public void ABranchLoginSeesItsClients(int tnSubho, string tcBranches, string tcPayouts, string tcFamily = null)
         {
             ldclasslibrary loSession = Db.Session("3C", "AB");
             loSession.gnSubho = tnSubho;
             loSession.gcBranchcode = tcBranches;
             loSession.gaSubbranchho = tcBranches.Split(',');
+            loSession.gnFamilyfilter = tcFamily == null ? 0 : 1;
+            loSession.gaSubbranchcode = new[] { tcFamily };
 
             Assert.Equal(tcPayouts, Payouts(Run(loSession, null, null, 0)));
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Ldcommon;
 using Xunit;
@@ -44,18 +45,27 @@ namespace commonregister.Tests
             Assert.Equal("Rows count is - 3", loSession.gcErrormessage);
         }
 
-        [Fact]
-        public void FillsTheFirmsTemplates()
+        [Theory]
+        [InlineData("en-US")]
+        [InlineData("fr-FR")]
+        public void FillsTheFirmsTemplates(string tcCulture)
         {
-            DataTable loRows = Run(Db.Session("3T"));
+            CultureInfo loCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(tcCulture);
+            try
+            {
+                DataTable loRows = Run(Db.Session("3T"));
 
-            Assert.Equal(new object[] { "Dear Ann,Scrip : INFY  Order OM1 INFY 10; From A&amp;B", "Dear Bob,Order OM2 TCS 5; From A&amp;B", DBNull.Value }, loRows.Rows.Cast<DataRow>().Select(r => r["smstext"]));
+                Assert.Equal(new object[] { "Dear Ann,Scrip : INFY  Order OM1 INFY 10; From A&amp;B", "Dear Bob,Order OM2 TCS 5; From A&amp;B", DBNull.Value }, loRows.Rows.Cast<DataRow>().Select(r => r["smstext"]));
+            }
+            finally { CultureInfo.CurrentCulture = loCulture; }
         }
 
         [Theory]
         [InlineData(0, "", 0, "3SM2")]
         [InlineData(1, "D1,", 0, "3SM1,3SM3")]
         [InlineData(1, "D1,D2,", 1, "3SM1,3SM3")]
+        [InlineData(1, "D1,D2", 1, "3SM1,3SM3")]
         [InlineData(1, "*", 0, "3SM2")]
         public void ABranchLoginSeesItsMembers(int tnSubho, string tcDealers, int tnDealerfilter, string tcMembers)
         {
@@ -64,7 +74,7 @@ namespace commonregister.Tests
             loSession.gnSubho = tnSubho;
             loSession.gaSubbranchho = tcDealers == "*" ? Enumerable.Repeat("D2", 76).ToArray() : tcDealers.Split(',');
             loSession.gnDealerfilter = tnDealerfilter;
-            loSession.gaSubbranchcode = new[] { "3SB1", "" };
+            loSession.gaSubbranchcode = tcDealers.EndsWith(",") ? new[] { "3SB1", "" } : new[] { "3SB1" };
 
             Assert.Equal(tcMembers, string.Join(",", Run(loSession).Rows.Cast<DataRow>().Select(r => (string)r["memberid"])));
         }
