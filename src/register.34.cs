@@ -146,6 +146,7 @@ namespace commonregister
                                                 break;
                                             }
                                         }
+                                        else lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @")";
                                     }
                                 }
                             }
@@ -199,7 +200,7 @@ namespace commonregister
 											END, 3)
 			 								ELSE 0
 								END)
-							ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN round(trnd_A.gross_weight, 3) - round(trnd_A.gross_less, 3) - round((trnd_A.wastage_less * trnd_A.gross_weight / 100), 3) - round((trnd_A.mc_less * trnd_A.gross_weight / 100), 3) - round(trnd_A.less_weight, 3) * - 1 END) END) END) NETWEIGHT
+							ELSE(CASE WHEN nvl(SRET, 0) = 2 THEN (round(trnd_A.gross_weight, 3) - round(trnd_A.gross_less, 3) - round((trnd_A.wastage_less * trnd_A.gross_weight / 100), 3) - round((trnd_A.mc_less * trnd_A.gross_weight / 100), 3) + round(trnd_A.less_weight, 3)) * - 1 END) END) END) NETWEIGHT
 		      ,sum(CASE WHEN nvl(SRET, 0) = 0
 					THEN(CASE WHEN nvl(SOLD_STOCK, 0) = 0
 							THEN Round(nvl(CGSTAMOUNT, 0) + nvl(LESS_CGST, 0), 3)
