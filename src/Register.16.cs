@@ -5,6 +5,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Diagnostics;
+using System.Globalization;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
@@ -79,11 +80,11 @@ namespace commonregister
 										}
 										else
 										{
-											text += ")) ";
 											break;
 										}
 									}
 								}
+								text += ")) ";
 								// The second IN list is built only when at least one family,
 								// dealer, team leader, introducer or relationship style filter is
 								// on. Each code is quoted the same way as in the first list.
@@ -136,11 +137,11 @@ namespace commonregister
 											}
 											else
 											{
-												text2 += ")) ";
 												break;
 											}
 										}
 									}
+									text2 += ")) ";
 								}
 							}
 							else
@@ -298,11 +299,11 @@ namespace commonregister
 				oracleCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber ?? string.Empty));
 				// Dates go in as dd/MM/yyyy text with a matching TO_DATE mask. The two formats
 				// must change together, or Oracle will read day and month the wrong way round.
-				cmdStr = cmdStr + " AND FA_TRANS_MASTER.TRANSDATE >= TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')";
+				cmdStr = cmdStr + " AND FA_TRANS_MASTER.TRANSDATE >= TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "','DD/MM/YYYY')";
 				// TRUNC drops the time of day, so rows stamped at any time on the end date are
 				// kept. The start bound compares the full value, which works because TO_DATE
 				// without a time means midnight.
-				cmdStr = cmdStr + " AND TRUNC(FA_TRANS_MASTER.TRANSDATE) <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')";
+				cmdStr = cmdStr + " AND TRUNC(FA_TRANS_MASTER.TRANSDATE) <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "','DD/MM/YYYY')";
 				cmdStr = cmdStr + text3 + " " + text4 + " " + text5 + " " + text6 + " " + text + " " + text2;
 				// One result row is produced for each zone, branch short code, branch code, serial
 				// and document number. The ORDER BY uses the same keys, so rows come out grouped

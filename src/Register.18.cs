@@ -61,10 +61,8 @@ namespace commonregister
                                 for (loi = 0; loi <= loLdcommon.gaSubbranchho.Length - 1; loi++)
                                 {
                                     cSbqueryho = cSbqueryho + " '" + QuoteSafe(loLdcommon.gaSubbranchho[loi]) + "'";
-                                    // The list closes only when the next element is blank. If
-                                    // every element is filled, the loop ends without the closing
-                                    // ")", so the array must carry a blank entry after the last
-                                    // code.
+                                    // The list closes after the last code, whether or not a
+                                    // blank entry follows it.
                                     if (loi + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         // The first blank element ends the list; codes after it
@@ -75,43 +73,43 @@ namespace commonregister
                                         }
                                         else
                                         {
-                                            cSbqueryho += ")";
                                             break;
                                         }
                                     }
                                 }
+                                cSbqueryho += ")";
                                 // The filter list is built only when one of these modes is set; it
                                 // narrows SUB_KEY further, after cSbqueryho.
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
                                     loi = 0;
-                                    cSbqueryfilter += " AND SUB_KEY IN(";
+                                    cSbqueryfilter += " AND (";
                                     loi = 0;
                                     for (loi = 0; loi <= loLdcommon.gaSubbranchcode.Length - 1; loi++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            cSbqueryfilter = cSbqueryfilter + " TRIM(" + (char)39 +
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
                                             QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            cSbqueryfilter = cSbqueryfilter + " TRIM(" + (char)39 +
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
                                             QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            cSbqueryfilter = cSbqueryfilter + " TRIM(" + (char)39 +
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
                                             QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)//Current Dealer
                                         {
-                                            cSbqueryfilter = cSbqueryfilter + " TRIM(" + (char)39 +
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
                                             QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            cSbqueryfilter = cSbqueryfilter + " TRIM(" + (char)39 +
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
                                             QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ") OR SUB_KEY = SUB_CODE_FO AND SUB_KEY_RSK_ADDR = SUB_CODE_RSK_ADDR_FO AND DIST_CODE = TRIM(" + (char)39 +
                                             QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
@@ -121,31 +119,31 @@ namespace commonregister
                                             // fixed code "00000" and narrows by TM_LDR_CODE_NO
                                             // with the array value; each element repeats the fixed
                                             // code and appends its own AND condition.
-                                            cSbqueryfilter = cSbqueryfilter + " TRIM(" + (char)39 + "00000" + (char)39 + ") AND TM_LDR_CODE_NO =" + (char)39 + QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39;
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + "00000" + (char)39 + ") AND TM_LDR_CODE_NO =" + (char)39 + QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39;
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
                                             // Introducer mode does the same with a
                                             // twelve-character fixed code and ISSUE_AGNCY_CODE.
-                                            cSbqueryfilter = cSbqueryfilter + " TRIM(" + (char)39 + "000000000000" + (char)39 + ") AND ISSUE_AGNCY_CODE =" + (char)39 + QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39;
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + "000000000000" + (char)39 + ") AND ISSUE_AGNCY_CODE =" + (char)39 + QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39;
                                         }
                                         else
                                         {
-                                            cSbqueryfilter = cSbqueryfilter + " TRIM(" + (char)39 + QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
                                         if (loi + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
                                             if (loLdcommon.gaSubbranchcode[loi + 1].Trim() != string.Empty)
                                             {
-                                                cSbqueryfilter += ",";
+                                                cSbqueryfilter += " OR";
                                             }
                                             else
                                             {
-                                                cSbqueryfilter += ")";
                                                 break;
                                             }
                                         }
                                     }
+                                    cSbqueryfilter += ")";
                                 }
                             }
                             else
@@ -178,7 +176,7 @@ namespace commonregister
                 cStatement += "       POL_STATUS_CHANGE_DATE/* Poliçe İptal Tarihi */";
                 // Dates are sent as dd-MM-yyyy text, for example 5 March 2024 becomes
                 // '05-03-2024', and the column's dd-MM-yyyy text is read with the same TO_DATE mask.
-                cStatement += " FROM ARF_POLICY_OVERVIEW WHERE FIRM_NO = " + (char)39 + QuoteSafe(loLdcommon.gcFirmnumber) + (char)39 + cSbqueryho + cSbqueryfilter + " AND POL_STATUS IN (1,3,5) AND TO_DATE(POL_STATUS_CHANGE_DATE,'DD-MM-YYYY') BETWEEN TO_DATE(" + (char)39 + tdStartdate.ToString("dd-MM-yyyy") + (char)39 + ",'DD-MM-YYYY') AND TO_DATE(" + (char)39 + tdEnddate.ToString("dd-MM-yyyy") + (char)39 + ",'DD-MM-YYYY')";
+                cStatement += " FROM ARF_POLICY_OVERVIEW WHERE FIRM_NO = " + (char)39 + QuoteSafe(loLdcommon.gcFirmnumber) + (char)39 + cSbqueryho + cSbqueryfilter + " AND POL_STATUS IN (1,3,5) AND TO_DATE(POL_STATUS_CHANGE_DATE,'DD-MM-YYYY') BETWEEN TO_DATE(" + (char)39 + tdStartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + (char)39 + ",'DD-MM-YYYY') AND TO_DATE(" + (char)39 + tdEnddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + (char)39 + ",'DD-MM-YYYY')";
                 // Ordering converts the column with TO_DATE so rows come out in calendar order,
                 // not text order.
                 cStatement += " ORDER BY TO_DATE(POL_STATUS_CHANGE_DATE,'DD-MM-YYYY')";

@@ -37,14 +37,14 @@ namespace commonregister
                             int lnRepeat = 1;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcBranchWhere = ""; lcBranchJoin = ""; lcCondition = "";
+                                lcBranchWhere = "("; lcBranchJoin = "("; lcCondition = "(";
                                 lnRepeat = 0;
 
                                 for (lnRepeat = 0; lnRepeat <= loLdcommon.gaSubbranchho.Length - 1; lnRepeat++)
                                 {
-                                    lcBranchWhere += " (branch.branchcode='" + loLdcommon.gaSubbranchho[lnRepeat] + "') or";
-                                    lcBranchJoin += " (subbranch.branchcode='" + loLdcommon.gaSubbranchho[lnRepeat] + "') or";
-                                    lcCondition += " (FIRMM.BRANCH='" + loLdcommon.gaSubbranchho[lnRepeat] + "') or";
+                                    lcBranchWhere += " (branch.branchcode='" + loLdcommon.gaSubbranchho[lnRepeat] + "')";
+                                    lcBranchJoin += " (subbranch.branchcode='" + loLdcommon.gaSubbranchho[lnRepeat] + "')";
+                                    lcCondition += " (FIRMM.BRANCH='" + loLdcommon.gaSubbranchho[lnRepeat] + "')";
                                     if (lnRepeat + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[lnRepeat + 1].Trim() != String.Empty)
@@ -55,13 +55,13 @@ namespace commonregister
                                         }
                                         else
                                         {
-                                            lcBranchWhere = lcBranchWhere + ")";
-                                            lcBranchJoin = lcBranchJoin + ")";
-                                            lcCondition = lcCondition + ")";
                                             break;
                                         }
                                     }
                                 }
+                                lcBranchWhere = lcBranchWhere + ")";
+                                lcBranchJoin = lcBranchJoin + ")";
+                                lcCondition = lcCondition + ")";
 
                                 String lcFamily = "";
 
@@ -146,7 +146,7 @@ namespace commonregister
                 lcSql += ",logActivation.decision appdecision,x.clearatob,x.clearatoba,x.atob,x.statusact statusactivation,x.RECYCLECOUNT,C.ISCLEAR";
                 if (tdTodaydate != null)
                 {
-                    lcSql += ",case when firmd.packageexpirydate<'" + tdTodaydate.ToString("dd/MMM/yyyy") + "' THEN NVL(BMGROUPNEW,'OTHERS') ELSE null end groupcode2 ";
+                    lcSql += ",case when firmd.packageexpirydate<'" + tdTodaydate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "' THEN NVL(BMGROUPNEW,'OTHERS') ELSE null end groupcode2 ";
                 }
                 lcSql += ",bmg.bmgroup groupcode";
                 lcSql += ",bmg.bmgroup groupbranch";
@@ -161,7 +161,7 @@ namespace commonregister
                 lcSql += ",null as bmname";
                 if (tdTodaydate != null)
                 {
-                    lcSql += ",case when x.clearatob is null and x.newDate >= '" + tdTodaydate.ToString("dd/MMM/yyyy") + "' THEN 'AtoBPending' ELSE null end groupcode3 ";
+                    lcSql += ",case when x.clearatob is null and x.newDate >= '" + tdTodaydate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "' THEN 'AtoBPending' ELSE null end groupcode3 ";
                 }
                 lcSql += ",case when x.clearatoba is null then '' when x.clearatoba = '' then '' else 'Y' end as ATOBA";
                 lcSql += ",case when x.clearatob is null then '' when x.clearatob = '' then '' when x.clearatob is not null and x.clearatob < '1 Jan 2019' then '' else 'Y' end as ATOB";
@@ -188,7 +188,7 @@ namespace commonregister
 
                 lcSql += " JOIN firmd ON firmd.firmnumber = case when seqnum=100 then sk1 else Substr(x.sk1,0,9) end";
                 lcSql += " left join FIRMD FIRMD2 on FIRMD2.FIRMNUMBER=fOt.MASTER";
-                lcSql += " JOIN Branch On Firmd.Branch=Branch.Branchcode";
+                lcSql += " JOIN Branch On Firmd.Branch=Branch.Branchcode" + (lcBranchWhere != "" ? " and " + lcBranchWhere : "");
                 lcSql += " left JOIN firmm ON firmm.branchcode = " ;
                 lcSql += " case when firmd.branch in ('800689301','320913503','330913501','650913501') then firmd.branch else Substr(x.sk1,0,9) end";
 
@@ -199,7 +199,7 @@ namespace commonregister
 
                 lcSql += " left join  CHEQUE C on C.FIRMNUMBER=x.sk1 and C.CANCEL is null";
                 lcSql += " LEFT JOIN (SELECT distinct firmnumber, LISTAGG(cheqno, ', ') WITHIN GROUP(ORDER BY cheqno) OVER(PARTITION BY firmnumber) AS WIC_CHEQUE";
-                lcSql += " FROM gtee_cheque where description like '%DCG-003%' and cancel is null AND (canceldebit is null or canceldebit  >= '" + tdTodaydate.ToString("dd/MMM/yyyy") + "')) W2";
+                lcSql += " FROM gtee_cheque where description like '%DCG-003%' and cancel is null AND (canceldebit is null or canceldebit  >= '" + tdTodaydate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "')) W2";
                 lcSql += " ON W2.firmnumber = x.sk1";
                 lcSql += " left join FIRMMP On FIRMMP.FIRMNUMBER=x.sk1";
                 lcSql += " left join STATUSACTIVATION statusd ON firmd.statusact = statusd.statusact";
@@ -298,9 +298,9 @@ namespace commonregister
 
                     lcSql += " and branch.regcode <> '020' ";
 
-                    lcSql = lcSql + " and ((FIRMMP.STATUSACT='3' and FIRMD.PACKAGEEXPIRYDATE>='" + tdTodaydate.ToString("dd/MMM/yyyy") + "') or ((FIRMMP.STATUSACT='3' or FIRMMP.STATUSACT='41')and FIRMD.STATUSACT<>3 and FIRMD.STATUSACT<>26)"
+                    lcSql = lcSql + " and ((FIRMMP.STATUSACT='3' and FIRMD.PACKAGEEXPIRYDATE>='" + tdTodaydate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "') or ((FIRMMP.STATUSACT='3' or FIRMMP.STATUSACT='41')and FIRMD.STATUSACT<>3 and FIRMD.STATUSACT<>26)"
                     + " or (FIRMMP.STATUSACT='41' and FIRMD.STATUSACT<>3 and FIRMD.STATUSACT<>26)"
-                    + " or (FIRMMP.STATUSACT='3' and FIRMD.STATUSACT<>3 and FIRMD.FIRMSTATUSDATE>'" + tdTodaydate.ToString("dd/MMM/yyyy") + "')) "
+                    + " or (FIRMMP.STATUSACT='3' and FIRMD.STATUSACT<>3 and FIRMD.FIRMSTATUSDATE>'" + tdTodaydate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "')) "
                     + " or (FIRMMP.PLANCODE='U')";
                 }
                 lcSql += " order by sk1";

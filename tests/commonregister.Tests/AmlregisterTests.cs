@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Ldcommon;
 using Xunit;
@@ -22,6 +23,7 @@ namespace commonregister.Tests
             foreach ((string lcBranch, string lcRegion, string lcZone) in new[] { ("5BB1", "R1", "Z1"), ("5BB2", "R2", "Z2"), ("5BB3", "020", "Z1") })
                 Db.Exec("INSERT INTO BRANCH (BRANCHCODE, REGCODE, ZONECODE, BMID) VALUES (:b, :r, :z, 'BM1')", lcBranch, lcRegion, lcZone);
             Db.Exec("INSERT INTO BMGROUP (BMID, BMGROUP) VALUES ('BM1', 'G1')");
+            Db.Exec("INSERT INTO SUBBRANCH VALUES ('5BB2', '5B', 'TESTER')");
             Db.Exec("INSERT INTO GTEE_CHEQUE (FIRMNUMBER, CHEQNO, DESCRIPTION) VALUES ('5BF1', 'DCG-003/2', 'DCG-003 a')");
             Db.Exec("INSERT INTO GTEE_CHEQUE (FIRMNUMBER, CHEQNO, DESCRIPTION) VALUES ('5BF1', 'DCG-003/1', 'DCG-003 b')");
             Db.Exec("INSERT INTO FINPROD VALUES ('0', 'U', 'T9')");
@@ -57,6 +59,30 @@ namespace commonregister.Tests
         public void TheBranchRegionAndZoneFiltersNarrowTheRows(string tcBranch, string tcRegion, string tcZone, string tcExpected)
         {
             Assert.Equal(tcExpected, Firms(Run(Db.Session("5B"), tcBranch, tcRegion, tcZone)));
+        }
+
+        [Theory]
+        [InlineData("200900999", 0, "", "5BF1 5BF4")]
+        [InlineData("21", 0, "", "5BF1")]
+        [InlineData("21", 1, "5BB1|5BB2|", "5BF1 5BF4")]
+        [InlineData("21", 1, "5BB2", "5BF4")]
+        [InlineData("21", 1, null, "5BF4")]
+        public void ABranchLoginSeesOnlyItsBranches(string tcBranchid, int tnSubho, string tcSubbranches, string tcExpected)
+        {
+            ldclasslibrary loSession = Db.Session("5B", tcBranchid);
+            (loSession.gcBranchcode, loSession.gnSubho) = ("5BB1", tnSubho);
+            loSession.gaSubbranchho = tcSubbranches?.Split('|') ?? Enumerable.Repeat("X", 76).ToArray();
+
+            Assert.Equal(tcExpected, Firms(Run(loSession)));
+        }
+
+        [Fact]
+        public void AThaiCultureReadsTheSameDay()
+        {
+            CultureInfo loCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try { Assert.Equal("5BF1 5BF4", Firms(Run(Db.Session("5B")))); }
+            finally { CultureInfo.CurrentCulture = loCulture; }
         }
 
         [Fact]

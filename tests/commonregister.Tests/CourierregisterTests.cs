@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Ldcommon;
 using Xunit;
@@ -58,6 +59,7 @@ namespace commonregister.Tests
         [InlineData("3999999999", 1, "5AB2|", 0, "D1 D2")]
         [InlineData("31", 1, "5AB2|", 0, "D2")]
         [InlineData("31", 1, "5AB1|5AB2|", 1, "D1")]
+        [InlineData("31", 1, "5AB2", 0, "D2")]
         [InlineData("31", 0, "", 0, "D1")]
         [InlineData("31", 1, null, 0, "")]
         public void ABranchLoginSeesOnlyItsSubBranches(string tcBranchid, int tnSubho, string tcSubbranches, int tnFamily, string tcExpected)
@@ -67,10 +69,19 @@ namespace commonregister.Tests
             loSession.gnSubho = tnSubho;
             loSession.gnFamilyfilter = tnFamily;
             loSession.gaSubbranchho = tcSubbranches?.Split('|') ?? Enumerable.Repeat("X", 76).ToArray();
-            loSession.gaSubbranchcode = new[] { "5AB1", "" };
+            loSession.gaSubbranchcode = new[] { "5AB1" };
 
             Assert.Equal(tcExpected, Documents(Run(loSession, null, null, null, null)));
             Assert.StartsWith("Retrieved Successfully", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void AThaiCultureReadsTheSameRange()
+        {
+            CultureInfo loCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try { Assert.Equal("D1 D2", Documents(Run(Db.Session("5A"), null, null, null, null))); }
+            finally { CultureInfo.CurrentCulture = loCulture; }
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Ldcommon;
 using Xunit;
@@ -14,6 +15,9 @@ namespace commonregister.Tests
             Db.Exec("INSERT INTO AHS_FIRM VALUES ('5C', 'U1')");
             foreach ((string lcPolicy, int lnStatus, string lcDate, string lcSub) in new[] { ("P2", 3, "20-01-2024", "K2"), ("P1", 1, "05-01-2024", "K1"), ("P3", 2, "10-01-2024", "K1"), ("P4", 5, "05-02-2024", "K1"), ("P5", 1, "15-12-2023", "K2") })
                 Db.Exec("INSERT INTO ARF_POLICY_OVERVIEW (FIRM_NO, PLCY_KEY_NO, POL_STATUS, POL_STATUS_CHANGE_DATE, SUB_KEY, UP_WRIT_ARTF, TM_LDR_CODE_NO) VALUES ('5C', :p, :s, :d, :k, 'U1', '1')", lcPolicy, lnStatus, lcDate, lcSub);
+            foreach ((string lcPolicy, string lcSub, string lcFo, string lcDate) in new[] { ("Q1", "K1", null, "11-01-2024"), ("Q2", "K2", "K2", "12-01-2024"), ("Q3", "00000", null, "13-01-2024"), ("Q4", "000000000000", null, "14-01-2024") })
+                Db.Exec("INSERT INTO ARF_POLICY_OVERVIEW (FIRM_NO, PLCY_KEY_NO, POL_STATUS, POL_STATUS_CHANGE_DATE, SUB_KEY, SUB_CODE_FO, SUB_KEY_RSK_ADDR, SUB_CODE_RSK_ADDR_FO, DIST_CODE, TM_LDR_CODE_NO, ISSUE_AGNCY_CODE) " +
+                    "VALUES ('5CF', :p, 1, :d, :k, :f, 'A', 'A', 'K1', 'K1', 'K1')", lcPolicy, lcDate, lcSub, lcFo);
         }
 
         private static string Policies(DataTable toRows) => string.Join(" ", toRows.Rows.Cast<DataRow>().Select(r => r["PLCY_KEY_NO"]));
@@ -34,6 +38,7 @@ namespace commonregister.Tests
         [InlineData("Y01", 1, "K2|", 0, "P1 P2")]
         [InlineData("Y02", 1, "K2|", 0, "P2")]
         [InlineData("Y02", 1, "K1|K2|", 1, "P1")]
+        [InlineData("Y02", 1, "K2", 0, "P2")]
         [InlineData("Y02", 0, "", 0, "P1")]
         [InlineData("Y02", 1, null, 0, "P1")]
         public void ABranchLoginSeesOnlyItsSubBranches(string tcBranchid, int tnSubho, string tcSubbranches, int tnFamily, string tcExpected)
@@ -43,9 +48,32 @@ namespace commonregister.Tests
             loSession.gnSubho = tnSubho;
             loSession.gnFamilyfilter = tnFamily;
             loSession.gaSubbranchho = tcSubbranches?.Split('|') ?? Enumerable.Repeat("K9", 76).ToArray();
-            loSession.gaSubbranchcode = new[] { "K1", "" };
+            loSession.gaSubbranchcode = new[] { "K1" };
 
             Assert.Equal(tcExpected, Policies(new Register().getPhysicalregister(1, new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), loSession)));
+        }
+
+        [Theory]
+        [InlineData(1, 0, 0, "Q1 Q2")]
+        [InlineData(0, 1, 0, "Q3")]
+        [InlineData(0, 0, 1, "Q4")]
+        public void TheCrossDealerTeamLeaderAndIntroducerFiltersNarrowTheRows(int tnCross, int tnTeam, int tnIntroducer, string tcExpected)
+        {
+            ldclasslibrary loSession = Db.Session("5CF", "Y02");
+            (loSession.gnSubho, loSession.gnCrossdealerfilter, loSession.gnTeamleaderfilter, loSession.gnIntroducerfilter) = (1, tnCross, tnTeam, tnIntroducer);
+            loSession.gaSubbranchho = new[] { "K1", "K2", "00000", "000000000000" };
+            loSession.gaSubbranchcode = new[] { "K9", "K1" };
+
+            Assert.Equal(tcExpected, Policies(new Register().getPhysicalregister(1, new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), loSession)));
+        }
+
+        [Fact]
+        public void AThaiCultureReadsTheSameRange()
+        {
+            CultureInfo loCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try { Assert.Equal("P1 P2", Policies(new Register().getPhysicalregister(1, new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), Db.Session("5C")))); }
+            finally { CultureInfo.CurrentCulture = loCulture; }
         }
 
         [Fact]
