@@ -71,55 +71,56 @@ namespace commonregister
                                 loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
                                 lncnt = 0;
-                                lcsubbranchwhere = lcsubbranchwhere + " subbranch in (";
+                                lcsubbranchwhere = lcsubbranchwhere + " and (";
                                 for (lncnt = 0; lncnt <= loLdcommon.gaSubbranchcode.Length - 1; lncnt++)
                                 {
+                                    loParameters.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("psubbranch" + lncnt, (object)loLdcommon.gaSubbranchcode[lncnt] ?? DBNull.Value));
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcsubbranchwhere = lcsubbranchwhere + " and da.familyname in ('" + loLdcommon.gaSubbranchcode[lncnt] + "', ";
+                                        lcsubbranchwhere = lcsubbranchwhere + " da.familyname in (:psubbranch" + lncnt + ", ";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcsubbranchwhere = lcsubbranchwhere + " and da.subfamilyname in ('" + loLdcommon.gaSubbranchcode[lncnt] + "', ";
+                                        lcsubbranchwhere = lcsubbranchwhere + " da.subfamilyname in (:psubbranch" + lncnt + ", ";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcsubbranchwhere = lcsubbranchwhere + " and da.dealer in ('" + loLdcommon.gaSubbranchcode[lncnt] + "', ";
+                                        lcsubbranchwhere = lcsubbranchwhere + " da.dealer in (:psubbranch" + lncnt + ", ";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcsubbranchwhere = lcsubbranchwhere + " and da.cudealer in ('" + loLdcommon.gaSubbranchcode[lncnt] + "', ";
+                                        lcsubbranchwhere = lcsubbranchwhere + " da.cudealer in (:psubbranch" + lncnt + ", ";
                                     }
                                     else if (loLdcommon.gnCrossdealerfilter == 1)
                                     {
-                                        lcsubbranchwhere = lcsubbranchwhere + " and da.dealer in ('" + loLdcommon.gaSubbranchcode[lncnt] + "') or da.cudealer in ('" + loLdcommon.gaSubbranchcode[lncnt] + "', ";
+                                        lcsubbranchwhere = lcsubbranchwhere + " da.dealer in (:psubbranch" + lncnt + ") or da.cudealer in (:psubbranch" + lncnt + ", ";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcsubbranchwhere = lcsubbranchwhere + " and da.teamleader in ('" + loLdcommon.gaSubbranchcode[lncnt] + "', ";
+                                        lcsubbranchwhere = lcsubbranchwhere + " da.teamleader in (:psubbranch" + lncnt + ", ";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcsubbranchwhere = lcsubbranchwhere + " and da.introducer in ('" + loLdcommon.gaSubbranchcode[lncnt] + "', ";
+                                        lcsubbranchwhere = lcsubbranchwhere + " da.introducer in (:psubbranch" + lncnt + ", ";
                                     }
                                     else
                                     {
-                                        lcsubbranchwhere = lcsubbranchwhere + " and da.relationship in ('" + loLdcommon.gaSubbranchcode[lncnt] + "', ";
+                                        lcsubbranchwhere = lcsubbranchwhere + " da.relationship in (:psubbranch" + lncnt + ", ";
                                     }
 
                                     if ((lncnt + 1) <= (loLdcommon.gaSubbranchcode.Length - 1))
                                     {
                                         if (loLdcommon.gaSubbranchcode[(lncnt + 1)].Trim() != string.Empty)
                                         {
-                                            lcsubbranchwhere = lcsubbranchwhere + "";
+                                            lcsubbranchwhere = lcsubbranchwhere + " '') or";
                                         }
                                         else
                                         {
-                                            lcsubbranchwhere = lcsubbranchwhere + " '')";
                                             break;
                                         }
                                     }
                                 }
+                                lcsubbranchwhere = lcsubbranchwhere + " ''))";
                             }        
                         }
                         else
@@ -146,7 +147,7 @@ namespace commonregister
                 lcSql = lcSql + " select quoteid,loanno,custname,chassisno,enginenumber,branch,subbranch,branchho,to_char(da.regn_date,'dd/mm/yyyy') regn_date,(case when to_number(to_char(sysdate,'dd'))>to_number(to_char(regn_date,'dd')) ";
                 lcSql = lcSql + " then add_months(trunc(regn_date,'mm')+4,1) else add_months(trunc(regn_date,'mm')+4,0) end) poarerespond, ";
                 lcSql = lcSql + " to_char(da.hp_termination,'dd/mm/yyyy') hp_termination,(case when to_number(to_char(sysdate,'dd'))>to_number(to_char(regn_date,'dd')) then add_months(trunc(hp_termination,'mm')+4,1) else add_months(trunc(hp_termination,'mm')+4,0) end) poarequotation, ";
-                lcSql = lcSql + " familyname,dealer,cudealer,subfamilyname,cu_subfamilyname,da.sfincrispeech,(case when sysdate>add_months(trunc(regn_date,'mm'),2) then 'Due' else 'OverDue' end) poastatus, ";
+                lcSql = lcSql + " familyname,dealer,cudealer,subfamilyname,cu_subfamilyname,da.sfincrispeech,(case when sysdate>add_months(trunc(regn_date,'mm'),2) then 'OverDue' else 'Due' end) poastatus, ";
                 lcSql = lcSql + " (case when to_number(to_char(sysdate,'dd'))>to_number(to_char(regn_date,'dd')) then add_months(trunc(regn_date,'mm')+4,1)-1 else add_months(trunc(regn_date,'mm')+4,0)-1 end)-trunc(sysdate) dueindays ";
                 lcSql = lcSql + " from homsweb.da_vw_registration da where da.status in (1,6)  and da.rcptstatus=1 and bfwflag in(0,1,2)  ";
                 lcSql = lcSql + " and (case when da.modeofentry=5 then 'REC' else 'NOR' end)='NOR' ";
@@ -154,7 +155,7 @@ namespace commonregister
                 lcSql = lcSql + " and da.firmnumber=:pfirmnumber ";
                 lcSql = lcSql + "  and da.dealer in (select dm.dealer from da_dealermaster dm inner join productmaster pm on pm.productgroup=dm.familyname  ";
                 lcSql = lcSql + "  left outer join firmusers fu on fu.dealer=dm.dealer where dm.firmnumber=:pfirmnumber) ";
-                lcSql = lcSql + " and to_date(to_char(da.regn_date,'dd/mm/yyyy'),'dd/mm/yyyy') >= add_months(trunc(to_date('" + tdTransactiondate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')),-12) " + lcbranchwhere;
+                lcSql = lcSql + " and to_date(to_char(da.regn_date,'dd/mm/yyyy'),'dd/mm/yyyy') >= add_months(trunc(to_date('" + tdTransactiondate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')),-12) " + lcbranchwhere + lcsubbranchwhere;
                 // The statement ends here: the text that followed spliced in pieces of other queries (a reminder
                 // band with no SELECT, a breakup over an undefined "da", a select list with no FROM, a loan-details
                 // query) that could form no statement with it.

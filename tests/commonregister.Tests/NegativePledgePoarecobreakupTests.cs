@@ -37,7 +37,7 @@ namespace commonregister.Tests
             Assert.Equal(dRegistered.ToString("dd/MM/yyyy"), loRow["REGN_DATE"]);
             Assert.Equal(ldRespond, loRow["POARERESPOND"]);
             Assert.Equal((decimal)(ldRespond.AddDays(-1) - DateTime.Today).TotalDays, loRow["DUEINDAYS"]);
-            Assert.Equal(DateTime.Now > ldMonth.AddMonths(2) ? "Due" : "OverDue", loRow["POASTATUS"]);
+            Assert.Equal(DateTime.Now > ldMonth.AddMonths(2) ? "OverDue" : "Due", loRow["POASTATUS"]);
             Assert.Equal(" Total number of records loaded 2", loSession.gcErrormessage);
         }
 
@@ -52,6 +52,17 @@ namespace commonregister.Tests
             loSession.gaSubbranchho = new[] { "HB1" }.Concat(Enumerable.Repeat(string.Empty, Math.Max(tnSubbranches - 1, 0))).ToArray();
 
             Assert.Equal("L1", new Register().NegativePledgePoarecobreakup(1, DateTime.Today, loSession).Rows.Cast<DataRow>().Single()["LOANNO"]);
+        }
+
+        [Fact]
+        public void AFamilyLoginSeesItsFamiliesUnderAllItsHeads()
+        {
+            ldclasslibrary loSession = Seed("7Q", "H7");
+            Db.Exec("UPDATE HOMSWEB.DA_VW_REGISTRATION SET FAMILYNAME = 'FA' WHERE FIRMNUMBER = '7Q' AND LOANNO = 'L2'");
+            (loSession.gnSubho, loSession.gnFamilyfilter) = (1, 1);
+            (loSession.gaSubbranchho, loSession.gaSubbranchcode) = (new[] { "HB1", "HB2" }, new[] { "FA", "FZ" });
+
+            Assert.Equal("L2", new Register().NegativePledgePoarecobreakup(1, DateTime.Today, loSession).Rows.Cast<DataRow>().Single()["LOANNO"]);
         }
 
         [Fact]
