@@ -77,56 +77,56 @@ namespace commonregister
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
                                     i1 = 0;
-                                    lcCondition1 = lcCondition1 + "(a.branch in (";
+                                    lcCondition1 = lcCondition1 + " and (";
 
                                     #region loop
                                     for (i1 = 0; i1 <= loLdcommon.gaSubbranchcode.Length - 1; i1++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "c.familycode in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcCondition1 = lcCondition1 + "a.familycode in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "c.subfamily in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcCondition1 = lcCondition1 + "a.subfamily in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "c.dealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcCondition1 = lcCondition1 + "a.dealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "c.currdealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcCondition1 = lcCondition1 + "a.currdealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "c.dealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")" + " and c.currdealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcCondition1 = lcCondition1 + "a.dealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")" + " and a.currdealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "c.teamleader in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcCondition1 = lcCondition1 + "a.teamleader in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "c.introducercode in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcCondition1 = lcCondition1 + "a.introducercode in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
                                         }
                                         else
                                         {
-                                            lcCondition1 = lcCondition1 + "c.subbroker in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcCondition1 = lcCondition1 + "a.subbroker in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
                                         }
                                         if (i1 + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
                                             if (loLdcommon.gaSubbranchcode[i1 + 1].Trim() != string.Empty)
                                             {
-                                                lcCondition1 = lcCondition1 + ",";
+                                                lcCondition1 = lcCondition1 + " or ";
                                             }
                                             else
                                             {
-                                                lcCondition1 = lcCondition1 + ") ";
                                                 break;
                                             }
                                         }
                                     }
+                                    lcCondition1 = lcCondition1 + ") ";
                                     #endregion
                                 }
                             }
@@ -226,7 +226,7 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + " f_curr_bal(a.fillerscriptcode,'" + loLdcommon.gcFirmnumber + "') as currbal ";
                     lcQry = lcQry + " from pledgeregister a,subbroker b ";
-                    lcQry = lcQry + " where a.firmnumber=b.firmnumber and a.subbroker=b.subbrokercode " + lcTemp + lcCondition;
+                    lcQry = lcQry + " where a.firmnumber=b.firmnumber and a.subbroker=b.subbrokercode " + lcTemp + lcCondition + lcCondition1;
                     if (tlIgnoredate == false)
                     {
                         lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
@@ -276,7 +276,7 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + " f_curr_bal(a.fillerscriptcode,'" + loLdcommon.gcFirmnumber + "') as currbal ";
-                    lcQry = lcQry + " from v_pr_details a,subbroker b where a.firmnumber=b.firmnumber and a.subbroker=b.subbrokercode " + lcTemp + lcCondition;
+                    lcQry = lcQry + " from v_pr_details a,subbroker b where a.firmnumber=b.firmnumber and a.subbroker=b.subbrokercode " + lcTemp + lcCondition + lcCondition1;
                     if (tlIgnoredate == false)
                     {
                         lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
@@ -459,7 +459,7 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + " f_curr_bal(c.isin,'" + loLdcommon.gcFirmnumber + "') as currbal ";
                     lcQry = lcQry + " from pledgeregister a,subbroker b,scripmaster c ";
-                    lcQry = lcQry + " where a.firmnumber=b.firmnumber and a.firmnumber=c.firmnumber and a.scripid=c.scripid and a.subbroker=b.subbrokercode " + lcTemp + lcCondition;
+                    lcQry = lcQry + " where a.firmnumber=b.firmnumber and a.firmnumber=c.firmnumber and a.scripid=c.scripid and a.subbroker=b.subbrokercode " + lcTemp + lcCondition + lcCondition1;
                     if (tlIgnoredate == false)
                     {
                         lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
@@ -508,7 +508,7 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + " f_curr_bal(c.isin,'" + loLdcommon.gcFirmnumber + "') as currbal ";
-                    lcQry = lcQry + " from v_pr_details a,subbroker b,scripmaster c where a.firmnumber=b.firmnumber and a.firmnumber=c.firmnumber and a.scripid=c.scripid and a.subbroker=b.subbrokercode " + lcTemp + lcCondition;
+                    lcQry = lcQry + " from v_pr_details a,subbroker b,scripmaster c where a.firmnumber=b.firmnumber and a.firmnumber=c.firmnumber and a.scripid=c.scripid and a.subbroker=b.subbrokercode " + lcTemp + lcCondition + lcCondition1;
                     if (tlIgnoredate == false)
                     {
                         lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";

@@ -86,6 +86,18 @@ namespace commonregister.Tests
         }
 
         [Fact]
+        public void AFamilyLoginSeesItsFamiliesInItsBranches()
+        {
+            ldclasslibrary loSession = Seed("7H", 2009, "B7");
+            Db.Exec("UPDATE PLEDGEREGISTER SET FAMILYCODE = 'FA' WHERE FIRMNUMBER = '7H' AND ID IN (1, 2)");
+            Db.Exec("UPDATE V_PR_DETAILS SET FAMILYCODE = 'FB' WHERE FIRMNUMBER = '7H'");
+            (loSession.gnSubho, loSession.gnFamilyfilter) = (1, 1);
+            (loSession.gaSubbranchho, loSession.gaSubbranchcode) = (new[] { "BR1", "BR2" }, new[] { "FA", "FB" });
+
+            Assert.Equal("1,2,4", Ids(Run(loSession, 1, 2009, null, null, false, "ALL")));
+        }
+
+        [Fact]
         public void ANullRecordtypeReturnsNull()
         {
             ldclasslibrary loSession = Db.Session("7D");
