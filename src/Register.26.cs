@@ -76,11 +76,11 @@ namespace commonregister
                     // In this branch the *amt columns hold quantities, so the result has the same
                     // column names as the depository query.
                     lcSqlstring += "Select A.Isincode As Isincode,Nvl(A.Productdesc,B.Productdesc) As Productdesc,A.Tradingsymbol As Tradingsymbol,Nvl(A.Totalcqty,0) As Crentqty,";
-                    lcSqlstring += " Nvl(A.Rematqty,0) As Credqty,Nvl(A.Totalcqty,0)+Nvl(A.Rematqty,0) As Crentamt,";
+                    lcSqlstring += " Nvl(A.Rematqty,0) As Credqty,Nvl(A.Rematqty,0) As Credamt,Nvl(A.Totalcqty,0)+Nvl(A.Rematqty,0) As Crentamt,";
                     // Debits other than initial demat, e.g. a total debit of 40 with 10 initial
                     // demat gives 30.
                     lcSqlstring += " Nvl(A.Totaldqty,0)-Nvl(A.Initdematqty,0) As Debrentqty,";
-                    lcSqlstring += " Nvl(A.Initdematqty,0) As Debqty,";
+                    lcSqlstring += " Nvl(A.Initdematqty,0) As Debqty,Nvl(A.Initdematqty,0) As Debamt,";
                     lcSqlstring += " Nvl(A.Totaldqty,0) As Debrentamt,";
 
                     lcSqlstring += " Nvl(A.Pledgeinqty,0) As Lockindebqty,Nvl(A.Pledgeinqty,0) As Lockindebamt,";

@@ -43,7 +43,7 @@ namespace commonregister.Tests
             DataRow loRow = new Register().DpTransaction(1, dDay, loSession, "INE7B01", "12000007 ", "00001234", null).Rows.Cast<DataRow>().Single();
 
             Assert.Equal("Bond 7B", loRow["PRODUCTDESC"]);
-            Assert.Equal(new object[] { 80m, 20m, 100m, 20m, 10m, 70m }, new[] { "CRENTQTY", "CREDQTY", "CRENTAMT", "DEBRENTQTY", "DEBQTY", "BALANCEAMT" }.Select(c => loRow[c]));
+            Assert.Equal(new object[] { 80m, 20m, 20m, 100m, 20m, 10m, 10m, 70m }, new[] { "CRENTQTY", "CREDQTY", "CREDAMT", "CRENTAMT", "DEBRENTQTY", "DEBQTY", "DEBAMT", "BALANCEAMT" }.Select(c => loRow[c]));
         }
 
         [Fact]
