@@ -76,8 +76,8 @@ namespace commonregister  // commonregister.Register
                             lcSubbranchhoholist = StringTable.Get(425);
                             i = 0;
                             // Each code is wrapped as one condition and joined to the next with
-                            // the 474 fragment. A blank entry ends the list early: the 483
-                            // fragment closes it and the loop stops. For example, with codes A, B
+                            // the 474 fragment. A blank entry ends the list early, and the 483
+                            // fragment closes it after the loop. For example, with codes A, B
                             // and a blank, only A and B are emitted, and 483 follows B.
                             for (; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                             {
@@ -90,11 +90,11 @@ namespace commonregister  // commonregister.Register
                                     }
                                     else
                                     {
-                                        lcSubbranchhoholist = lcSubbranchhoholist.ToString() + StringTable.Get(483);
                                         break;
                                     }
                                 }
                             }
+                            lcSubbranchhoholist = lcSubbranchhoholist.ToString() + StringTable.Get(483);
 
 
                             // Group filters are built only on the branch HO path with 75 or fewer
@@ -156,11 +156,11 @@ namespace commonregister  // commonregister.Register
                                         }
                                         else
                                         {
-                                            lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(483);
                                             break;
                                         }
                                     }
                                 }
+                                lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(483);
 
                             }
                         }

@@ -576,7 +576,7 @@ namespace commonregister
            {
                // This runs after every return above, including the early false returns and the
                // successful commit.
-               loLdcommon.moDataadapter.Dispose();
+               loLdcommon.moDataadapter?.Dispose();
                loLdcommon.moDataadapter = null;
                loLdcommon.gcConn.Dispose();
                loLdcommon.gcConn = null;
