@@ -165,7 +165,8 @@ namespace commonregister
                     // premarginamount again. A positive value posts a row with the sign flipped,
                     // while the turnover keeps the absolute value. For example, a premarginamount
                     // of 500 posts an amount of -500 with a turnover of 500. One file row can
-                    // therefore add zero, one or two entries.
+                    // therefore add at most one entry, as the two checks
+                    // read premarginamount with opposite signs.
                     lnAmount = tnMaxPositionlimit == 0 ? 0 : Convert.ToDouble(ldt_Exchangefile.Rows[i]["premarginamount"]);
                     if (lnAmount > 0)
                     {
