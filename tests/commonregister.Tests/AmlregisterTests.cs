@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using Ldcommon;
 using Xunit;
@@ -79,10 +78,7 @@ namespace commonregister.Tests
         [Fact]
         public void AThaiCultureReadsTheSameDay()
         {
-            CultureInfo loCulture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
-            try { Assert.Equal("5BF1 5BF4", Firms(Run(Db.Session("5B")))); }
-            finally { CultureInfo.CurrentCulture = loCulture; }
+            Assert.Equal("5BF1 5BF4", Db.InCulture("th-TH", () => Firms(Run(Db.Session("5B")))));
         }
 
         [Fact]

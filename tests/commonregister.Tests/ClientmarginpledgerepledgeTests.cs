@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using Ldcommon;
 using Xunit;
@@ -75,15 +74,9 @@ namespace commonregister.Tests
         {
             Db.Exec("INSERT INTO STOCK VALUES ('8LS', 'Scrip 8L')");
             Db.Exec("INSERT INTO EOD_MAIN (CLIENTCODE, PLEDGEEID, BALQTY, DEALINGDATE, SCRIPCODE, SLCOUNTRY, PLFLAG, SYCHNOTES) VALUES ('C1', 'PG1', 5, :d, '8LS', '8L', 'P', 'Pledge (Online)')", new DateTime(2024, 9, 10));
-            CultureInfo loCulture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("en-IN");
-            try
-            {
-                DataTable loRows = new Register().getClientmarginpledgerepledge(Db.Session("8L"), 1, new DateTime(2024, 9, 1), new DateTime(2024, 9, 30), "'PG1'", 1);
+            DataTable loRows = Db.InCulture("en-IN", () => new Register().getClientmarginpledgerepledge(Db.Session("8L"), 1, new DateTime(2024, 9, 1), new DateTime(2024, 9, 30), "'PG1'", 1));
 
-                Assert.Equal("C1", Clients(loRows));
-            }
-            finally { CultureInfo.CurrentCulture = loCulture; }
+            Assert.Equal("C1", Clients(loRows));
         }
     }
 }

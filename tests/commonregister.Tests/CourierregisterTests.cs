@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using Ldcommon;
 using Xunit;
@@ -78,10 +77,7 @@ namespace commonregister.Tests
         [Fact]
         public void AThaiCultureReadsTheSameRange()
         {
-            CultureInfo loCulture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
-            try { Assert.Equal("D1 D2", Documents(Run(Db.Session("5A"), null, null, null, null))); }
-            finally { CultureInfo.CurrentCulture = loCulture; }
+            Assert.Equal("D1 D2", Db.InCulture("th-TH", () => Documents(Run(Db.Session("5A"), null, null, null, null))));
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using Ldcommon;
 using Xunit;
@@ -50,15 +49,9 @@ namespace commonregister.Tests
         [InlineData("fr-FR")]
         public void FillsTheFirmsTemplates(string tcCulture)
         {
-            CultureInfo loCulture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo(tcCulture);
-            try
-            {
-                DataTable loRows = Run(Db.Session("3T"));
+            DataTable loRows = Db.InCulture(tcCulture, () => Run(Db.Session("3T")));
 
-                Assert.Equal(new object[] { "Dear Ann,Scrip : INFY  Order OM1 INFY 10; From A&amp;B", "Dear Bob,Order OM2 TCS 5; From A&amp;B", DBNull.Value }, loRows.Rows.Cast<DataRow>().Select(r => r["smstext"]));
-            }
-            finally { CultureInfo.CurrentCulture = loCulture; }
+            Assert.Equal(new object[] { "Dear Ann,Scrip : INFY  Order OM1 INFY 10; From A&amp;B", "Dear Bob,Order OM2 TCS 5; From A&amp;B", DBNull.Value }, loRows.Rows.Cast<DataRow>().Select(r => r["smstext"]));
         }
 
         [Theory]

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
@@ -48,6 +49,16 @@ namespace commonregister.Tests
         /// for all its columns in order.</summary>
         public static int InsertRow(string tcInto, params object[] taValues) =>
             Exec("INSERT INTO " + tcInto + " VALUES (" + string.Join(",", taValues.Select((v, i) => ":p" + i)) + ")", taValues);
+
+        /// <summary>Runs <paramref name="toRun"/> with <paramref name="tcCulture"/> as the current culture, then
+        /// puts the culture back.</summary>
+        public static T InCulture<T>(string tcCulture, Func<T> toRun)
+        {
+            CultureInfo loCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(tcCulture);
+            try { return toRun(); }
+            finally { CultureInfo.CurrentCulture = loCulture; }
+        }
 
         public static DataTable Query(string tcSql, params object[] taValues)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using Ldcommon;
 using Xunit;
@@ -70,10 +69,7 @@ namespace commonregister.Tests
         [Fact]
         public void AThaiCultureReadsTheSameRange()
         {
-            CultureInfo loCulture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
-            try { Assert.Equal("P1 P2", Policies(new Register().getPhysicalregister(1, new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), Db.Session("5C")))); }
-            finally { CultureInfo.CurrentCulture = loCulture; }
+            Assert.Equal("P1 P2", Db.InCulture("th-TH", () => Policies(new Register().getPhysicalregister(1, new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), Db.Session("5C")))));
         }
 
         [Fact]
