@@ -140,7 +140,7 @@ namespace commonregister
                                     if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if ((loLdcommon.gaSubbranchcode[i + 1].Trim() != String.Empty))
-                                            lcclnextquery += ")Or" + "(";
+                                            lcclnextquery += " Or ";
                                         else
                                         {
                                             break;

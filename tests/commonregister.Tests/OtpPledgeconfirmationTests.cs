@@ -63,15 +63,17 @@ namespace commonregister.Tests
             Assert.Equal("Beta,Beta", Clients(new Register().getOtpPledgeconfirmation(1, loSession, dStart, dEnd, null, null, true, "")));
         }
 
-        [Fact]
-        public void ASubbranchLoginWithADealerFilterSeesItsDealersClients()
+        [Theory]
+        [InlineData("7N", "BR1|BR2", "D2")]
+        [InlineData("7O", "BR2", "D2|D1")]
+        public void ASubbranchLoginWithADealerFilterSeesItsDealersClients(string tcFirm, string tcBranches, string tcDealers)
         {
-            ldclasslibrary loSession = Seed("7N", "H7");
-            Db.Exec("UPDATE CLIENT1 SET DEALERCODE = 'D2' WHERE COMP_CD = '7N' AND CLTCODE = 'C2'");
+            ldclasslibrary loSession = Seed(tcFirm, "H7");
+            Db.Exec("UPDATE CLIENT1 SET DEALERCODE = 'D' || SUBSTR(CLTCODE, 2) WHERE COMP_CD = '" + tcFirm + "'");
             loSession.gnSubho = 1;
             loSession.gnDealerfilter = 1;
-            loSession.gaSubbranchho = new[] { "BR1", "BR2" };
-            loSession.gaSubbranchcode = new[] { "D2" };
+            loSession.gaSubbranchho = tcBranches.Split('|');
+            loSession.gaSubbranchcode = tcDealers.Split('|');
 
             Assert.Equal("Beta", Clients(new Register().getOtpPledgeconfirmation(1, loSession, dStart, dEnd, null, null, false, "")));
         }
