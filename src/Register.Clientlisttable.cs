@@ -3,8 +3,6 @@ namespace commonregister
     using System;
     using System.Reflection;
     using System.Data;
-    using System.Data.OleDb;
-    using System.Data.SqlClient;
     using Oracle.ManagedDataAccess.Client;
     using Microsoft.VisualBasic;
     using initconnect;

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.Data.Common;
-using System.Data.OleDb;
 using System.Diagnostics;
 using System.Reflection;
 using System.Text.RegularExpressions;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using System.Data.OleDb;
-using System.Data.SqlClient;
 using System.Data.Common;
 using Oracle.ManagedDataAccess.Client;
 

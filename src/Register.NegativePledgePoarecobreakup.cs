@@ -4,7 +4,6 @@ using BLL;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 using System.Reflection;
 using System.Linq.Expressions;

@@ -1,7 +1,5 @@
 using System;
 using System.Data;
-using System.Data.OleDb;
-using System.Data.SqlClient;
 using System.Reflection;
 using Oracle.ManagedDataAccess.Client;
 using Ldcommon;

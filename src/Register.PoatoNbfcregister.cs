@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Data;
 using Microsoft.VisualBasic;
-using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 using System.Reflection;
 using System.IO;

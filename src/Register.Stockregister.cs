@@ -7,8 +7,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
 using System.Linq;
-using System.Data.SqlClient;
-using System.Data.OleDb;
 using Microsoft;
 using Ldcommon;
 
