@@ -9,17 +9,6 @@ namespace commonregister
 {
     public partial class Register : BllDisposable
     {
-
-        /// <summary>
-        /// Doubles every single quote so a value can sit inside a quoted SQL literal without ending
-        /// it early, so O'Brien becomes O''Brien. A null input returns null, which the
-        /// concatenation then renders as an empty literal ''.
-        /// </summary>
-        private static string BrokzeroSqlText(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
-        }
-
         public DataTable getBrokzeroregister(int tnAngleselection, DateTime tdStartTransactiondate, ldclasslibrary loLdcommon, int tnZeroBrokerage, DateTime tdEndTransactiondate, string tcTransactiontype)
         {
 
@@ -91,8 +80,8 @@ namespace commonregister
                                 // blank trailing slots in the array are ignored.
                                 for (int lnI = 0; lnI <= loLdcommon.gaSubbranchho.Length - 1; lnI++)
                                 {
-                                    lcWhere = lcWhere + "(a.svchobranchcode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchho[lnI]) + "'" + ")" + " or ";
-                                    lcWheredirect = lcWheredirect + "( a1.svchobranchcode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchho[lnI]) + "'" + ")" + " or ";
+                                    lcWhere = lcWhere + "(a.svchobranchcode=" + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnI]) + "'" + ")" + " or ";
+                                    lcWheredirect = lcWheredirect + "( a1.svchobranchcode=" + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnI]) + "'" + ")" + " or ";
 
                                     if ((lnI + 1) <= loLdcommon.gaSubbranchho.Length - 1 && loLdcommon.gaSubbranchho[lnI + 1].Trim() != string.Empty)
                                     {
@@ -110,11 +99,11 @@ namespace commonregister
                             }
                             else
                             {
-                                lcWhere = "and ( (a.nsubho=1 and a.sfirmnumber=" + "'" + BrokzeroSqlText(loLdcommon.gcFirmnumber) + "'" + " and a.suserid=" + "'" + BrokzeroSqlText(loLdcommon.gcUserid) + "'" + ")" + " or ";
+                                lcWhere = "and ( (a.nsubho=1 and a.sfirmnumber=" + "'" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'" + " and a.suserid=" + "'" + EscapeSqlLiteral(loLdcommon.gcUserid) + "'" + ")" + " or ";
                                 // The trailing "(1=0)" gives the "or " a false right-hand side,
                                 // which leaves only the user-and-firm condition in force.
                                 lcWhere += "(1=0) ) ";
-                                lcWheredirect = "and ( (a1.nsubho=1 and a1.sfirmnumber=" + "'" + BrokzeroSqlText(loLdcommon.gcFirmnumber) + "'" + " and a1.suserid=" + "'" + BrokzeroSqlText(loLdcommon.gcUserid) + "'" + ")" + " or ";
+                                lcWheredirect = "and ( (a1.nsubho=1 and a1.sfirmnumber=" + "'" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'" + " and a1.suserid=" + "'" + EscapeSqlLiteral(loLdcommon.gcUserid) + "'" + ")" + " or ";
                                 lcWheredirect += "(1=0) ) ";
                             }
                             // Only one hierarchy filter is applied. When several flags are set,
@@ -130,37 +119,37 @@ namespace commonregister
 
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcWheresub = lcWheresub + "( a1.sfamilycode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
+                                        lcWheresub = lcWheresub + "( a1.sfamilycode=" + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcWheresub = lcWheresub + "( a1.ssubfamilycode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
+                                        lcWheresub = lcWheresub + "( a1.ssubfamilycode=" + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcWheresub = lcWheresub + "( a1.sdealercode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
+                                        lcWheresub = lcWheresub + "( a1.sdealercode=" + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcWheresub = lcWheresub + "a1.curdealercode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchcode[lnI]) + "'" + " or ";
+                                        lcWheresub = lcWheresub + "a1.curdealercode=" + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]) + "'" + " or ";
                                     }
                                     else if (loLdcommon.gnCrossdealerfilter == 1)
                                     {
                                         // Cross dealer picks clients whose dealer is the code but
                                         // whose current dealer is a different one.
-                                        lcWheresub = lcWheresub + "( a1.sdealercode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchcode[lnI]) + "'" + ") and a1.curdealercode<>" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchcode[lnI]) + "'" + " or ";
+                                        lcWheresub = lcWheresub + "( a1.sdealercode=" + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]) + "'" + ") and a1.curdealercode<>" + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]) + "'" + " or ";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcWheresub = lcWheresub + "( a1.steamleadercode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
+                                        lcWheresub = lcWheresub + "( a1.steamleadercode=" + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcWheresub = lcWheresub + "( a1.sintroducercode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
+                                        lcWheresub = lcWheresub + "( a1.sintroducercode=" + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
                                     }
                                     else
                                     {
-                                        lcWheresub = lcWheresub + "( a1.srelcode=" + "'" + BrokzeroSqlText(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
+                                        lcWheresub = lcWheresub + "( a1.srelcode=" + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]) + "'" + ")" + " or ";
                                     }
 
                                     // Uses the same terminate rule as the branch list: "1=0)" plus
@@ -179,8 +168,8 @@ namespace commonregister
                         else
                         {
                             // A branch user without sub-HO rights sees only their own branch code.
-                            lcWhere = "and (a.svchobranchcode=" + "'" + BrokzeroSqlText(loLdcommon.gcBranchcode) + "'" + ")";
-                            lcWheredirect = "and (a1.svchobranchcode=" + "'" + BrokzeroSqlText(loLdcommon.gcBranchcode) + "'" + ")";
+                            lcWhere = "and (a.svchobranchcode=" + "'" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "'" + ")";
+                            lcWheredirect = "and (a1.svchobranchcode=" + "'" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "'" + ")";
                         }
                     }
                 }
@@ -246,8 +235,8 @@ namespace commonregister
                     if (loLdcommon.glEnablesecurity)
                     {
                         mcSqlcmd += " and A.SCLICODE in (select sclicode from usersecurity";
-                        mcSqlcmd += " where sfirmnumber=" + "'" + BrokzeroSqlText(loLdcommon.gcFirmnumber) + "'";
-                        mcSqlcmd += " and suserid=" + "'" + BrokzeroSqlText(loLdcommon.gcUserid) + "'";
+                        mcSqlcmd += " where sfirmnumber=" + "'" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
+                        mcSqlcmd += " and suserid=" + "'" + EscapeSqlLiteral(loLdcommon.gcUserid) + "'";
                         mcSqlcmd += ") ";
                     }
 
@@ -255,7 +244,7 @@ namespace commonregister
                     // This relies on the session's date format and language accepting that form.
                     // The end date carries no time, so entries later in that day with a time part
                     // fall outside the range.
-                    mcSqlcmd += " AND A.sfirmnumber=" + "'" + BrokzeroSqlText(loLdcommon.gcFirmnumber) + "'";
+                    mcSqlcmd += " AND A.sfirmnumber=" + "'" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
                     mcSqlcmd += " " + lcWhere + lcWheresub;
                     mcSqlcmd += " AND A.DENTRY >=" + "'" + tdStartTransactiondate.ToString("dd-MMM-yyyy") + "'";
                     mcSqlcmd += " and A.DENTRY <=" + "'" + tdEndTransactiondate.ToString("dd-MMM-yyyy") + "'";
@@ -537,12 +526,12 @@ namespace commonregister
                     if (loLdcommon.glEnablesecurity)
                     {
                         mcSqlcmd += " and a.sclicode in (select sclicode from usersecurity";
-                        mcSqlcmd += " where sfirmnumber=" + "'" + BrokzeroSqlText(loLdcommon.gcFirmnumber) + "'";
-                        mcSqlcmd += " and suserid=" + "'" + BrokzeroSqlText(loLdcommon.gcUserid) + "'";
+                        mcSqlcmd += " where sfirmnumber=" + "'" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
+                        mcSqlcmd += " and suserid=" + "'" + EscapeSqlLiteral(loLdcommon.gcUserid) + "'";
                         mcSqlcmd += ") ";
                     }
 
-                    mcSqlcmd += " AND a.sfirmnumber=" + "'" + BrokzeroSqlText(loLdcommon.gcFirmnumber) + "'";
+                    mcSqlcmd += " AND a.sfirmnumber=" + "'" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
                     // This uses the a1-based branch filter, because these selects alias the joined
                     // account as a1.
                     mcSqlcmd += " " + lcWheredirect + lcWheresub;

@@ -47,7 +47,7 @@ namespace commonregister
                                 lcSubbranchho = " AND coho in (";
                                 for (n = 0; n <= loLdcommon.gaSubbranchho.Length - 1; n++)
                                 {
-                                    lcSubbranchho = lcSubbranchho + "('" + EscapeSqlValue(loLdcommon.gaSubbranchho[n]) + "')";
+                                    lcSubbranchho = lcSubbranchho + "('" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[n]) + "')";
                                     if ((n + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[(n + 1)].Trim() != string.Empty)
@@ -69,7 +69,7 @@ namespace commonregister
                             else
                             {
                                 lcSubbranchho = " AND (";
-                                lcSubbranchho = lcSubbranchho + "cohofirmnumber='" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' AND cohousername='" + EscapeSqlValue(loLdcommon.gcUserid) + "')";
+                                lcSubbranchho = lcSubbranchho + "cohofirmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' AND cohousername='" + EscapeSqlLiteral(loLdcommon.gcUserid) + "')";
                                 lcSubbranchho = lcSubbranchho + " ";
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
@@ -80,41 +80,41 @@ namespace commonregister
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MFAMILYCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
+                                        lcSubbranchcode = lcSubbranchcode + "MFAMILYCODE='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                         if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MSUBFAMILYCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
+                                        lcSubbranchcode = lcSubbranchcode + "MSUBFAMILYCODE='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                             if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
+                                        lcSubbranchcode = lcSubbranchcode + "MDEALERCODE='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                                 if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MCURDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
+                                        lcSubbranchcode = lcSubbranchcode + "MCURDEALERCODE='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                                     if (loLdcommon.gnCrossdealerfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MDEALERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "' OR MCROSSCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
+                                        lcSubbranchcode = lcSubbranchcode + "MDEALERCODE='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[n]) + "' OR MCROSSCODE='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                                         if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MTEAMLEADERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
+                                        lcSubbranchcode = lcSubbranchcode + "MTEAMLEADERCODE='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                                             if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MINTRODUCERCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
+                                        lcSubbranchcode = lcSubbranchcode + "MINTRODUCERCODE='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     else
                                     {
-                                        lcSubbranchcode = lcSubbranchcode + "MRELATIONCODE='" + EscapeSqlValue(loLdcommon.gaSubbranchcode[n]) + "'";
+                                        lcSubbranchcode = lcSubbranchcode + "MRELATIONCODE='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[n]) + "'";
                                     }
                                     if ((n + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
@@ -137,7 +137,7 @@ namespace commonregister
                         }
                         else
                         {
-                            lcSubbranchho = " AND coho=(SELECT ho FROM BRANCH WHERE CODE='" + EscapeSqlValue(loLdcommon.gcBranchcode) + "')";
+                            lcSubbranchho = " AND coho=(SELECT ho FROM BRANCH WHERE CODE='" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "')";
                         }
                     }
                 }
@@ -150,9 +150,9 @@ namespace commonregister
                         lcLdsql = lcLdsql + " 0 AS REJECTSTATUS, (CASE WHEN (SELECT COUNT(MENQUIRYID) FROM " + loLdcommon.gcTableprefix + "MST_TTRN_FIRMANGLES_ENQUIRY WHERE MENQUIRYID=RSTRID)>0 then 'Regisgtered' ELSE '' END) AS ENQUIRYSTATUS";
                         if (loLdcommon.gnAccessControl == 1)
                         {
-                            lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlValue(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
+                            lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlLiteral(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
                         }
-                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY t WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "'";
+                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY t WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
                         lcLdsql = lcLdsql + tcMainstring + tcSubstring + lcSubbranchho + lcSubbranchcode;
                         lcLdsql = lcLdsql + " ORDER BY clregfrom DESC,";
                         lcLdsql = lcLdsql + "UPPER(CLCOMPANY)";
@@ -163,9 +163,9 @@ namespace commonregister
                         lcLdsql = lcLdsql + " 0 AS REJECTSTATUS, (CASE WHEN (SELECT COUNT(MENQUIRYID) FROM " + loLdcommon.gcTableprefix + "MST_TTRN_FIRMANGLES_ENQUIRY WHERE MENQUIRYID=RSTRID)>0 then 'Regisgtered' ELSE '' END) AS ENQUIRYSTATUS";
                         if (loLdcommon.gnAccessControl == 1)
                         {
-                            lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlValue(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
+                            lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlLiteral(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
                         }
-                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY t WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "'";
+                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY t WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
                         lcLdsql = lcLdsql + tcMainstring + tcSubstring + lcSubbranchho + lcSubbranchcode;
                         lcLdsql = lcLdsql + " ORDER BY clregfrom DESC,";
                         lcLdsql = lcLdsql + "UPPER(CLCOMPANY)";
@@ -176,9 +176,9 @@ namespace commonregister
                         lcLdsql = lcLdsql + " 0 AS REJECTSTATUS, (CASE WHEN (SELECT COUNT(MENQUIRYID) FROM " + loLdcommon.gcTableprefix + "MST_TTRN_FIRMANGLES_ENQUIRY WHERE MENQUIRYID=RSTRID)>0 then 'Regisgtered' ELSE '' END) AS ENQUIRYSTATUS";
                         if (loLdcommon.gnAccessControl == 1)
                         {
-                            lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlValue(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
+                            lcLdsql = lcLdsql + ",CLASSIGNEDPROJECTS,clbranch,(SELECT DOCNO||'-'||USERNAME FROM " + loLdcommon.gcTableprefix + "MST_TTRN_USERCREATION WHERE recordid=" + EscapeSqlLiteral(loLdcommon.gcUserid) + ") AS CLASSIGNDEALER";
                         }
-                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY t WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) +"'";
+                        lcLdsql = lcLdsql + "  FROM " + loLdcommon.gcTableprefix + "TMP_MST_FIRMANGLES_ENQUIRY t WHERE branchcode IS NOT NULL AND confirmnumber = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) +"'";
                         lcLdsql = lcLdsql + tcMainstring + tcSubstring + lcSubbranchho + lcSubbranchcode;
                         lcLdsql = lcLdsql + " ORDER BY clregfrom DESC,";
                         lcLdsql = lcLdsql + "UPPER(CLCOMPANY)";

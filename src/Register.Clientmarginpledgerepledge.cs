@@ -62,7 +62,7 @@ namespace commonregister
 
                                 for (lnJloop = 0; lnJloop <= loLdcommon.gaSubbranchho.Length - 1; lnJloop++)
                                 {
-                                    lcBranchFilter = lcBranchFilter + "  BRANCHID IN ('" + EscapeSqlValue(loLdcommon.gaSubbranchho[lnJloop]) + "') ";
+                                    lcBranchFilter = lcBranchFilter + "  BRANCHID IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnJloop]) + "') ";
 
                                     // Entries are joined with OR until the next entry is blank or the
                                     // last entry; there the group is closed and the loop stops, so
@@ -97,31 +97,31 @@ namespace commonregister
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  FAMILY_CODE IN ('" + EscapeSqlValue(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  FAMILY_CODE IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  SUB_FAMILY_CODE IN ('" + EscapeSqlValue(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  SUB_FAMILY_CODE IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  DEALER_CD IN ('" + EscapeSqlValue(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  DEALER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  CURRENT_DEALER_CD IN ('" + EscapeSqlValue(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  CURRENT_DEALER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  TEAM_LEADER_CD IN ('" + EscapeSqlValue(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  TEAM_LEADER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  INTRODUCER_CD IN ('" + EscapeSqlValue(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  INTRODUCER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
                                         }
                                         else//Relationship manager
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  RELATIONSHIP_CD IN ('" + EscapeSqlValue(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  RELATIONSHIP_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
                                         }
 
                                         if (lnJloop + 1 <= loLdcommon.gaSubbranchcode.Length - 1)//last value checking
@@ -143,7 +143,7 @@ namespace commonregister
                             else
                             {
                                 lcBranchFilter = " AND ( ";
-                                lcBranchFilter = lcBranchFilter + " eod_main.BRANCHID IN (SELECT BRANCH_CD FROM all_branch WHERE SLCOUNTRY = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' AND USERID = '" + EscapeSqlValue(loLdcommon.gcUserid) + "') ";
+                                lcBranchFilter = lcBranchFilter + " eod_main.BRANCHID IN (SELECT BRANCH_CD FROM all_branch WHERE SLCOUNTRY = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' AND USERID = '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "') ";
                                 lcBranchFilter = lcBranchFilter + " ) ";
                             }
                         }
@@ -151,7 +151,7 @@ namespace commonregister
                         {
                             // Branch users without sub-branch access see only their own branch
                             // code.
-                            lcBranchFilter = " AND eod_main.BRANCHID IN ('" + EscapeSqlValue(loLdcommon.gcBranchcode) + "') ";
+                            lcBranchFilter = " AND eod_main.BRANCHID IN ('" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "') ";
                         }
                     }
                 }
@@ -172,7 +172,7 @@ namespace commonregister
                         lcSQL = lcSQL + "  eod_main.negativescrip,  ";
                         lcSQL = lcSQL + " eod_main.BRANCHID ";
                         lcSQL = lcSQL + "  FROM eod_main,stock ";
-                        lcSQL = lcSQL + " WHERE eod_main.slcountry = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' ";
+                        lcSQL = lcSQL + " WHERE eod_main.slcountry = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' ";
                         lcSQL = lcSQL + lcBranchFilter;
                         // Both ends of the date range are inclusive. Each date is sent as
                         // day-month name-year text and turned back into a date by Oracle's
@@ -206,7 +206,7 @@ namespace commonregister
                         lcSQL = lcSQL + "  eod_main.negativescrip,  eod_main.BRANCHID, ";
                         lcSQL = lcSQL + " eod_main.generatedname ";
                         lcSQL = lcSQL + "  FROM eod_main, stock ";
-                        lcSQL = lcSQL + " WHERE eod_main.slcountry = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' ";
+                        lcSQL = lcSQL + " WHERE eod_main.slcountry = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' ";
                         lcSQL = lcSQL + lcBranchFilter;
                         lcSQL = lcSQL + " AND eod_main.dealingdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','DD-MON-YYYY') ";
                         lcSQL = lcSQL + " AND eod_main.dealingdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','DD-MON-YYYY') ";

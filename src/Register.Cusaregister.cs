@@ -15,15 +15,6 @@ namespace commonregister
     public partial class Register : BllDisposable
     {
         /// <summary>
-        /// Doubles single quotes so a value can sit inside a quoted SQL literal. Null stays null,
-        /// and string concatenation then adds nothing.
-        /// </summary>
-        private static string EscapeSql(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Returns null on any failure, with the reason in gcErrormessage. On success,
         /// gcErrormessage holds the row count instead. Setting tnShowincomplete to 1 adds payout
         /// rows that have no matching holdings row.
@@ -80,7 +71,7 @@ namespace commonregister
                                     // " and c.branchcode in ( 'X'  ,'Y'  )".
                                     for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                     {
-                                        lcsqlclientcode = lcsqlclientcode + "'" + EscapeSql(loLdcommon.gaSubbranchho[i]) + "'  ";
+                                        lcsqlclientcode = lcsqlclientcode + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + "'  ";
                                         if ((i + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                         {
                                             if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
@@ -110,40 +101,40 @@ namespace commonregister
                                         {
                                             if (loLdcommon.gnFamilyfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.equitycode='" + EscapeSql(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.equitycode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnSubFamilyfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.subequitycode='" + EscapeSql(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.subequitycode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnDealerfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.dealercode='" + EscapeSql(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.dealercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnCurDealerfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.currentexecutivecode='" + EscapeSql(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.currentexecutivecode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnCrossdealerfilter == 1)
                                             {
                                                 // Cross-dealer matches a code as either the dealer
                                                 // or the current executive.
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.dealercode='" + EscapeSql(loLdcommon.gaSubbranchcode[i]) + "' or  b.currentexecutivecode='" + EscapeSql(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.dealercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' or  b.currentexecutivecode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnTeamleaderfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.teamlead='" + EscapeSql(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.teamlead='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnIntroducerfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.introducercode='" + EscapeSql(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.introducercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else
                                             {
                                                 // With no flag-specific column, a code matches
                                                 // either the holding's branch or the detail row's
                                                 // branch.
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " (b.branchcode='" + EscapeSql(loLdcommon.gaSubbranchcode[i]) + "' or a.branchcode='"+EscapeSql(loLdcommon.gaSubbranchcode[i])+"')  ";
+                                                lcsqlclientcode1 = lcsqlclientcode1 + " (b.branchcode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' or a.branchcode='"+EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i])+"')  ";
                                             }
 
                                             // Terms are joined with "or", and the first blank
@@ -173,14 +164,14 @@ namespace commonregister
                                     // Exclusion here is taken from this user's vmst rows whose
                                     // status is not 'H'.
                                     lcsqlclientcode = " and c.branchcode not in ( ";
-                                    lcsqlclientcode = lcsqlclientcode + " select branchcode from vmst where( status!='H' and firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "' and userid='" + EscapeSql(loLdcommon.gcUserid) + "'  ";
+                                    lcsqlclientcode = lcsqlclientcode + " select branchcode from vmst where( status!='H' and firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' and userid='" + EscapeSqlLiteral(loLdcommon.gcUserid) + "'  ";
                                     lcsqlclientcode += " ))";
                                 }
                             }
                             else
                             {
                                 // Non-sub-HO users are limited to their own single branch code.
-                                lcsqlclientcode = " and c.branchcode= '" + EscapeSql(loLdcommon.gcBranchcode) + "'  ";
+                                lcsqlclientcode = " and c.branchcode= '" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "'  ";
                             }
 
                         }
@@ -193,15 +184,15 @@ namespace commonregister
                 {
                     // Quotes are escaped before commas are split, so a comma-separated input such
                     // as "P1,P2" becomes ('P1','P2') without the added quotes being doubled.
-                    lcstring = lcstring + " and b.productcode in ('" + EscapeSql(tcScripfilter).Replace(",", "','") + "') ";
-                    lcstringpayout = lcstringpayout + " and e.productcode in ('" + EscapeSql(tcScripfilter).Replace(",", "','") + "') ";
+                    lcstring = lcstring + " and b.productcode in ('" + EscapeSqlLiteral(tcScripfilter).Replace(",", "','") + "') ";
+                    lcstringpayout = lcstringpayout + " and e.productcode in ('" + EscapeSqlLiteral(tcScripfilter).Replace(",", "','") + "') ";
                 }
                 if (!string.IsNullOrEmpty(tcClientfilter))
                 {
                     // The client filter uses the same comma-to-list expansion, applied to
                     // a.branchcode.
-                    lcstring = lcstring + " and a.branchcode in ('" + EscapeSql(tcClientfilter).Replace(",", "','") + "') ";
-                    lcstringpayout = lcstringpayout + " and e.branchcode in ('" + EscapeSql(tcClientfilter).Replace(",", "','") + "') ";
+                    lcstring = lcstring + " and a.branchcode in ('" + EscapeSqlLiteral(tcClientfilter).Replace(",", "','") + "') ";
+                    lcstringpayout = lcstringpayout + " and e.branchcode in ('" + EscapeSqlLiteral(tcClientfilter).Replace(",", "','") + "') ";
                 }
 
                 lcSqlstr = string.Empty;
@@ -218,7 +209,7 @@ namespace commonregister
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code)";
                 // Dates are passed as yyyy-MM-dd, so any time of day is dropped and both ends of
                 // the range are inclusive. Only trdtype 'QPO' rows are selected.
-                lcSqlstr += "where (a.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + lcsqlclientcode1 + "  ";
+                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + lcsqlclientcode1 + "  ";
                 lcSqlstr += "UNION ";
                 lcSqlstr += "select a.firmnumber,a.tdate,cast(a.trdno as number) voucherno,a.branchcode,c.longname,a.productcode,d.payoutrefno,d.payoutquantity,'C' transtype, ";
                 lcSqlstr += "d.payoutquantity quantitybf,d.payoutamount amountbf,d.payoutpurpose purpose,c.aadharnumber,e.pan_number, ";
@@ -227,7 +218,7 @@ namespace commonregister
                 lcSqlstr += "c.introducercode,c.currentexecutivecode,c.relationshipmgr ";
                 lcSqlstr += "from qpancakedetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno)";
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code)";
-                lcSqlstr += "where (a.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + lcsqlclientcode1 + "  ";
+                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + lcsqlclientcode1 + "  ";
                 // Incomplete payouts are the qpayoutdetail rows in range, minus those already
                 // matched through either detail table. Both sides of the MINUS must list the same
                 // columns in the same order.
@@ -246,7 +237,7 @@ namespace commonregister
                 lcSqlstr += "inner join vmst c on (e.firmnumber=c.firmnumber and e.branchcode=c.branchcode) left outer join vclientmer x on (c.firmnumber=x.firmnumber and c.branchcode=x.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code) ";
                 // The product and client filters are taken here on the payout's own columns, as
                 // the rows being subtracted take them on the detail's.
-                lcSqlstr += "where (e.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD')) and trdtype='QPO'  " + lcstringpayout + lcsqlclientcode + "  minus ";
+                lcSqlstr += "where (e.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD')) and trdtype='QPO'  " + lcstringpayout + lcsqlclientcode + "  minus ";
                 lcSqlstr += "select firmnumber,tdate,cast(trdno as number) voucherno,branchcode,longname,productcode,payoutrefno,payoutquantity,transtype, ";
                 lcSqlstr += "quantitybf,amountbf,purpose,aadharnumber,pan_number, ";
                 lcSqlstr += "basicid,associatecode,rsl_Relationname, ";
@@ -255,13 +246,13 @@ namespace commonregister
                 lcSqlstr += "d.basicid basicid,a.associatecode,rsl_Relationname, ";
                 lcSqlstr += "'' branchcodebf,a.tdate tdatebf,a.trdno trdnobf,a.trdtype trdtypebf,'' disccode,a.subtrdtype,c.introducercode,c.currentexecutivecode,c.relationshipmgr from pholdingsdetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno) ";
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code) ";
-                lcSqlstr += "where (a.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + "  ";
+                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + "  ";
                 lcSqlstr += "UNION ";
                 lcSqlstr += "select a.firmnumber,a.tdate,a.trdno,a.branchcode,longname,a.productcode productcode,payoutrefno,payoutquantity,'C' transtype,payoutquantity quantitybf,payoutamount amountbf,payoutpurpose purpose,aadharnumber,pan_number, ";
                 lcSqlstr += "d.basicid basicid,a.associatecode,rsl_Relationname, ";
                 lcSqlstr += "'' branchcodebf,a.tdate tdatebf,a.trdno trdnobf,a.trdtype trdtypebf,'' disccode,a.subtrdtype,c.introducercode,c.currentexecutivecode,c.relationshipmgr from qpancakedetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno) ";
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code) ";
-                lcSqlstr += "where (a.firmnumber='" + EscapeSql(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO'   " + lcstring + lcsqlclientcode + ")";
+                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO'   " + lcstring + lcsqlclientcode + ")";
                 // This closes the outer parenthesis of the incomplete part built above.
                 lcSqlstr += ")";
                 }

@@ -8,11 +8,6 @@ namespace commonregister
 	
 	public partial class Register : BLL.BllDisposable
 	{
-		private static string EscapeSqlLiteral(string tcValue)
-		{
-			return tcValue == null ? null : tcValue.Replace("'", "''");
-		}
-
 		public DataTable getDematregister(int tnAngleselection, string tcSettlementfilter, string tcTransactiontype, Ldcommon.ldclasslibrary loLdcommon, DateTime tdStartdate, DateTime tdEnddate, string tcScripfilter, string tcClientfilter, bool tlIgnoredate)
 		{
 			string lcSql = string.Empty;

@@ -12,14 +12,6 @@ namespace commonregister
     /// </summary>
     public partial class Register : BllDisposable
     {
-        private static string SqlText(string tcValue)
-        {
-            // Doubles single quotes so the value can sit inside a quoted SQL literal, so O'Neil
-            // becomes O''Neil. A null input returns null, and concatenating null into the query
-            // adds nothing.
-            return tcValue == null ? null : tcValue.Replace("'", "''");
-        }
-
         /// <summary>
         /// Returns the register table, or null on any failure. The status or error text is always
         /// left in loLdcommon.gcErrormessage.
@@ -75,7 +67,7 @@ namespace commonregister
                                 // ('B1','B2')".
                                 for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
-                                    lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + @"'" + SqlText(loLdcommon.gaSubbranchho[i]) + @"'";
+                                    lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + @"'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + @"'";
                                     if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[i + 1].Trim() != String.Empty)
@@ -104,35 +96,35 @@ namespace commonregister
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(subbranch_code) in (upper('" + SqlText(loLdcommon.gaSubbranchcode[i]) + @"')) ";
+                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(subbranch_code) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(sub_family_code) in (upper('" + SqlText(loLdcommon.gaSubbranchcode[i]) + @"')) ";
+                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(sub_family_code) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(approval_customer_code) = upper('" + SqlText(loLdcommon.gaSubbranchcode[i]) + @"')";
+                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(approval_customer_code) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(delar_code) in (upper('" + SqlText(loLdcommon.gaSubbranchcode[i]) + @"')) ";
+                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(delar_code) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(approval_customer_code) = upper('" + SqlText(loLdcommon.gaSubbranchcode[i]) + @"') AND upper(cross_trf_branch_code)=upper('" + SqlText(loLdcommon.gaSubbranchcode[i]) + @"')";
+                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(approval_customer_code) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"') AND upper(cross_trf_branch_code)=upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(team_leader) in (upper('" + SqlText(loLdcommon.gaSubbranchcode[i]) + @"')) ";
+                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(team_leader) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(introducer) = upper('" + SqlText(loLdcommon.gaSubbranchcode[i]) + @"')";
+                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(introducer) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
                                         }
                                         else
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(customer_branch_code) = upper('" + SqlText(loLdcommon.gaSubbranchcode[i]) + @"')";
+                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(customer_branch_code) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
                                         }
                                         if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
@@ -156,7 +148,7 @@ namespace commonregister
                                 // later Replace leaves it untouched. It is then written as "in
                                 // (SELECT ...)".
                                 lcFamilyselectionsalesreturn = @" (SELECT branch_code FROM user_branch_mapping WHERE";
-                                lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + " firm_code =(select firm_code from firm_master where firm_id='" + SqlText(loLdcommon.gcFirmnumber) + @"') and User_id='" + SqlText(loLdcommon.gcUserid) + @"'";
+                                lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + " firm_code =(select firm_code from firm_master where firm_id='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + @"') and User_id='" + EscapeSqlLiteral(loLdcommon.gcUserid) + @"'";
                                 lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + @")";
                             }
                         }
@@ -164,7 +156,7 @@ namespace commonregister
                         {
                             // Without sub-branch head-office mode, the filter is the user's own
                             // branch code only.
-                            lcFamilyselectionsalesreturn = @" IN ('" + SqlText(loLdcommon.gcBranchcode) + @"')";
+                            lcFamilyselectionsalesreturn = @" IN ('" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + @"')";
                         }
                     }
                 }
@@ -276,7 +268,7 @@ from(select trnh_A.FIRM_ID firmcode,
 			  FROM ( SELECT CUST_REF_CODE
 					     ,CUSTOMER_NAME
 				FROM CUSTOMER_MASTER
-				WHERE FIRM_ID = '" + SqlText(loLdcommon.gcFirmnumber) + @"'
+				WHERE FIRM_ID = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + @"'
 					AND active = 'Y'
 				UNION ALL
 				SELECT '' CUST_REF_CODE
@@ -285,7 +277,7 @@ from(select trnh_A.FIRM_ID firmcode,
 			  FROM ( SELECT LOCALITY_ID
 					     ,LOCALITY
 				FROM LOCALITY_MASTER
-				WHERE FIRM_ID = '" + SqlText(loLdcommon.gcFirmnumber) + @"'
+				WHERE FIRM_ID = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + @"'
 					AND active = 'Y') WHERE LOCALITY_ID = names.locality_id) LOCALITY
 		      ,daing.ITEM_NAME ItemName
 		      ,daing.item_id
@@ -328,7 +320,7 @@ from(select trnh_A.FIRM_ID firmcode,
 		               INNER JOIN TRANH_MELTING_HDR ON TRAN_DOCKET_STOCK_DTL.issue_krg_id = TRANH_MELTING_HDR.MELT_CODE
 		               INNER JOIN TRAN_MELTING_DTL_ISS ON TRANH_MELTING_HDR.MELT_CODE = TRAN_MELTING_DTL_ISS.MELT_CODE AND TRAN_DOCKET_STOCK_DTL.metal_type_code = TRAN_MELTING_DTL_ISS.metal_type_code
 		               INNER JOIN METAL_TYPE_MASTER MTM ON TRAN_MELTING_DTL_ISS.metal_type_code = MTM.metal_type_code AND MTM.metal_type_code = '3'
-		               WHERE to_date(TRANH_MELTING_HDR.MELT_DATE, 'yyyy/mm/dd') = trunc(sysdate) AND TRANH_MELTING_HDR.firm_id = '" + SqlText(loLdcommon.gcFirmnumber) + @"'
+		               WHERE to_date(TRANH_MELTING_HDR.MELT_DATE, 'yyyy/mm/dd') = trunc(sysdate) AND TRANH_MELTING_HDR.firm_id = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + @"'
 				     ),3) PURECVAR
 		      ,trnd_A.LABOUR_AMT labouramount
 		      ,CASE WHEN nvl(SRET, 0) = 0
@@ -448,7 +440,7 @@ from(select trnh_A.FIRM_ID firmcode,
 			               ,'A'
  					       ,'ALL' FROM DUAL) BMT ON BMT.metal_type_code = CASE WHEN nvl(trnd_A.metal_type_code, '@') = '@' AND daing.metal_short_code IS NOT NULL THEN TRIM(daing.metal_short_code) ELSE trnd_A.metal_type_code END
 		      INNER JOIN BRANCH_SUBMETAL BST ON BST.submetal_id = trnh_CHD.kachaorjuna
-		WHERE upper(trnh_A.TRANSACTION_STATUS) != 'CANCEL' AND trunc(trnh_A.transaction_date) = TO_DATE('" + tdTransactiondate.ToString("yyyy/MM/dd") + @"', 'yyyy/MM/dd') and trnh_A.firm_id = '" + SqlText(loLdcommon.gcFirmnumber) + @"' " + (lcFamilyselectionsalesreturn == "" ? "" : " and trnh_A.branch_code in" + lcFamilyselectionsalesreturn.Replace(" IN (", " (")) + @"
+		WHERE upper(trnh_A.TRANSACTION_STATUS) != 'CANCEL' AND trunc(trnh_A.transaction_date) = TO_DATE('" + tdTransactiondate.ToString("yyyy/MM/dd") + @"', 'yyyy/MM/dd') and trnh_A.firm_id = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + @"' " + (lcFamilyselectionsalesreturn == "" ? "" : " and trnh_A.branch_code in" + lcFamilyselectionsalesreturn.Replace(" IN (", " (")) + @"
 		GROUP BY trnh_A.firm_id ,MRR_PUNCHNO ,trnh_A.punchorder ,trnh_A.branch_code ,MRR_CODE ,names.CUSTOMER_GST ,names.CUSTOMER_NAME ,names.cust_ref_code ,names.CUST_REF_CODE ,names.INTRODUCER ,names.locality_id ,DOCKET_NUMBER ,ITEM_NAME ,daing.item_id ,PURITY ,CRAFT_ID ,STOCK_TYPE ,trnd_A.LABOUR_AMT ,trnd_A.CGST_AMT ,trnd_A.SGST_AMT ,trnd_A.IGST_AMT ,trnd_A.STONE_AMT ,names.PRIMARY_CONTACT ,names.introducer_code ,BMT.metal_id ,BST.SUBMETAL ,daing.sort_id ,daing.SORT_DESCRIPTION ,daing.dtl_id ,uselot.lot_id ,daing.stock_short_code ,lcstate.new_state_code,trnh_CHD.per_gram,CASE WHEN levr.link_code IN ('13','25','26') THEN levr.reference_code ELSE NULL END,CASE WHEN levr.link_code IN ('13','25','26') THEN (SELECT customer_name || CASE WHEN nvl(DEALER_TYPE,'A') = 'A' THEN ' (In House Dealer)' ELSE NULL END FROM customer_master WHERE cust_ref_code = levr.reference_code AND active = 'Y' and rownum = '1') ELSE NULL END,CASE WHEN levr.link_code IN ('4') THEN (CASE WHEN levr.reference_code IS NOT NULL THEN levr.reference_code ELSE sll.sold_cust END) ELSE NULL END,trnh_CHD.PURITYCODE)trnh_A
 		GROUP BY firmcode ,MRR_CODE ,entryid ,branch_code ,punchorder ,docket_number ,customer_gst ,cust_ref_code ,customer_name ,customer_id ,introducer ,introducer_name ,locality ,itemname ,item_id ,purity ,craftcode ,itemtype ,labouramount ,current_dealer ,current_dealer_name ,sold_dealer ,primary_contact ,metalcode ,submetal ,sort_id ,sort_description ,designation";
 

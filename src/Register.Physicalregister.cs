@@ -60,7 +60,7 @@ namespace commonregister
                                 loi = 0;
                                 for (loi = 0; loi <= loLdcommon.gaSubbranchho.Length - 1; loi++)
                                 {
-                                    cSbqueryho = cSbqueryho + " '" + QuoteSafe(loLdcommon.gaSubbranchho[loi]) + "'";
+                                    cSbqueryho = cSbqueryho + " '" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[loi]) + "'";
                                     // The list closes after the last code, whether or not a
                                     // blank entry follows it.
                                     if (loi + 1 <= loLdcommon.gaSubbranchho.Length - 1)
@@ -90,28 +90,28 @@ namespace commonregister
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
                                             cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
-                                            QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
                                             cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
-                                            QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
                                             cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
-                                            QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)//Current Dealer
                                         {
                                             cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
-                                            QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
                                             cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
-                                            QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ") OR SUB_KEY = SUB_CODE_FO AND SUB_KEY_RSK_ADDR = SUB_CODE_RSK_ADDR_FO AND DIST_CODE = TRIM(" + (char)39 +
-                                            QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ") OR SUB_KEY = SUB_CODE_FO AND SUB_KEY_RSK_ADDR = SUB_CODE_RSK_ADDR_FO AND DIST_CODE = TRIM(" + (char)39 +
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
@@ -119,17 +119,17 @@ namespace commonregister
                                             // fixed code "00000" and narrows by TM_LDR_CODE_NO
                                             // with the array value; each element repeats the fixed
                                             // code and appends its own AND condition.
-                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + "00000" + (char)39 + ") AND TM_LDR_CODE_NO =" + (char)39 + QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39;
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + "00000" + (char)39 + ") AND TM_LDR_CODE_NO =" + (char)39 + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39;
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
                                             // Introducer mode does the same with a
                                             // twelve-character fixed code and ISSUE_AGNCY_CODE.
-                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + "000000000000" + (char)39 + ") AND ISSUE_AGNCY_CODE =" + (char)39 + QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39;
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + "000000000000" + (char)39 + ") AND ISSUE_AGNCY_CODE =" + (char)39 + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39;
                                         }
                                         else
                                         {
-                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + QuoteSafe(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
                                         }
                                         if (loi + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
@@ -152,7 +152,7 @@ namespace commonregister
                                 // and limits underwriting artefacts to those of the firm and of
                                 // the current user.
                                 cSbqueryho = " AND SUB_KEY IN (SELECT SUB_KEY FROM ORW_USER_REVIEW_SUBS WHERE RULE_CODE = " + (char)39 + "RGMRPOT" + (char)39 + ")";
-                                cSbqueryho = cSbqueryho + " AND UP_WRIT_ARTF  IN (SELECT TRIM(POL_SUBS_UP_WRIT_ARTF) FROM AHS_FIRM WHERE FIRM_NO =" + (char)39 + QuoteSafe(loLdcommon.gcFirmnumber) + (char)39 + " UNION SELECT TRIM(USER_UP_WRIT_ARTF) USER_ID FROM ORW_USER WHERE USER_ID = " + (char)39 + QuoteSafe(loLdcommon.gcUserid) + (char)39 + ")";
+                                cSbqueryho = cSbqueryho + " AND UP_WRIT_ARTF  IN (SELECT TRIM(POL_SUBS_UP_WRIT_ARTF) FROM AHS_FIRM WHERE FIRM_NO =" + (char)39 + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + (char)39 + " UNION SELECT TRIM(USER_UP_WRIT_ARTF) USER_ID FROM ORW_USER WHERE USER_ID = " + (char)39 + EscapeSqlLiteral(loLdcommon.gcUserid) + (char)39 + ")";
                                 cSbqueryho += "  AND TM_LDR_CODE_NO <> " + (char)39 + "99000" + (char)39;
                             }
                         }
@@ -160,7 +160,7 @@ namespace commonregister
                         {
                             // Without sub-branch head office rights, the query is limited to the
                             // user's own branch code.
-                            cSbqueryho = " AND SUB_KEY = " + (char)39 + QuoteSafe(loLdcommon.gcBranchcode) + (char)39;
+                            cSbqueryho = " AND SUB_KEY = " + (char)39 + EscapeSqlLiteral(loLdcommon.gcBranchcode) + (char)39;
                         }
                     }
                 }
@@ -176,7 +176,7 @@ namespace commonregister
                 cStatement += "       POL_STATUS_CHANGE_DATE/* Poliçe İptal Tarihi */";
                 // Dates are sent as dd-MM-yyyy text, for example 5 March 2024 becomes
                 // '05-03-2024', and the column's dd-MM-yyyy text is read with the same TO_DATE mask.
-                cStatement += " FROM ARF_POLICY_OVERVIEW WHERE FIRM_NO = " + (char)39 + QuoteSafe(loLdcommon.gcFirmnumber) + (char)39 + cSbqueryho + cSbqueryfilter + " AND POL_STATUS IN (1,3,5) AND TO_DATE(POL_STATUS_CHANGE_DATE,'DD-MM-YYYY') BETWEEN TO_DATE(" + (char)39 + tdStartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + (char)39 + ",'DD-MM-YYYY') AND TO_DATE(" + (char)39 + tdEnddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + (char)39 + ",'DD-MM-YYYY')";
+                cStatement += " FROM ARF_POLICY_OVERVIEW WHERE FIRM_NO = " + (char)39 + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + (char)39 + cSbqueryho + cSbqueryfilter + " AND POL_STATUS IN (1,3,5) AND TO_DATE(POL_STATUS_CHANGE_DATE,'DD-MM-YYYY') BETWEEN TO_DATE(" + (char)39 + tdStartdate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + (char)39 + ",'DD-MM-YYYY') AND TO_DATE(" + (char)39 + tdEnddate.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + (char)39 + ",'DD-MM-YYYY')";
                 // Ordering converts the column with TO_DATE so rows come out in calendar order,
                 // not text order.
                 cStatement += " ORDER BY TO_DATE(POL_STATUS_CHANGE_DATE,'DD-MM-YYYY')";
@@ -230,15 +230,6 @@ namespace commonregister
                 }
                 loLdcommon.gcConn = null;
             }
-        }
-
-        /// <summary>
-        /// Doubles single quotes so values can sit inside SQL string literals; null is returned as
-        /// null.
-        /// </summary>
-        private static string QuoteSafe(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
         }
     }
 }

@@ -74,7 +74,7 @@ namespace commonregister
                                 i = 0;
                                 for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
-                                    filterStr1 = filterStr1 + "'" + EscapeSqlValue(loLdcommon.gaSubbranchho[i]) + "'";
+                                    filterStr1 = filterStr1 + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + "'";
                                     // A blank entry ends the list. The loop stops there, so any
                                     // entries after the first blank one are ignored, and the
                                     // closing text is appended after the loop.
@@ -114,44 +114,44 @@ namespace commonregister
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
                                             filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWFAMILYMEMBERSSELECTION \r\n" +
-                                                " WHERE TRIM(C_FAMILYGROUPCODE) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'  \r\n";
+                                                " WHERE TRIM(C_FAMILYGROUPCODE) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  \r\n";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
                                             filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWFAMILYMEMBERSUBGROUPSELECTION \r\n" +
-                                                " WHERE TRIM(C_MEMCODE) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'  \r\n";
+                                                " WHERE TRIM(C_MEMCODE) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  \r\n";
                                         }
 
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
                                             filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWDEALERMEMBERSELECTION \r\n" +
-                                               " WHERE C_DEALERCODE = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
+                                               " WHERE C_DEALERCODE = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
                                             filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM L3CUSTRMAND \r\n" +
-                                                " WHERE TRIM(C_DEALER) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
+                                                " WHERE TRIM(C_DEALER) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
                                             filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM L3CUSTRMAND \r\n" +
-                                                " WHERE TRIM(C_DEALER) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "' OR TRIM(C_CROSSDEALER) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'  \r\n";
+                                                " WHERE TRIM(C_DEALER) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' OR TRIM(C_CROSSDEALER) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  \r\n";
                                         }
 
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
                                             filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWTEAMMEMBERSELECTION \r\n" +
-                                               " WHERE C_TEAMLEADERCODE = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
+                                               " WHERE C_TEAMLEADERCODE = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
                                             filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWINTRODUCERMEMBERSELECTION \r\n" +
-                                                 " WHERE C_INTRODUCERCODE = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
+                                                 " WHERE C_INTRODUCERCODE = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
                                         else
                                         {
                                             filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM L3CUSTRMAND \r\n" +
-                                                " WHERE TRIM(C_CUSTCODE) = '" + EscapeSqlValue(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
+                                                " WHERE TRIM(C_CUSTCODE) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
                                         // Each non-blank next code adds a UNION ALL between the
                                         // SELECTs, and the first blank code stops the loop, as a
@@ -175,13 +175,13 @@ namespace commonregister
                             else
                             {
                                 filterStr1 = "\r\n AND VW_CUSTOMERHOLDING.C_COMBCODE IN \r\n";
-                                filterStr1 = filterStr1 + "(SELECT DISTINCT C_COMBCODE FROM L3COMRM WHERE C_BRANCHCODE = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' \r\n" +
-                                    "AND C_USERID = '" + EscapeSqlValue(loLdcommon.gcUserid) + "')";
+                                filterStr1 = filterStr1 + "(SELECT DISTINCT C_COMBCODE FROM L3COMRM WHERE C_BRANCHCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' \r\n" +
+                                    "AND C_USERID = '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "')";
                             }
                         }
                         else
                         {
-                            filterStr1 = " \r\n AND VW_CUSTOMERHOLDING.C_COMBCODE = '" + EscapeSqlValue(loLdcommon.gcBranchcode) + "'";
+                            filterStr1 = " \r\n AND VW_CUSTOMERHOLDING.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "'";
 
                         }
 
@@ -218,7 +218,7 @@ namespace commonregister
                                    "WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')   \r\n" + filterStr1 + filterStr2 +
                                    "GROUP BY VW_CUSTOMERHOLDING.C_CUSTCODE) MARGIN ON PLEDGER.C_CUSTCODE = MARGIN.C_CUSTCODE \r\n" +
                                    "INNER JOIN L3COMRM ON PLEDGER.C_COMBCODE = L3COMRM.C_COMBCODE \r\n" +
-                                   "WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' \r\n" +
+                                   "WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' \r\n" +
                                    "AND PLEDGER.N_PLEDGEBAL > 0 \r\n" +
                                    "AND (PLEDGER.MERDATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY') OR PLEDGER.MERDATE IS NULL) \r\n" +
                                    "AND (PLEDGER.C_USERCHECKED = 'Y' AND PLEDGER.C_CHECKED = 'Y') \r\n" +
@@ -243,7 +243,7 @@ namespace commonregister
                                        "WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')   \r\n" + filterStr1 + filterStr2 +
                                        "GROUP BY VW_CUSTOMERHOLDING.C_CUSTCODE) MARGIN ON PLEDGER.C_CUSTCODE = MARGIN.C_CUSTCODE  \r\n" +
                                        "INNER JOIN L3COMRM ON PLEDGER.C_COMBCODE = L3COMRM.C_COMBCODE  \r\n" +
-                                       "WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "'  \r\n" +
+                                       "WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'  \r\n" +
                                        "AND PLEDGER.N_PLEDGEBAL > 0  \r\n" +
                                        "AND (PLEDGER.MERDATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY') OR PLEDGER.MERDATE IS NULL)  \r\n" +
                                        "AND (PLEDGER.C_USERCHECKED = 'Y' AND PLEDGER.C_CHECKED = 'Y')  \r\n" +
@@ -268,7 +268,7 @@ namespace commonregister
                                        " WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')   \r\n" + filterStr1 + filterStr2 +
                                        " GROUP BY VW_CUSTOMERHOLDING.C_CUSTCODE) MARGIN ON PLEDGER.C_CUSTCODE = MARGIN.C_CUSTCODE  \r\n" +
                                        " INNER JOIN L3COMRM ON PLEDGER.C_COMBCODE = L3COMRM.C_COMBCODE  \r\n" +
-                                       " WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "'  \r\n" +
+                                       " WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'  \r\n" +
                                        " AND PLEDGER.N_PLEDGEBAL > 0  \r\n" +
                                        " AND (PLEDGER.MERDATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY') OR PLEDGER.MERDATE IS NULL)  \r\n" +
                                        " AND (PLEDGER.C_USERCHECKED = 'Y' AND PLEDGER.C_CHECKED = 'Y')  \r\n" +
@@ -293,7 +293,7 @@ namespace commonregister
                                        " WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')    \r\n" + filterStr1 + filterStr2 +
                                        " GROUP BY VW_CUSTOMERHOLDING.C_CUSTCODE) MARGIN ON PLEDGER.C_CUSTCODE = MARGIN.C_CUSTCODE  \r\n" +
                                        " INNER JOIN L3COMRM ON PLEDGER.C_COMBCODE = L3COMRM.C_COMBCODE  \r\n" +
-                                       " WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' \r\n" +
+                                       " WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' \r\n" +
                                        " AND PLEDGER.N_PLEDGEBAL > 0  \r\n" +
                                        " AND (PLEDGER.MERDATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY') OR PLEDGER.MERDATE IS NULL)  \r\n" +
                                        " AND (PLEDGER.C_USERCHECKED = 'Y' AND PLEDGER.C_CHECKED = 'Y')  \r\n" +
@@ -320,7 +320,7 @@ namespace commonregister
                                        " WHERE VM_DATE <= (SELECT LD_DATE +  1 AS DEL_DATE FROM mumbai_tempdb.L3LIEDETAIL WHERE N_SRNO IN (SELECT MIN(N_SRNO) FROM mumbai_tempdb.L3LIEDETAIL))  \r\n" + filterStr1 + filterStr2 +
                                        " GROUP BY VW_CUSTOMERHOLDING.C_CUSTCODE) MARGIN ON PLEDGER.C_CUSTCODE = MARGIN.C_CUSTCODE  \r\n" +
                                        " INNER JOIN L3COMRM ON PLEDGER.C_COMBCODE = L3COMRM.C_COMBCODE  \r\n" +
-                                       " WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "'  \r\n" +
+                                       " WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'  \r\n" +
                                        " AND PLEDGER.N_PLEDGEBAL > 0  \r\n" +
                                        " AND (PLEDGER.MERDATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY') OR PLEDGER.MERDATE IS NULL)  \r\n" +
                                        " AND (PLEDGER.C_USERCHECKED = 'Y' AND PLEDGER.C_CHECKED = 'Y')  \r\n" +
@@ -385,14 +385,6 @@ namespace commonregister
                 loLdcommon.gcConn = null;
             }
 
-        }
-
-        private static string EscapeSqlValue(string tcValue)
-        {
-            // Each single quote is doubled so a value cannot end the SQL string literal it is
-            // placed in. For example, O'Neil becomes O''Neil. A null value is returned unchanged,
-            // and string concatenation then adds it as empty text.
-            return tcValue == null ? tcValue : tcValue.Replace("'", "''");
         }
 
     }

@@ -63,8 +63,8 @@ namespace commonregister
                 lcAltfilter = "";
                 lcAltfilte = "";
 
-                string lcFirmnumber = EscapeSaudaregisterLiteral(loLdcommon.gcFirmnumber);
-                string lcUserid = EscapeSaudaregisterLiteral(loLdcommon.gcUserid);
+                string lcFirmnumber = EscapeSqlLiteral(loLdcommon.gcFirmnumber);
+                string lcUserid = EscapeSqlLiteral(loLdcommon.gcUserid);
 
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "H")
                 {
@@ -82,7 +82,7 @@ namespace commonregister
                                 lcAltfilte = " and branchcode in (";
                                 for (lnI = 0; lnI <= loLdcommon.gaSubbranchho.Length - 1; lnI++)
                                 {
-                                    string lcSubbranch = EscapeSaudaregisterLiteral(loLdcommon.gaSubbranchho[lnI]);
+                                    string lcSubbranch = EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnI]);
                                     lcBranch = lcBranch + "'" + lcSubbranch + "'";
                                     lcAltfilter = lcAltfilter + "'" + lcSubbranch + "'";
                                     lcFilter = lcFilter + "'" + lcSubbranch + "'";
@@ -128,7 +128,7 @@ namespace commonregister
                                 lnI = 0;
                                 for (lnI = 0; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
                                 {
-                                    string lcSubbranchcode = EscapeSaudaregisterLiteral(loLdcommon.gaSubbranchcode[lnI]);
+                                    string lcSubbranchcode = EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]);
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
                                         lcFilteraltql = lcFilteraltql + " select familycode from vwwfamily where clientcode='" + lcSubbranchcode + "'";
@@ -176,7 +176,7 @@ namespace commonregister
                         }
                         else
                         {
-                            string lcBranchcode = EscapeSaudaregisterLiteral(loLdcommon.gcBranchcode);
+                            string lcBranchcode = EscapeSqlLiteral(loLdcommon.gcBranchcode);
                             lcBranch = " where substr(trim(branch_code),0,1) in ('" + lcBranchcode + "')";
                             lcAltfilter = " and sessionno in('" + lcBranchcode + "')";
                             lcFilter = "('" + lcBranchcode + "')";
@@ -723,11 +723,6 @@ namespace commonregister
                 loLdcommon.gcConn?.Dispose();
                 loLdcommon.gcConn = null;
             }
-        }
-
-        private static string EscapeSaudaregisterLiteral(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
         }
     }
 }

@@ -9,5 +9,14 @@ namespace commonregister
         {
             
         }
+
+        /// <summary>
+        /// Doubles single quotes so a value can sit inside a quoted SQL literal: O'Neil becomes O''Neil. Null stays
+        /// null, and string concatenation then adds nothing.
+        /// </summary>
+        private static string EscapeSqlLiteral(string tcValue)
+        {
+            return tcValue == null ? null : tcValue.Replace("'", "''");
+        }
     }
 }
