@@ -22,20 +22,12 @@ namespace commonregister
 				
 				if (loLdcommon.gcConn.State != ConnectionState.Open)
 				{
-					{
-						var withBlock = loLdcommon;
-						var argexpr = Variables.GetString(1);
-						withBlock.gcErrormessage = argexpr;
-					}
+					loLdcommon.gcErrormessage = Variables.GetString(1);
 					return null;
 				}
 				if ((Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess))
 				{
-					{
-						var withBlock1 = loLdcommon;
-						var argexpr1 = Variables.GetString(205);
-						withBlock1.gcErrormessage = argexpr1;
-					}
+					loLdcommon.gcErrormessage = Variables.GetString(205);
 					
 					if (loLdcommon.gcConn.State == ConnectionState.Open)
 					{
@@ -46,11 +38,7 @@ namespace commonregister
 
 				if (string.IsNullOrEmpty(tcSettlementfilter))
 				{
-					{
-						var withBlock2 = loLdcommon;
-						var argexpr2 = Variables.GetString(326);
-						withBlock2.gcErrormessage = argexpr2;
-					}
+					loLdcommon.gcErrormessage = Variables.GetString(326);
 					
 					if (loLdcommon.gcConn.State == ConnectionState.Open)
 					{
@@ -74,7 +62,7 @@ namespace commonregister
 							if (loLdcommon.gaSubbranchho.Length <= 75 | loLdcommon.gnIndividuallogin == 1)
 							{
 								lcCommonSubbrachcode = Variables.GetString(425);
-								for (int i = 0, loopTo = loLdcommon.gaSubbranchho.Length - 1; i <= loopTo; i++)
+								for (int i = 0; i < loLdcommon.gaSubbranchho.Length; i++)
 								{
 									lcCommonSubbrachcode += Variables.GetString(438) + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + Variables.GetString(469);
 
@@ -100,7 +88,7 @@ namespace commonregister
 								{
 									lcAllSubbrachcode += Variables.GetString(425);
 
-									for (int i = 0, loopTo1 = loLdcommon.gaSubbranchcode.Length - 1; i <= loopTo1; i++)
+									for (int i = 0; i < loLdcommon.gaSubbranchcode.Length; i++)
 									{
 
 										if (loLdcommon.gnFamilyfilter == 1)
@@ -265,23 +253,19 @@ namespace commonregister
 				lcSql = string.Empty;
 				if (tnAngleselection == 2)
 				{
-					{
+					lcSql += Variables.GetString(1873);
+					lcSql += Variables.GetString(1918);
 
-						lcSql += Variables.GetString(1873);
-						lcSql += Variables.GetString(1918);
-
-						lcSql += Variables.GetString(1965);
-						lcSql += Variables.GetString(2076);
-						lcSql = lcSql + Variables.GetString(2139) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + Variables.GetString(469);
-						lcSql +=
-							Variables.GetString(2226)+
-							tcSettlementfilter+
-							tcClientidwithsetcd;
-						lcSql += Variables.GetString(2229);
-						lcSql += Variables.GetString(2250);
-						tcClientidwithsetcd = string.Empty;
-
-					}
+					lcSql += Variables.GetString(1965);
+					lcSql += Variables.GetString(2076);
+					lcSql = lcSql + Variables.GetString(2139) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + Variables.GetString(469);
+					lcSql +=
+						Variables.GetString(2226)+
+						tcSettlementfilter+
+						tcClientidwithsetcd;
+					lcSql += Variables.GetString(2229);
+					lcSql += Variables.GetString(2250);
+					tcClientidwithsetcd = string.Empty;
 				}
 				else
 				{
@@ -340,10 +324,8 @@ namespace commonregister
 
 				if (tnAngleselection == 2)
 				{
-					{
-						lcSql += Variables.GetString(6368);
-						lcSql += Variables.GetString(6427);
-					}
+					lcSql += Variables.GetString(6368);
+					lcSql += Variables.GetString(6427);
 				}
 
 				lcSql = lcSql + Variables.GetString(6542) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + Variables.GetString(469) + tcSettlementfilter;
@@ -411,10 +393,8 @@ namespace commonregister
 
 				if (tnAngleselection == 2)
 				{
-					{
-						lcSql += Variables.GetString(6368);
-						lcSql += Variables.GetString(6427);
-					}
+					lcSql += Variables.GetString(6368);
+					lcSql += Variables.GetString(6427);
 				}
 
 				lcSql = lcSql + Variables.GetString(6542) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + Variables.GetString(469);
@@ -681,7 +661,7 @@ namespace commonregister
 
 				loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
 				loClientmaster = new DataTable();
-				int rows = loLdcommon.moDataadapter.Fill(loClientmaster);
+				loLdcommon.moDataadapter.Fill(loClientmaster);
 
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
@@ -690,10 +670,7 @@ namespace commonregister
 
 				lcSql = null;
 
-				{
-					var withBlock3 = loLdcommon;
-					withBlock3.gcErrormessage = Variables.GetString(36669) + loClientmaster.Rows.Count.ToString();
-				}
+				loLdcommon.gcErrormessage = Variables.GetString(36669) + loClientmaster.Rows.Count.ToString();
 
 				return loClientmaster;
 			}
