@@ -11,12 +11,12 @@ namespace commonregister
 		public DataTable getDematregister(int tnAngleselection, string tcSettlementfilter, string tcTransactiontype, Ldcommon.ldclasslibrary loLdcommon, DateTime tdStartdate, DateTime tdEnddate, string tcScripfilter, string tcClientfilter, bool tlIgnoredate)
 		{
 			string lcSql = string.Empty;
-			string lcCommonSubbrachcode;
-			string lcAllSubbrachcode;
-			int lcTransactiontypenumber;
-			int lcTransactiontypestatus;
-			string tcClientidwithsetcd;
-			DataTable loClientmaster;
+			string lcCommonSubbranchcode;
+			string lcAllSubbranchcode;
+			int lnTransactiontypenumber;
+			int lnTransactiontypestatus;
+			string lcFiltercondition;
+			DataTable loDematregister;
 			try
 			{
 				
@@ -47,8 +47,8 @@ namespace commonregister
 					return null;
 				}
 
-				lcCommonSubbrachcode = "";
-				lcAllSubbrachcode = "";
+				lcCommonSubbranchcode = "";
+				lcAllSubbranchcode = "";
 
 				//'First
 				if (loLdcommon.gcBranchid.Substring(0, 1) == Variables.GetString(411))
@@ -61,83 +61,83 @@ namespace commonregister
 
 							if (loLdcommon.gaSubbranchho.Length <= 75 | loLdcommon.gnIndividuallogin == 1)
 							{
-								lcCommonSubbrachcode = Variables.GetString(425);
+								lcCommonSubbranchcode = Variables.GetString(425);
 								for (int i = 0; i < loLdcommon.gaSubbranchho.Length; i++)
 								{
-									lcCommonSubbrachcode += Variables.GetString(438) + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + Variables.GetString(469);
+									lcCommonSubbranchcode += Variables.GetString(438) + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + Variables.GetString(469);
 
 									if ((i + 1 <= loLdcommon.gaSubbranchho.Length - 1))
 									{
 										if ((loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty))
 										{
-											lcCommonSubbrachcode += Variables.GetString(474);
+											lcCommonSubbranchcode += Variables.GetString(474);
 										}
 										else
 										{
-											lcCommonSubbrachcode += Variables.GetString(483);
+											lcCommonSubbranchcode += Variables.GetString(483);
 											break;
 										}
 									}
 									else
 									{
-										lcCommonSubbrachcode += Variables.GetString(483);
+										lcCommonSubbranchcode += Variables.GetString(483);
 									}
 								}
 
 								if ((loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1 | loLdcommon.gnCrossdealerfilter == 1))
 								{
-									lcAllSubbrachcode += Variables.GetString(425);
+									lcAllSubbranchcode += Variables.GetString(425);
 
 									for (int i = 0; i < loLdcommon.gaSubbranchcode.Length; i++)
 									{
 
 										if (loLdcommon.gnFamilyfilter == 1)
 										{
-											lcAllSubbrachcode+= Variables.GetString(486) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
+											lcAllSubbranchcode+= Variables.GetString(486) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
 										}
 										else if (loLdcommon.gnSubFamilyfilter == 1)
 										{
-											lcAllSubbrachcode+= Variables.GetString(519) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
+											lcAllSubbranchcode+= Variables.GetString(519) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
 										}
 										else if (loLdcommon.gnDealerfilter == 1)
 										{
-											lcAllSubbrachcode+= Variables.GetString(558) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
+											lcAllSubbranchcode+= Variables.GetString(558) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
 										}
 										else if (loLdcommon.gnCurDealerfilter == 1)
 										{
-											lcAllSubbrachcode+= Variables.GetString(599) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
+											lcAllSubbranchcode+= Variables.GetString(599) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
 										}
 										else if (loLdcommon.gnCrossdealerfilter == 1)
 										{
-											lcAllSubbrachcode+= Variables.GetString(558) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(648) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
+											lcAllSubbranchcode+= Variables.GetString(558) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(648) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
 										}
 										else if (loLdcommon.gnTeamleaderfilter == 1)
 										{
-											lcAllSubbrachcode+= Variables.GetString(705) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
+											lcAllSubbranchcode+= Variables.GetString(705) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
 										}
 										else if (loLdcommon.gnIntroducerfilter == 1)
 										{
-											lcAllSubbrachcode+= Variables.GetString(748) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
+											lcAllSubbranchcode+= Variables.GetString(748) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
 										}
 										else
 										{
-											lcAllSubbrachcode+= Variables.GetString(799) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
+											lcAllSubbranchcode+= Variables.GetString(799) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
 										}
 										if ((i + 1 <= loLdcommon.gaSubbranchcode.Length - 1))
 										{
 											if ((loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty))
 											{
-												lcAllSubbrachcode += Variables.GetString(474);
+												lcAllSubbranchcode += Variables.GetString(474);
 											}
 											else
 											{
-												lcAllSubbrachcode += Variables.GetString(483);
+												lcAllSubbranchcode += Variables.GetString(483);
 												break;
 											}
 										}
 										else
 										{
-											lcAllSubbrachcode += Variables.GetString(483);
+											lcAllSubbranchcode += Variables.GetString(483);
 										}
 									}
 								}
@@ -145,110 +145,110 @@ namespace commonregister
 							else
 							{
 								//'A54 Ho-Sub Optimisation
-								lcCommonSubbrachcode = Variables.GetString(854);
+								lcCommonSubbranchcode = Variables.GetString(854);
 
-								lcCommonSubbrachcode +=
+								lcCommonSubbranchcode +=
 								    Variables.GetString(1026) +
 								    EscapeSqlLiteral(loLdcommon.gcFirmnumber) +
 								    Variables.GetString(1099) +
 								    EscapeSqlLiteral(loLdcommon.gcUserid) +
 								    Variables.GetString(469);
 
-								lcCommonSubbrachcode += Variables.GetString(1160);
+								lcCommonSubbranchcode += Variables.GetString(1160);
 							}
 						}
 						else
 						{
 							//'Common HO/Sub 
-							lcCommonSubbrachcode = Variables.GetString(1245) + EscapeSqlLiteral(loLdcommon.gcBranchcode) + Variables.GetString(469);
+							lcCommonSubbranchcode = Variables.GetString(1245) + EscapeSqlLiteral(loLdcommon.gcBranchcode) + Variables.GetString(469);
 						}
 					}
 				}
 
 				//'GET TRANSACTION TYPE CODE
-				lcTransactiontypenumber = 0;
-				lcTransactiontypestatus = 0;
+				lnTransactiontypenumber = 0;
+				lnTransactiontypestatus = 0;
 
 				if (tcTransactiontype == Variables.GetString(1284) || tcTransactiontype == Variables.GetString(1371))
 				{
-					lcTransactiontypenumber = 2;
-					lcTransactiontypestatus = -2;
+					lnTransactiontypenumber = 2;
+					lnTransactiontypestatus = -2;
 				}
 				else if (tcTransactiontype == Variables.GetString(1402))
 				{
-					lcTransactiontypenumber = 3;
-					lcTransactiontypestatus = -3;
+					lnTransactiontypenumber = 3;
+					lnTransactiontypestatus = -3;
 				}
 				else if (tcTransactiontype == Variables.GetString(1313))
 				{
-					lcTransactiontypenumber = 4;
-					lcTransactiontypestatus = -4;
+					lnTransactiontypenumber = 4;
+					lnTransactiontypestatus = -4;
 				}
 				else if (tcTransactiontype == Variables.GetString(1413))
 				{
-					lcTransactiontypenumber = 5;
-					lcTransactiontypestatus = -5;
+					lnTransactiontypenumber = 5;
+					lnTransactiontypestatus = -5;
 				}
 				else if (tcTransactiontype == Variables.GetString(1435))
 				{
-					lcTransactiontypenumber = 1;
-					lcTransactiontypestatus = -1;
+					lnTransactiontypenumber = 1;
+					lnTransactiontypestatus = -1;
 				}
 				else if (tcTransactiontype == Variables.GetString(1489))
 				{
-					lcTransactiontypenumber = 9;
-					lcTransactiontypestatus = -9;
+					lnTransactiontypenumber = 9;
+					lnTransactiontypestatus = -9;
 				}
 				else if (tcTransactiontype == Variables.GetString(1342))
 				{
-					lcTransactiontypenumber = 7;
-					lcTransactiontypestatus = -7;
+					lnTransactiontypenumber = 7;
+					lnTransactiontypestatus = -7;
 				}
 				else if (tcTransactiontype == Variables.GetString(1498))
 				{
-					lcTransactiontypenumber = 10;
-					lcTransactiontypestatus = -10;
+					lnTransactiontypenumber = 10;
+					lnTransactiontypestatus = -10;
 				}
 				else if (tcTransactiontype == Variables.GetString(1424))
 				{
-					lcTransactiontypenumber = 11;
-					lcTransactiontypestatus = -11;
+					lnTransactiontypenumber = 11;
+					lnTransactiontypestatus = -11;
 				}
 				else if (tcTransactiontype == Variables.GetString(1507))
 				{
-					lcTransactiontypenumber = 0;
-					lcTransactiontypestatus = 0;
+					lnTransactiontypenumber = 0;
+					lnTransactiontypestatus = 0;
 				}
 				else if (tcTransactiontype == Variables.GetString(1520))
 				{
-					lcTransactiontypenumber = 13;
-					lcTransactiontypestatus = -13;
+					lnTransactiontypenumber = 13;
+					lnTransactiontypestatus = -13;
 				}
 				else if (tcTransactiontype == Variables.GetString(1462))
 				{
-					lcTransactiontypenumber = 14;
-					lcTransactiontypestatus = -14;
+					lnTransactiontypenumber = 14;
+					lnTransactiontypestatus = -14;
 				}
 				else if (tcTransactiontype == Variables.GetString(1545))
 				{
-					lcTransactiontypenumber = 15;
-					lcTransactiontypestatus = -15;
+					lnTransactiontypenumber = 15;
+					lnTransactiontypestatus = -15;
 				}
 
-				tcClientidwithsetcd = "";
+				lcFiltercondition = "";
 
 				if (tcTransactiontype != Variables.GetString(1570))
 				{
-					tcClientidwithsetcd = Variables.GetString(1577) + lcTransactiontypenumber.ToString() + Variables.GetString(1634) + lcTransactiontypestatus.ToString() + Variables.GetString(483);
+					lcFiltercondition = Variables.GetString(1577) + lnTransactiontypenumber.ToString() + Variables.GetString(1634) + lnTransactiontypestatus.ToString() + Variables.GetString(483);
 				}
 				if ((!string.IsNullOrEmpty(tcScripfilter)))
 				{
-					tcClientidwithsetcd = tcClientidwithsetcd + Variables.GetString(1675) + EscapeSqlLiteral(tcScripfilter).Replace(Variables.GetString(1720), Variables.GetString(1723)) + Variables.GetString(1766);
+					lcFiltercondition = lcFiltercondition + Variables.GetString(1675) + EscapeSqlLiteral(tcScripfilter).Replace(Variables.GetString(1720), Variables.GetString(1723)) + Variables.GetString(1766);
 				}
 
 				if ((!string.IsNullOrEmpty(tcClientfilter)))
 				{
-					tcClientidwithsetcd = tcClientidwithsetcd + Variables.GetString(1773) + EscapeSqlLiteral(tcClientfilter).Replace(Variables.GetString(1720), Variables.GetString(1824)) + Variables.GetString(1766);
+					lcFiltercondition = lcFiltercondition + Variables.GetString(1773) + EscapeSqlLiteral(tcClientfilter).Replace(Variables.GetString(1720), Variables.GetString(1824)) + Variables.GetString(1766);
 				}
 				lcSql = string.Empty;
 				if (tnAngleselection == 2)
@@ -262,10 +262,10 @@ namespace commonregister
 					lcSql +=
 						Variables.GetString(2226)+
 						tcSettlementfilter+
-						tcClientidwithsetcd;
+						lcFiltercondition;
 					lcSql += Variables.GetString(2229);
 					lcSql += Variables.GetString(2250);
-					tcClientidwithsetcd = string.Empty;
+					lcFiltercondition = string.Empty;
 				}
 				else
 				{
@@ -329,7 +329,7 @@ namespace commonregister
 				}
 
 				lcSql = lcSql + Variables.GetString(6542) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + Variables.GetString(469) + tcSettlementfilter;
-				lcSql = lcSql + Variables.GetString(6613) + tcClientidwithsetcd + lcCommonSubbrachcode;
+				lcSql = lcSql + Variables.GetString(6613) + lcFiltercondition + lcCommonSubbranchcode;
 
 				if (!tlIgnoredate)
 				{
@@ -398,13 +398,13 @@ namespace commonregister
 				}
 
 				lcSql = lcSql + Variables.GetString(6542) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + Variables.GetString(469);
-				lcSql = lcSql + Variables.GetString(8121) + tcSettlementfilter + lcCommonSubbrachcode;
+				lcSql = lcSql + Variables.GetString(8121) + tcSettlementfilter + lcCommonSubbranchcode;
 				if (!tlIgnoredate)
 				{
 					lcSql = lcSql + Variables.GetString(8182) + tdStartdate.ToString(Variables.GetString(6761)) + Variables.GetString(6782);
 					lcSql = lcSql + Variables.GetString(8261) + tdEnddate.ToString(Variables.GetString(6761)) + Variables.GetString(6782);
 				}
-				lcSql += tcClientidwithsetcd;
+				lcSql += lcFiltercondition;
 				lcSql += Variables.GetString(6898);
 				lcSql += Variables.GetString(8340);
 				lcSql += Variables.GetString(8397);
@@ -660,8 +660,8 @@ namespace commonregister
 				lcSql += Variables.GetString(36588);
 
 				loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-				loClientmaster = new DataTable();
-				loLdcommon.moDataadapter.Fill(loClientmaster);
+				loDematregister = new DataTable();
+				loLdcommon.moDataadapter.Fill(loDematregister);
 
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
@@ -670,9 +670,9 @@ namespace commonregister
 
 				lcSql = null;
 
-				loLdcommon.gcErrormessage = Variables.GetString(36669) + loClientmaster.Rows.Count.ToString();
+				loLdcommon.gcErrormessage = Variables.GetString(36669) + loDematregister.Rows.Count.ToString();
 
-				return loClientmaster;
+				return loDematregister;
 			}
 			catch (Exception ex)
 			{
@@ -694,8 +694,8 @@ namespace commonregister
 				{
 					loLdcommon.gcConn.Close();
 				}
-				string tcPageUrl = Variables.GetString(36774);
-				loLdcommon.WriteToErrorLog(tcPageUrl, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);
+				string lcPageUrl = Variables.GetString(36774);
+				loLdcommon.WriteToErrorLog(lcPageUrl, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);
 				return null;
 			}
 			finally
