@@ -25,7 +25,7 @@ namespace commonregister
 					loLdcommon.gcErrormessage = Variables.GetString(1);
 					return null;
 				}
-				if ((Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess))
+				if (Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess)
 				{
 					loLdcommon.gcErrormessage = Variables.GetString(205);
 					
@@ -50,10 +50,10 @@ namespace commonregister
 				lcCommonSubbranchcode = "";
 				lcAllSubbranchcode = "";
 
-				//'First
+				// First
 				if (loLdcommon.gcBranchid.Substring(0, 1) == Variables.GetString(411))
 				{
-					//'Not first HO/Sub
+					// Not first HO/Sub
 					if (loLdcommon.gcBranchid != Variables.GetString(414))
 					{
 						if (loLdcommon.gnSubho == 1)
@@ -66,9 +66,9 @@ namespace commonregister
 								{
 									lcCommonSubbranchcode += Variables.GetString(438) + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + Variables.GetString(469);
 
-									if ((i + 1 <= loLdcommon.gaSubbranchho.Length - 1))
+									if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
 									{
-										if ((loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty))
+										if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
 										{
 											lcCommonSubbranchcode += Variables.GetString(474);
 										}
@@ -84,7 +84,7 @@ namespace commonregister
 									}
 								}
 
-								if ((loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1 | loLdcommon.gnCrossdealerfilter == 1))
+								if (loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1 | loLdcommon.gnCrossdealerfilter == 1)
 								{
 									lcAllSubbranchcode += Variables.GetString(425);
 
@@ -123,9 +123,9 @@ namespace commonregister
 										{
 											lcAllSubbranchcode+= Variables.GetString(799) + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + Variables.GetString(469);
 										}
-										if ((i + 1 <= loLdcommon.gaSubbranchcode.Length - 1))
+										if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
 										{
-											if ((loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty))
+											if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
 											{
 												lcAllSubbranchcode += Variables.GetString(474);
 											}
@@ -144,7 +144,7 @@ namespace commonregister
 							}
 							else
 							{
-								//'A54 Ho-Sub Optimisation
+								// A54 Ho-Sub Optimisation
 								lcCommonSubbranchcode = Variables.GetString(854);
 
 								lcCommonSubbranchcode +=
@@ -159,13 +159,13 @@ namespace commonregister
 						}
 						else
 						{
-							//'Common HO/Sub 
+							// Common HO/Sub
 							lcCommonSubbranchcode = Variables.GetString(1245) + EscapeSqlLiteral(loLdcommon.gcBranchcode) + Variables.GetString(469);
 						}
 					}
 				}
 
-				//'GET TRANSACTION TYPE CODE
+				// GET TRANSACTION TYPE CODE
 				lnTransactiontypenumber = 0;
 				lnTransactiontypestatus = 0;
 
@@ -241,12 +241,12 @@ namespace commonregister
 				{
 					lcFiltercondition = Variables.GetString(1577) + lnTransactiontypenumber.ToString() + Variables.GetString(1634) + lnTransactiontypestatus.ToString() + Variables.GetString(483);
 				}
-				if ((!string.IsNullOrEmpty(tcScripfilter)))
+				if (!string.IsNullOrEmpty(tcScripfilter))
 				{
 					lcFiltercondition = lcFiltercondition + Variables.GetString(1675) + EscapeSqlLiteral(tcScripfilter).Replace(Variables.GetString(1720), Variables.GetString(1723)) + Variables.GetString(1766);
 				}
 
-				if ((!string.IsNullOrEmpty(tcClientfilter)))
+				if (!string.IsNullOrEmpty(tcClientfilter))
 				{
 					lcFiltercondition = lcFiltercondition + Variables.GetString(1773) + EscapeSqlLiteral(tcClientfilter).Replace(Variables.GetString(1720), Variables.GetString(1824)) + Variables.GetString(1766);
 				}
