@@ -29,7 +29,6 @@ namespace commonregister
             String lcSms;
             bool llSeriesadded, llQuantityadded;
 
-            string Sql(string tcValue) => tcValue?.Replace("'", "''");
             string Clean(string tcText) => tcText.Replace("&", "~amp;").Replace("<", "~lt;").Replace(">", "~gt;");
 
             try
@@ -77,7 +76,7 @@ namespace commonregister
                                 lcAngleBranchcodelist = " AND (LdDelete IS NULL AND DealerCode IN (";
                                 for (var i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
-                                    lcAngleBranchcodelist = lcAngleBranchcodelist + "'" + Sql(loLdcommon.gaSubbranchho[i]) + "'";
+                                    lcAngleBranchcodelist = lcAngleBranchcodelist + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + "'";
                                     if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
@@ -107,35 +106,35 @@ namespace commonregister
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','F')";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "','F')";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','S')";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "','S')";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','D')";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "','D')";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','Y')";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "','Y')";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','C')" + " ," + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','I')";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "','C')" + " ," + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "','I')";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','T')";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "','T')";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','I')";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "','I')";
                                         }
                                         else
                                         {
-                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + Sql(loLdcommon.gaSubbranchcode[i]) + "','C')";
+                                            lcSubbranchholist = lcSubbranchholist + " mom.MKT_PKG_UTILITIES.FN_GET_BRANCHCODES('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "','C')";
                                         }
                                         if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
@@ -161,13 +160,13 @@ namespace commonregister
                                 lcAngleBranchcodelist = " ";
                                 lcAngleBranchcodelist = lcAngleBranchcodelist + " and (BranchCode in (select mbr_agn_code from mom.tm_branch " +
                                                          " where mbr_agn_status='A' AND  mbr_jc_entc = '02' and mbr_fi_code = '" +
-                                                         Sql(loLdcommon.gcFirmnumber) + "' and mbr_marketingsubvalue='" + Sql(loLdcommon.gcUserid) + "'";
+                                                         EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' and mbr_marketingsubvalue='" + EscapeSqlLiteral(loLdcommon.gcUserid) + "'";
                                 lcAngleBranchcodelist = lcAngleBranchcodelist + "))";
                             }
                         }
                         else
                         {
-                            lcAngleBranchcodelist = " and BranchCode='" + Sql(loLdcommon.gcBranchcode) + "'";
+                            lcAngleBranchcodelist = " and BranchCode='" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "'";
 
                         }
                     }
@@ -176,7 +175,7 @@ namespace commonregister
                 loOrgidentity = new DataTable();
                 lcSqlcommand = "SELECT NVL(msi_cp_orgidentity,'') AS msi_cp_orgidentity,";
                 lcSqlcommand += "msi_jp_cspacolumns from mom.tm_sms ";
-                lcSqlcommand = lcSqlcommand + "WHERE msi_fi_code='" + Sql(loLdcommon.gcFirmnumber) + "'";
+                lcSqlcommand = lcSqlcommand + "WHERE msi_fi_code='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loOrgidentity);
 
@@ -197,7 +196,7 @@ namespace commonregister
                 lcSqlcommand += "SELECT mpi_memberid AS MemberID,BranchCode,mpi_cp_membername AS clientname,mpi_smsmobileno AS receivernumber,";
                 lcSqlcommand += "commonsmscheck,ordernumber,dealercode,scripname,series,quantity,settlementdate,transactiontype,amount,LdDelete ";
                 lcSqlcommand += "FROM mom.tm_members a INNER JOIN (Orderstatement) b ON a.mpi_memberid=b.memberid ";
-                lcSqlcommand = lcSqlcommand + "WHERE mpi_fi_code='" + Sql(loLdcommon.gcFirmnumber) + "'";
+                lcSqlcommand = lcSqlcommand + "WHERE mpi_fi_code='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
                 lcSqlcommand = lcSqlcommand + " " + tcCashsettlementfilter + " " + lcAngleBranchcodelist + " " + lcSubbranchholist;
                 lcSqlcommand += ") order by 1 ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
@@ -209,8 +208,8 @@ namespace commonregister
                 lcSqlcommand = "Select msi_ap_smsstatus,msi_cp_exchangetype,";
                 lcSqlcommand += "msi_cp_smsheader,msi_cp_smstext AS smstext,msi_cp_smsfooter ";
                 lcSqlcommand += "from mom.tm_sms ";
-                lcSqlcommand = lcSqlcommand + "where msi_fi_code='" + Sql(loLdcommon.gcFirmnumber) + "'";
-                lcSqlcommand = lcSqlcommand + " and msi_financialyear='" + Sql(loLdcommon.gcFinancialyear) + "'";
+                lcSqlcommand = lcSqlcommand + "where msi_fi_code='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
+                lcSqlcommand = lcSqlcommand + " and msi_financialyear='" + EscapeSqlLiteral(loLdcommon.gcFinancialyear) + "'";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loSmsstatus);
                 if (loSmsstatus.Rows.Count == 0)
