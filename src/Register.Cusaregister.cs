@@ -46,7 +46,7 @@ namespace commonregister
                         return null;
                     }
                 }
-                String lcsqlclientcode = "", lcsqlclientcode1 = "";
+                String lcBranchfilter = "", lcHierarchyfilter = "";
                 // Branch restriction applies only to ids starting with "A", and "A1" is exempt. An
                 // empty gcBranchid makes Substring throw, which ends in the catch block.
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "A")
@@ -63,7 +63,7 @@ namespace commonregister
                                 // this firm and user instead.
                                 if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                                 {
-                                    lcsqlclientcode = " and c.branchcode in ( ";
+                                    lcBranchfilter = " and c.branchcode in ( ";
                                     i = 0;
                                     // Entries are joined with commas until the first blank entry,
                                     // which closes the list and stops the loop; the last entry closes
@@ -71,22 +71,22 @@ namespace commonregister
                                     // " and c.branchcode in ( 'X'  ,'Y'  )".
                                     for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                     {
-                                        lcsqlclientcode = lcsqlclientcode + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + "'  ";
+                                        lcBranchfilter = lcBranchfilter + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + "'  ";
                                         if ((i + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                         {
                                             if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                             {
-                                                lcsqlclientcode += ",";
+                                                lcBranchfilter += ",";
                                             }
                                             else
                                             {
-                                                lcsqlclientcode += ")";
+                                                lcBranchfilter += ")";
                                                 break;
                                             }
                                         }
                                         else
                                         {
-                                            lcsqlclientcode += ")";
+                                            lcBranchfilter += ")";
                                         }
                                     }
                                     // The first flag set, in the order tested below, decides which
@@ -95,46 +95,46 @@ namespace commonregister
                                     if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                     {
                                         i = 0;
-                                        lcsqlclientcode1 += " and ( ";
+                                        lcHierarchyfilter += " and ( ";
                                         i = 0;
                                         for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                         {
                                             if (loLdcommon.gnFamilyfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.equitycode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcHierarchyfilter = lcHierarchyfilter + " b.equitycode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnSubFamilyfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.subequitycode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcHierarchyfilter = lcHierarchyfilter + " b.subequitycode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnDealerfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.dealercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcHierarchyfilter = lcHierarchyfilter + " b.dealercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnCurDealerfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.currentexecutivecode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcHierarchyfilter = lcHierarchyfilter + " b.currentexecutivecode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnCrossdealerfilter == 1)
                                             {
                                                 // Cross-dealer matches a code as either the dealer
                                                 // or the current executive.
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.dealercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' or  b.currentexecutivecode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcHierarchyfilter = lcHierarchyfilter + " b.dealercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' or  b.currentexecutivecode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnTeamleaderfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.teamlead='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcHierarchyfilter = lcHierarchyfilter + " b.teamlead='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else if (loLdcommon.gnIntroducerfilter == 1)
                                             {
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " b.introducercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                                lcHierarchyfilter = lcHierarchyfilter + " b.introducercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
                                             }
                                             else
                                             {
                                                 // With no flag-specific column, a code matches
                                                 // either the holding's branch or the detail row's
                                                 // branch.
-                                                lcsqlclientcode1 = lcsqlclientcode1 + " (b.branchcode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' or a.branchcode='"+EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i])+"')  ";
+                                                lcHierarchyfilter = lcHierarchyfilter + " (b.branchcode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' or a.branchcode='"+EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i])+"')  ";
                                             }
 
                                             // Terms are joined with "or", and the first blank
@@ -144,17 +144,17 @@ namespace commonregister
                                             {
                                                 if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                                 {
-                                                    lcsqlclientcode1 += "or";
+                                                    lcHierarchyfilter += "or";
                                                 }
                                                 else
                                                 {
-                                                    lcsqlclientcode1 += ")";
+                                                    lcHierarchyfilter += ")";
                                                     break;
                                                 }
                                             }
                                             else
                                             {
-                                                lcsqlclientcode1 += ")";
+                                                lcHierarchyfilter += ")";
                                             }
                                         }
                                     }
@@ -163,15 +163,15 @@ namespace commonregister
                                 {
                                     // Exclusion here is taken from this user's vmst rows whose
                                     // status is not 'H'.
-                                    lcsqlclientcode = " and c.branchcode not in ( ";
-                                    lcsqlclientcode = lcsqlclientcode + " select branchcode from vmst where( status!='H' and firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' and userid='" + EscapeSqlLiteral(loLdcommon.gcUserid) + "'  ";
-                                    lcsqlclientcode += " ))";
+                                    lcBranchfilter = " and c.branchcode not in ( ";
+                                    lcBranchfilter = lcBranchfilter + " select branchcode from vmst where( status!='H' and firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' and userid='" + EscapeSqlLiteral(loLdcommon.gcUserid) + "'  ";
+                                    lcBranchfilter += " ))";
                                 }
                             }
                             else
                             {
                                 // Non-sub-HO users are limited to their own single branch code.
-                                lcsqlclientcode = " and c.branchcode= '" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "'  ";
+                                lcBranchfilter = " and c.branchcode= '" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "'  ";
                             }
 
                         }
@@ -179,20 +179,20 @@ namespace commonregister
                 }
         
 
-                string lcstring = "", lcstringpayout = "";
+                string lcDetailfilter = "", lcPayoutfilter = "";
                 if (!string.IsNullOrEmpty(tcScripfilter))
                 {
                     // Quotes are escaped before commas are split, so a comma-separated input such
                     // as "P1,P2" becomes ('P1','P2') without the added quotes being doubled.
-                    lcstring = lcstring + " and b.productcode in ('" + EscapeSqlLiteral(tcScripfilter).Replace(",", "','") + "') ";
-                    lcstringpayout = lcstringpayout + " and e.productcode in ('" + EscapeSqlLiteral(tcScripfilter).Replace(",", "','") + "') ";
+                    lcDetailfilter = lcDetailfilter + " and b.productcode in ('" + EscapeSqlLiteral(tcScripfilter).Replace(",", "','") + "') ";
+                    lcPayoutfilter = lcPayoutfilter + " and e.productcode in ('" + EscapeSqlLiteral(tcScripfilter).Replace(",", "','") + "') ";
                 }
                 if (!string.IsNullOrEmpty(tcClientfilter))
                 {
                     // The client filter uses the same comma-to-list expansion, applied to
                     // a.branchcode.
-                    lcstring = lcstring + " and a.branchcode in ('" + EscapeSqlLiteral(tcClientfilter).Replace(",", "','") + "') ";
-                    lcstringpayout = lcstringpayout + " and e.branchcode in ('" + EscapeSqlLiteral(tcClientfilter).Replace(",", "','") + "') ";
+                    lcDetailfilter = lcDetailfilter + " and a.branchcode in ('" + EscapeSqlLiteral(tcClientfilter).Replace(",", "','") + "') ";
+                    lcPayoutfilter = lcPayoutfilter + " and e.branchcode in ('" + EscapeSqlLiteral(tcClientfilter).Replace(",", "','") + "') ";
                 }
 
                 lcSqlstr = string.Empty;
@@ -209,7 +209,7 @@ namespace commonregister
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code)";
                 // Dates are passed as yyyy-MM-dd, so any time of day is dropped and both ends of
                 // the range are inclusive. Only trdtype 'QPO' rows are selected.
-                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + lcsqlclientcode1 + "  ";
+                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcDetailfilter + lcBranchfilter + lcHierarchyfilter + "  ";
                 lcSqlstr += "UNION ";
                 lcSqlstr += "select a.firmnumber,a.tdate,cast(a.trdno as number) voucherno,a.branchcode,c.longname,a.productcode,d.payoutrefno,d.payoutquantity,'C' transtype, ";
                 lcSqlstr += "d.payoutquantity quantitybf,d.payoutamount amountbf,d.payoutpurpose purpose,c.aadharnumber,e.pan_number, ";
@@ -218,7 +218,7 @@ namespace commonregister
                 lcSqlstr += "c.introducercode,c.currentexecutivecode,c.relationshipmgr ";
                 lcSqlstr += "from qpancakedetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno)";
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code)";
-                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + lcsqlclientcode1 + "  ";
+                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcDetailfilter + lcBranchfilter + lcHierarchyfilter + "  ";
                 // Incomplete payouts are the qpayoutdetail rows in range, minus those already
                 // matched through either detail table. Both sides of the MINUS must list the same
                 // columns in the same order.
@@ -237,7 +237,7 @@ namespace commonregister
                 lcSqlstr += "inner join vmst c on (e.firmnumber=c.firmnumber and e.branchcode=c.branchcode) left outer join vclientmer x on (c.firmnumber=x.firmnumber and c.branchcode=x.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code) ";
                 // The product and client filters are taken here on the payout's own columns, as
                 // the rows being subtracted take them on the detail's.
-                lcSqlstr += "where (e.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD')) and trdtype='QPO'  " + lcstringpayout + lcsqlclientcode + "  minus ";
+                lcSqlstr += "where (e.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD')) and trdtype='QPO'  " + lcPayoutfilter + lcBranchfilter + "  minus ";
                 lcSqlstr += "select firmnumber,tdate,cast(trdno as number) voucherno,branchcode,longname,productcode,payoutrefno,payoutquantity,transtype, ";
                 lcSqlstr += "quantitybf,amountbf,purpose,aadharnumber,pan_number, ";
                 lcSqlstr += "basicid,associatecode,rsl_Relationname, ";
@@ -246,13 +246,13 @@ namespace commonregister
                 lcSqlstr += "d.basicid basicid,a.associatecode,rsl_Relationname, ";
                 lcSqlstr += "'' branchcodebf,a.tdate tdatebf,a.trdno trdnobf,a.trdtype trdtypebf,'' disccode,a.subtrdtype,c.introducercode,c.currentexecutivecode,c.relationshipmgr from pholdingsdetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno) ";
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code) ";
-                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcstring + lcsqlclientcode + "  ";
+                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO' " + lcDetailfilter + lcBranchfilter + "  ";
                 lcSqlstr += "UNION ";
                 lcSqlstr += "select a.firmnumber,a.tdate,a.trdno,a.branchcode,longname,a.productcode productcode,payoutrefno,payoutquantity,'C' transtype,payoutquantity quantitybf,payoutamount amountbf,payoutpurpose purpose,aadharnumber,pan_number, ";
                 lcSqlstr += "d.basicid basicid,a.associatecode,rsl_Relationname, ";
                 lcSqlstr += "'' branchcodebf,a.tdate tdatebf,a.trdno trdnobf,a.trdtype trdtypebf,'' disccode,a.subtrdtype,c.introducercode,c.currentexecutivecode,c.relationshipmgr from qpancakedetail a left outer join pholdings b on (a.firmnumber=b.firmnumber and a.tdate>=b.StartDate and a.tdate<=b.enddate and a.branchcode=b.branchcode and a.productcode=b.productcode and a.isinnumber=b.isinnumber and a.trdno=b.trdno and a.associatecode=b.associatecode and a.trdtype=b.trdtype and a.refnum=b.refnum and a.slno=b.slno) ";
                 lcSqlstr += "inner join vmst c on (a.firmnumber=c.firmnumber and a.branchcode=c.branchcode) inner join qpayoutdetail d on(a.firmnumber=d.firmnumber and cast(a.trdno as number)=d.voucherno and a.branchcode=d.branchcode and a.productcode=d.productcode and c.basicid=d.basicid and a.tdate=d.tdate) left outer join vclientmer e on (c.firmnumber=e.firmnumber and c.branchcode=e.branchcode) left outer join rslmst f on (c.firmnumber=f.firmnumber and c.relationshipcode=f.rsl_code) ";
-                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO'   " + lcstring + lcsqlclientcode + ")";
+                lcSqlstr += "where (a.firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "') and (a.tdate>=to_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') and a.tdate<=to_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','YYYY-MM-DD') ) and a.trdtype='QPO'   " + lcDetailfilter + lcBranchfilter + ")";
                 // This closes the outer parenthesis of the incomplete part built above.
                 lcSqlstr += ")";
                 }
