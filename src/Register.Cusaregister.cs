@@ -51,130 +51,124 @@ namespace commonregister
                 // empty gcBranchid makes Substring throw, which ends in the catch block.
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "A")
                 {
-                  
+                    if (loLdcommon.gcBranchid != "A1")
                     {
-                        if (loLdcommon.gcBranchid != "A1")
+                        if (loLdcommon.gnSubho == 1)
                         {
-                            if (loLdcommon.gnSubho == 1)
+                            int i = 1;
+                            // Up to 75 sub-branches, or an individual login, get a literal IN
+                            // list. Larger sets are restricted through a subquery on vmst for
+                            // this firm and user instead.
+                            if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                int i = 1;
-                                // Up to 75 sub-branches, or an individual login, get a literal IN
-                                // list. Larger sets are restricted through a subquery on vmst for
-                                // this firm and user instead.
-                                if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
+                                lcBranchfilter = " and c.branchcode in ( ";
+                                // Entries are joined with commas until the first blank entry,
+                                // which closes the list and stops the loop; the last entry closes
+                                // it too. For example, {"X","Y",""} and {"X","Y"} give
+                                // " and c.branchcode in ( 'X'  ,'Y'  )".
+                                for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
-                                    lcBranchfilter = " and c.branchcode in ( ";
-                                    i = 0;
-                                    // Entries are joined with commas until the first blank entry,
-                                    // which closes the list and stops the loop; the last entry closes
-                                    // it too. For example, {"X","Y",""} and {"X","Y"} give
-                                    // " and c.branchcode in ( 'X'  ,'Y'  )".
-                                    for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
+                                    lcBranchfilter = lcBranchfilter + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + "'  ";
+                                    if ((i + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
-                                        lcBranchfilter = lcBranchfilter + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + "'  ";
-                                        if ((i + 1) <= loLdcommon.gaSubbranchho.Length - 1)
+                                        if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                         {
-                                            if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
+                                            lcBranchfilter += ",";
+                                        }
+                                        else
+                                        {
+                                            lcBranchfilter += ")";
+                                            break;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        lcBranchfilter += ")";
+                                    }
+                                }
+                                // The first flag set, in the order tested below, decides which
+                                // column each code is matched on. Only one kind of filter is
+                                // ever applied.
+                                if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
+                                {
+                                    lcHierarchyfilter += " and ( ";
+                                    for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
+                                    {
+                                        if (loLdcommon.gnFamilyfilter == 1)
+                                        {
+                                            lcHierarchyfilter = lcHierarchyfilter + " b.equitycode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                        }
+                                        else if (loLdcommon.gnSubFamilyfilter == 1)
+                                        {
+                                            lcHierarchyfilter = lcHierarchyfilter + " b.subequitycode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                        }
+                                        else if (loLdcommon.gnDealerfilter == 1)
+                                        {
+                                            lcHierarchyfilter = lcHierarchyfilter + " b.dealercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                        }
+                                        else if (loLdcommon.gnCurDealerfilter == 1)
+                                        {
+                                            lcHierarchyfilter = lcHierarchyfilter + " b.currentexecutivecode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                        }
+                                        else if (loLdcommon.gnCrossdealerfilter == 1)
+                                        {
+                                            // Cross-dealer matches a code as either the dealer
+                                            // or the current executive.
+                                            lcHierarchyfilter = lcHierarchyfilter + " b.dealercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' or  b.currentexecutivecode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                        }
+                                        else if (loLdcommon.gnTeamleaderfilter == 1)
+                                        {
+                                            lcHierarchyfilter = lcHierarchyfilter + " b.teamlead='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                        }
+                                        else if (loLdcommon.gnIntroducerfilter == 1)
+                                        {
+                                            lcHierarchyfilter = lcHierarchyfilter + " b.introducercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
+                                        }
+                                        else
+                                        {
+                                            // With no flag-specific column, a code matches
+                                            // either the holding's branch or the detail row's
+                                            // branch.
+                                            lcHierarchyfilter = lcHierarchyfilter + " (b.branchcode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' or a.branchcode='"+EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i])+"')  ";
+                                        }
+
+                                        // Terms are joined with "or", and the first blank
+                                        // entry or the last entry closes the group, just as in
+                                        // the list above.
+                                        if ((i + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
+                                        {
+                                            if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                             {
-                                                lcBranchfilter += ",";
+                                                lcHierarchyfilter += "or";
                                             }
                                             else
                                             {
-                                                lcBranchfilter += ")";
+                                                lcHierarchyfilter += ")";
                                                 break;
                                             }
                                         }
                                         else
                                         {
-                                            lcBranchfilter += ")";
+                                            lcHierarchyfilter += ")";
                                         }
                                     }
-                                    // The first flag set, in the order tested below, decides which
-                                    // column each code is matched on. Only one kind of filter is
-                                    // ever applied.
-                                    if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
-                                    {
-                                        i = 0;
-                                        lcHierarchyfilter += " and ( ";
-                                        i = 0;
-                                        for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
-                                        {
-                                            if (loLdcommon.gnFamilyfilter == 1)
-                                            {
-                                                lcHierarchyfilter = lcHierarchyfilter + " b.equitycode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
-                                            }
-                                            else if (loLdcommon.gnSubFamilyfilter == 1)
-                                            {
-                                                lcHierarchyfilter = lcHierarchyfilter + " b.subequitycode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
-                                            }
-                                            else if (loLdcommon.gnDealerfilter == 1)
-                                            {
-                                                lcHierarchyfilter = lcHierarchyfilter + " b.dealercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
-                                            }
-                                            else if (loLdcommon.gnCurDealerfilter == 1)
-                                            {
-                                                lcHierarchyfilter = lcHierarchyfilter + " b.currentexecutivecode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
-                                            }
-                                            else if (loLdcommon.gnCrossdealerfilter == 1)
-                                            {
-                                                // Cross-dealer matches a code as either the dealer
-                                                // or the current executive.
-                                                lcHierarchyfilter = lcHierarchyfilter + " b.dealercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' or  b.currentexecutivecode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
-                                            }
-                                            else if (loLdcommon.gnTeamleaderfilter == 1)
-                                            {
-                                                lcHierarchyfilter = lcHierarchyfilter + " b.teamlead='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
-                                            }
-                                            else if (loLdcommon.gnIntroducerfilter == 1)
-                                            {
-                                                lcHierarchyfilter = lcHierarchyfilter + " b.introducercode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  ";
-                                            }
-                                            else
-                                            {
-                                                // With no flag-specific column, a code matches
-                                                // either the holding's branch or the detail row's
-                                                // branch.
-                                                lcHierarchyfilter = lcHierarchyfilter + " (b.branchcode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' or a.branchcode='"+EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i])+"')  ";
-                                            }
-
-                                            // Terms are joined with "or", and the first blank
-                                            // entry or the last entry closes the group, just as in
-                                            // the list above.
-                                            if ((i + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
-                                            {
-                                                if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
-                                                {
-                                                    lcHierarchyfilter += "or";
-                                                }
-                                                else
-                                                {
-                                                    lcHierarchyfilter += ")";
-                                                    break;
-                                                }
-                                            }
-                                            else
-                                            {
-                                                lcHierarchyfilter += ")";
-                                            }
-                                        }
-                                    }
-                                }
-                                else
-                                {
-                                    // Exclusion here is taken from this user's vmst rows whose
-                                    // status is not 'H'.
-                                    lcBranchfilter = " and c.branchcode not in ( ";
-                                    lcBranchfilter = lcBranchfilter + " select branchcode from vmst where( status!='H' and firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' and userid='" + EscapeSqlLiteral(loLdcommon.gcUserid) + "'  ";
-                                    lcBranchfilter += " ))";
                                 }
                             }
                             else
                             {
-                                // Non-sub-HO users are limited to their own single branch code.
-                                lcBranchfilter = " and c.branchcode= '" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "'  ";
+                                // Exclusion here is taken from this user's vmst rows whose
+                                // status is not 'H'.
+                                lcBranchfilter = " and c.branchcode not in ( ";
+                                lcBranchfilter = lcBranchfilter + " select branchcode from vmst where( status!='H' and firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' and userid='" + EscapeSqlLiteral(loLdcommon.gcUserid) + "'  ";
+                                lcBranchfilter += " ))";
                             }
-
                         }
+                        else
+                        {
+                            // Non-sub-HO users are limited to their own single branch code.
+                            lcBranchfilter = " and c.branchcode= '" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "'  ";
+                        }
+
                     }
                 }
         
@@ -260,7 +254,7 @@ namespace commonregister
                 DataTable dt = new DataTable();
                 // The adapter opens the connection itself if needed, so the connection is closed
                 // again right after the fill.
-                int rslt = loLdcommon.moDataadapter.Fill(dt);
+                loLdcommon.moDataadapter.Fill(dt);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
