@@ -13,7 +13,7 @@ namespace commonregister
     {
         public DataTable getPoatoNbfcregister(int tnAngleselection, string tcSettlementfilter, Ldcommon.ldclasslibrary loLdcommon, DateTime tdStartdate, DateTime tdEnddate)
         {
-            string lcQuerys = string.Empty;
+            string lcQuery = string.Empty;
 
             try
             {
@@ -56,7 +56,7 @@ namespace commonregister
                     return null;
                 }
 
-                string lcBrachfilter = "";
+                string lcBranchfilter = "";
                 string lcRelationfilter = "";
 
 
@@ -69,23 +69,23 @@ namespace commonregister
                             int lnCounter = 1;
                             if (loLdcommon.gaSubbranchho.Length <= 75 | loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcBrachfilter = "and br.bran_code in ( ";
+                                lcBranchfilter = "and br.bran_code in ( ";
                                 lnCounter = 0;
                                 for (lnCounter = 0; lnCounter <= loLdcommon.gaSubbranchho.Length - 1; lnCounter++)
                                 {
-                                    lcBrachfilter = lcBrachfilter + "'" + loLdcommon.gaSubbranchho[lnCounter] + "'";
+                                    lcBranchfilter = lcBranchfilter + "'" + loLdcommon.gaSubbranchho[lnCounter] + "'";
                                     if (lnCounter + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[lnCounter + 1].Trim() != string.Empty)
-                                            lcBrachfilter += ", ";
+                                            lcBranchfilter += ", ";
                                         else
                                         {
-                                            lcBrachfilter += ")";
+                                            lcBranchfilter += ")";
                                             break;
                                         }
                                     }
                                     else
-                                        lcBrachfilter += ")";
+                                        lcBranchfilter += ")";
                                 }
 
                                 if (loLdcommon.gnFamilyfilter == 1 |
@@ -152,174 +152,174 @@ namespace commonregister
                             }
                             else
                             {
-                                lcBrachfilter = "and br.fami_code in ";
-                                lcBrachfilter = lcBrachfilter + "(select u.fami_code from fefmtr as u where u.firm_sdwsrno = " + loLdcommon.gcFirmnumber + " and u.fami_hocode = '" + loLdcommon.gcUserid + "')";
-                                lcBrachfilter += " ";
+                                lcBranchfilter = "and br.fami_code in ";
+                                lcBranchfilter = lcBranchfilter + "(select u.fami_code from fefmtr as u where u.firm_sdwsrno = " + loLdcommon.gcFirmnumber + " and u.fami_hocode = '" + loLdcommon.gcUserid + "')";
+                                lcBranchfilter += " ";
                             }
                         }
                         else
                         {
-                            lcBrachfilter = "and br.bran_code = '" + loLdcommon.gcBranchcode + "'";
+                            lcBranchfilter = "and br.bran_code = '" + loLdcommon.gcBranchcode + "'";
                         }
                     }
                 }
 
 
 
-                lcQuerys = string.Empty;
+                lcQuery = string.Empty;
 
                 #region Main Data
 
-                lcQuerys = string.Empty;
+                lcQuery = string.Empty;
 
-                lcQuerys += "select";
-                lcQuerys += ", ";
-                lcQuerys += "  ";
-                lcQuerys += "  ";
-                lcQuerys += ",";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += " ";
-                lcQuerys += " ";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += "  ";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += "";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
+                lcQuery += "select";
+                lcQuery += ", ";
+                lcQuery += "  ";
+                lcQuery += "  ";
+                lcQuery += ",";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += " ";
+                lcQuery += " ";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += "  ";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += "";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
 
-                lcQuerys += "  ";
-                lcQuerys += "";
-                lcQuerys += "";
-                lcQuerys += "";
-                lcQuerys += "";
-                lcQuerys += "";
-                lcQuerys += "";
-                lcQuerys += "";
-                lcQuerys += "";
-                lcQuerys += "";
-                lcQuerys += "";
+                lcQuery += "  ";
+                lcQuery += "";
+                lcQuery += "";
+                lcQuery += "";
+                lcQuery += "";
+                lcQuery += "";
+                lcQuery += "";
+                lcQuery += "";
+                lcQuery += "";
+                lcQuery += "";
+                lcQuery += "";
 
-                lcQuerys += ";" + loLdcommon.gcFirmnumber;
-                lcQuerys += ";" + tcSettlementfilter;
+                lcQuery += ";" + loLdcommon.gcFirmnumber;
+                lcQuery += ";" + tcSettlementfilter;
 
-                lcQuerys += ";" + tdStartdate.ToString("dd-MMM-yyyy") + " ";
-                lcQuerys += ";" + tdEnddate.ToString("dd-MMM-yyyy") + " ";
+                lcQuery += ";" + tdStartdate.ToString("dd-MMM-yyyy") + " ";
+                lcQuery += ";" + tdEnddate.ToString("dd-MMM-yyyy") + " ";
 
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += ";";
-                lcQuerys += "  ";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += ";";
+                lcQuery += "  ";
 
                 #endregion Main Data
 
 
                 ////for getting the data
 
-                loLdcommon.moDataadapter = new OracleDataAdapter(lcQuerys, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcQuery, loLdcommon.gcConn);
 
-                DataTable loDatatables = new DataTable();
+                DataTable loDatatable = new DataTable();
 
-                int lnPrg = loLdcommon.moDataadapter.Fill(loDatatables);
+                int lnPrg = loLdcommon.moDataadapter.Fill(loDatatable);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
 
-                lcQuerys = null;
+                lcQuery = null;
 
-                loLdcommon.gcErrormessage = "Total rows = " + loDatatables.Rows.Count.ToString();
+                loLdcommon.gcErrormessage = "Total rows = " + loDatatable.Rows.Count.ToString();
 
-                return loDatatables;
+                return loDatatable;
             }
             catch (Exception ex)
             {
@@ -340,7 +340,7 @@ namespace commonregister
                     loLdcommon.gcConn.Close();
 
                 loLdcommon.WriteToErrorLog("Log", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber,
-                    loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcQuerys);
+                    loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcQuery);
                 return null;
             }
             finally
