@@ -70,7 +70,6 @@ namespace commonregister
                             if (loLdcommon.gaSubbranchho.Length <= 75 | loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcBranchfilter = "and br.bran_code in ( ";
-                                lnCounter = 0;
                                 for (lnCounter = 0; lnCounter <= loLdcommon.gaSubbranchho.Length - 1; lnCounter++)
                                 {
                                     lcBranchfilter = lcBranchfilter + "'" + loLdcommon.gaSubbranchho[lnCounter] + "'";
@@ -97,9 +96,7 @@ namespace commonregister
                                     loLdcommon.gnCurDealerfilter == 1 |
                                     loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    lnCounter = 0;
                                     lcRelationfilter += " and ( ";
-                                    lnCounter = 0;
                                     for (lnCounter = 0; lnCounter <= loLdcommon.gaSubbranchcode.Length - 1; lnCounter++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
@@ -165,8 +162,6 @@ namespace commonregister
                 }
 
 
-
-                lcQuery = string.Empty;
 
                 #region Main Data
 
@@ -304,13 +299,13 @@ namespace commonregister
                 #endregion Main Data
 
 
-                ////for getting the data
+                // for getting the data
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcQuery, loLdcommon.gcConn);
 
                 DataTable loDatatable = new DataTable();
 
-                int lnPrg = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
