@@ -11,9 +11,9 @@ namespace commonregister
             string lcQuery = string.Empty;
             string lcBranch;
             string lcFilter;
-            string lcFilteraltql;
-            string lcAltfilter;
-            string lcAltfilte;
+            string lcHierarchyfilter;
+            string lcSessionfilter;
+            string lcBranchcodefilter;
             DataTable loDatatable;
 
             try
@@ -59,9 +59,9 @@ namespace commonregister
 
                 lcBranch = "";
                 lcFilter = "";
-                lcFilteraltql = "";
-                lcAltfilter = "";
-                lcAltfilte = "";
+                lcHierarchyfilter = "";
+                lcSessionfilter = "";
+                lcBranchcodefilter = "";
 
                 string lcFirmnumber = EscapeSqlLiteral(loLdcommon.gcFirmnumber);
                 string lcUserid = EscapeSqlLiteral(loLdcommon.gcUserid);
@@ -77,30 +77,30 @@ namespace commonregister
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcBranch = " where substr(trim(branch_code),0,1) in (";
-                                lcAltfilter = " and sessionno in(";
+                                lcSessionfilter = " and sessionno in(";
                                 lcFilter = "(";
-                                lcAltfilte = " and branchcode in (";
+                                lcBranchcodefilter = " and branchcode in (";
                                 for (lnI = 0; lnI <= loLdcommon.gaSubbranchho.Length - 1; lnI++)
                                 {
                                     string lcSubbranch = EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnI]);
                                     lcBranch = lcBranch + "'" + lcSubbranch + "'";
-                                    lcAltfilter = lcAltfilter + "'" + lcSubbranch + "'";
+                                    lcSessionfilter = lcSessionfilter + "'" + lcSubbranch + "'";
                                     lcFilter = lcFilter + "'" + lcSubbranch + "'";
-                                    lcAltfilte = lcAltfilte + "'" + lcSubbranch + "'";
+                                    lcBranchcodefilter = lcBranchcodefilter + "'" + lcSubbranch + "'";
 
                                     if (lnI + 1 <= loLdcommon.gaSubbranchho.Length - 1 && loLdcommon.gaSubbranchho[lnI + 1].Trim() != string.Empty)
                                     {
                                         lcBranch += ",";
-                                        lcAltfilter += ",";
+                                        lcSessionfilter += ",";
                                         lcFilter += ",";
-                                        lcAltfilte += ",";
+                                        lcBranchcodefilter += ",";
                                     }
                                     else
                                     {
                                         lcBranch += ")";
-                                        lcAltfilter += ")";
+                                        lcSessionfilter += ")";
                                         lcFilter += ")";
-                                        lcAltfilte += ")";
+                                        lcBranchcodefilter += ")";
                                         break;
                                     }
                                 }
@@ -110,65 +110,65 @@ namespace commonregister
                                 lcBranch = " where substr(trim(branch_code),0,1) in (";
                                 lcBranch = lcBranch + "select '" + lcFirmnumber + "'||'" + lcUserid + "'";
                                 lcBranch += " from dual union all ";
-                                lcAltfilter = " and sessionno in(";
-                                lcAltfilter = lcAltfilter + "select '" + lcFirmnumber + "'||'" + lcUserid + "'";
-                                lcAltfilter += " from dual union all ";
+                                lcSessionfilter = " and sessionno in(";
+                                lcSessionfilter = lcSessionfilter + "select '" + lcFirmnumber + "'||'" + lcUserid + "'";
+                                lcSessionfilter += " from dual union all ";
                                 lcFilter = "(";
                                 lcFilter = lcFilter + "select '" + lcFirmnumber + "'||'" + lcUserid + "'";
                                 lcFilter += " from dual union all ";
-                                lcAltfilte = " and branchcode in (";
-                                lcAltfilte = lcAltfilte + "select '" + lcFirmnumber + "'||'" + lcUserid + "'";
-                                lcAltfilte += " from dual union all ";
+                                lcBranchcodefilter = " and branchcode in (";
+                                lcBranchcodefilter = lcBranchcodefilter + "select '" + lcFirmnumber + "'||'" + lcUserid + "'";
+                                lcBranchcodefilter += " from dual union all ";
                             }
 
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
                                 lnI = 0;
-                                lcFilteraltql += "(";
+                                lcHierarchyfilter += "(";
                                 lnI = 0;
                                 for (lnI = 0; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
                                 {
                                     string lcSubbranchcode = EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]);
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcFilteraltql = lcFilteraltql + " select familycode from vwwfamily where clientcode='" + lcSubbranchcode + "'";
+                                        lcHierarchyfilter = lcHierarchyfilter + " select familycode from vwwfamily where clientcode='" + lcSubbranchcode + "'";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcFilteraltql = lcFilteraltql + " select subfamilycode from vwwsubfamily where parentclientcode='" + lcSubbranchcode + "'";
+                                        lcHierarchyfilter = lcHierarchyfilter + " select subfamilycode from vwwsubfamily where parentclientcode='" + lcSubbranchcode + "'";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcFilteraltql = lcFilteraltql + " select dealercode from vwwdealer where parentclientcode='" + lcSubbranchcode + "'";
+                                        lcHierarchyfilter = lcHierarchyfilter + " select dealercode from vwwdealer where parentclientcode='" + lcSubbranchcode + "'";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcFilteraltql = lcFilteraltql + " select curdealercode from vwwcurdealer where parentclientcode='" + lcSubbranchcode + "'";
+                                        lcHierarchyfilter = lcHierarchyfilter + " select curdealercode from vwwcurdealer where parentclientcode='" + lcSubbranchcode + "'";
                                     }
                                     else if (loLdcommon.gnCrossdealerfilter == 1)
                                     {
-                                        lcFilteraltql = lcFilteraltql + " select dealercode from vwwdealer where parentclientcode='" + lcSubbranchcode + "' union all select dealercode from vwwdealer where parentclientcode='" + lcSubbranchcode + "'";
+                                        lcHierarchyfilter = lcHierarchyfilter + " select dealercode from vwwdealer where parentclientcode='" + lcSubbranchcode + "' union all select dealercode from vwwdealer where parentclientcode='" + lcSubbranchcode + "'";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcFilteraltql = lcFilteraltql + " select teamleadercode from vwwteamleader where parentclientcode='" + lcSubbranchcode + "'";
+                                        lcHierarchyfilter = lcHierarchyfilter + " select teamleadercode from vwwteamleader where parentclientcode='" + lcSubbranchcode + "'";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcFilteraltql = lcFilteraltql + " select introducercode from vwwintroducer where clientcode='" + lcSubbranchcode + "'";
+                                        lcHierarchyfilter = lcHierarchyfilter + " select introducercode from vwwintroducer where clientcode='" + lcSubbranchcode + "'";
                                     }
                                     else
                                     {
-                                        lcFilteraltql = lcFilteraltql + " select branchcode from vwwbranch where clientcode='" + lcSubbranchcode + "'";
+                                        lcHierarchyfilter = lcHierarchyfilter + " select branchcode from vwwbranch where clientcode='" + lcSubbranchcode + "'";
                                     }
 
                                     if (lnI + 1 <= loLdcommon.gaSubbranchcode.Length - 1 && loLdcommon.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
                                     {
-                                        lcFilteraltql += ",";
+                                        lcHierarchyfilter += ",";
                                     }
                                     else
                                     {
-                                        lcFilteraltql += ")";
+                                        lcHierarchyfilter += ")";
                                         break;
                                     }
                                 }
@@ -178,14 +178,14 @@ namespace commonregister
                         {
                             string lcBranchcode = EscapeSqlLiteral(loLdcommon.gcBranchcode);
                             lcBranch = " where substr(trim(branch_code),0,1) in ('" + lcBranchcode + "')";
-                            lcAltfilter = " and sessionno in('" + lcBranchcode + "')";
+                            lcSessionfilter = " and sessionno in('" + lcBranchcode + "')";
                             lcFilter = "('" + lcBranchcode + "')";
-                            lcAltfilte = " and branchcode in('" + lcBranchcode + "')";
+                            lcBranchcodefilter = " and branchcode in('" + lcBranchcode + "')";
                         }
                     }
                 }
 
-                bool llFamilyfilter = loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1;
+                bool llHierarchyfilter = loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1;
 
                 lcQuery = string.Empty;
                 lcQuery += "with titan_execution_temp as (select sellerlocation,buyerlocation, ordernumber,remarks,orderpolicy,cmdtransactionid from vwmirctl where firmnumber='" + lcFirmnumber + "' and executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate))";
@@ -206,24 +206,24 @@ namespace commonregister
                 lcQuery += " from(";
                 lcQuery += " select clientcode_main_filtered django_choice_field_0_placeholder settlementno,scripcode,duedate,instrumentgroup,optiontype,strikeprice,periodcode,sum(django_choice_field_0_placeholder debitrate,django_choice_field_0_placeholder creditrate,django_choice_field_0_placeholder debitvalue,django_choice_field_0_placeholder creditvalue,django_choice_field_0_placeholder tradingamount,sectortype2,upsidecktsymbol,saudatype,brokragescheme,linkid,debitcost,debitbrokerage from (";
                 lcQuery += " select clientdetail.clientcode dealingclientcode,clientdetail.clientcode clientcode_main_filtered django_choice_field_0_placeholder settlementno,sectortype2,upsidecktsymbol,clientdetail.scripcode,duedate,instrumentgroup,guardianclientcode,optiontype,strikeprice,clientdetail.periodcode,lpad(sellquantity,15,'') django_choice_field_0_placeholder debitrate,lpad(buyquantity,15,'') django_choice_field_0_placeholder creditrate,lpad(selltradedvalue,15,'') django_choice_field_0_placeholder debitvalue,lpad(buytradedvalue,15,'') django_choice_field_0_placeholder creditvalue,lpad(buytradedvalue-selltradedvalue,15,'') django_choice_field_0_placeholder tradingamount,saudatype,brokragescheme,linkid,selltradedvalue debitcost,selltradedvalue-nvl((select sum(debitrecievable) from ctes where clientcode=clientdetail.clientcode and settlementno=clientdetail.settlementno and scripcode=clientdetail.scripcode and saudatype=clientdetail.saudatype and buysell='S' and branchcode=clientdetail.branchcode),0) debitbrokerage from(select clientcode,settlementno,scripcode,duedate,instrumentgroup,optiontype,strikeprice,periodcode,sellquantity,buyquantity,selltradedvalue,buytradedvalue,'N' saudatype,orderbrokragescheme brokragescheme,guardianclientcode,meorderid linkid,nvl(branchcode,orderbranchcode) branchcode from vwwsaudapending";
-                if (llFamilyfilter)
+                if (llHierarchyfilter)
                 {
                     lcQuery += " and(";
                     lcQuery += " select familycode from vwwfamily where clientcode in(";
                     lcQuery += " )";
                 }
                 lcQuery = lcQuery + " where firmnumber='" + lcFirmnumber + "'" + tcCashsettlementfilter;
-                lcQuery = lcQuery + ")" + lcBranch + lcFilteraltql;
+                lcQuery = lcQuery + ")" + lcBranch + lcHierarchyfilter;
                 lcQuery += " union all";
                 lcQuery += " select clientcode,settlementno,scripcode,duedate,instrumentgroup,optiontype,strikeprice,periodcode,sellquantity,buyquantity,selltradedvalue,buytradedvalue,'N' saudatype,orderbrokragescheme brokragescheme,guardianclientcode,meorderid linkid,nvl(intradaybranchcode,orderbranchcode) branchcode from vwwsaudapending";
-                if (llFamilyfilter)
+                if (llHierarchyfilter)
                 {
                     lcQuery += " and(";
                     lcQuery += " select subfamilycode from vwwsubfamily where parentclientcode in(";
                     lcQuery += " )";
                 }
                 lcQuery = lcQuery + " and scripgroup='" + "INTRADAY" + "' and firmnumber='" + lcFirmnumber + "'" + tcCashsettlementfilter.Replace("django_choice_field_0_placeholder ", "");
-                lcQuery = lcQuery + " " + lcFilteraltql + " " + lcFilter;
+                lcQuery = lcQuery + " " + lcHierarchyfilter + " " + lcFilter;
                 lcQuery += " ) clientdetail inner join vwwscrip on vwwscrip.firmnumber='" + lcFirmnumber + "' and clientdetail.scripcode=vwwscrip.scripcode";
                 lcQuery += ")django_choice_field_0_placeholder clientcode_main_filtered,settlementno,scripcode,duedate,instrumentgroup,optiontype,strikeprice,periodcode,sectortype2,upsidecktsymbol,saudatype,brokragescheme,linkid,debitcost,debitbrokerage";
                 lcQuery += " ) a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='" + lcFirmnumber + "' ";
@@ -242,24 +242,24 @@ namespace commonregister
                 lcQuery += " from(";
                 lcQuery += " select clientcode_main_filtered django_choice_field_0_placeholder settlementno,scripcode,duedate,instrumentgroup,optiontype,strikeprice,periodcode,sum(django_choice_field_0_placeholder debitrate,django_choice_field_0_placeholder creditrate,django_choice_field_0_placeholder debitvalue,django_choice_field_0_placeholder creditvalue,django_choice_field_0_placeholder tradingamount,sectortype2,upsidecktsymbol,saudatype,brokragescheme,linkid,debitcost,debitbrokerage from (";
                 lcQuery += " select clientdetail.clientcode dealingclientcode,clientdetail.clientcode clientcode_main_filtered django_choice_field_0_placeholder settlementno,sectortype2,upsidecktsymbol,clientdetail.scripcode,duedate,instrumentgroup,guardianclientcode,optiontype,strikeprice,clientdetail.periodcode,lpad(sellquantity,15,'') django_choice_field_0_placeholder debitrate,lpad(buyquantity,15,'') django_choice_field_0_placeholder creditrate,lpad(selltradedvalue,15,'') django_choice_field_0_placeholder debitvalue,lpad(buytradedvalue,15,'') django_choice_field_0_placeholder creditvalue,lpad(buytradedvalue-selltradedvalue,15,'') django_choice_field_0_placeholder tradingamount,saudatype,brokragescheme,linkid,selltradedvalue debitcost,selltradedvalue-nvl((select sum(debitrecievable) from ctes where clientcode=clientdetail.clientcode and settlementno=clientdetail.settlementno and scripcode=clientdetail.scripcode and saudatype=clientdetail.saudatype and buysell='S' and branchcode=clientdetail.branchcode),0) debitbrokerage from(select clientcode,settlementno,scripcode,duedate,instrumentgroup,optiontype,strikeprice,periodcode,sellquantity,buyquantity,selltradedvalue,buytradedvalue,'N' saudatype,orderbrokragescheme brokragescheme,guardianclientcode,meorderid linkid,nvl(branchcode,orderbranchcode) branchcode from vwwsaudapending";
-                if (llFamilyfilter)
+                if (llHierarchyfilter)
                 {
                     lcQuery += " and(";
                     lcQuery += " select familycode from vwwfamily where clientcode in(";
                     lcQuery += " )";
                 }
-                lcQuery = lcQuery + " where firmnumber='" + lcFirmnumber + "'" + tcCashsettlementfilter + lcFilteraltql;
+                lcQuery = lcQuery + " where firmnumber='" + lcFirmnumber + "'" + tcCashsettlementfilter + lcHierarchyfilter;
                 lcQuery = lcQuery + " )" + lcBranch;
                 lcQuery += " union all";
                 lcQuery += " select clientcode,settlementno,scripcode,duedate,instrumentgroup,optiontype,strikeprice,periodcode,sellquantity,buyquantity,selltradedvalue,buytradedvalue,'N' saudatype,orderbrokragescheme brokragescheme,guardianclientcode,meorderid linkid,nvl(intradaybranchcode,orderbranchcode) branchcode  from vwwsaudapending";
-                if (llFamilyfilter)
+                if (llHierarchyfilter)
                 {
                     lcQuery += " and(";
                     lcQuery += " select subfamilycode from vwwsubfamily where parentclientcode in(";
                     lcQuery += " )";
                 }
                 lcQuery = lcQuery + " and scripgroup='" + "INTRADAY" + "' and firmnumber='" + lcFirmnumber + "'" + tcCashsettlementfilter.Replace("django_choice_field_0_placeholder ", "");
-                lcQuery = lcQuery + ") " + lcFilteraltql + lcFilter;
+                lcQuery = lcQuery + ") " + lcHierarchyfilter + lcFilter;
                 lcQuery += " ) clientdetail inner join vwwscrip on vwwscrip.firmnumber='" + lcFirmnumber + "' and clientdetail.scripcode=vwwscrip.scripcode";
                 lcQuery += ")django_choice_field_0_placeholder clientcode_main_filtered,settlementno,scripcode,duedate,instrumentgroup,optiontype,strikeprice,periodcode,sectortype2,upsidecktsymbol,saudatype,brokragescheme,linkid,debitcost,debitbrokerage";
                 lcQuery += " ) a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='" + lcFirmnumber + "' ";
@@ -392,24 +392,24 @@ namespace commonregister
                 lcQuery += ")else null end) alphastrike";
                 lcQuery += ",null alphastrikediff";
                 lcQuery += " from(select clientcode_main_filtered django_choice_field_0_placeholder settlementno,scripcode,expirydate,settlementtype,periodcode,sum(django_choice_field_0_placeholder quantity,django_choice_field_0_placeholder debitrate,django_choice_field_0_placeholder creditrate,django_choice_field_0_placeholder debitvalue,django_choice_field_0_placeholder creditvalue,django_choice_field_0_placeholder tradingamount,django_choice_field_0_placeholder brokerage,branchcode branchcodeorg,sectortype2,upsidecktsymbol,debitcost,debitrecievable,brokragescheme,linkid,payoutdate from (select clientmaster.dealingclientcode dealingclientcode,clientmaster.clientcode clientcode_main_filtered django_choice_field_0_placeholder settlementno,sectortype2,upsidecktsymbol,scripcode,clientmaster.expirydate,settlementtype,periodcode,clientmaster.settlementrate,lpad(netquantity,15,'') django_choice_field_0_placeholder quantity,lpad(sellquantity,15,'') debitrate,lpad(buyquantity,15,'') creditrate,lpad(debitvalue,15,'') django_choice_field_0_placeholder debitvalue,lpad(creditvalue,15,'') django_choice_field_0_placeholder creditvalue,lpad(saudavalue,15,'') django_choice_field_0_placeholder tradingamount,lpad(brokerage,15,'') django_choice_field_0_placeholder brokerage,branchcode,debitcost,debitrecievable,payoutdate,brokragescheme,linkid from (select c.dealingclientcode,c.clientcode,c.settlementno,c.scripcode,c.expirydate,c.settlementtype,c.periodcode,c.settlementrate,sum(sellquantity-buyquantity) netquantity,sum(sellquantity) sellquantity,sum(buyquantity) buyquantity,sum(debitvalue) debitvalue,sum(creditvalue) creditvalue,sum(debitrecievable) debitrecievable,sum(creditpayable) creditpayable,sum(saudavalue) saudavalue,sum(effectivebrokerage+otherbrokerage) brokerage,c.branchcode,c.debitcost,c.payoutdate,c.brokragescheme,c.linkid from (select * from vwwsaudapending";
-                if (llFamilyfilter)
+                if (llHierarchyfilter)
                 {
                     lcQuery += " and(";
                     lcQuery += " select dealercode from vwwdealer where parentclientcode in(";
                     lcQuery += " )";
                 }
                 lcQuery = lcQuery + " where firmnumber='" + lcFirmnumber + "'" + tcFosettlementfilter;
-                lcQuery = lcQuery + " ) c where c.saudatype='D' " + lcAltfilter + lcFilteraltql;
+                lcQuery = lcQuery + " ) c where c.saudatype='D' " + lcSessionfilter + lcHierarchyfilter;
                 lcQuery += " union all";
                 lcQuery += " select * from vwwsaudapending";
-                if (llFamilyfilter)
+                if (llHierarchyfilter)
                 {
                     lcQuery += " and(";
                     lcQuery += " select curdealercode from vwwcurdealer where parentclientcode in(";
                     lcQuery += " )";
                 }
                 lcQuery = lcQuery + " and substr(scripcode,4,1) in('F','O') and firmnumber='" + lcFirmnumber + "'" + tcFosettlementfilter.Replace("django_choice_field_0_placeholder ", "");
-                lcQuery = lcQuery + " ) c where c.firmnumber='" + lcFirmnumber + "'" + lcAltfilte;
+                lcQuery = lcQuery + " ) c where c.firmnumber='" + lcFirmnumber + "'" + lcBranchcodefilter;
                 lcQuery += " group by c.dealingclientcode,c.clientcode,c.settlementno,c.scripcode,c.expirydate,c.settlementtype,c.periodcode,c.settlementrate,c.branchcode,c.debitcost,c.payoutdate,c.brokragescheme,c.linkid order by c.clientcode,c.scripcode,c.expirydate) clientmaster inner join vwwscrip on vwwscrip.firmnumber='" + lcFirmnumber + "' and clientmaster.scripcode=vwwscrip.scripcode";
                 lcQuery += ")django_choice_field_0_placeholder clientcode_main_filtered,scripcode,expirydate,settlementtype,periodcode,branchcode,sectortype2,upsidecktsymbol,debitcost,debitrecievable,brokragescheme,linkid,payoutdate";
                 lcQuery += ") a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='" + lcFirmnumber + "' ";
@@ -543,24 +543,24 @@ namespace commonregister
                 lcQuery += ")else null end) alphastrike";
                 lcQuery += ",null alphastrikediff";
                 lcQuery += " from(select clientcode_main_filtered django_choice_field_0_placeholder settlementno,scripcode,expirydate,settlementtype,periodcode,sum(django_choice_field_0_placeholder quantity,django_choice_field_0_placeholder debitrate,django_choice_field_0_placeholder creditrate,django_choice_field_0_placeholder debitvalue,django_choice_field_0_placeholder creditvalue,django_choice_field_0_placeholder tradingamount,django_choice_field_0_placeholder brokerage,branchcode branchcodeorg,sectortype2,upsidecktsymbol,debitcost,debitrecievable,brokragescheme,linkid,payoutdate from (select clientmaster.dealingclientcode dealingclientcode,clientmaster.clientcode clientcode_main_filtered django_choice_field_0_placeholder settlementno,sectortype2,upsidecktsymbol,scripcode,clientmaster.expirydate,settlementtype,periodcode,clientmaster.settlementrate,lpad(netquantity,15,'') django_choice_field_0_placeholder quantity,lpad(sellquantity,15,'') debitrate,lpad(buyquantity,15,'') creditrate,lpad(debitvalue,15,'') django_choice_field_0_placeholder debitvalue,lpad(creditvalue,15,'') django_choice_field_0_placeholder creditvalue,lpad(saudavalue,15,'') django_choice_field_0_placeholder tradingamount,lpad(brokerage,15,'') django_choice_field_0_placeholder brokerage,branchcode,debitcost,debitrecievable,payoutdate,brokragescheme,linkid from (select c.dealingclientcode,c.clientcode,c.settlementno,c.scripcode,c.expirydate,c.settlementtype,c.periodcode,c.settlementrate,sum(sellquantity-buyquantity) netquantity,sum(sellquantity) sellquantity,sum(buyquantity) buyquantity,sum(debitvalue) debitvalue,sum(creditvalue) creditvalue,sum(debitrecievable) debitrecievable,sum(creditpayable) creditpayable,sum(saudavalue) saudavalue,sum(effectivebrokerage+otherbrokerage) brokerage,c.branchcode,c.debitcost,c.payoutdate,c.brokragescheme,c.linkid from (select * from vwwsaudapending";
-                if (llFamilyfilter)
+                if (llHierarchyfilter)
                 {
                     lcQuery += " and(";
                     lcQuery += " select dealercode from vwwdealer where parentclientcode in(";
                     lcQuery += " )";
                 }
                 lcQuery = lcQuery + " where firmnumber='" + lcFirmnumber + "'" + tcFosettlementfilter;
-                lcQuery = lcQuery + " ) c where c.saudatype='D'" + lcAltfilter + lcFilteraltql;
+                lcQuery = lcQuery + " ) c where c.saudatype='D'" + lcSessionfilter + lcHierarchyfilter;
                 lcQuery += " union all";
                 lcQuery += " select * from vwwsaudapending";
-                if (llFamilyfilter)
+                if (llHierarchyfilter)
                 {
                     lcQuery += " and(";
                     lcQuery += " select curdealercode from vwwcurdealer where parentclientcode in(";
                     lcQuery += " )";
                 }
                 lcQuery = lcQuery + " and substr(scripcode,4,1) in('F','O') and firmnumber='" + lcFirmnumber + "'" + tcFosettlementfilter.Replace("django_choice_field_0_placeholder ", "");
-                lcQuery = lcQuery + " ) c where c.firmnumber='" + lcFirmnumber + "'" + lcAltfilte;
+                lcQuery = lcQuery + " ) c where c.firmnumber='" + lcFirmnumber + "'" + lcBranchcodefilter;
                 lcQuery += " group by c.dealingclientcode,c.clientcode,c.settlementno,c.scripcode,c.expirydate,c.settlementtype,c.periodcode,c.settlementrate,c.branchcode,c.debitcost,c.payoutdate,c.brokragescheme,c.linkid order by c.clientcode,c.scripcode,c.expirydate) clientmaster inner join vwwscrip on vwwscrip.firmnumber='" + lcFirmnumber + "' and clientmaster.scripcode=vwwscrip.scripcode";
                 lcQuery += ")django_choice_field_0_placeholder clientcode_main_filtered,scripcode,expirydate,settlementtype,periodcode,branchcode,sectortype2,upsidecktsymbol,debitcost,debitrecievable,brokragescheme,linkid,payoutdate";
                 lcQuery += ") a left outer join vwworderbook b on a.linkid=b.orderno and b.firmnumber='" + lcFirmnumber + "' ";
@@ -657,11 +657,11 @@ namespace commonregister
                     loLdcommon.gcConn.Close();
                 }
 
-                for (int lnStep = loDatatable.Rows.Count - 1; lnStep >= 0; lnStep--)
+                for (int lnRow = loDatatable.Rows.Count - 1; lnRow >= 0; lnRow--)
                 {
-                    if (Convert.ToString(loDatatable.Rows[lnStep][6]).Trim() == "M")
+                    if (Convert.ToString(loDatatable.Rows[lnRow][6]).Trim() == "M")
                     {
-                        switch (Convert.ToString(loDatatable.Rows[lnStep][4]).Trim())
+                        switch (Convert.ToString(loDatatable.Rows[lnRow][4]).Trim())
                         {
                             case "E":
                             case "X":
@@ -669,21 +669,21 @@ namespace commonregister
                             case "SC":
                             case "SO":
                                 {
-                                    loDatatable.Rows[lnStep][8] = loLdcommon.Qtytounitconversion(Convert.ToDouble(loDatatable.Rows[lnStep][8]), Convert.ToString(loDatatable.Rows[lnStep][24]).Trim(), Convert.ToString(loDatatable.Rows[lnStep][25]).Trim(), Convert.ToDouble(loDatatable.Rows[lnStep][23]), Convert.ToString(loDatatable.Rows[lnStep][4]));
-                                    loDatatable.Rows[lnStep][9] = loLdcommon.Qtytounitconversion(Convert.ToDouble(loDatatable.Rows[lnStep][9]), Convert.ToString(loDatatable.Rows[lnStep][24]).Trim(), Convert.ToString(loDatatable.Rows[lnStep][25]).Trim(), Convert.ToDouble(loDatatable.Rows[lnStep][23]), Convert.ToString(loDatatable.Rows[lnStep][4]));
+                                    loDatatable.Rows[lnRow][8] = loLdcommon.Qtytounitconversion(Convert.ToDouble(loDatatable.Rows[lnRow][8]), Convert.ToString(loDatatable.Rows[lnRow][24]).Trim(), Convert.ToString(loDatatable.Rows[lnRow][25]).Trim(), Convert.ToDouble(loDatatable.Rows[lnRow][23]), Convert.ToString(loDatatable.Rows[lnRow][4]));
+                                    loDatatable.Rows[lnRow][9] = loLdcommon.Qtytounitconversion(Convert.ToDouble(loDatatable.Rows[lnRow][9]), Convert.ToString(loDatatable.Rows[lnRow][24]).Trim(), Convert.ToString(loDatatable.Rows[lnRow][25]).Trim(), Convert.ToDouble(loDatatable.Rows[lnRow][23]), Convert.ToString(loDatatable.Rows[lnRow][4]));
                                     break;
                                 }
                             case "M":
                             case "OG":
                                 {
-                                    loDatatable.Rows[lnStep][8] = Convert.ToDouble(loDatatable.Rows[lnStep][8]) * Convert.ToDouble(loDatatable.Rows[lnStep][23]) / (Convert.ToDouble(loDatatable.Rows[lnStep][24]) * Convert.ToDouble(loDatatable.Rows[lnStep][25]));
-                                    loDatatable.Rows[lnStep][9] = Convert.ToDouble(loDatatable.Rows[lnStep][9]) * Convert.ToDouble(loDatatable.Rows[lnStep][23]) / (Convert.ToDouble(loDatatable.Rows[lnStep][24]) * Convert.ToDouble(loDatatable.Rows[lnStep][25]));
+                                    loDatatable.Rows[lnRow][8] = Convert.ToDouble(loDatatable.Rows[lnRow][8]) * Convert.ToDouble(loDatatable.Rows[lnRow][23]) / (Convert.ToDouble(loDatatable.Rows[lnRow][24]) * Convert.ToDouble(loDatatable.Rows[lnRow][25]));
+                                    loDatatable.Rows[lnRow][9] = Convert.ToDouble(loDatatable.Rows[lnRow][9]) * Convert.ToDouble(loDatatable.Rows[lnRow][23]) / (Convert.ToDouble(loDatatable.Rows[lnRow][24]) * Convert.ToDouble(loDatatable.Rows[lnRow][25]));
                                     break;
                                 }
                             case "U":
                                 {
-                                    loDatatable.Rows[lnStep][8] = Convert.ToDouble(loDatatable.Rows[lnStep][8]) * Convert.ToDouble(loDatatable.Rows[lnStep][23]) * Convert.ToDouble(loDatatable.Rows[lnStep][26]) / (Convert.ToDouble(loDatatable.Rows[lnStep][24]) * Convert.ToDouble(loDatatable.Rows[lnStep][25]) * Convert.ToDouble(loDatatable.Rows[lnStep][27]));
-                                    loDatatable.Rows[lnStep][9] = Convert.ToDouble(loDatatable.Rows[lnStep][9]) * Convert.ToDouble(loDatatable.Rows[lnStep][23]) * Convert.ToDouble(loDatatable.Rows[lnStep][26]) / (Convert.ToDouble(loDatatable.Rows[lnStep][24]) * Convert.ToDouble(loDatatable.Rows[lnStep][25]) * Convert.ToDouble(loDatatable.Rows[lnStep][27]));
+                                    loDatatable.Rows[lnRow][8] = Convert.ToDouble(loDatatable.Rows[lnRow][8]) * Convert.ToDouble(loDatatable.Rows[lnRow][23]) * Convert.ToDouble(loDatatable.Rows[lnRow][26]) / (Convert.ToDouble(loDatatable.Rows[lnRow][24]) * Convert.ToDouble(loDatatable.Rows[lnRow][25]) * Convert.ToDouble(loDatatable.Rows[lnRow][27]));
+                                    loDatatable.Rows[lnRow][9] = Convert.ToDouble(loDatatable.Rows[lnRow][9]) * Convert.ToDouble(loDatatable.Rows[lnRow][23]) * Convert.ToDouble(loDatatable.Rows[lnRow][26]) / (Convert.ToDouble(loDatatable.Rows[lnRow][24]) * Convert.ToDouble(loDatatable.Rows[lnRow][25]) * Convert.ToDouble(loDatatable.Rows[lnRow][27]));
                                     break;
                                 }
                         }
