@@ -123,9 +123,7 @@ namespace commonregister
 
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                lnI = 0;
                                 lcHierarchyfilter += "(";
-                                lnI = 0;
                                 for (lnI = 0; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
                                 {
                                     string lcSubbranchcode = EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnI]);
@@ -187,7 +185,6 @@ namespace commonregister
 
                 bool llHierarchyfilter = loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1;
 
-                lcQuery = string.Empty;
                 lcQuery += "with titan_execution_temp as (select sellerlocation,buyerlocation, ordernumber,remarks,orderpolicy,cmdtransactionid from vwmirctl where firmnumber='" + lcFirmnumber + "' and executiondate>=trunc(sysdate) and executiondate<=trunc(sysdate))";
                 lcQuery += ",titan_execution as(select sellerlocation,buyerlocation,ordernumber,remarks,orderpolicy from titan_execution_temp a inner join intraday.vwmettransaction b on b.firmnumber='" + lcFirmnumber + "' and a.cmdtransactionid=b.transactionid)";
                 lcQuery += ",cteb as(select clientcode,settlementno,scripcode,saudatype,buysell,branchcode,sum(quantity) quantity from vwwsaudapending where firmnumber='" + lcFirmnumber + "' and buysell='B' and scripgroup<>'" + "FO" + "'" + " group by clientcode,settlementno,scripcode,saudatype,buysell,branchcode)";
