@@ -174,8 +174,6 @@ namespace commonregister
                     }
                 }
 
-                lcSqlcmd = string.Empty;
-
                 // Selection 1 builds the short register of receipts and payments from TRANSACT and
                 // MULTIBILL. Any other value builds the detailed layout with bank, depository and
                 // order-type columns.
@@ -608,7 +606,7 @@ namespace commonregister
                 // the reference.
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcmd, loLdcommon.gcConn);
                 DataTable loDatatable = new DataTable();
-                int iRow = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 // The connection is closed once the data is filled, since the conversions below
                 // need only the in-memory table.
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
