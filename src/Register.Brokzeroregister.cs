@@ -633,8 +633,7 @@ namespace commonregister
                                 // Qtytounitconversion, passing the quantity, segment, scrip, buy
                                 // brokerage charge and the option code itself. The result replaces
                                 // Qty.
-                                double dbRs1 = loLdcommon.Qtytounitconversion(Convert.ToDouble(loDatatable.Rows[i]["Qty"]), Convert.ToString(loDatatable.Rows[i]["SegCode"]).Trim(), Convert.ToString(loDatatable.Rows[i]["ScripCode"]).Trim(), Convert.ToDouble(loDatatable.Rows[i]["B_BROK_CHG"]), Convert.ToString(loDatatable.Rows[i]["ContractNoteSecurity_Brok_Type_Single"]));
-                                loDatatable.Rows[i]["Qty"] = dbRs1;
+                                loDatatable.Rows[i]["Qty"] = loLdcommon.Qtytounitconversion(Convert.ToDouble(loDatatable.Rows[i]["Qty"]), Convert.ToString(loDatatable.Rows[i]["SegCode"]).Trim(), Convert.ToString(loDatatable.Rows[i]["ScripCode"]).Trim(), Convert.ToDouble(loDatatable.Rows[i]["B_BROK_CHG"]), Convert.ToString(loDatatable.Rows[i]["ContractNoteSecurity_Brok_Type_Single"]));
                                 break;
                             case "M":
                             case "CG":
@@ -643,16 +642,14 @@ namespace commonregister
                                 // Scripclose 250 / (COMMDIVISOR 5 × COMMCHANGER 1) = 500. A zero
                                 // in either divisor column makes the double division give Infinity
                                 // or NaN instead of throwing.
-                                double db1 = Convert.ToDouble(loDatatable.Rows[i]["Qty"]) * Convert.ToDouble(loDatatable.Rows[i]["Scripclose"]) / (Convert.ToDouble(loDatatable.Rows[i]["COMMDIVISOR"]) * Convert.ToDouble(loDatatable.Rows[i]["COMMCHANGER"]));
-                                loDatatable.Rows[i]["Qty"] = db1;
+                                loDatatable.Rows[i]["Qty"] = Convert.ToDouble(loDatatable.Rows[i]["Qty"]) * Convert.ToDouble(loDatatable.Rows[i]["Scripclose"]) / (Convert.ToDouble(loDatatable.Rows[i]["COMMDIVISOR"]) * Convert.ToDouble(loDatatable.Rows[i]["COMMCHANGER"]));
                                 break;
                             case "U":
                             case "CT":
                                 // Like the M/CG/CS branch, with an extra CHGNELLIST/CHGDIVLIST
                                 // ratio. For example, 10 × 250 × 2 / (5 × 1 × 4) = 250. A zero
                                 // divisor again yields Infinity or NaN rather than an exception.
-                                double db2 = Convert.ToDouble(loDatatable.Rows[i]["Qty"]) * Convert.ToDouble(loDatatable.Rows[i]["Scripclose"]) * Convert.ToDouble(loDatatable.Rows[i]["CHGNELLIST"]) / (Convert.ToDouble(loDatatable.Rows[i]["COMMDIVISOR"]) * Convert.ToDouble(loDatatable.Rows[i]["COMMCHANGER"]) * Convert.ToDouble(loDatatable.Rows[i]["CHGDIVLIST"]));
-                                loDatatable.Rows[i]["Qty"] = db2;
+                                loDatatable.Rows[i]["Qty"] = Convert.ToDouble(loDatatable.Rows[i]["Qty"]) * Convert.ToDouble(loDatatable.Rows[i]["Scripclose"]) * Convert.ToDouble(loDatatable.Rows[i]["CHGNELLIST"]) / (Convert.ToDouble(loDatatable.Rows[i]["COMMDIVISOR"]) * Convert.ToDouble(loDatatable.Rows[i]["COMMCHANGER"]) * Convert.ToDouble(loDatatable.Rows[i]["CHGDIVLIST"]));
                                 break;
                         }
                     }
