@@ -45,7 +45,6 @@ namespace commonregister
                             if ((loLdcommon.gaSubbranchho.Length <= 75 | loLdcommon.gnIndividuallogin == 1))
                             {
                                 lcBranchidentry = "AND IP_AC_RPT.BRANCH_ID IN (";
-                                lnI = 0;
                                 for (lnI = 0; (lnI <= (loLdcommon.gaSubbranchho.Length - 1)); lnI++)
                                 {
                                     lcBranchidentry = (lcBranchidentry + ("'" + (loLdcommon.gaSubbranchho[lnI] + "'")));
@@ -61,9 +60,7 @@ namespace commonregister
                                 }
                                 if ((loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1 | loLdcommon.gnCrossdealerfilter == 1))
                                 {
-                                    lnI = 0;
                                     lcBranchack = (lcBranchack + "AND IP_AC_RPT.BRANCH_ID IN (");
-                                    lnI = 0;
                                     for (lnI = 0; (lnI <= (loLdcommon.gaSubbranchcode.Length - 1)); lnI++)
                                     {
                                         if ((loLdcommon.gnFamilyfilter == 1))
@@ -124,8 +121,6 @@ namespace commonregister
                     }
                 }
 
-                lcSql = string.Empty;
-                lcSql = "";
                 lcSql = (lcSql + "  SELECT IP_ACTIVATION_V.*, ");
                 lcSql = (lcSql + "  GENM_REL_V.REL_NAME,");
                 lcSql = (lcSql + "  MASM_AREA_ZONE_V.AREA_ZONE_NAME,");
@@ -185,7 +180,7 @@ namespace commonregister
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("FIRM_NUMBER", loLdcommon.gcFirmnumber));
 
                 loDatatable = new DataTable();
-                int lnCout = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
