@@ -57,7 +57,6 @@ namespace commonregister
                     return null;
                 }
 
-                lcSqlstatement = string.Empty;
                 lcSqlstatement = "SELECT A.TICKET_NUMBER,";
                 lcSqlstatement = lcSqlstatement + "  A.TICKET_PTD_NO,";
                 lcSqlstatement = lcSqlstatement + "  A.RISK_CODE,";
@@ -103,7 +102,7 @@ namespace commonregister
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
                 DataTable loDatatable = new DataTable();
-                int lnRowcount = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
