@@ -41,7 +41,7 @@ namespace commonregister
                     {
                         if ((loLdcommon.gnSubho == 1))
                         {
-                            int lnI = 1;
+                            int lnI;
                             if ((loLdcommon.gaSubbranchho.Length <= 75 | loLdcommon.gnIndividuallogin == 1))
                             {
                                 lcBranchidentry = "AND IP_AC_RPT.BRANCH_ID IN (";

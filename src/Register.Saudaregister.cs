@@ -72,7 +72,7 @@ namespace commonregister
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
-                            int lnI = 1;
+                            int lnI;
 
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
