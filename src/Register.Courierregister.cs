@@ -48,8 +48,8 @@ namespace commonregister
 						return null;
 					}
 				}
-				string text = "";
-				string text2 = "";
+				string subbranchFilter = "";
+				string subbranchcodeFilter = "";
 				// Sub-branch access rules apply only when the branch id starts with "3" and is not
 				// "3999999999". Every other branch id adds no extra branch restriction.
 				if (Operators.CompareString(loLdcommon.gcBranchid.Substring(0, 1), "3", false) == 0)
@@ -63,7 +63,7 @@ namespace commonregister
 							// individual login, the codes are written inline into an IN list.
 							if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
 							{
-								text = " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE IN (";
+								subbranchFilter = " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE IN (";
 								index = 0;
 								// Single quotes are doubled so each code stays one SQL string
 								// literal, and a null entry becomes an empty string. The list
@@ -71,12 +71,12 @@ namespace commonregister
 								// example, {"A","B"," "} yields IN ('A', 'B') .
 								for (; index < loLdcommon.gaSubbranchho.Length; index++)
 								{
-									text = text + "'" + (loLdcommon.gaSubbranchho[index] ?? string.Empty).Replace("'", "''") + "'";
+									subbranchFilter = subbranchFilter + "'" + (loLdcommon.gaSubbranchho[index] ?? string.Empty).Replace("'", "''") + "'";
 									if (index + 1 < loLdcommon.gaSubbranchho.Length)
 									{
 										if (loLdcommon.gaSubbranchho[index + 1].Trim() != string.Empty)
 										{
-											text += ", ";
+											subbranchFilter += ", ";
 										}
 										else
 										{
@@ -84,56 +84,56 @@ namespace commonregister
 										}
 									}
 								}
-								text += ")) ";
+								subbranchFilter += ")) ";
 								// The second IN list is built only when at least one family,
 								// dealer, team leader, introducer or relationship style filter is
 								// on. Each code is quoted the same way as in the first list.
 								if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
 								{
-									text2 += " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE IN (";
+									subbranchcodeFilter += " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE IN (";
 									index = 0;
 									for (; index < loLdcommon.gaSubbranchcode.Length; index++)
 									{
 										string subbranchcode = (loLdcommon.gaSubbranchcode[index] ?? string.Empty).Replace("'", "''");
 										if (loLdcommon.gnFamilyfilter == 1)
 										{
-											text2 = text2 + "'" + subbranchcode + "'";
+											subbranchcodeFilter = subbranchcodeFilter + "'" + subbranchcode + "'";
 										}
 										else if (loLdcommon.gnSubFamilyfilter == 1)
 										{
-											text2 = text2 + "'" + subbranchcode + "'";
+											subbranchcodeFilter = subbranchcodeFilter + "'" + subbranchcode + "'";
 										}
 										else if (loLdcommon.gnDealerfilter == 1)
 										{
-											text2 = text2 + "'" + subbranchcode + "'";
+											subbranchcodeFilter = subbranchcodeFilter + "'" + subbranchcode + "'";
 										}
 										else if (loLdcommon.gnCurDealerfilter == 1)
 										{
-											text2 = text2 + "'" + subbranchcode + "'";
+											subbranchcodeFilter = subbranchcodeFilter + "'" + subbranchcode + "'";
 										}
 										else if (loLdcommon.gnCrossdealerfilter == 1)
 										{
 											// With the cross-dealer filter, each code is listed
 											// twice.
-											text2 = text2 + "'" + subbranchcode + "', '" + subbranchcode + "'";
+											subbranchcodeFilter = subbranchcodeFilter + "'" + subbranchcode + "', '" + subbranchcode + "'";
 										}
 										else if (loLdcommon.gnTeamleaderfilter == 1)
 										{
-											text2 = text2 + "'" + subbranchcode + "'";
+											subbranchcodeFilter = subbranchcodeFilter + "'" + subbranchcode + "'";
 										}
 										else if (loLdcommon.gnIntroducerfilter == 1)
 										{
-											text2 = text2 + "'" + subbranchcode + "'";
+											subbranchcodeFilter = subbranchcodeFilter + "'" + subbranchcode + "'";
 										}
 										else
 										{
-											text2 = text2 + "'" + subbranchcode + "'";
+											subbranchcodeFilter = subbranchcodeFilter + "'" + subbranchcode + "'";
 										}
 										if (index + 1 < loLdcommon.gaSubbranchcode.Length)
 										{
 											if (loLdcommon.gaSubbranchcode[index + 1].Trim() != string.Empty)
 											{
-												text2 += ", ";
+												subbranchcodeFilter += ", ";
 											}
 											else
 											{
@@ -141,51 +141,51 @@ namespace commonregister
 											}
 										}
 									}
-									text2 += ")) ";
+									subbranchcodeFilter += ")) ";
 								}
 							}
 							else
 							{
-								text = " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE = :firmnumber AND USER_ID = :userid)";
+								subbranchFilter = " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE = :firmnumber AND USER_ID = :userid)";
 								oracleCommand.Parameters.Add(new OracleParameter("userid", loLdcommon.gcUserid ?? string.Empty));
 							}
 						}
 						else
 						{
-							text = " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE = :branchcode)";
+							subbranchFilter = " AND FA_TRANS_MASTER.BRANCHCODE IN (SELECT BRANCHCODE FROM FA_BRANCH WHERE BRANCHCODE = :branchcode)";
 							oracleCommand.Parameters.Add(new OracleParameter("branchcode", loLdcommon.gcBranchcode ?? string.Empty));
 						}
 					}
 				}
 				// Each entire-flag equal to 0 turns its filter on. Any other value leaves the
 				// fragment empty, so the concatenation later adds only spaces.
-				string text3 = string.Empty;
+				string clientFilter = string.Empty;
 				if (tnEntireclient == 0)
 				{
-					text3 = " AND (FA_TRANS_MASTER.CLENTCODE || ':' || FA_TRANS_MASTER.CLNTNAME LIKE :clientfilter) ";
+					clientFilter = " AND (FA_TRANS_MASTER.CLENTCODE || ':' || FA_TRANS_MASTER.CLNTNAME LIKE :clientfilter) ";
 					// The user types * as a wildcard, and it is turned into the SQL LIKE wildcard
 					// %. For example, "C01*" matches every CLENTCODE:CLNTNAME starting "C01". A
 					// filter value of null would throw here and be reported as E476.
 					oracleCommand.Parameters.Add(new OracleParameter("clientfilter", tcClientfilter.Replace("*", "%")));
 				}
-				string text4 = string.Empty;
+				string branchFilter = string.Empty;
 				if (tnEntirebranch == 0)
 				{
 					// The branch pattern is matched against BRANCHSHO followed directly by
 					// BRANCHCODE, with no separator between them.
-					text4 = " AND (FA_TRANS_MASTER.BRANCHSHO || FA_TRANS_MASTER.BRANCHCODE LIKE :branchfilter) ";
+					branchFilter = " AND (FA_TRANS_MASTER.BRANCHSHO || FA_TRANS_MASTER.BRANCHCODE LIKE :branchfilter) ";
 					oracleCommand.Parameters.Add(new OracleParameter("branchfilter", tcBranchfilter.Replace("*", "%")));
 				}
-				string text5 = string.Empty;
+				string regionFilter = string.Empty;
 				if (tnEntireregion == 0)
 				{
-					text5 = " AND (FA_TRANS_MASTER.REGIONSHO LIKE :regionfilter) ";
+					regionFilter = " AND (FA_TRANS_MASTER.REGIONSHO LIKE :regionfilter) ";
 					oracleCommand.Parameters.Add(new OracleParameter("regionfilter", tcRegionfilter.Replace("*", "%")));
 				}
-				string text6 = string.Empty;
+				string zoneFilter = string.Empty;
 				if (tnEntirezone == 0)
 				{
-					text6 = " AND (FA_TRANS_MASTER.ZONESHO LIKE :zonefilter) ";
+					zoneFilter = " AND (FA_TRANS_MASTER.ZONESHO LIKE :zonefilter) ";
 					oracleCommand.Parameters.Add(new OracleParameter("zonefilter", tcZonefilter.Replace("*", "%")));
 				}
 				cmdStr = string.Empty;
@@ -304,7 +304,7 @@ namespace commonregister
 				// kept. The start bound compares the full value, which works because TO_DATE
 				// without a time means midnight.
 				cmdStr = cmdStr + " AND TRUNC(FA_TRANS_MASTER.TRANSDATE) <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "','DD/MM/YYYY')";
-				cmdStr = cmdStr + text3 + " " + text4 + " " + text5 + " " + text6 + " " + text + " " + text2;
+				cmdStr = cmdStr + clientFilter + " " + branchFilter + " " + regionFilter + " " + zoneFilter + " " + subbranchFilter + " " + subbranchcodeFilter;
 				// One result row is produced for each zone, branch short code, branch code, serial
 				// and document number. The ORDER BY uses the same keys, so rows come out grouped
 				// by zone, then by branch.
@@ -315,7 +315,7 @@ namespace commonregister
 				loLdcommon.moDataadapter = new OracleDataAdapter(oracleCommand);
 				DataTable dataTable = new DataTable();
 				// Fill returns the row count, but the status message reads Rows.Count instead.
-				int num = loLdcommon.moDataadapter.Fill(dataTable);
+				int rowCount = loLdcommon.moDataadapter.Fill(dataTable);
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
 					loLdcommon.gcConn.Close();
@@ -329,7 +329,7 @@ namespace commonregister
 			catch (Exception ex)
 			{
 				Exception ex2 = ex;
-				string text7 = string.Empty;
+				string errorLine = string.Empty;
 				// Error-line extraction: when the stack trace holds a compiler-generated lambda
 				// frame such as ".b__12", the text starting 6 characters after the match is kept
 				// as the error line. When there is no such frame, the error line is left empty.
@@ -340,12 +340,12 @@ namespace commonregister
 					{
 						string stackTrace = ex2.StackTrace;
 						match = Regex.Match(ex2.StackTrace, ".b__\\d{1,3}");
-						text7 = stackTrace.Substring(checked(match.Index + 6));
+						errorLine = stackTrace.Substring(checked(match.Index + 6));
 					}
 				}
 				// On failure the method falls through to return null. gcErrormessage carries the
 				// E476 message, the method name and the extracted line for the caller to show.
-				loLdcommon.gcErrormessage = "E476: " + ex2.Message + Environment.NewLine + "Error Method: " + MethodBase.GetCurrentMethod().Name + "\r\nError Line: " + text7;
+				loLdcommon.gcErrormessage = "E476: " + ex2.Message + Environment.NewLine + "Error Method: " + MethodBase.GetCurrentMethod().Name + "\r\nError Line: " + errorLine;
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
 					loLdcommon.gcConn.Close();
