@@ -37,8 +37,7 @@ namespace commonregister
 				// gives E205, closes the connection and returns null.
 				if (Environment.Is64BitOperatingSystem)
 				{
-					bool is64BitProcess = Environment.Is64BitProcess;
-					if (!is64BitProcess)
+					if (!Environment.Is64BitProcess)
 					{
 						loLdcommon.gcErrormessage = "E205: ";
 						if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -328,31 +327,28 @@ namespace commonregister
 			}
 			catch (Exception ex)
 			{
-				Exception ex2 = ex;
 				string errorLine = string.Empty;
 				// Error-line extraction: when the stack trace holds a compiler-generated lambda
 				// frame such as ".b__12", the text starting 6 characters after the match is kept
 				// as the error line. When there is no such frame, the error line is left empty.
-				if (Regex.IsMatch(ex2.StackTrace, ".b__\\d{1,3}"))
+				if (Regex.IsMatch(ex.StackTrace, ".b__\\d{1,3}"))
 				{
-					Match match = Regex.Match(ex2.StackTrace, ".b__\\d{1,3}");
+					Match match = Regex.Match(ex.StackTrace, ".b__\\d{1,3}");
 					if (match.Index > 0)
 					{
-						string stackTrace = ex2.StackTrace;
-						match = Regex.Match(ex2.StackTrace, ".b__\\d{1,3}");
-						errorLine = stackTrace.Substring(checked(match.Index + 6));
+						errorLine = ex.StackTrace.Substring(match.Index + 6);
 					}
 				}
 				// On failure the method falls through to return null. gcErrormessage carries the
 				// E476 message, the method name and the extracted line for the caller to show.
-				loLdcommon.gcErrormessage = "E476: " + ex2.Message + Environment.NewLine + "Error Method: " + MethodBase.GetCurrentMethod().Name + "\r\nError Line: " + errorLine;
+				loLdcommon.gcErrormessage = "E476: " + ex.Message + Environment.NewLine + "Error Method: " + MethodBase.GetCurrentMethod().Name + "\r\nError Line: " + errorLine;
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
 					loLdcommon.gcConn.Close();
 				}
 				// The log gets the SQL built so far, which is null if the failure happens after
 				// the fill succeeded and cmdStr was cleared.
-				loLdcommon.WriteToErrorLog("Register", ex2.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, cmdStr);
+				loLdcommon.WriteToErrorLog("Register", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, cmdStr);
 			}
 			finally
 			{
