@@ -1,5 +1,4 @@
 using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Data;
@@ -51,9 +50,9 @@ namespace commonregister
 				string subbranchcodeFilter = "";
 				// Sub-branch access rules apply only when the branch id starts with "3" and is not
 				// "3999999999". Every other branch id adds no extra branch restriction.
-				if (Operators.CompareString(loLdcommon.gcBranchid.Substring(0, 1), "3", false) == 0)
+				if (loLdcommon.gcBranchid.Substring(0, 1) == "3")
 				{
-					if (Operators.CompareString(loLdcommon.gcBranchid, "3999999999", false) != 0)
+					if (loLdcommon.gcBranchid != "3999999999")
 					{
 						if (loLdcommon.gnSubho == 1)
 						{
