@@ -133,10 +133,10 @@ namespace commonregister
                     lcFilterRegion = " and branch.regcode in ( " + BindInList(tcRegionfilter, "fr", laFilterParams) + ")";
                 }
 
-                String lcFilterzone = String.Empty;
+                String lcFilterZone = String.Empty;
                 if (tnEntirezone == 0)
                 {
-                    lcFilterzone = " and branch.zonecode in ( " + BindInList(tcZonefilter, "fz", laFilterParams) + ")";
+                    lcFilterZone = " and branch.zonecode in ( " + BindInList(tcZonefilter, "fz", laFilterParams) + ")";
                 }
 
                 lcSql = string.Empty;
@@ -293,7 +293,7 @@ namespace commonregister
 
                     if (tnEntirezone == 0)
                     {
-                        lcSql += lcFilterzone;
+                        lcSql += lcFilterZone;
                     }
 
                     lcSql += " and branch.regcode <> '020' ";
@@ -311,7 +311,7 @@ namespace commonregister
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loParam);
                 }
                 DataTable lotable = new DataTable();
-                int ims = loLdcommon.moDataadapter.Fill(lotable);
+                int lnRowcount = loLdcommon.moDataadapter.Fill(lotable);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
@@ -322,13 +322,13 @@ namespace commonregister
             }
             catch (Exception ex)
             {
-                String stackTrace = String.Empty;
+                String lcStacktrace = String.Empty;
                 if (Regex.IsMatch(ex.StackTrace, "/Views/"))
                 {
                     if (Regex.Match(ex.StackTrace, "/Views/").Index > 0)
-                        stackTrace = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, "/Views/").Index + 6);
+                        lcStacktrace = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, "/Views/").Index + 6);
                 }
-                loLdcommon.gcErrormessage = "Internal Server Error:" + ex.Message + Environment.NewLine + "Class method:" + MethodBase.GetCurrentMethod().Name + "Error Line: " + stackTrace;
+                loLdcommon.gcErrormessage = "Internal Server Error:" + ex.Message + Environment.NewLine + "Class method:" + MethodBase.GetCurrentMethod().Name + "Error Line: " + lcStacktrace;
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
