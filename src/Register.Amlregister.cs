@@ -38,7 +38,6 @@ namespace commonregister
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcBranchWhere = "("; lcBranchJoin = "("; lcCondition = "(";
-                                lnRepeat = 0;
 
                                 for (lnRepeat = 0; lnRepeat <= loLdcommon.gaSubbranchho.Length - 1; lnRepeat++)
                                 {
@@ -67,7 +66,6 @@ namespace commonregister
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    lnRepeat = 0;
                                     lcFamily += " (";
                                     for (lnRepeat = 0; lnRepeat <= loLdcommon.gaSubbranchcode.Length - 1; lnRepeat++)
                                     {
