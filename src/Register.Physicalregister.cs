@@ -51,23 +51,23 @@ namespace commonregister
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
-                            int loi = 1;
+                            int lnIndex = 1;
                             // Up to 75 sub-branches, or an individual login, get an explicit IN
                             // list; larger sets use the rule-based subquery below.
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 cSbqueryho = " AND SUB_KEY IN(";
-                                loi = 0;
-                                for (loi = 0; loi <= loLdcommon.gaSubbranchho.Length - 1; loi++)
+                                lnIndex = 0;
+                                for (lnIndex = 0; lnIndex <= loLdcommon.gaSubbranchho.Length - 1; lnIndex++)
                                 {
-                                    cSbqueryho = cSbqueryho + " '" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[loi]) + "'";
+                                    cSbqueryho = cSbqueryho + " '" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnIndex]) + "'";
                                     // The list closes after the last code, whether or not a
                                     // blank entry follows it.
-                                    if (loi + 1 <= loLdcommon.gaSubbranchho.Length - 1)
+                                    if (lnIndex + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         // The first blank element ends the list; codes after it
                                         // are ignored.
-                                        if (loLdcommon.gaSubbranchho[loi + 1].Trim() != string.Empty)
+                                        if (loLdcommon.gaSubbranchho[lnIndex + 1].Trim() != string.Empty)
                                         {
                                             cSbqueryho += ",";
                                         }
@@ -82,36 +82,36 @@ namespace commonregister
                                 // narrows SUB_KEY further, after cSbqueryho.
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    loi = 0;
+                                    lnIndex = 0;
                                     cSbqueryfilter += " AND (";
-                                    loi = 0;
-                                    for (loi = 0; loi <= loLdcommon.gaSubbranchcode.Length - 1; loi++)
+                                    lnIndex = 0;
+                                    for (lnIndex = 0; lnIndex <= loLdcommon.gaSubbranchcode.Length - 1; lnIndex++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
                                             cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
-                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
                                             cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
-                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
                                             cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
-                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)//Current Dealer
                                         {
                                             cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
-                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
                                             cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 +
-                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ") OR SUB_KEY = SUB_CODE_FO AND SUB_KEY_RSK_ADDR = SUB_CODE_RSK_ADDR_FO AND DIST_CODE = TRIM(" + (char)39 +
-                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + (char)39 + ") OR SUB_KEY = SUB_CODE_FO AND SUB_KEY_RSK_ADDR = SUB_CODE_RSK_ADDR_FO AND DIST_CODE = TRIM(" + (char)39 +
+                                            EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + (char)39 + ")";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
@@ -119,21 +119,21 @@ namespace commonregister
                                             // fixed code "00000" and narrows by TM_LDR_CODE_NO
                                             // with the array value; each element repeats the fixed
                                             // code and appends its own AND condition.
-                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + "00000" + (char)39 + ") AND TM_LDR_CODE_NO =" + (char)39 + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39;
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + "00000" + (char)39 + ") AND TM_LDR_CODE_NO =" + (char)39 + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + (char)39;
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
                                             // Introducer mode does the same with a
                                             // twelve-character fixed code and ISSUE_AGNCY_CODE.
-                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + "000000000000" + (char)39 + ") AND ISSUE_AGNCY_CODE =" + (char)39 + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39;
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + "000000000000" + (char)39 + ") AND ISSUE_AGNCY_CODE =" + (char)39 + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + (char)39;
                                         }
                                         else
                                         {
-                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[loi]) + (char)39 + ")";
+                                            cSbqueryfilter = cSbqueryfilter + " SUB_KEY = TRIM(" + (char)39 + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + (char)39 + ")";
                                         }
-                                        if (loi + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
+                                        if (lnIndex + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
-                                            if (loLdcommon.gaSubbranchcode[loi + 1].Trim() != string.Empty)
+                                            if (loLdcommon.gaSubbranchcode[lnIndex + 1].Trim() != string.Empty)
                                             {
                                                 cSbqueryfilter += " OR";
                                             }
@@ -181,7 +181,7 @@ namespace commonregister
                 // not text order.
                 cStatement += " ORDER BY TO_DATE(POL_STATUS_CHANGE_DATE,'DD-MM-YYYY')";
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(cStatement, loLdcommon.gcConn);
-                int lnResultSp_Execute_Query = loLdcommon.moDataadapter.Fill(loData_Table);
+                int lnRowcount = loLdcommon.moDataadapter.Fill(loData_Table);
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
@@ -192,26 +192,26 @@ namespace commonregister
                 loLdcommon.gcErrormessage = "Poliçe Sayisi-->" + loData_Table.Rows.Count.ToString();
                 return loData_Table;
             }
-            catch (Exception Ex)
+            catch (Exception ex)
             {
-                String lcQuerystrings = string.Empty;
+                String lcErrorclass = string.Empty;
                 // The text after the first "at DAL." frame in the stack trace is reported as the
                 // failing class; with no such frame the class part stays empty.
-                if (System.Text.RegularExpressions.Regex.IsMatch(Ex.StackTrace, "at DAL.") == true)
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "at DAL.") == true)
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(Ex.StackTrace, "at DAL.").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "at DAL.").Index > 0)
                     {
-                        lcQuerystrings = Ex.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(Ex.StackTrace, "at DAL.").Index + 6);
+                        lcErrorclass = ex.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "at DAL.").Index + 6);
                     }
                 }
-                loLdcommon.gcErrormessage = "Hata Mesaji-->" + Ex.Message + Environment.NewLine + "Hatanin Yazıldığı Method-->" +
-                                                        System.Reflection.MethodBase.GetCurrentMethod().Name + Environment.NewLine + "Hatanin Yazıldığı Class-->" + lcQuerystrings;
+                loLdcommon.gcErrormessage = "Hata Mesaji-->" + ex.Message + Environment.NewLine + "Hatanin Yazıldığı Method-->" +
+                                                        System.Reflection.MethodBase.GetCurrentMethod().Name + Environment.NewLine + "Hatanin Yazıldığı Class-->" + lcErrorclass;
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
                 // cStatement holds the SQL built so far, so the log shows the failing query.
-                loLdcommon.WriteToErrorLog("ozettahsilatgecislogunds", Ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, cStatement
+                loLdcommon.WriteToErrorLog("ozettahsilatgecislogunds", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, cStatement
                 );
                 return null;
             }
