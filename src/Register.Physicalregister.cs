@@ -57,7 +57,6 @@ namespace commonregister
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 cSbqueryho = " AND SUB_KEY IN(";
-                                lnIndex = 0;
                                 for (lnIndex = 0; lnIndex <= loLdcommon.gaSubbranchho.Length - 1; lnIndex++)
                                 {
                                     cSbqueryho = cSbqueryho + " '" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnIndex]) + "'";
@@ -82,9 +81,7 @@ namespace commonregister
                                 // narrows SUB_KEY further, after cSbqueryho.
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    lnIndex = 0;
                                     cSbqueryfilter += " AND (";
-                                    lnIndex = 0;
                                     for (lnIndex = 0; lnIndex <= loLdcommon.gaSubbranchcode.Length - 1; lnIndex++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
