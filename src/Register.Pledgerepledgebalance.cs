@@ -19,7 +19,7 @@ namespace commonregister
         {
             // This is declared outside the try block so the catch block can pass the SQL text it
             // built to the error log.
-            string sqlstr = string.Empty;
+            string lcSql = string.Empty;
             try
             {
                 // Check if the connection is available and the process runs as 64 bit
@@ -51,8 +51,8 @@ namespace commonregister
                 }
 
 
-                string filterStr1 = "";
-                string filterStr2 = "";
+                string lcBranchfilter = "";
+                string lcCustomerfilter = "";
                 //Need SubBranch Filter if not empty
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "6")
                  {
@@ -70,11 +70,11 @@ namespace commonregister
                             // database from L3COMRM by firm and user.
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                filterStr1 = " AND VW_CUSTOMERHOLDING.C_COMBCODE IN (\r\n";
+                                lcBranchfilter = " AND VW_CUSTOMERHOLDING.C_COMBCODE IN (\r\n";
                                 i = 0;
                                 for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
-                                    filterStr1 = filterStr1 + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + "'";
+                                    lcBranchfilter = lcBranchfilter + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + "'";
                                     // A blank entry ends the list. The loop stops there, so any
                                     // entries after the first blank one are ignored, and the
                                     // closing text is appended after the loop.
@@ -82,7 +82,7 @@ namespace commonregister
                                     {
                                         if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                         {
-                                            filterStr1 = filterStr1 + ",";
+                                            lcBranchfilter = lcBranchfilter + ",";
                                         }
                                         else
                                         {
@@ -90,7 +90,7 @@ namespace commonregister
                                         }
                                     }
                                 }
-                                filterStr1 = filterStr1 + "\r\n)";
+                                lcBranchfilter = lcBranchfilter + "\r\n)";
 
                                 // gaSubbranchcode is read only when one of these filter flags is
                                 // set. Every selected code becomes one SELECT branch of a single
@@ -99,10 +99,10 @@ namespace commonregister
                                     loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
                                     i = 0;
-                                    // filterStr2 is emitted after filterStr1 inside the holding
+                                    // lcCustomerfilter is emitted after lcBranchfilter inside the holding
                                     // subquery. It therefore narrows the summed holding value, and
                                     // through the inner join it narrows the pledge rows too.
-                                    filterStr2 = filterStr2 + " AND VW_CUSTOMERHOLDING.C_CUSTCODE IN (\r\n";
+                                    lcCustomerfilter = lcCustomerfilter + " AND VW_CUSTOMERHOLDING.C_CUSTCODE IN (\r\n";
                                     for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                     {
 
@@ -113,44 +113,44 @@ namespace commonregister
                                         // as customer codes.
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWFAMILYMEMBERSSELECTION \r\n" +
+                                            lcCustomerfilter = lcCustomerfilter + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWFAMILYMEMBERSSELECTION \r\n" +
                                                 " WHERE TRIM(C_FAMILYGROUPCODE) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  \r\n";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWFAMILYMEMBERSUBGROUPSELECTION \r\n" +
+                                            lcCustomerfilter = lcCustomerfilter + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWFAMILYMEMBERSUBGROUPSELECTION \r\n" +
                                                 " WHERE TRIM(C_MEMCODE) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  \r\n";
                                         }
 
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWDEALERMEMBERSELECTION \r\n" +
+                                            lcCustomerfilter = lcCustomerfilter + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWDEALERMEMBERSELECTION \r\n" +
                                                " WHERE C_DEALERCODE = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM L3CUSTRMAND \r\n" +
+                                            lcCustomerfilter = lcCustomerfilter + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM L3CUSTRMAND \r\n" +
                                                 " WHERE TRIM(C_DEALER) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM L3CUSTRMAND \r\n" +
+                                            lcCustomerfilter = lcCustomerfilter + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM L3CUSTRMAND \r\n" +
                                                 " WHERE TRIM(C_DEALER) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "' OR TRIM(C_CROSSDEALER) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'  \r\n";
                                         }
 
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWTEAMMEMBERSELECTION \r\n" +
+                                            lcCustomerfilter = lcCustomerfilter + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWTEAMMEMBERSELECTION \r\n" +
                                                " WHERE C_TEAMLEADERCODE = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWINTRODUCERMEMBERSELECTION \r\n" +
+                                            lcCustomerfilter = lcCustomerfilter + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM VWINTRODUCERMEMBERSELECTION \r\n" +
                                                  " WHERE C_INTRODUCERCODE = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
                                         else
                                         {
-                                            filterStr2 = filterStr2 + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM L3CUSTRMAND \r\n" +
+                                            lcCustomerfilter = lcCustomerfilter + "\r\n SELECT C_CUSTCODE AS C_CUSTCODE FROM L3CUSTRMAND \r\n" +
                                                 " WHERE TRIM(C_CUSTCODE) = '" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + "'\r\n";
                                         }
                                         // Each non-blank next code adds a UNION ALL between the
@@ -161,7 +161,7 @@ namespace commonregister
                                         {
                                             if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                             {
-                                                filterStr2 = filterStr2 + "\r\n UNION ALL";
+                                                lcCustomerfilter = lcCustomerfilter + "\r\n UNION ALL";
                                             }
                                             else
                                             {
@@ -169,19 +169,19 @@ namespace commonregister
                                             }
                                         }
                                     }
-                                    filterStr2 = filterStr2 + "\r\n)";
+                                    lcCustomerfilter = lcCustomerfilter + "\r\n)";
                                 }
                             }
                             else
                             {
-                                filterStr1 = "\r\n AND VW_CUSTOMERHOLDING.C_COMBCODE IN \r\n";
-                                filterStr1 = filterStr1 + "(SELECT DISTINCT C_COMBCODE FROM L3COMRM WHERE C_BRANCHCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' \r\n" +
+                                lcBranchfilter = "\r\n AND VW_CUSTOMERHOLDING.C_COMBCODE IN \r\n";
+                                lcBranchfilter = lcBranchfilter + "(SELECT DISTINCT C_COMBCODE FROM L3COMRM WHERE C_BRANCHCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' \r\n" +
                                     "AND C_USERID = '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "')";
                             }
                         }
                         else
                         {
-                            filterStr1 = " \r\n AND VW_CUSTOMERHOLDING.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "'";
+                            lcBranchfilter = " \r\n AND VW_CUSTOMERHOLDING.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "'";
 
                         }
 
@@ -203,7 +203,7 @@ namespace commonregister
                         // The end date is embedded as dd/MM/yyyy and parsed back with the matching
                         // TO_DATE mask. The two formats must change together. For example, 5 March
                         // 2024 becomes '05/03/2024'.
-                        sqlstr = " SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO, \r\n" +
+                        lcSql = " SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO, \r\n" +
                                    "PLEDGER.C_ISIN,PLEDGER.C_SECNAME,PLEDGER.C_TYPEOFSEC,PLEDGER.C_FUNDCODE, \r\n" +
                                    "PLEDGER.C_NAME,PLEDGER.N_PLEDGEBAL,PLEDGER.C_STATUS,PLEDGER.ADDR1, \r\n" +
                                    "PLEDGER.ADDR2 AS ADDR2,PLEDGER.ADDR3 AS ADDR3,PLEDGER.ADDR4 AS ADDR4,PLEDGER.MOBILE_NO,PLEDGER.C_COMBCODE, \r\n" +
@@ -215,7 +215,7 @@ namespace commonregister
                                    "(SELECT VW_CUSTOMERHOLDING.C_CUSTCODE, \r\n" +
                                    "SUM(VW_CUSTOMERHOLDINGVALUE) AS LOBALA \r\n" +
                                    "FROM VW_CUSTOMERHOLDING \r\n" +
-                                   "WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')   \r\n" + filterStr1 + filterStr2 +
+                                   "WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')   \r\n" + lcBranchfilter + lcCustomerfilter +
                                    "GROUP BY VW_CUSTOMERHOLDING.C_CUSTCODE) MARGIN ON PLEDGER.C_CUSTCODE = MARGIN.C_CUSTCODE \r\n" +
                                    "INNER JOIN L3COMRM ON PLEDGER.C_COMBCODE = L3COMRM.C_COMBCODE \r\n" +
                                    "WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' \r\n" +
@@ -228,7 +228,7 @@ namespace commonregister
                         break;
                     // This is the same as case 1, but pledgee status 'T' is excluded as well.
                     case 2:
-                        sqlstr = " SELECT   PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO,  \r\n" +
+                        lcSql = " SELECT   PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO,  \r\n" +
                                        "PLEDGER.C_ISIN,PLEDGER.C_SECNAME,PLEDGER.C_TYPEOFSEC,PLEDGER.C_FUNDCODE,  \r\n" +
                                        "PLEDGER.C_NAME,PLEDGER.N_PLEDGEBAL,PLEDGER.C_STATUS,PLEDGER.ADDR1,  \r\n" +
                                        "PLEDGER.ADDR2 AS ADDR2,PLEDGER.ADDR3 AS ADDR3,PLEDGER.ADDR4 AS ADDR4,PLEDGER.MOBILE_NO,PLEDGER.C_COMBCODE,  \r\n" +
@@ -240,7 +240,7 @@ namespace commonregister
                                        "(SELECT VW_CUSTOMERHOLDING.C_CUSTCODE,  \r\n" +
                                        "SUM(VW_CUSTOMERHOLDINGVALUE) AS LOBALA  \r\n" +
                                        "FROM VW_CUSTOMERHOLDING  \r\n" +
-                                       "WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')   \r\n" + filterStr1 + filterStr2 +
+                                       "WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')   \r\n" + lcBranchfilter + lcCustomerfilter +
                                        "GROUP BY VW_CUSTOMERHOLDING.C_CUSTCODE) MARGIN ON PLEDGER.C_CUSTCODE = MARGIN.C_CUSTCODE  \r\n" +
                                        "INNER JOIN L3COMRM ON PLEDGER.C_COMBCODE = L3COMRM.C_COMBCODE  \r\n" +
                                        "WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'  \r\n" +
@@ -253,7 +253,7 @@ namespace commonregister
                         break;
                     // REMARK 'PLEDGOR'. Only pledgee status 'NL' is excluded.
                     case 202:
-                        sqlstr = "SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO, \r\n" +
+                        lcSql = "SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO, \r\n" +
                                        " PLEDGER.C_ISIN,PLEDGER.C_SECNAME,PLEDGER.C_TYPEOFSEC,PLEDGER.C_FUNDCODE,  \r\n" +
                                        " PLEDGER.C_NAME,PLEDGER.N_PLEDGEBAL,PLEDGER.C_STATUS,PLEDGER.ADDR1,  \r\n" +
                                        " PLEDGER.ADDR2 AS ADDR2,PLEDGER.ADDR3 AS ADDR3,PLEDGER.ADDR4 AS ADDR4,PLEDGER.MOBILE_NO,PLEDGER.C_COMBCODE,  \r\n" +
@@ -265,7 +265,7 @@ namespace commonregister
                                        " (SELECT VW_CUSTOMERHOLDING.C_CUSTCODE,  \r\n" +
                                        " SUM(VW_CUSTOMERHOLDINGVALUE) AS LOBALA  \r\n" +
                                        " FROM VW_CUSTOMERHOLDING  \r\n" +
-                                       " WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')   \r\n" + filterStr1 + filterStr2 +
+                                       " WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')   \r\n" + lcBranchfilter + lcCustomerfilter +
                                        " GROUP BY VW_CUSTOMERHOLDING.C_CUSTCODE) MARGIN ON PLEDGER.C_CUSTCODE = MARGIN.C_CUSTCODE  \r\n" +
                                        " INNER JOIN L3COMRM ON PLEDGER.C_COMBCODE = L3COMRM.C_COMBCODE  \r\n" +
                                        " WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'  \r\n" +
@@ -278,7 +278,7 @@ namespace commonregister
                         break;
                     // REMARK 'PLEDGOR'. Pledgee statuses 'NL' and 'T' are excluded.
                     case 203:
-                        sqlstr = "SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO,  \r\n" +
+                        lcSql = "SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO,  \r\n" +
                                        " PLEDGER.C_ISIN,PLEDGER.C_SECNAME,PLEDGER.C_TYPEOFSEC,PLEDGER.C_FUNDCODE,  \r\n" +
                                        " PLEDGER.C_NAME,PLEDGER.N_PLEDGEBAL,PLEDGER.C_STATUS,PLEDGER.ADDR1,  \r\n" +
                                        " PLEDGER.ADDR2 AS ADDR2,PLEDGER.ADDR3 AS ADDR3,PLEDGER.ADDR4 AS ADDR4,PLEDGER.MOBILE_NO,PLEDGER.C_COMBCODE,  \r\n" +
@@ -290,7 +290,7 @@ namespace commonregister
                                        " (SELECT VW_CUSTOMERHOLDING.C_CUSTCODE,  \r\n" +
                                        " SUM(VW_CUSTOMERHOLDINGVALUE) AS LOBALA  \r\n" +
                                        " FROM VW_CUSTOMERHOLDING  \r\n" +
-                                       " WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')    \r\n" + filterStr1 + filterStr2 +
+                                       " WHERE VM_DATE <= TO_DATE('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')    \r\n" + lcBranchfilter + lcCustomerfilter +
                                        " GROUP BY VW_CUSTOMERHOLDING.C_CUSTCODE) MARGIN ON PLEDGER.C_CUSTCODE = MARGIN.C_CUSTCODE  \r\n" +
                                        " INNER JOIN L3COMRM ON PLEDGER.C_COMBCODE = L3COMRM.C_COMBCODE  \r\n" +
                                        " WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' \r\n" +
@@ -305,7 +305,7 @@ namespace commonregister
                     // N_SRNO row of L3LIEDETAIL, rather than by tdEnddate. tdEnddate still limits
                     // MERDATE.
                     case 205:
-                        sqlstr = "SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO,  \r\n" +
+                        lcSql = "SELECT PLEDGER.C_CUSTCODE, PLEDGER.C_CUSTTRANNO,  \r\n" +
                                        " PLEDGER.C_ISIN,PLEDGER.C_SECNAME,PLEDGER.C_TYPEOFSEC,PLEDGER.C_FUNDCODE,  \r\n" +
                                        " PLEDGER.C_NAME,PLEDGER.N_PLEDGEBAL,PLEDGER.C_STATUS,PLEDGER.ADDR1,  \r\n" +
                                        " PLEDGER.ADDR2 AS ADDR2,PLEDGER.ADDR3 AS ADDR3,PLEDGER.ADDR4 AS ADDR4,PLEDGER.MOBILE_NO,PLEDGER.C_COMBCODE,  \r\n" +
@@ -317,7 +317,7 @@ namespace commonregister
                                        " (SELECT VW_CUSTOMERHOLDING.C_CUSTCODE,  \r\n" +
                                        " SUM(VW_CUSTOMERHOLDINGVALUE) AS LOBALA  \r\n" +
                                        " FROM VW_CUSTOMERHOLDING  \r\n" +
-                                       " WHERE VM_DATE <= (SELECT LD_DATE +  1 AS DEL_DATE FROM mumbai_tempdb.L3LIEDETAIL WHERE N_SRNO IN (SELECT MIN(N_SRNO) FROM mumbai_tempdb.L3LIEDETAIL))  \r\n" + filterStr1 + filterStr2 +
+                                       " WHERE VM_DATE <= (SELECT LD_DATE +  1 AS DEL_DATE FROM mumbai_tempdb.L3LIEDETAIL WHERE N_SRNO IN (SELECT MIN(N_SRNO) FROM mumbai_tempdb.L3LIEDETAIL))  \r\n" + lcBranchfilter + lcCustomerfilter +
                                        " GROUP BY VW_CUSTOMERHOLDING.C_CUSTCODE) MARGIN ON PLEDGER.C_CUSTCODE = MARGIN.C_CUSTCODE  \r\n" +
                                        " INNER JOIN L3COMRM ON PLEDGER.C_COMBCODE = L3COMRM.C_COMBCODE  \r\n" +
                                        " WHERE PLEDGER.C_COMBCODE = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'  \r\n" +
@@ -330,7 +330,7 @@ namespace commonregister
                         break;
                 }
 
-                loLdcommon.moDataadapter = new OracleDataAdapter(sqlstr, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 DataTable loDatatable = new DataTable();
                 // Fill opens and closes the connection itself only when it is closed. The
                 // connection is open here, so it has to be closed explicitly below.
@@ -340,7 +340,7 @@ namespace commonregister
                 {
                     loLdcommon.gcConn.Close();
                 }
-                sqlstr = null;
+                lcSql = null;
                 // The row count is reported through the message field, so callers get a status
                 // text even when the table is empty.
                 loLdcommon.gcErrormessage = "Total Recods : " + loDatatable.Rows.Count.ToString();
@@ -364,9 +364,9 @@ namespace commonregister
                 {
                     loLdcommon.gcConn.Close();
                 }
-                // The user id and login IP are concatenated into one log argument. sqlstr is empty
+                // The user id and login IP are concatenated into one log argument. lcSql is empty
                 // if the error happened before a query was chosen.
-                loLdcommon.WriteToErrorLog("getPledgerepledgebalance", objException.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, sqlstr);
+                loLdcommon.WriteToErrorLog("getPledgerepledgebalance", objException.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);
                 return null;
             }
             finally
