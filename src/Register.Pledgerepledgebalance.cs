@@ -71,7 +71,6 @@ namespace commonregister
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcBranchfilter = " AND VW_CUSTOMERHOLDING.C_COMBCODE IN (\r\n";
-                                i = 0;
                                 for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
                                     lcBranchfilter = lcBranchfilter + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + "'";
@@ -98,7 +97,6 @@ namespace commonregister
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 ||
                                     loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    i = 0;
                                     // lcCustomerfilter is emitted after lcBranchfilter inside the holding
                                     // subquery. It therefore narrows the summed holding value, and
                                     // through the inner join it narrows the pledge rows too.
