@@ -231,7 +231,7 @@ namespace commonregister
                 loTran = loLdcommon.gcConn.BeginTransaction();
                 loCmd.Transaction = loTran;
 
-                DateTime ldDxdate = DateTime.ParseExact(tdTransactiondate.ToString("dd/MM/yyyy 00:00:00") + "", "dd/MM/yyyy hh:mm:ss", new CultureInfo("en-US"));
+                DateTime ldDxdate = DateTime.ParseExact(tdTransactiondate.ToString("dd/MM/yyyy 00:00:00"), "dd/MM/yyyy hh:mm:ss", new CultureInfo("en-US"));
                 // When no file row produces an entry, the insert is skipped, but the empty
                 // transaction is still committed and the method returns "SUCCESS".
                 if (laBranchcode.Count() > 0)
@@ -289,7 +289,7 @@ namespace commonregister
                     // These values are the same for every entry, so each is repeated to the
                     // array-bind length.
                     loEntrydoneatParam.Value = Enumerable.Repeat(tcEntryDoneAt, laBranchcode.Count()).ToArray();
-                    loEnteredbyidParam.Value = Enumerable.Repeat(Convert.ToString(loLdcommon.gcUserid), laBranchcode.Count()).ToArray();
+                    loEnteredbyidParam.Value = Enumerable.Repeat(loLdcommon.gcUserid, laBranchcode.Count()).ToArray();
                     loMachineipParam.Value = Enumerable.Repeat(tcMachineIP, laBranchcode.Count()).ToArray();
 
                     loCmd.Parameters.Add(loBlsavingsbranchcodeParam);
