@@ -19,7 +19,7 @@ namespace commonregister
                                              string tcDpcode, string tcDpid, string tcPooltransaction, DateTime tdStartdate, DateTime tdEnddate, Ldcommon.ldclasslibrary loLdcommon, int tnCorpreason,
                                            int tnEntirescrip, string tcScripcode)
         {
-            string lsSqlquery = string.Empty;
+            string lcSqlquery = string.Empty;
             string lcFirmfilter = string.Empty;
             string lcBranchfilter = string.Empty;
             string lcClientfilter = string.Empty;
@@ -202,148 +202,148 @@ namespace commonregister
                         lcDpidfilter = lcDpidfilter + " and (TL.wm_cdpid_ca " + tcDpid + ") ";
                     }
                 }
-                lsSqlquery = "";
-                lsSqlquery = "SELECT TA.wm_cfirmno_ca,TA.wm_cbrnchcd_ca,CAST(DECRYPTBRSTR(TD.wm_cname_ca) as varchar2(250)) as wm_cname_ca,";
-                lsSqlquery += "TB.wm_cisin_ca,TL.wm_ccd_ca,TC.wm_cscrip_ca,TF.wm_csregmst_ca,";
-                lsSqlquery += "CAST(ROUND(TL.wm_nbegbal_nu,3) AS NUMBER(27,3)) AS wm_nbegbal_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ncrstk_nu,3) AS NUMBER(27,3)) AS wm_ncrstk_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ndbstk_nu,3) AS NUMBER(27,3)) AS wm_ndbstk_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ncrstkp_nu,3) AS NUMBER(27,3)) AS wm_ncrstkp_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ndbstkp_nu,3) AS NUMBER(27,3)) AS wm_ndbstkp_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_nendbal_nu,3) AS NUMBER(27,3)) AS wm_nendbal_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ncrstkf_nu,3) AS NUMBER(27,3)) AS wm_ncrstkf_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ndbstkf_nu,3) AS NUMBER(27,3)) AS wm_ndbstkf_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ncrstkin_nu,3) AS NUMBER(27,3)) AS wm_ncrstkin_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ndbstkin_nu,3) AS NUMBER(27,3)) AS wm_ndbstkin_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ncrstkt_nu,3) AS NUMBER(27,3)) AS wm_ncrstkt_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ndbstkt_nu,3) AS NUMBER(27,3)) AS wm_ndbstkt_nu, "; 
-                lsSqlquery += "CAST(TL.wm_cdpcode_ca as varchar2(50)) as wm_cdpcode_ca,CAST(TL.wm_cdpid_ca as varchar2(50)) as wm_cdpid_ca,";
-                lsSqlquery += "CAST(TL.wm_cpooltran_ca as varchar2(50)) as wm_cpooltran_ca,CAST(ROUND(NVL(TL.wm_nbillqty_nu,0),3) AS NUMBER(27,3)) as wm_nbillqty_nu,"; 
+                lcSqlquery = "";
+                lcSqlquery = "SELECT TA.wm_cfirmno_ca,TA.wm_cbrnchcd_ca,CAST(DECRYPTBRSTR(TD.wm_cname_ca) as varchar2(250)) as wm_cname_ca,";
+                lcSqlquery += "TB.wm_cisin_ca,TL.wm_ccd_ca,TC.wm_cscrip_ca,TF.wm_csregmst_ca,";
+                lcSqlquery += "CAST(ROUND(TL.wm_nbegbal_nu,3) AS NUMBER(27,3)) AS wm_nbegbal_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ncrstk_nu,3) AS NUMBER(27,3)) AS wm_ncrstk_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ndbstk_nu,3) AS NUMBER(27,3)) AS wm_ndbstk_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ncrstkp_nu,3) AS NUMBER(27,3)) AS wm_ncrstkp_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ndbstkp_nu,3) AS NUMBER(27,3)) AS wm_ndbstkp_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_nendbal_nu,3) AS NUMBER(27,3)) AS wm_nendbal_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ncrstkf_nu,3) AS NUMBER(27,3)) AS wm_ncrstkf_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ndbstkf_nu,3) AS NUMBER(27,3)) AS wm_ndbstkf_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ncrstkin_nu,3) AS NUMBER(27,3)) AS wm_ncrstkin_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ndbstkin_nu,3) AS NUMBER(27,3)) AS wm_ndbstkin_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ncrstkt_nu,3) AS NUMBER(27,3)) AS wm_ncrstkt_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ndbstkt_nu,3) AS NUMBER(27,3)) AS wm_ndbstkt_nu, "; 
+                lcSqlquery += "CAST(TL.wm_cdpcode_ca as varchar2(50)) as wm_cdpcode_ca,CAST(TL.wm_cdpid_ca as varchar2(50)) as wm_cdpid_ca,";
+                lcSqlquery += "CAST(TL.wm_cpooltran_ca as varchar2(50)) as wm_cpooltran_ca,CAST(ROUND(NVL(TL.wm_nbillqty_nu,0),3) AS NUMBER(27,3)) as wm_nbillqty_nu,"; 
                 if (tnCorpreason == 0)
                 {
-                    lsSqlquery += "CAST(TM.wm_cscripname_ca as varchar2(150)) as wm_cscripname_ca,CASE WHEN nvl(TL.wm_nendbal_nu,0)<0 THEN CAST('CLOSE' as varchar2(100)) ELSE CAST('PENDING' as varchar2(100)) END AS wm_cclosedstatus_ca,";
-                    lsSqlquery += "CASE WHEN nvl(TL.wm_nendbal_nu,0)<0 THEN TL.wm_dclosed_dt ELSE null END AS wm_dclosed_dt ";
+                    lcSqlquery += "CAST(TM.wm_cscripname_ca as varchar2(150)) as wm_cscripname_ca,CASE WHEN nvl(TL.wm_nendbal_nu,0)<0 THEN CAST('CLOSE' as varchar2(100)) ELSE CAST('PENDING' as varchar2(100)) END AS wm_cclosedstatus_ca,";
+                    lcSqlquery += "CASE WHEN nvl(TL.wm_nendbal_nu,0)<0 THEN TL.wm_dclosed_dt ELSE null END AS wm_dclosed_dt ";
                 }
                 else
                 {
-                    lsSqlquery += "TM.wm_cscripcatname_ca,TG.wm_cbranch_ca,TM.wm_cscripname_ca,";
-                    lsSqlquery += "CAST(ROUND(TM.wm_nfacevalue_nu,2) AS NUMBER(27,2)) AS wm_nfacevalue_nu,";
-                    lsSqlquery += "TP.wm_scripopenqty,TP.wm_scripopenamount,CAST(ROUND(TL.wm_ncrstkr_nu,3) AS NUMBER(27,3)) AS wm_ncrstkr_nu,";
-                    lsSqlquery += "CAST(ROUND(TL.wm_ndbstkr_nu,3) AS NUMBER(27,3)) AS wm_ndbstkr_nu,";
-                    lsSqlquery += "TQ.wm_pandematdp_ca,TR.wm_padd1m_ca,TR.wm_padd2m_ca,TE.wm_ccity_ca,TE.wm_cpincode_ca ";
+                    lcSqlquery += "TM.wm_cscripcatname_ca,TG.wm_cbranch_ca,TM.wm_cscripname_ca,";
+                    lcSqlquery += "CAST(ROUND(TM.wm_nfacevalue_nu,2) AS NUMBER(27,2)) AS wm_nfacevalue_nu,";
+                    lcSqlquery += "TP.wm_scripopenqty,TP.wm_scripopenamount,CAST(ROUND(TL.wm_ncrstkr_nu,3) AS NUMBER(27,3)) AS wm_ncrstkr_nu,";
+                    lcSqlquery += "CAST(ROUND(TL.wm_ndbstkr_nu,3) AS NUMBER(27,3)) AS wm_ndbstkr_nu,";
+                    lcSqlquery += "TQ.wm_pandematdp_ca,TR.wm_padd1m_ca,TR.wm_padd2m_ca,TE.wm_ccity_ca,TE.wm_cpincode_ca ";
                 }
-                lsSqlquery += "FROM tbsbo_settoccur_trn TL ";
-                lsSqlquery += " INNER JOIN tbbscrip_mast TC ON TL.wm_cscripid_ca = TC.wm_cscripid_ca and TL.wm_cstatcde_ca = TC.wm_cstatcde_ca";
-                lsSqlquery += " INNER JOIN tbbscripcat_mast TM ON TM.wm_cscripcatid_ca = TC.wm_cscripcatid_ca";
-                lsSqlquery += " INNER JOIN tbbtrasfragent_mast TF ON TF.wm_ctfagncd_ca = TL.wm_ctfcode_ca and TF.wm_cfirmno_ca = TL.wm_cfirmno_ca ";
-                lsSqlquery += " INNER JOIN tbbisin_mast TB ON TL.wm_sisinid_ca = TB.wm_sisinid_ca and ";
-                lsSqlquery += "TL.wm_cfirmno_ca = TB.wm_cfirmno_ca and TL.wm_cstatcde_ca = TB.wm_cstatcde_ca";
-                lsSqlquery += " INNER JOIN tbbdp_mast TE ON TL.wm_cdpid_ca = TE.wm_cdpid_ca and TL.wm_dusrtrckdt_dt = TE.wm_dusrtrckdt_dt ";
-                lsSqlquery += " and TL.wm_cstatcde_ca in(select wm_cstatcde_ca from tbbstatusname_mast WHERE wm_cstatus_ca='Y') ";
-                lsSqlquery += " INNER JOIN tbwclient_details TD ON TL.wm_ccd_ca = TD.wm_cclientcode_ca ";
+                lcSqlquery += "FROM tbsbo_settoccur_trn TL ";
+                lcSqlquery += " INNER JOIN tbbscrip_mast TC ON TL.wm_cscripid_ca = TC.wm_cscripid_ca and TL.wm_cstatcde_ca = TC.wm_cstatcde_ca";
+                lcSqlquery += " INNER JOIN tbbscripcat_mast TM ON TM.wm_cscripcatid_ca = TC.wm_cscripcatid_ca";
+                lcSqlquery += " INNER JOIN tbbtrasfragent_mast TF ON TF.wm_ctfagncd_ca = TL.wm_ctfcode_ca and TF.wm_cfirmno_ca = TL.wm_cfirmno_ca ";
+                lcSqlquery += " INNER JOIN tbbisin_mast TB ON TL.wm_sisinid_ca = TB.wm_sisinid_ca and ";
+                lcSqlquery += "TL.wm_cfirmno_ca = TB.wm_cfirmno_ca and TL.wm_cstatcde_ca = TB.wm_cstatcde_ca";
+                lcSqlquery += " INNER JOIN tbbdp_mast TE ON TL.wm_cdpid_ca = TE.wm_cdpid_ca and TL.wm_dusrtrckdt_dt = TE.wm_dusrtrckdt_dt ";
+                lcSqlquery += " and TL.wm_cstatcde_ca in(select wm_cstatcde_ca from tbbstatusname_mast WHERE wm_cstatus_ca='Y') ";
+                lcSqlquery += " INNER JOIN tbwclient_details TD ON TL.wm_ccd_ca = TD.wm_cclientcode_ca ";
                 if (tnCorpreason == 0)
                 {
-                    lsSqlquery += " and TL.wm_sbriid_ca = TD.wm_sbriid_ca AND TL.wm_cfirmno_ca = TD.wm_cfirmno_ca ";
+                    lcSqlquery += " and TL.wm_sbriid_ca = TD.wm_sbriid_ca AND TL.wm_cfirmno_ca = TD.wm_cfirmno_ca ";
                 }
                 else
                 {
-                    lsSqlquery += " AND TL.wm_cstatcde_ca=TD.wm_cstatcde_ca ";
+                    lcSqlquery += " AND TL.wm_cstatcde_ca=TD.wm_cstatcde_ca ";
                 }
                 if (tnCorpreason == 0)
                 {
-                    lsSqlquery += " INNER JOIN tbbbranch_pk TG ON TD.wm_cfirmno_ca=TG.wm_cfirmno_ca AND TD.wm_cbranchcd_ca=TG.wm_cbrnchcd_ca ";
+                    lcSqlquery += " INNER JOIN tbbbranch_pk TG ON TD.wm_cfirmno_ca=TG.wm_cfirmno_ca AND TD.wm_cbranchcd_ca=TG.wm_cbrnchcd_ca ";
                 }
                 else
                 {
-                    lsSqlquery += " INNER JOIN tbbbranch_pk TG ON  TD.wm_cbranchcd_ca=TG.wm_cbrnchcd_ca ";
+                    lcSqlquery += " INNER JOIN tbbbranch_pk TG ON  TD.wm_cbranchcd_ca=TG.wm_cbrnchcd_ca ";
                 }
-                lsSqlquery += " INNER JOIN (";
-                lsSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk START WITH wm_cbrnchcd_ca='" + loLdcommon.gcBranchid + "'";
-                lsSqlquery += " CONNECT BY PRIOR wm_cbrnchcd_ca= wm_cbrnchid_ca";
-                lsSqlquery += " UNION";
-                lsSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk WHERE wm_cbrnchid_ca IS NULL AND wm_cstusrid_ca<>'SYSADM'";
-                lsSqlquery += " MINUS";
-                lsSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk WHERE wm_cbrnchid_ca IS NULL AND wm_cbrnchcd_ca<> '" + loLdcommon.gcBranchid + "'";
-                lsSqlquery += " ) TA ON TG.wm_cfirmno_ca=TA.wm_cfirmno_ca AND TG.wm_cbrnchcd_ca=TA.wm_cbrnchcd_ca";
-                lsSqlquery += " INNER JOIN tbbfirm_mast TFM ON TA.wm_cfirmno_ca=TFM.wm_cfirmno_ca";
-                lsSqlquery += " WHERE TL.wm_dactusdt_dt BETWEEN ";
-                lsSqlquery += "to_date('" + tdStartdate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
-                lsSqlquery += " AND to_date('" + tdEnddate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
-                lsSqlquery += " AND TFM.wm_cbillethrunsebi_ca = 'N'";
-                lsSqlquery += lcFirmfilter + lcBranchfilter + lcClientfilter + lcDpfilter + lcDpidfilter + lcBranchsqlfilter + lcSubbranchsqlfilter;
-                lsSqlquery += " AND TL.wm_cfirmno_ca = '" + loLdcommon.gcFirmnumber + "'";
-                lsSqlquery += " UNION";
-                lsSqlquery += " SELECT TA.wm_cfirmno_ca,TA.wm_cbrnchcd_ca,CAST(DECRYPTBRSTR(TD.wm_cname_ca) as varchar2(250)) as wm_cname_ca,";
-                lsSqlquery += "TB.wm_cisin_ca,TL.wm_ccd_ca,TC.wm_cscrip_ca,TF.wm_csregmst_ca,";
-                lsSqlquery += "CAST(ROUND(TL.wm_nbegbal_nu,3) AS NUMBER(27,3)) AS wm_nbegbal_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ncrstk_nu,3) AS NUMBER(27,3)) AS wm_ncrstk_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ndbstk_nu,3) AS NUMBER(27,3)) AS wm_ndbstk_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ncrstkp_nu,3) AS NUMBER(27,3)) AS wm_ncrstkp_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ndbstkp_nu,3) AS NUMBER(27,3)) AS wm_ndbstkp_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_nendbal_nu,3) AS NUMBER(27,3)) AS wm_nendbal_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ncrstkf_nu,3) AS NUMBER(27,3)) AS wm_ncrstkf_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ndbstkf_nu,3) AS NUMBER(27,3)) AS wm_ndbstkf_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ncrstkin_nu,3) AS NUMBER(27,3)) AS wm_ncrstkin_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ndbstkin_nu,3) AS NUMBER(27,3)) AS wm_ndbstkin_nu,";
+                lcSqlquery += " INNER JOIN (";
+                lcSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk START WITH wm_cbrnchcd_ca='" + loLdcommon.gcBranchid + "'";
+                lcSqlquery += " CONNECT BY PRIOR wm_cbrnchcd_ca= wm_cbrnchid_ca";
+                lcSqlquery += " UNION";
+                lcSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk WHERE wm_cbrnchid_ca IS NULL AND wm_cstusrid_ca<>'SYSADM'";
+                lcSqlquery += " MINUS";
+                lcSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk WHERE wm_cbrnchid_ca IS NULL AND wm_cbrnchcd_ca<> '" + loLdcommon.gcBranchid + "'";
+                lcSqlquery += " ) TA ON TG.wm_cfirmno_ca=TA.wm_cfirmno_ca AND TG.wm_cbrnchcd_ca=TA.wm_cbrnchcd_ca";
+                lcSqlquery += " INNER JOIN tbbfirm_mast TFM ON TA.wm_cfirmno_ca=TFM.wm_cfirmno_ca";
+                lcSqlquery += " WHERE TL.wm_dactusdt_dt BETWEEN ";
+                lcSqlquery += "to_date('" + tdStartdate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
+                lcSqlquery += " AND to_date('" + tdEnddate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
+                lcSqlquery += " AND TFM.wm_cbillethrunsebi_ca = 'N'";
+                lcSqlquery += lcFirmfilter + lcBranchfilter + lcClientfilter + lcDpfilter + lcDpidfilter + lcBranchsqlfilter + lcSubbranchsqlfilter;
+                lcSqlquery += " AND TL.wm_cfirmno_ca = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlquery += " UNION";
+                lcSqlquery += " SELECT TA.wm_cfirmno_ca,TA.wm_cbrnchcd_ca,CAST(DECRYPTBRSTR(TD.wm_cname_ca) as varchar2(250)) as wm_cname_ca,";
+                lcSqlquery += "TB.wm_cisin_ca,TL.wm_ccd_ca,TC.wm_cscrip_ca,TF.wm_csregmst_ca,";
+                lcSqlquery += "CAST(ROUND(TL.wm_nbegbal_nu,3) AS NUMBER(27,3)) AS wm_nbegbal_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ncrstk_nu,3) AS NUMBER(27,3)) AS wm_ncrstk_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ndbstk_nu,3) AS NUMBER(27,3)) AS wm_ndbstk_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ncrstkp_nu,3) AS NUMBER(27,3)) AS wm_ncrstkp_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ndbstkp_nu,3) AS NUMBER(27,3)) AS wm_ndbstkp_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_nendbal_nu,3) AS NUMBER(27,3)) AS wm_nendbal_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ncrstkf_nu,3) AS NUMBER(27,3)) AS wm_ncrstkf_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ndbstkf_nu,3) AS NUMBER(27,3)) AS wm_ndbstkf_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ncrstkin_nu,3) AS NUMBER(27,3)) AS wm_ncrstkin_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ndbstkin_nu,3) AS NUMBER(27,3)) AS wm_ndbstkin_nu,";
 
-                lsSqlquery += "CAST(ROUND(TL.wm_ncrstkt_nu,3) AS NUMBER(27,3)) AS wm_ncrstkt_nu,";
-                lsSqlquery += "CAST(ROUND(TL.wm_ndbstkt_nu,3) AS NUMBER(27,3)) AS wm_ndbstkt_nu, ";
-                lsSqlquery += "CAST(TL.wm_cdpcode_ca as varchar2(50)) as wm_cdpcode_ca,CAST(TL.wm_cdpid_ca as varchar2(50)) as wm_cdpid_ca,";
-                lsSqlquery += "CAST(TL.wm_cpooltran_ca as varchar2(50)) as wm_cpooltran_ca,CAST(ROUND(NVL(TL.wm_nbillqty_nu,0),3) AS NUMBER(27,3)) as wm_nbillqty_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ncrstkt_nu,3) AS NUMBER(27,3)) AS wm_ncrstkt_nu,";
+                lcSqlquery += "CAST(ROUND(TL.wm_ndbstkt_nu,3) AS NUMBER(27,3)) AS wm_ndbstkt_nu, ";
+                lcSqlquery += "CAST(TL.wm_cdpcode_ca as varchar2(50)) as wm_cdpcode_ca,CAST(TL.wm_cdpid_ca as varchar2(50)) as wm_cdpid_ca,";
+                lcSqlquery += "CAST(TL.wm_cpooltran_ca as varchar2(50)) as wm_cpooltran_ca,CAST(ROUND(NVL(TL.wm_nbillqty_nu,0),3) AS NUMBER(27,3)) as wm_nbillqty_nu,";
                 if (tnCorpreason == 0)
                 {
-                    lsSqlquery += "TM.wm_cscripname_ca,CASE WHEN nvl(TL.wm_nendbal_nu,0)<0 THEN CAST('CLOSE' as varchar2(100)) ELSE CAST('PENDING' as varchar2(100)) END AS wm_cclosedstatus_ca,";
-                    lsSqlquery += "CASE WHEN nvl(TL.wm_nendbal_nu,0)<0 THEN TL.wm_dclosed_dt ELSE null END AS wm_dclosed_dt ";
+                    lcSqlquery += "TM.wm_cscripname_ca,CASE WHEN nvl(TL.wm_nendbal_nu,0)<0 THEN CAST('CLOSE' as varchar2(100)) ELSE CAST('PENDING' as varchar2(100)) END AS wm_cclosedstatus_ca,";
+                    lcSqlquery += "CASE WHEN nvl(TL.wm_nendbal_nu,0)<0 THEN TL.wm_dclosed_dt ELSE null END AS wm_dclosed_dt ";
                 }
                 else
                 {
-                    lsSqlquery += "TM.wm_cscripcatname_ca,TG.wm_cbranch_ca,TM.wm_cscripname_ca,";
-                    lsSqlquery += "CAST(ROUND(TM.wm_nfacevalue_nu,2) AS NUMBER(27,2)) AS wm_nfacevalue_nu,";
-                    lsSqlquery += "TP.wm_scripopenqty,TP.wm_scripopenamount,CAST(ROUND(TL.wm_ncrstkr_nu,3) AS NUMBER(27,3)) AS wm_ncrstkr_nu,";
-                    lsSqlquery += "CAST(ROUND(TL.wm_ndbstkr_nu,3) AS NUMBER(27,3)) AS wm_ndbstkr_nu,";
-                    lsSqlquery += "TQ.wm_pandematdp_ca,TR.wm_padd1m_ca,TR.wm_padd2m_ca,TE.wm_ccity_ca,TE.wm_cpincode_ca ";
+                    lcSqlquery += "TM.wm_cscripcatname_ca,TG.wm_cbranch_ca,TM.wm_cscripname_ca,";
+                    lcSqlquery += "CAST(ROUND(TM.wm_nfacevalue_nu,2) AS NUMBER(27,2)) AS wm_nfacevalue_nu,";
+                    lcSqlquery += "TP.wm_scripopenqty,TP.wm_scripopenamount,CAST(ROUND(TL.wm_ncrstkr_nu,3) AS NUMBER(27,3)) AS wm_ncrstkr_nu,";
+                    lcSqlquery += "CAST(ROUND(TL.wm_ndbstkr_nu,3) AS NUMBER(27,3)) AS wm_ndbstkr_nu,";
+                    lcSqlquery += "TQ.wm_pandematdp_ca,TR.wm_padd1m_ca,TR.wm_padd2m_ca,TE.wm_ccity_ca,TE.wm_cpincode_ca ";
                 }
-                lsSqlquery += "FROM tbhbofmsettoccur_trn TL ";
-                lsSqlquery += " INNER JOIN tbbscrip_mast TC ON TL.wm_cscripid_ca = TC.wm_cscripid_ca and TL.wm_cstatcde_ca = TC.wm_cstatcde_ca";
-                lsSqlquery += " INNER JOIN tbbscripcat_mast TM ON TM.wm_cscripcatid_ca = TC.wm_cscripcatid_ca";
-                lsSqlquery += " INNER JOIN tbbtrasfragent_mast TF ON TF.wm_ctfagncd_ca = TL.wm_ctfcode_ca and TF.wm_cfirmno_ca = TL.wm_cfirmno_ca ";
-                lsSqlquery += " INNER JOIN tbbisin_mast TB ON TL.wm_sisinid_ca = TB.wm_sisinid_ca and ";
-                lsSqlquery += "TL.wm_cfirmno_ca = TB.wm_cfirmno_ca and TL.wm_cstatcde_ca = TB.wm_cstatcde_ca";
-                lsSqlquery += " INNER JOIN tbbdp_mast TE ON TL.wm_cdpid_ca = TE.wm_cdpid_ca and TL.wm_dusrtrckdt_dt = TE.wm_dusrtrckdt_dt ";
-                lsSqlquery += " and TL.wm_cstatcde_ca in(select wm_cstatcde_ca from tbbstatusname_mast WHERE wm_cstatus_ca='Y') ";
-                lsSqlquery += " INNER JOIN tbwclient_details TD ON TL.wm_ccd_ca = TD.wm_cclientcode_ca ";
+                lcSqlquery += "FROM tbhbofmsettoccur_trn TL ";
+                lcSqlquery += " INNER JOIN tbbscrip_mast TC ON TL.wm_cscripid_ca = TC.wm_cscripid_ca and TL.wm_cstatcde_ca = TC.wm_cstatcde_ca";
+                lcSqlquery += " INNER JOIN tbbscripcat_mast TM ON TM.wm_cscripcatid_ca = TC.wm_cscripcatid_ca";
+                lcSqlquery += " INNER JOIN tbbtrasfragent_mast TF ON TF.wm_ctfagncd_ca = TL.wm_ctfcode_ca and TF.wm_cfirmno_ca = TL.wm_cfirmno_ca ";
+                lcSqlquery += " INNER JOIN tbbisin_mast TB ON TL.wm_sisinid_ca = TB.wm_sisinid_ca and ";
+                lcSqlquery += "TL.wm_cfirmno_ca = TB.wm_cfirmno_ca and TL.wm_cstatcde_ca = TB.wm_cstatcde_ca";
+                lcSqlquery += " INNER JOIN tbbdp_mast TE ON TL.wm_cdpid_ca = TE.wm_cdpid_ca and TL.wm_dusrtrckdt_dt = TE.wm_dusrtrckdt_dt ";
+                lcSqlquery += " and TL.wm_cstatcde_ca in(select wm_cstatcde_ca from tbbstatusname_mast WHERE wm_cstatus_ca='Y') ";
+                lcSqlquery += " INNER JOIN tbwclient_details TD ON TL.wm_ccd_ca = TD.wm_cclientcode_ca ";
                 if (tnCorpreason == 0)
                 {
-                    lsSqlquery += " and TL.wm_sbriid_ca = TD.wm_sbriid_ca AND TL.wm_cfirmno_ca = TD.wm_cfirmno_ca ";
+                    lcSqlquery += " and TL.wm_sbriid_ca = TD.wm_sbriid_ca AND TL.wm_cfirmno_ca = TD.wm_cfirmno_ca ";
                 }
                 else
                 {
-                    lsSqlquery += " AND TL.wm_cstatcde_ca=TD.wm_cstatcde_ca ";
+                    lcSqlquery += " AND TL.wm_cstatcde_ca=TD.wm_cstatcde_ca ";
                 }
                 if (tnCorpreason == 0)
                 {
-                    lsSqlquery += " INNER JOIN tbbbranch_pk TG ON TD.wm_cfirmno_ca=TG.wm_cfirmno_ca AND TD.wm_cbranchcd_ca=TG.wm_cbrnchcd_ca ";
+                    lcSqlquery += " INNER JOIN tbbbranch_pk TG ON TD.wm_cfirmno_ca=TG.wm_cfirmno_ca AND TD.wm_cbranchcd_ca=TG.wm_cbrnchcd_ca ";
                 }
                 else
                 {
-                    lsSqlquery += " INNER JOIN tbbbranch_pk TG ON  TD.wm_cbranchcd_ca=TG.wm_cbrnchcd_ca ";
+                    lcSqlquery += " INNER JOIN tbbbranch_pk TG ON  TD.wm_cbranchcd_ca=TG.wm_cbrnchcd_ca ";
                 }
-                lsSqlquery += " INNER JOIN (";
-                lsSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk START WITH wm_cbrnchcd_ca='" + loLdcommon.gcBranchid + "'";
-                lsSqlquery += " CONNECT BY PRIOR wm_cbrnchcd_ca= wm_cbrnchid_ca";
-                lsSqlquery += " UNION";
-                lsSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk WHERE wm_cbrnchid_ca IS NULL AND wm_cstusrid_ca<>'SYSADM'";
-                lsSqlquery += " MINUS";
-                lsSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk WHERE wm_cbrnchid_ca IS NULL AND wm_cbrnchcd_ca<>'" + loLdcommon.gcBranchid + "'";
-                lsSqlquery += " ) TA ON TG.wm_cfirmno_ca=TA.wm_cfirmno_ca AND TG.wm_cbrnchcd_ca=TA.wm_cbrnchcd_ca";
-                lsSqlquery += " INNER JOIN tbbfirm_mast TFM ON TA.wm_cfirmno_ca=TFM.wm_cfirmno_ca";
-                lsSqlquery += " WHERE TL.wm_dactusdt_dt BETWEEN ";
-                lsSqlquery += "to_date('" + tdStartdate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
-                lsSqlquery += " AND to_date('" + tdEnddate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
-                lsSqlquery += " AND TFM.wm_cbillethrunsebi_ca = 'N'";
-                lsSqlquery += lcFirmfilter + lcBranchfilter + lcClientfilter + lcDpfilter + lcDpidfilter + lcBranchsqlfilter + lcSubbranchsqlfilter;
-                lsSqlquery += " AND TL.wm_cfirmno_ca = '" + loLdcommon.gcFirmnumber + "'";
-                loLdcommon.moDataadapter = new OracleDataAdapter(lsSqlquery, loLdcommon.gcConn);
+                lcSqlquery += " INNER JOIN (";
+                lcSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk START WITH wm_cbrnchcd_ca='" + loLdcommon.gcBranchid + "'";
+                lcSqlquery += " CONNECT BY PRIOR wm_cbrnchcd_ca= wm_cbrnchid_ca";
+                lcSqlquery += " UNION";
+                lcSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk WHERE wm_cbrnchid_ca IS NULL AND wm_cstusrid_ca<>'SYSADM'";
+                lcSqlquery += " MINUS";
+                lcSqlquery += " SELECT wm_cbrnchcd_ca,wm_cfirmno_ca FROM tbbbranch_pk WHERE wm_cbrnchid_ca IS NULL AND wm_cbrnchcd_ca<>'" + loLdcommon.gcBranchid + "'";
+                lcSqlquery += " ) TA ON TG.wm_cfirmno_ca=TA.wm_cfirmno_ca AND TG.wm_cbrnchcd_ca=TA.wm_cbrnchcd_ca";
+                lcSqlquery += " INNER JOIN tbbfirm_mast TFM ON TA.wm_cfirmno_ca=TFM.wm_cfirmno_ca";
+                lcSqlquery += " WHERE TL.wm_dactusdt_dt BETWEEN ";
+                lcSqlquery += "to_date('" + tdStartdate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
+                lcSqlquery += " AND to_date('" + tdEnddate.ToString("dd/MMM/yyyy") + "',\'dd/Mon/yyyy\')";
+                lcSqlquery += " AND TFM.wm_cbillethrunsebi_ca = 'N'";
+                lcSqlquery += lcFirmfilter + lcBranchfilter + lcClientfilter + lcDpfilter + lcDpidfilter + lcBranchsqlfilter + lcSubbranchsqlfilter;
+                lcSqlquery += " AND TL.wm_cfirmno_ca = '" + loLdcommon.gcFirmnumber + "'";
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlquery, loLdcommon.gcConn);
                 loDatatable = new DataTable();
                 loLdcommon.moDataadapter.Fill(loDatatable);
                 loDatatable.TableName = "Table";
@@ -352,7 +352,7 @@ namespace commonregister
                 {
                     loLdcommon.gcConn.Close();
                 }
-                lsSqlquery = null;
+                lcSqlquery = null;
                 return loDatatable.DefaultView.ToTable();
             }
             catch (Exception ex)
@@ -366,7 +366,7 @@ namespace commonregister
                     }
                 }
                 loLdcommon.gcErrormessage = "Error occurred: " + ex.Message + System.Environment.NewLine + "Error in " + MethodBase.GetCurrentMethod().Name + ":line " + lcLineNumber;
-                loLdcommon.WriteToErrorLog("14-STOCK-REPORT", ex.StackTrace, loLdcommon.gcErrormessage, tcFirmfilter, "DP", lsSqlquery);
+                loLdcommon.WriteToErrorLog("14-STOCK-REPORT", ex.StackTrace, loLdcommon.gcErrormessage, tcFirmfilter, "DP", lcSqlquery);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
