@@ -186,33 +186,33 @@ namespace commonregister
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcLdsql, loLdcommon.gcConn);
-                DataTable Lodt = new DataTable();
-                int i = loLdcommon.moDataadapter.Fill(Lodt);
-                loLdcommon.gcErrormessage = "NO OF ROWS::" + Lodt.Rows.Count.ToString();
+                DataTable loDatatable = new DataTable();
+                int lnRowcount = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.gcErrormessage = "NO OF ROWS::" + loDatatable.Rows.Count.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
 
                 lcLdsql = null;
-                return Lodt;
+                return loDatatable;
             }
-            catch (Exception exui)
+            catch (Exception ex)
             {
-                int ttestLineNumber = 0;
-                if (System.Text.RegularExpressions.Regex.IsMatch(exui.StackTrace, @":line(\d)+"))
+                int lnLinenumber = 0;
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line(\d)+"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(exui.StackTrace, @":line(\d)+").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line(\d)+").Index > 0)
                     {
-                        ttestLineNumber = Convert.ToInt32(exui.StackTrace.Substring(exui.StackTrace.IndexOf(":line", 0) + 6));
+                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
                     }
                 }
-                loLdcommon.gcErrormessage = "Error while fetching client registration list information,\r\n exui.Message" + exui.Message + Environment.NewLine + "Method Name:" + MethodBase.GetCurrentMethod().Name + ",at :" + ttestLineNumber.ToString();
+                loLdcommon.gcErrormessage = "Error while fetching client registration list information,\r\n exui.Message" + ex.Message + Environment.NewLine + "Method Name:" + MethodBase.GetCurrentMethod().Name + ",at :" + lnLinenumber.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
-                loLdcommon.WriteToErrorLog("commonregister.Register." + System.Reflection.MethodBase.GetCurrentMethod().Name, exui.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcLdsql);
+                loLdcommon.WriteToErrorLog("commonregister.Register." + System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcLdsql);
                 return null;
             }
             finally
