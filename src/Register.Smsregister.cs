@@ -34,8 +34,8 @@ namespace commonregister
 				}
 			}
 			 
-			string tcuser=""; 
-			string tcuser1="";
+			string lcBranchsqlfilter=""; 
+			string lcSubbranchsqlfilter="";
       if(loLdcommon.gcBranchid.Substring(0,1)== "S" )
 			{
 				if(loLdcommon.gcBranchid!="SUP" )
@@ -45,97 +45,97 @@ namespace commonregister
 						int J=1;
 						if(loLdcommon.gaSubbranchho.Length<=75  || loLdcommon.gnIndividuallogin==1)
 						{
-							tcuser=" and (";
+							lcBranchsqlfilter=" and (";
 							J=0;
 							for(J=0;J<= loLdcommon.gaSubbranchho.Length-1;J++)
 							{
-								tcuser=tcuser+  "y1.insunit='"+loLdcommon.gaSubbranchho[J] +"'";
+								lcBranchsqlfilter=lcBranchsqlfilter+  "y1.insunit='"+loLdcommon.gaSubbranchho[J] +"'";
 								if ((J+1)<=  loLdcommon.gaSubbranchho.Length-1  )
 								{
 									if (loLdcommon.gaSubbranchho[J+1].Trim()!=string.Empty)
 									{
-										tcuser=tcuser+" or ";
+										lcBranchsqlfilter=lcBranchsqlfilter+" or ";
 									}
 									else 
 									{
-										tcuser=tcuser+")";
+										lcBranchsqlfilter=lcBranchsqlfilter+")";
 										break ;
 									}
 								}
 								else
 								{
-									tcuser=tcuser+")";
+									lcBranchsqlfilter=lcBranchsqlfilter+")";
 								}
 							}	
 						
 							if(loLdcommon.gnFamilyfilter==1 ||loLdcommon.gnSubFamilyfilter==1 ||loLdcommon.gnDealerfilter==1||loLdcommon.gnTeamleaderfilter==1||loLdcommon.gnIntroducerfilter==1 || loLdcommon.gnRelationshipfilter==1||loLdcommon.gnCurDealerfilter==1||loLdcommon.gnCrossdealerfilter ==1)
 							{
 								J=0;
-								tcuser1 =tcuser1+" and (";
+								lcSubbranchsqlfilter =lcSubbranchsqlfilter+" and (";
 								J=0;
 								for(J=0;J<= loLdcommon.gaSubbranchcode.Length-1;J++)
 								{
 									if(loLdcommon.gnFamilyfilter==1) 
 									{	
-										tcuser1=tcuser1+ "y1.CLTCODE='"+loLdcommon.gaSubbranchcode[J]+"'";
+										lcSubbranchsqlfilter=lcSubbranchsqlfilter+ "y1.CLTCODE='"+loLdcommon.gaSubbranchcode[J]+"'";
 									}
 									else if(loLdcommon.gnSubFamilyfilter==1) 
 									{	
-										tcuser1=tcuser1+ "y1.TO_CLTCODE='"+loLdcommon.gaSubbranchcode[J]+"'";								
+										lcSubbranchsqlfilter=lcSubbranchsqlfilter+ "y1.TO_CLTCODE='"+loLdcommon.gaSubbranchcode[J]+"'";								
 									}	
 									else if (  loLdcommon.gnDealerfilter ==1)
 									{
-										tcuser1 = tcuser1 + "y1.INTRODUCTIONDCBRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'";
+										lcSubbranchsqlfilter = lcSubbranchsqlfilter + "y1.INTRODUCTIONDCBRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'";
 									} 
 									else if (  loLdcommon.gnCurDealerfilter ==1)
 									{
-										tcuser1 = tcuser1 + "y1.CUR_INTBRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'";
+										lcSubbranchsqlfilter = lcSubbranchsqlfilter + "y1.CUR_INTBRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'";
 									}
 									else if (  loLdcommon.gnCrossdealerfilter ==1)
 									{
-										tcuser1 = tcuser1 + "y1.INTRODUCTIONDCBRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'  and y1.INSBRANCH<>'"+ loLdcommon.gaSubbranchcode[J] + "'"  ;
+										lcSubbranchsqlfilter = lcSubbranchsqlfilter + "y1.INTRODUCTIONDCBRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'  and y1.INSBRANCH<>'"+ loLdcommon.gaSubbranchcode[J] + "'"  ;
 									} 										
 									else if (  loLdcommon.gnTeamleaderfilter ==1)
 									{
-										tcuser1 = tcuser1 + "y1.TL_INTBRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'";
+										lcSubbranchsqlfilter = lcSubbranchsqlfilter + "y1.TL_INTBRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'";
 									} 
 									else if (  loLdcommon.gnIntroducerfilter ==1)
 									{
-										tcuser1 = tcuser1 + "y1.INTRODUCTION_BRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'";
+										lcSubbranchsqlfilter = lcSubbranchsqlfilter + "y1.INTRODUCTION_BRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'";
 									} 
 									else
 									{
-										tcuser1 = tcuser1 + "y1.INSBRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'";
+										lcSubbranchsqlfilter = lcSubbranchsqlfilter + "y1.INSBRANCH='"+ loLdcommon.gaSubbranchcode[J] + "'";
 									} 
 									if ((J+1)<=  loLdcommon.gaSubbranchcode .Length-1  )
 									{
 										if (loLdcommon.gaSubbranchcode[J+1].Trim()!=string.Empty)
 										{
-											tcuser1=tcuser1+" or ";
+											lcSubbranchsqlfilter=lcSubbranchsqlfilter+" or ";
 										}
 										else 
 										{
-											tcuser1=tcuser1+")";
+											lcSubbranchsqlfilter=lcSubbranchsqlfilter+")";
 											break ;
 										}
 									}
 									else
 									{
-										tcuser1=tcuser1+")";
+										lcSubbranchsqlfilter=lcSubbranchsqlfilter+")";
 									}
 								}
 							}
 						}
 						else
 						{
-							tcuser=@" and y1.clntnum in(select distinct clntnum from  Comaspsagentall" ;
-							tcuser=tcuser+"  where Firmnumber='"+loLdcommon.gcFirmnumber +"'  and Userid='"+loLdcommon.gcUserid +"'" ;
-							tcuser=tcuser+" )";
+							lcBranchsqlfilter=@" and y1.clntnum in(select distinct clntnum from  Comaspsagentall" ;
+							lcBranchsqlfilter=lcBranchsqlfilter+"  where Firmnumber='"+loLdcommon.gcFirmnumber +"'  and Userid='"+loLdcommon.gcUserid +"'" ;
+							lcBranchsqlfilter=lcBranchsqlfilter+" )";
 						}
 					}
 					else
 					{
-						tcuser=" and y1.insbranch='"+loLdcommon.gcBranchcode +"'" ;
+						lcBranchsqlfilter=" and y1.insbranch='"+loLdcommon.gcBranchcode +"'" ;
 					}
 				}
 			}	
@@ -151,15 +151,15 @@ namespace commonregister
 			{
 				lcbranch_lookup=" and y1.INSBRANCH in (select distinct a.inscode from comaspsbranch a where Firmnumber='"+tcBranchfilter.Replace("'","''") +"')";	
 			}		
-			string lnregion_lookup = "";
+			string lcregion_lookup = "";
 			if(tnEntireregion==0)
 			{
-				lnregion_lookup=" and y1.INSREGION in (select distinct a.inscode from comaspsbranch a,comaspsoffice b where a.Firmnumber='"+tcRegionfilter.Replace("'","''") +"' )";	
+				lcregion_lookup=" and y1.INSREGION in (select distinct a.inscode from comaspsbranch a,comaspsoffice b where a.Firmnumber='"+tcRegionfilter.Replace("'","''") +"' )";	
 			}
-			string lnzone_lookup = "";
+			string lczone_lookup = "";
 			if(tnEntirezone==0)
 			{
-				lnzone_lookup=" and y1.INSZONE in (select distinct a.inscode from comaspszbranch a,comaspsoffice b where a.Firmnumber='"+tcZonefilter.Replace("'","''") +"' )";	
+				lczone_lookup=" and y1.INSZONE in (select distinct a.inscode from comaspszbranch a,comaspsoffice b where a.Firmnumber='"+tcZonefilter.Replace("'","''") +"' )";	
 			}
 			string lcmessagecode_lookup = "";
 			if(tnEntiremessage==0)
@@ -168,7 +168,7 @@ namespace commonregister
 			}
 
 
-			string FirmFilter=string.Empty;
+			string lcFirmfilter=string.Empty;
 			List<OracleParameter> loFirmparams = new List<OracleParameter>();
 			if (tcFirmfilter.Trim()!=string.Empty )
 			{
@@ -181,11 +181,11 @@ namespace commonregister
 					lcFirmlist = lcFirmlist + ":firm" + K.ToString();
 					loFirmparams.Add(new OracleParameter("firm" + K.ToString(), laFirms[K].Trim()));
 				}
-				FirmFilter = FirmFilter + " and y1.FIRMNUMBER in ("+ lcFirmlist +")"	; 			
+				lcFirmfilter = lcFirmfilter + " and y1.FIRMNUMBER in ("+ lcFirmlist +")"	; 			
 			}
 			else
 			{
-				FirmFilter = FirmFilter + " and y1.FIRMNUMBER in ('"+ loLdcommon.gcFirmnumber +"')"	;
+				lcFirmfilter = lcFirmfilter + " and y1.FIRMNUMBER in ('"+ loLdcommon.gcFirmnumber +"')"	;
 			}
 
 			 
@@ -206,9 +206,9 @@ namespace commonregister
 			@" left join lifebankpf cfbank on y1.bankcode=cfbank.bankcode  where Y1.FORMATCODE in('SMSSTANDARD','SMSSPECIAL') and Y1.REPLYSTATUS='Y'   " ;
 			lcSql = lcSql + " and (trunc(Y1.SENDDATE)>=to_date('" + tdStartdate.ToString("yyyy-M-d") + "','yyyy-mm-dd')";
 			lcSql = lcSql + " And trunc(Y1.SENDDATE)<=to_date('" + tdEnddate.ToString("yyyy-M-d") + "','yyyy-mm-dd')";
-			lcSql = lcSql + ")" + FirmFilter ;
-			lcSql = lcSql + " " + tcuser1 + tcuser ; 
-			lcSql = lcSql + " " + lcmessagecode_lookup + lcclient_lookup + " " + lcbranch_lookup + " " + lnregion_lookup + " " + lnzone_lookup;
+			lcSql = lcSql + ")" + lcFirmfilter ;
+			lcSql = lcSql + " " + lcSubbranchsqlfilter + lcBranchsqlfilter ; 
+			lcSql = lcSql + " " + lcmessagecode_lookup + lcclient_lookup + " " + lcbranch_lookup + " " + lcregion_lookup + " " + lczone_lookup;
 			lcSql += " Order by ";
 			lcSql += "Y1.SENDDATE";
 			lcSql += ",y1.CLTCODE";
