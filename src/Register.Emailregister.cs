@@ -284,7 +284,7 @@ namespace commonregister
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 DataTable dataTable = new DataTable();
 
-                int rowposition = loLdcommon.moDataadapter.Fill(dataTable);
+                int lnRowcount = loLdcommon.moDataadapter.Fill(dataTable);
 
                 #region "check connection"
 
