@@ -16,7 +16,7 @@ namespace commonregister
 		/// </summary>
 		public System.Data.DataTable getPledgepickupvalue(int tnAngleselection, System.DateTime tdTransactiondate, Ldcommon.ldclasslibrary  loLdcommon)
 		{
-			string strsqlSelect = String.Empty;
+			string lcSqlselect = String.Empty;
 			// Doubles single quotes so each value stays inside its SQL string literal. A null
 			// input stays null.
 			Func<string, string> lfQuote = lcValue => lcValue == null ? null : lcValue.Replace("'", "''");
@@ -168,62 +168,62 @@ namespace commonregister
 						}
 					}
 				}
-				strsqlSelect = String.Empty;
+				lcSqlselect = String.Empty;
 				
 				// Four UNION ALL branches read both welcome_letter_details_vw and
 				// welcome_letter_details_mv. The first two take every unclosed item, and the last
 				// two take unclosed items with a positive amount due. Because UNION ALL keeps
 				// duplicates, one item can appear more than once.
-				strsqlSelect += "select  item_id  from (";
-				strsqlSelect += "select thpp.firm_number,thpp.item_id,thpp.branch_code from welcome_letter_details_vw  thp,";
-				strsqlSelect += "thpp_incomereport_vw thpp where  ";
-				strsqlSelect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
+				lcSqlselect += "select  item_id  from (";
+				lcSqlselect += "select thpp.firm_number,thpp.item_id,thpp.branch_code from welcome_letter_details_vw  thp,";
+				lcSqlselect += "thpp_incomereport_vw thpp where  ";
+				lcSqlselect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
 				// Dates are compared as text, for example 5 March 2024 becomes "05-Mar-2024". The
 				// month abbreviation comes from the current culture.
-				strsqlSelect += "thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
-				strsqlSelect += "thpp.firm_number = thp.firm_number and  ";
-				strsqlSelect += "thpp.angle_number = thp.angle_number and  ";
-				strsqlSelect += "thpp.closed is null  union all ";
-				strsqlSelect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_mv   thp,";
-				strsqlSelect += "thpp_incomereport_vw thpp where  ";
-				strsqlSelect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
-				strsqlSelect += "thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
-				strsqlSelect += "thpp.firm_number = thp.firm_number and  ";
-				strsqlSelect += "thpp.angle_number = thp.angle_number and  ";
-				strsqlSelect += "thpp.closed is null  ";
-				strsqlSelect += "union all ";
-				strsqlSelect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_vw  thp,";
-				strsqlSelect += "thpp_incomereport_vw thpp where  ";
-				strsqlSelect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
-				strsqlSelect += "thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
-				strsqlSelect += "thpp.firm_number = thp.firm_number and  ";
-				strsqlSelect += "thpp.angle_number = thp.angle_number and  ";
+				lcSqlselect += "thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
+				lcSqlselect += "thpp.firm_number = thp.firm_number and  ";
+				lcSqlselect += "thpp.angle_number = thp.angle_number and  ";
+				lcSqlselect += "thpp.closed is null  union all ";
+				lcSqlselect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_mv   thp,";
+				lcSqlselect += "thpp_incomereport_vw thpp where  ";
+				lcSqlselect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
+				lcSqlselect += "thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
+				lcSqlselect += "thpp.firm_number = thp.firm_number and  ";
+				lcSqlselect += "thpp.angle_number = thp.angle_number and  ";
+				lcSqlselect += "thpp.closed is null  ";
+				lcSqlselect += "union all ";
+				lcSqlselect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_vw  thp,";
+				lcSqlselect += "thpp_incomereport_vw thpp where  ";
+				lcSqlselect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
+				lcSqlselect += "thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
+				lcSqlselect += "thpp.firm_number = thp.firm_number and  ";
+				lcSqlselect += "thpp.angle_number = thp.angle_number and  ";
 				// Uses arrear_amount, falling back to due_amount only when arrear_amount is null.
-				strsqlSelect += "nvl(thpp.arrear_amount,thpp.due_amount)>0 and thpp.closed is null";
-				strsqlSelect += " union all ";
-				strsqlSelect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_mv  thp,";
-				strsqlSelect += "thpp_incomereport_vw thpp where  ";
-				strsqlSelect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' ";
-				strsqlSelect += "and thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
-				strsqlSelect += "thpp.firm_number = thp.firm_number and  ";
-				strsqlSelect += "thpp.angle_number = thp.angle_number and  ";
-				strsqlSelect += "nvl(thpp.arrear_amount,thpp.due_amount)>0 and thpp.closed is null) thp";
+				lcSqlselect += "nvl(thpp.arrear_amount,thpp.due_amount)>0 and thpp.closed is null";
+				lcSqlselect += " union all ";
+				lcSqlselect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_mv  thp,";
+				lcSqlselect += "thpp_incomereport_vw thpp where  ";
+				lcSqlselect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' ";
+				lcSqlselect += "and thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
+				lcSqlselect += "thpp.firm_number = thp.firm_number and  ";
+				lcSqlselect += "thpp.angle_number = thp.angle_number and  ";
+				lcSqlselect += "nvl(thpp.arrear_amount,thpp.due_amount)>0 and thpp.closed is null) thp";
 				// The outer filters apply to the union's columns: the firm number again, then the
 				// branch and item restrictions built above.
-				strsqlSelect += " where  firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' ";
-				strsqlSelect = strsqlSelect + " " + lcBranchcode + " " + lcBranchitems;
+				lcSqlselect += " where  firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' ";
+				lcSqlselect = lcSqlselect + " " + lcBranchcode + " " + lcBranchitems;
 				// Leaves out items with a deleted_items row that has a null delete_flag and a date
 				// on or before the transaction date.
-				strsqlSelect += "  and not exists ";
-				strsqlSelect += "(select * from deleted_items where deleted_items.firm_number=thp.firm_number ";
-				strsqlSelect += "and deleted_items.delete_flag is null and deleted_items.item_id= thp.item_id and ";
-				strsqlSelect += "deleted_items.transaction_date<='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "') ";
+				lcSqlselect += "  and not exists ";
+				lcSqlselect += "(select * from deleted_items where deleted_items.firm_number=thp.firm_number ";
+				lcSqlselect += "and deleted_items.delete_flag is null and deleted_items.item_id= thp.item_id and ";
+				lcSqlselect += "deleted_items.transaction_date<='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "') ";
 
 
 				
 				
 				// The adapter is kept on loLdcommon so the finally block can dispose it.
-				loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(strsqlSelect, loLdcommon.gcConn);
+				loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlselect, loLdcommon.gcConn);
 				DataTable loExporttable = new DataTable();
 				loLdcommon.moDataadapter.Fill(loExporttable);
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -231,7 +231,7 @@ namespace commonregister
 					loLdcommon.gcConn.Close();
 				}
 				
-				strsqlSelect = null;
+				lcSqlselect = null;
 				{
 					var withBlock2 = loLdcommon;
 					// The row count is reported through gcErrormessage even on success.
@@ -241,24 +241,24 @@ namespace commonregister
 			}
 			catch (Exception loExp)
 			{
-				string lcStartupPath = String.Empty;
+				string lcLinenumber = String.Empty;
 				// Takes the stack trace text that follows the first "Line " as the line-number
 				// part of the message, or leaves it empty when there is none.
 				if (System.Text.RegularExpressions.Regex.IsMatch(loExp.StackTrace, "Line ", RegexOptions.Singleline))
 				{
 					if (System.Text.RegularExpressions.Regex.Match(loExp.StackTrace, "Line ", RegexOptions.Singleline).Index > 0)
 					{
-						lcStartupPath = loExp.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(loExp.StackTrace, "Line ", RegexOptions.Singleline).Index + 6);
+						lcLinenumber = loExp.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(loExp.StackTrace, "Line ", RegexOptions.Singleline).Index + 6);
 					}
 				}
-				loLdcommon.gcErrormessage = "Error : " + loExp.Message + Environment.NewLine + "Function Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "Line-Number :" + lcStartupPath;
+				loLdcommon.gcErrormessage = "Error : " + loExp.Message + Environment.NewLine + "Function Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "Line-Number :" + lcLinenumber;
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
 					loLdcommon.gcConn.Close();
 				}
 				// The SQL built so far is logged with the error. If the failure came after a
 				// successful fill, it is null by then.
-				loLdcommon.WriteToErrorLog("getPledgepickupvalue", loExp.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, strsqlSelect);
+				loLdcommon.WriteToErrorLog("getPledgepickupvalue", loExp.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSqlselect);
 				return null;
 			}
 			finally
