@@ -27,10 +27,7 @@ namespace commonregister
 				// connection.
 				if (loLdcommon.gcConn.State != ConnectionState.Open)
 				{
-					{
-						var withBlock = loLdcommon;
-						withBlock.gcErrormessage = "Connection object is not in open state...";
-					}
+					loLdcommon.gcErrormessage = "Connection object is not in open state...";
 					return null;
 				}
 				// A 32-bit process on a 64-bit OS is rejected here before any query is built.
@@ -38,10 +35,7 @@ namespace commonregister
 				{
 					if (!Environment.Is64BitProcess)
 					{
-						{
-							var withBlock1 = loLdcommon;
-							withBlock1.gcErrormessage = "Cannot run Current Process on 64bit OS as Application is targetted for x86 platform. Please update target platform";
-						}
+						loLdcommon.gcErrormessage = "Cannot run Current Process on 64bit OS as Application is targetted for x86 platform. Please update target platform";
 						if (loLdcommon.gcConn.State == ConnectionState.Open)
 						{
 							loLdcommon.gcConn.Close();
@@ -232,11 +226,8 @@ namespace commonregister
 				}
 				
 				lcSqlselect = null;
-				{
-					var withBlock2 = loLdcommon;
-					// The row count is reported through gcErrormessage even on success.
-					withBlock2.gcErrormessage = "Query executed...." + loExporttable.Rows.Count;
-				}
+				// The row count is reported through gcErrormessage even on success.
+				loLdcommon.gcErrormessage = "Query executed...." + loExporttable.Rows.Count;
 				return loExporttable;
 			}
 			catch (Exception loExp)
