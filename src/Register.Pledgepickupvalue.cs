@@ -17,9 +17,6 @@ namespace commonregister
 		public System.Data.DataTable getPledgepickupvalue(int tnAngleselection, System.DateTime tdTransactiondate, Ldcommon.ldclasslibrary  loLdcommon)
 		{
 			string lcSqlselect = String.Empty;
-			// Doubles single quotes so each value stays inside its SQL string literal. A null
-			// input stays null.
-			Func<string, string> lfQuote = lcValue => lcValue == null ? null : lcValue.Replace("'", "''");
 			try
 			{
 				
@@ -66,7 +63,7 @@ namespace commonregister
 								
 								for (lnCnt = 0; lnCnt <= loLdcommon.gaSubbranchho.Length - 1; lnCnt++)
 								{
-									lcBranchcode = lcBranchcode + "'" + lfQuote(loLdcommon.gaSubbranchho[lnCnt]) + "'";
+									lcBranchcode = lcBranchcode + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnCnt]) + "'";
 									// The list ends at the first blank entry, where it is closed
 									// with ")" and the loop stops.
 									if (lnCnt + 1 <= loLdcommon.gaSubbranchho.Length - 1)
@@ -100,35 +97,35 @@ namespace commonregister
 									{
 										if (loLdcommon.gnFamilyfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from famdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
+											lcBranchitems = lcBranchitems + " select item_id from famdet_vw where firm_number=thp.firm_number and branch_code  IN('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnSubFamilyfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from subfamdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
+											lcBranchitems = lcBranchitems + " select item_id from subfamdet_vw where firm_number=thp.firm_number and branch_code  IN('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnDealerfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from dealerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
+											lcBranchitems = lcBranchitems + " select item_id from dealerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnCurDealerfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from curdealerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
+											lcBranchitems = lcBranchitems + " select item_id from curdealerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnCrossdealerfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from dealerdet_vw where firm_number=thp.firm_number and  branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "') and  cross_branch_code not IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
+											lcBranchitems = lcBranchitems + " select item_id from dealerdet_vw where firm_number=thp.firm_number and  branch_code  IN('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCnt]) + "') and  cross_branch_code not IN('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnTeamleaderfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from teamleaderdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
+											lcBranchitems = lcBranchitems + " select item_id from teamleaderdet_vw where firm_number=thp.firm_number and branch_code  IN('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else if (loLdcommon.gnIntroducerfilter == 1)
 										{
-											lcBranchitems = lcBranchitems + " select item_id from introducerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
+											lcBranchitems = lcBranchitems + " select item_id from introducerdet_vw where firm_number=thp.firm_number and branch_code  IN('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										else
 										{
-											lcBranchitems = lcBranchitems + "  select item_id from istddet where firm_number=thp.firm_number and branch_code  IN('" + lfQuote(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
+											lcBranchitems = lcBranchitems + "  select item_id from istddet where firm_number=thp.firm_number and branch_code  IN('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCnt]) + "')";
 										}
 										if (lnCnt + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
 										{
@@ -152,13 +149,13 @@ namespace commonregister
 							else
 							{
 								lcBranchcode = " and branch_code in ( ";
-								lcBranchcode = lcBranchcode + " select br.branch_code from ho_branches br where  br.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "'  and br.ho_code = '" + lfQuote(loLdcommon.gcUserid) + "' )";
+								lcBranchcode = lcBranchcode + " select br.branch_code from ho_branches br where  br.firm_number='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'  and br.ho_code = '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "' )";
 								lcBranchcode += " ";
 							}
 						}
 						else
 						{
-							lcBranchcode = " and branch_code in ('" + lfQuote(loLdcommon.gcBranchcode) + "')";
+							lcBranchcode = " and branch_code in ('" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + "')";
 						}
 					}
 				}
@@ -171,7 +168,7 @@ namespace commonregister
 				lcSqlselect += "select  item_id  from (";
 				lcSqlselect += "select thpp.firm_number,thpp.item_id,thpp.branch_code from welcome_letter_details_vw  thp,";
 				lcSqlselect += "thpp_incomereport_vw thpp where  ";
-				lcSqlselect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
+				lcSqlselect += "thp.firm_number='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' and ";
 				// Dates are compared as text, for example 5 March 2024 becomes "05-Mar-2024". The
 				// month abbreviation comes from the current culture.
 				lcSqlselect += "thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
@@ -180,7 +177,7 @@ namespace commonregister
 				lcSqlselect += "thpp.closed is null  union all ";
 				lcSqlselect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_mv   thp,";
 				lcSqlselect += "thpp_incomereport_vw thpp where  ";
-				lcSqlselect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
+				lcSqlselect += "thp.firm_number='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' and ";
 				lcSqlselect += "thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
 				lcSqlselect += "thpp.firm_number = thp.firm_number and  ";
 				lcSqlselect += "thpp.angle_number = thp.angle_number and  ";
@@ -188,7 +185,7 @@ namespace commonregister
 				lcSqlselect += "union all ";
 				lcSqlselect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_vw  thp,";
 				lcSqlselect += "thpp_incomereport_vw thpp where  ";
-				lcSqlselect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' and ";
+				lcSqlselect += "thp.firm_number='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' and ";
 				lcSqlselect += "thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
 				lcSqlselect += "thpp.firm_number = thp.firm_number and  ";
 				lcSqlselect += "thpp.angle_number = thp.angle_number and  ";
@@ -197,14 +194,14 @@ namespace commonregister
 				lcSqlselect += " union all ";
 				lcSqlselect += "select thpp.firm_number,thpp.item_id,thpp.branch_code  from welcome_letter_details_mv  thp,";
 				lcSqlselect += "thpp_incomereport_vw thpp where  ";
-				lcSqlselect += "thp.firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' ";
+				lcSqlselect += "thp.firm_number='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' ";
 				lcSqlselect += "and thp.transaction_date <='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' and ";
 				lcSqlselect += "thpp.firm_number = thp.firm_number and  ";
 				lcSqlselect += "thpp.angle_number = thp.angle_number and  ";
 				lcSqlselect += "nvl(thpp.arrear_amount,thpp.due_amount)>0 and thpp.closed is null) thp";
 				// The outer filters apply to the union's columns: the firm number again, then the
 				// branch and item restrictions built above.
-				lcSqlselect += " where  firm_number='" + lfQuote(loLdcommon.gcFirmnumber) + "' ";
+				lcSqlselect += " where  firm_number='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' ";
 				lcSqlselect = lcSqlselect + " " + lcBranchcode + " " + lcBranchitems;
 				// Leaves out items with a deleted_items row that has a null delete_flag and a date
 				// on or before the transaction date.
