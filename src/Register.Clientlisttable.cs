@@ -41,7 +41,6 @@ namespace commonregister
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
-                            n = 0;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcSubbranchho = " AND coho in (";
@@ -74,7 +73,6 @@ namespace commonregister
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                n = 0;
                                 lcSubbranchcode = lcSubbranchcode + " AND (";
                                 for (n = 0; n <= loLdcommon.gaSubbranchcode.Length - 1; n++)
                                 {

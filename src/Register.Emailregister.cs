@@ -84,7 +84,6 @@ namespace commonregister
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    v = 0;
                                     lcFamily_sql = lcFamily_sql + $"  AND (";
                                     v = 0;
                                     for (; v <= loLdcommon.gaSubbranchcode.Length - 1; v++)

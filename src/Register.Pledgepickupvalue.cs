@@ -59,7 +59,6 @@ namespace commonregister
 							if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
 							{
 								lcBranchcode = " and branch_code in (";
-								lnCnt = 0;
 								
 								for (lnCnt = 0; lnCnt <= loLdcommon.gaSubbranchho.Length - 1; lnCnt++)
 								{
@@ -89,9 +88,7 @@ namespace commonregister
 								// leader, introducer.
 								if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
 								{
-									lnCnt = 0;
 									lcBranchitems += " and item_id in (";
-									lnCnt = 0;
 									
 									for (lnCnt = 0; lnCnt <= loLdcommon.gaSubbranchcode.Length - 1; lnCnt++)
 									{

@@ -46,7 +46,6 @@ namespace commonregister
 						if(loLdcommon.gaSubbranchho.Length<=75  || loLdcommon.gnIndividuallogin==1)
 						{
 							lcBranchsqlfilter=" and (";
-							J=0;
 							for(J=0;J<= loLdcommon.gaSubbranchho.Length-1;J++)
 							{
 								lcBranchsqlfilter=lcBranchsqlfilter+  "y1.insunit='"+loLdcommon.gaSubbranchho[J] +"'";
@@ -70,9 +69,7 @@ namespace commonregister
 						
 							if(loLdcommon.gnFamilyfilter==1 ||loLdcommon.gnSubFamilyfilter==1 ||loLdcommon.gnDealerfilter==1||loLdcommon.gnTeamleaderfilter==1||loLdcommon.gnIntroducerfilter==1 || loLdcommon.gnRelationshipfilter==1||loLdcommon.gnCurDealerfilter==1||loLdcommon.gnCrossdealerfilter ==1)
 							{
-								J=0;
 								lcSubbranchsqlfilter =lcSubbranchsqlfilter+" and (";
-								J=0;
 								for(J=0;J<= loLdcommon.gaSubbranchcode.Length-1;J++)
 								{
 									if(loLdcommon.gnFamilyfilter==1) 

@@ -69,7 +69,6 @@ namespace commonregister
                                 if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                                 {
                                     lcBranchsqlfilter = " AND wm_wsubb_ca IN (";
-                                    i = 0;
                                     for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                     {
                                         lcBranchsqlfilter = lcBranchsqlfilter + "'" + loLdcommon.gaSubbranchho[i] + "'";
@@ -92,9 +91,7 @@ namespace commonregister
                                     }
                                     if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                     {
-                                        i = 0;
                                         lcSubbranchsqlfilter = lcSubbranchsqlfilter + " AND (";
-                                        i = 0;
                                         for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                         {
                                             if (loLdcommon.gnFamilyfilter == 1)
