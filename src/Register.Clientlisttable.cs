@@ -34,7 +34,6 @@ namespace commonregister
                 string lcSubbranchho = "";
                 string lcSubbranchcode = "";
                 int n = 0;
-                lcSubbranchho = "";
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "D")
                 {
                     if (loLdcommon.gcBranchid != "D6")

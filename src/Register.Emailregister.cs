@@ -200,7 +200,6 @@ namespace commonregister
 
 
                 #region "sql query for email login count"
-                lcSql = string.Empty;
 
                 #region "Head Office login"
                 lcSql = Constants.DOWHE_HEADOFFICE;

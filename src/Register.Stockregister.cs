@@ -199,7 +199,6 @@ namespace commonregister
                         lcDpidfilter = lcDpidfilter + " and (TL.wm_cdpid_ca " + tcDpid + ") ";
                     }
                 }
-                lcSqlquery = "";
                 lcSqlquery = "SELECT TA.wm_cfirmno_ca,TA.wm_cbrnchcd_ca,CAST(DECRYPTBRSTR(TD.wm_cname_ca) as varchar2(250)) as wm_cname_ca,";
                 lcSqlquery += "TB.wm_cisin_ca,TL.wm_ccd_ca,TC.wm_cscrip_ca,TF.wm_csregmst_ca,";
                 lcSqlquery += "CAST(ROUND(TL.wm_nbegbal_nu,3) AS NUMBER(27,3)) AS wm_nbegbal_nu,";
