@@ -58,7 +58,7 @@ namespace commonregister
                 string lcSubbranchsqlfilter = string.Empty;
                 DataTable loDatatable;
 
-                if (loLdcommon.gcBranchid.Substring(0, 1).ToString() == "B")
+                if (loLdcommon.gcBranchid.Substring(0, 1) == "B")
                 {
                     if (loLdcommon.gcBranchid != "B99999")
                     {
@@ -358,7 +358,7 @@ namespace commonregister
                 {
                     if (Regex.Match(ex.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        lcLineNumber = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        lcLineNumber = ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error occurred: " + ex.Message + System.Environment.NewLine + "Error in " + MethodBase.GetCurrentMethod().Name + ":line " + lcLineNumber;
