@@ -57,9 +57,9 @@ namespace commonregister
                         if (loLdcommon.gnSubho == 1)
                         {
                             int v = 1;
-                            if (((loLdcommon.gaSubbranchho.Length <= 75) || (loLdcommon.gnIndividuallogin == 1)))
+                            if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcSubbranch_sql = $"  AND BOOKING.CBRANCHCODE IN(";
+                                lcSubbranch_sql = "  AND BOOKING.CBRANCHCODE IN(";
                                 v = 0;
                                 for (; v <= loLdcommon.gaSubbranchho.Length - 1; v++)
                                 {
@@ -84,7 +84,7 @@ namespace commonregister
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    lcFamily_sql = lcFamily_sql + $"  AND (";
+                                    lcFamily_sql = lcFamily_sql + "  AND (";
                                     v = 0;
                                     for (; v <= loLdcommon.gaSubbranchcode.Length - 1; v++)
                                     {

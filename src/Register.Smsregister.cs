@@ -238,7 +238,7 @@ namespace commonregister
 						lcStacktrace = exc.StackTrace.Substring(Regex.Match(exc.StackTrace,"line").Index + 6);  
 					}    
 				}
-				loLdcommon.gcErrormessage= "Error Occured : " + exc.Message + Environment.NewLine + " Function : " + MethodBase.GetCurrentMethod().Name +" Stack :" + lcStacktrace; ;
+				loLdcommon.gcErrormessage= "Error Occured : " + exc.Message + Environment.NewLine + " Function : " + MethodBase.GetCurrentMethod().Name +" Stack :" + lcStacktrace;
         if(loLdcommon.gcConn.State == ConnectionState.Open) 
 				  loLdcommon.gcConn.Close();
 
