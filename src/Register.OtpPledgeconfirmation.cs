@@ -18,9 +18,9 @@ namespace commonregister
 
         public DataTable getOtpPledgeconfirmation(int tnAngleselection, ldclasslibrary loLdcommon, DateTime tdStartdate, DateTime tdEnddate, String tcScripfilter, String tcClientfilter, Boolean tlIgnoredate, String tcRecordtype)
         {
-            String lsSql = string.Empty;
+            String lcSql = string.Empty;
             string lcBranchho = "";
-            string lcclnextquery = "";
+            string lcClientfilterquery = "";
             string lcShareclientfilter = "";
             List<OracleParameter> loFilterparams = new List<OracleParameter>();
             try
@@ -45,7 +45,7 @@ namespace commonregister
                 //Filter Non Head Branch
 
                 lcBranchho = "";
-                lcclnextquery = "";
+                lcClientfilterquery = "";
                 int i;
                 // Only head-office style branch ids that start with "H" are narrowed. "H00000" and
                 // ids that do not start with "H" see all branches. Substring throws on an empty
@@ -97,50 +97,50 @@ namespace commonregister
                             {
                                 i = 0;
 
-                                lcclnextquery += " And (";
+                                lcClientfilterquery += " And (";
 
                                 for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                 {
 
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcclnextquery = lcclnextquery + "(Familycode In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
+                                        lcClientfilterquery = lcClientfilterquery + "(Familycode In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcclnextquery = lcclnextquery + "(Subfamily In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
+                                        lcClientfilterquery = lcClientfilterquery + "(Subfamily In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcclnextquery = lcclnextquery + "(Dealercode In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
+                                        lcClientfilterquery = lcClientfilterquery + "(Dealercode In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcclnextquery = lcclnextquery + "(Cur_Dealercode In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
+                                        lcClientfilterquery = lcClientfilterquery + "(Cur_Dealercode In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
                                     }
                                     else if (loLdcommon.gnCrossdealerfilter == 1)
                                     {
-                                        lcclnextquery = lcclnextquery + "(Dealercode In ('" + (loLdcommon.gaSubbranchcode[i]) + "')"
+                                        lcClientfilterquery = lcClientfilterquery + "(Dealercode In ('" + (loLdcommon.gaSubbranchcode[i]) + "')"
                                                     + " OR Cur_Dealercode In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcclnextquery = lcclnextquery + "(Rm In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
+                                        lcClientfilterquery = lcClientfilterquery + "(Rm In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcclnextquery = lcclnextquery + "(Introducerid In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
+                                        lcClientfilterquery = lcClientfilterquery + "(Introducerid In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
                                     }
                                     else
                                     {
-                                        lcclnextquery = lcclnextquery + "(Brokid In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
+                                        lcClientfilterquery = lcClientfilterquery + "(Brokid In ('" + (loLdcommon.gaSubbranchcode[i]) + "'))";
                                     }
 
                                     //To Avoid One Extra Comma
                                     if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if ((loLdcommon.gaSubbranchcode[i + 1].Trim() != String.Empty))
-                                            lcclnextquery += " Or ";
+                                            lcClientfilterquery += " Or ";
                                         else
                                         {
                                             break;
@@ -148,7 +148,7 @@ namespace commonregister
                                         }
                                     }
                                 }
-                                lcclnextquery += ")";
+                                lcClientfilterquery += ")";
 
                             }
 
@@ -197,62 +197,62 @@ namespace commonregister
                     }
                 }
 
-                DataTable loTestdt = new DataTable();
-                lsSql = "Select emailsms As emailsms  ";
-                lsSql += " From   Systemsetup ";
-                lsSql += " Where  Eff_Todt = (Select Max(Z.Eff_Todt) As Eff_Todt ";
-                lsSql += " From Systemsetup Z ";
-                lsSql += " Where Z.Comp_Cd = Systemsetup.Comp_Cd ";
-                lsSql += " And Z.Financialyear = Systemsetup.Financialyear) ";
-                lsSql = lsSql + " And Comp_Cd = '" + loLdcommon.gcFirmnumber + "'";
-                lsSql = lsSql + " And Financialyear = '" + loLdcommon.gcFinancialyear + "'";
+                DataTable loSystemsetupdt = new DataTable();
+                lcSql = "Select emailsms As emailsms  ";
+                lcSql += " From   Systemsetup ";
+                lcSql += " Where  Eff_Todt = (Select Max(Z.Eff_Todt) As Eff_Todt ";
+                lcSql += " From Systemsetup Z ";
+                lcSql += " Where Z.Comp_Cd = Systemsetup.Comp_Cd ";
+                lcSql += " And Z.Financialyear = Systemsetup.Financialyear) ";
+                lcSql = lcSql + " And Comp_Cd = '" + loLdcommon.gcFirmnumber + "'";
+                lcSql = lcSql + " And Financialyear = '" + loLdcommon.gcFinancialyear + "'";
 
 
-                loLdcommon.moDataadapter = new OracleDataAdapter(lsSql, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
 
-                int i1 = loLdcommon.moDataadapter.Fill(loTestdt);
-                if (loTestdt.Rows.Count == 0)
+                int i1 = loLdcommon.moDataadapter.Fill(loSystemsetupdt);
+                if (loSystemsetupdt.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = "Right Not Found.";
                     if ((loLdcommon.gcConn.State == ConnectionState.Open))
                         loLdcommon.gcConn.Close();
-                    if (!(loTestdt == null))
+                    if (!(loSystemsetupdt == null))
                     {
-                        loTestdt.Dispose();
-                        loTestdt = null;
+                        loSystemsetupdt.Dispose();
+                        loSystemsetupdt = null;
                     }
                     return null;
                 }
-                string emailsms = string.Empty;
+                string lcEmailsmsfilter = string.Empty;
 
                 // The setting of the firm's latest Systemsetup row for the financial year; with no
                 // such row the check above returns null.
-                uint testflag = Convert.ToUInt32(loTestdt.Rows[0]["emailsms"]);
+                uint lnEmailsms = Convert.ToUInt32(loSystemsetupdt.Rows[0]["emailsms"]);
                 // Only the setting 5 and the default case give a non-empty fragment. The settings
                 // 2, 6, 7, 10 and 11 give an empty string. The fragment is used neither in the
                 // message query below nor in the mobile numbers it shows.
-                switch (testflag)
+                switch (lnEmailsms)
                 {
                     case 5:
-                        emailsms = "and (coalesce(c.mobileno,'')<>'' " + " Or Coalesce(M.Ent_SMSMobileNo,'')<>Coalesce(c.mobileno,'') ) "; //Mobile (Client Master)
+                        lcEmailsmsfilter = "and (coalesce(c.mobileno,'')<>'' " + " Or Coalesce(M.Ent_SMSMobileNo,'')<>Coalesce(c.mobileno,'') ) "; //Mobile (Client Master)
                         break;
 
                     case 6:
                     case 10:
                     case 11:
-                        emailsms = "";
+                        lcEmailsmsfilter = "";
                         break;
 
                     case 2:
-                        emailsms = "";
+                        lcEmailsmsfilter = "";
                         break;
 
                     case 7:
-                        emailsms = "";
+                        lcEmailsmsfilter = "";
                         break;
 
                     default:
-                        emailsms = "and (coalesce(c.mobileno,'')='' "
+                        lcEmailsmsfilter = "and (coalesce(c.mobileno,'')='' "
                                  + " Or Coalesce(c.Emailid,'') ='' 	)";
                         break;
 
@@ -261,7 +261,7 @@ namespace commonregister
 
 
 
-                lsSql = string.Empty;
+                lcSql = string.Empty;
 
                 string lcRecordtype = tcRecordtype.Trim().ToUpper();
 
@@ -285,23 +285,23 @@ namespace commonregister
                         break;
                 }
 
-                lsSql += " Select Clientname, MailId, M.Ent_Smsmobileno As Smsmobileno, Paagreementno, Scripcd ";
-                lsSql += " , Status, Msgid, Msgrefid, M.Printed, M.Flag, M.Filename, Entryid ";
-                lsSql += " From   Confirmationmessage M ";
-                lsSql = lsSql + " Left Join Client1 C On C.Cltcode=M.Cltcode And C.Comp_Cd = '" + loLdcommon.gcFirmnumber + "'";
-                lsSql += " Where  Status > 0 And Confirmationtype = 'PET' And Updatedby<>0 ";
-                lsSql = lsSql + " And M.Comp_Cd = '" + loLdcommon.gcFirmnumber + "'" + lcBranchho + lcclnextquery;
-                lsSql = lsSql + " " + lcShareclientfilter + " ";
+                lcSql += " Select Clientname, MailId, M.Ent_Smsmobileno As Smsmobileno, Paagreementno, Scripcd ";
+                lcSql += " , Status, Msgid, Msgrefid, M.Printed, M.Flag, M.Filename, Entryid ";
+                lcSql += " From   Confirmationmessage M ";
+                lcSql = lcSql + " Left Join Client1 C On C.Cltcode=M.Cltcode And C.Comp_Cd = '" + loLdcommon.gcFirmnumber + "'";
+                lcSql += " Where  Status > 0 And Confirmationtype = 'PET' And Updatedby<>0 ";
+                lcSql = lcSql + " And M.Comp_Cd = '" + loLdcommon.gcFirmnumber + "'" + lcBranchho + lcClientfilterquery;
+                lcSql = lcSql + " " + lcShareclientfilter + " ";
                 if (!tlIgnoredate)
                 {
                     // Both dates are sent as day text only, so any time part is dropped. The range
                     // is inclusive on both ends when Transdt holds midnight values.
-                    lsSql = lsSql + " And Transdt >= To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/MM/yyyy') ";
-                    lsSql = lsSql + " And Transdt <= To_Date('" + tdEnddate.ToString("dd/MM/yyyy") + "','dd/MM/yyyy') ";
+                    lcSql = lcSql + " And Transdt >= To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/MM/yyyy') ";
+                    lcSql = lcSql + " And Transdt <= To_Date('" + tdEnddate.ToString("dd/MM/yyyy") + "','dd/MM/yyyy') ";
                 }
-                lsSql += " Order By Clientname, Paagreementno, Scripcd ";
+                lcSql += " Order By Clientname, Paagreementno, Scripcd ";
 
-                OracleDataAdapter loConfadapter = new OracleDataAdapter(lsSql, loLdcommon.gcConn);
+                OracleDataAdapter loConfadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 // This must be on because the pScrip and pClt parameters are added in list order.
                 // Positional binding would only give the same result by chance.
                 loConfadapter.SelectCommand.BindByName = true;
@@ -336,29 +336,29 @@ namespace commonregister
                     loLdcommon.gcConn.Close();
                 // Clearing this means the catch block logs an empty query only if the failure
                 // happens after this point.
-                lsSql = null;
+                lcSql = null;
 
                 loLdcommon.gcErrormessage = "Record Count:" + loOtconfdt.Rows.Count.ToString();
                 return loOtconfdt;
             }
             catch (Exception ex)
             {
-                string error_line = string.Empty;
+                string lcErrorline = string.Empty;
                 // Takes the trailing ":line N" text of the stack trace for the message. The +6
                 // skips ":line". The text stays empty when there is no PDB line information.
                 if (Regex.IsMatch(ex.StackTrace, @":line\s+\d+$"))
                 {
                     if ((Regex.Match(ex.StackTrace, @":line\s+\d+$").Index > 0))
                     {
-                        error_line = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, @":line\s+\d+$").Index + 6);
+                        lcErrorline = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, @":line\s+\d+$").Index + 6);
                     }
                 }
-                loLdcommon.gcErrormessage = "Error : " + ex.Message + System.Environment.NewLine + "Source : " + MethodBase.GetCurrentMethod().Name + " Loc: " + error_line;
+                loLdcommon.gcErrormessage = "Error : " + ex.Message + System.Environment.NewLine + "Source : " + MethodBase.GetCurrentMethod().Name + " Loc: " + lcErrorline;
                 if ((loLdcommon.gcConn.State == ConnectionState.Open))
                     loLdcommon.gcConn.Close();
                 // The login IP is concatenated directly after the user id, with no separator
                 // between them.
-                loLdcommon.WriteToErrorLog("BLL.GetOtpPledgeconfirmation()", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lsSql);
+                loLdcommon.WriteToErrorLog("BLL.GetOtpPledgeconfirmation()", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);
                 return null;
             }
             finally
