@@ -44,8 +44,6 @@ namespace commonregister
 
                 //Filter Non Head Branch
 
-                lcBranchho = "";
-                lcClientfilterquery = "";
                 int i;
                 // Only head-office style branch ids that start with "H" are narrowed. "H00000" and
                 // ids that do not start with "H" see all branches. Substring throws on an empty
@@ -55,7 +53,6 @@ namespace commonregister
                 {
                     if (loLdcommon.gnSubho == 1)
                     {
-                        i = 1;
                         // A long sub-branch array switches to a subquery on Usersubbranches
                         // instead of a literal list. Individual logins always use the literal
                         // list.
@@ -95,7 +92,6 @@ namespace commonregister
                                  || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1
                                  || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                i = 0;
 
                                 lcClientfilterquery += " And (";
 
@@ -169,7 +165,6 @@ namespace commonregister
 
                 // Every filter fragment must start with "And" because the whole string goes after
                 // the fixed WHERE terms. Angle 1 means include and any other value means exclude.
-                lcShareclientfilter = "";
                 //Scrip Filters
                 if (!string.IsNullOrEmpty(tcScripfilter))
                 {
@@ -210,7 +205,7 @@ namespace commonregister
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
 
-                int i1 = loLdcommon.moDataadapter.Fill(loSystemsetupdt);
+                loLdcommon.moDataadapter.Fill(loSystemsetupdt);
                 if (loSystemsetupdt.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = "Right Not Found.";
@@ -313,8 +308,7 @@ namespace commonregister
                 loLdcommon.moDataadapter = loConfadapter;
                 DataTable loOtconfdt = new DataTable();
 
-                int i2 = loLdcommon.moDataadapter.Fill(loOtconfdt);
-                i = 0;
+                loLdcommon.moDataadapter.Fill(loOtconfdt);
                 for (i = 0; i <= loOtconfdt.Rows.Count - 1; i++)
                 {
                     // Only rows with a mobile number, flag 0 and Printed 0 get the note. A null
