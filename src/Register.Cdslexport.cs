@@ -35,12 +35,12 @@ namespace commonregister
                     try { DirectoryInfo di = Directory.CreateDirectory(lcExportpath); }
                     catch (Exception exc)
                     {
-                        string scanerror = string.Empty;
+                        string lcErrorline = string.Empty;
                         if (System.Text.RegularExpressions.Regex.IsMatch(exc.StackTrace, "Line"))
                         {
                             if (System.Text.RegularExpressions.Regex.Match(exc.StackTrace, "Line").Index > 0)
                             {
-                                scanerror = System.Convert.ToString(exc.StackTrace.Substring(exc.StackTrace.IndexOf("Commonregistery.dll", 0) + 6));
+                                lcErrorline = System.Convert.ToString(exc.StackTrace.Substring(exc.StackTrace.IndexOf("Commonregistery.dll", 0) + 6));
                             }
                         }
                         loLdcommon.gcErrormessage = "Root path ( " + lcExportpath + " ) is not available, Please contact Support Team";
@@ -73,7 +73,7 @@ namespace commonregister
 
                 lcSqlstring = "Select shortname from branch where regcode=''";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn); int llNewcount = loLdcommon.moDataadapter.Fill(loBranchshortnamedt);
-                int totalrec = 0; double totalvalue1 = 0; string fromregcode = "";
+                int totalrec = 0; double lnTotalvalue = 0; string fromregcode = "";
                 // First pass only counts eligible rows and keeps the last FROMREGCODE, so the file
                 // is created only when at least one transfer qualifies and its name is known
                 // before writing.
@@ -93,7 +93,7 @@ namespace commonregister
                             if (Convert.ToString(loXmltable.Rows[count]["FROMREGCODE"]).Substring(0, 2) != "50")
                             {
                                 totalrec++;
-                                totalvalue1 = totalvalue1 + Convert.ToDouble(loXmltable.Rows[count]["CDSLVALUE"]);
+                                lnTotalvalue = lnTotalvalue + Convert.ToDouble(loXmltable.Rows[count]["CDSLVALUE"]);
                                 fromregcode = Convert.ToString(loXmltable.Rows[count]["FROMREGCODE"]);
                             }
                         }
@@ -143,7 +143,7 @@ namespace commonregister
 
                     // The sequence number is zero padded to 5 and then to 8 in each detail line;
                     // e.g. 42 becomes "00000042".
-                    string ExeccountCorrected = bulkseqno.ToString().Trim().PadLeft(5, '0');
+                    string lcPaddedseqno = bulkseqno.ToString().Trim().PadLeft(5, '0');
                     loStreamwriter.WriteLine(@"01,0000,01");
                     // bulkcount is every row in the XML, while corrected_count counts only the
                     // written rows; both go to the file statistics.
@@ -151,7 +151,7 @@ namespace commonregister
                     int corrected_count = 0;
                     // The document number starts at 1 and rises only for written rows, so detail
                     // lines are numbered 000001, 000002 and so on with no gaps.
-                    int osmDocNumber = 1;
+                    int lnDocnumber = 1;
                     for (int count = 0; count <= loXmltable.Rows.Count - 1; count++)
                     {
                         if (Convert.ToString(loXmltable.Rows[count]["MILETYPE"]) == "1220")
@@ -163,17 +163,17 @@ namespace commonregister
                                     // The "{0:0000}" format pads CDSLVALUE to at least four digits
                                     // only when the value is numeric; a string value comes through
                                     // unchanged.
-                                    string correlationserialno = (String.Format("{0:0000}", loXmltable.Rows[count]["CDSLVALUE"])).Trim();
-                                    loStreamwriter.WriteLine(ExeccountCorrected.PadLeft(8, '0') + ","
+                                    string lcCdslvalue = (String.Format("{0:0000}", loXmltable.Rows[count]["CDSLVALUE"])).Trim();
+                                    loStreamwriter.WriteLine(lcPaddedseqno.PadLeft(8, '0') + ","
                                         + loLdcommon.gcUserid +
                                           ",01,"
                                         +
-                                          osmDocNumber.ToString().PadLeft(6, '0') + "," + Convert.ToString(loXmltable.Rows[count]["ISIN"]).Trim() + "," +
+                                          lnDocnumber.ToString().PadLeft(6, '0') + "," + Convert.ToString(loXmltable.Rows[count]["ISIN"]).Trim() + "," +
                                           Convert.ToString(loXmltable.Rows[count]["FROMREGCODE"]).Trim().PadRight(8, ' ').Substring(3, 5) + "," +
                                           Convert.ToString(loXmltable.Rows[count]["FROMACCTNO"]).Trim() + Convert.ToString(loXmltable.Rows[count]["FROMSUBACCTNO"]).Trim()
                                         + ","
                                         + Convert.ToString(loXmltable.Rows[count]["REASONCODE"]) + "," +
-                                          correlationserialno + ",,"
+                                          lcCdslvalue + ",,"
                                         + Convert.ToString(loXmltable.Rows[count]["TOREGCODE"]).Trim() +
                                           Convert.ToString(loXmltable.Rows[count]["TOACCTNO"]).Trim()
                                           + "10101,0000000000,"
@@ -181,7 +181,7 @@ namespace commonregister
                                         + @",,CS,10000,01,1,,,,1,"
                                         + Convert.ToString(loXmltable.Rows[count]["DPREF"]).Trim() + ",,,,,,,,,,,,,33)"
                                         );
-                                    osmDocNumber = osmDocNumber + 1;
+                                    lnDocnumber = lnDocnumber + 1;
                                     corrected_count = corrected_count + 1;
                                 }
                             }
@@ -205,16 +205,16 @@ namespace commonregister
             {
                 // The text after the first "Line" in the stack trace is taken as the line number
                 // shown in the error message.
-                string scanerror = string.Empty;
+                string lcErrorline = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(exc.StackTrace, "Line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(exc.StackTrace, "Line").Index > 0)
                     {
-                        scanerror = exc.StackTrace.Substring((int)System.Text.RegularExpressions.Regex.Match(exc.StackTrace, "Line").Index + 6);
+                        lcErrorline = exc.StackTrace.Substring((int)System.Text.RegularExpressions.Regex.Match(exc.StackTrace, "Line").Index + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + exc.Message + System.Environment.NewLine + "Trace: "
-                   + System.Reflection.MethodBase.GetCurrentMethod().Name + ",Line No " + scanerror;
+                   + System.Reflection.MethodBase.GetCurrentMethod().Name + ",Line No " + lcErrorline;
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                 loLdcommon.WriteToErrorLog("CDSLEXPORTERROR", exc.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber,
                    loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSqlstring);
