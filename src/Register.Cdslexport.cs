@@ -32,7 +32,7 @@ namespace commonregister
                 string lcExportpath; if (tcFilepath.Trim() == "") { lcExportpath = Path.GetTempPath(); } else { lcExportpath = tcFilepath.Trim(); }
                 if (!Directory.Exists(lcExportpath))
                 {
-                    try { DirectoryInfo di = Directory.CreateDirectory(lcExportpath); }
+                    try { Directory.CreateDirectory(lcExportpath); }
                     catch (Exception exc)
                     {
                         string lcErrorline = string.Empty;
@@ -61,7 +61,7 @@ namespace commonregister
                     return null;
                 }
                 DataTable loXmltable = new DataTable();
-                XmlReadMode xmlreadmode=loXmltable.ReadXml(tcXmlfilename);
+                loXmltable.ReadXml(tcXmlfilename);
                 // An XML file with no rows is treated as an error and returns null.
                 if (loXmltable.Rows.Count == 0)
                 {
@@ -72,7 +72,7 @@ namespace commonregister
                 DataTable loBranchshortnamedt = new DataTable();
 
                 lcSqlstring = "Select shortname from branch where regcode=''";
-                loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn); int llNewcount = loLdcommon.moDataadapter.Fill(loBranchshortnamedt);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn); loLdcommon.moDataadapter.Fill(loBranchshortnamedt);
                 int totalrec = 0; double lnTotalvalue = 0; string fromregcode = "";
                 // First pass only counts eligible rows and keeps the last FROMREGCODE, so the file
                 // is created only when at least one transfer qualifies and its name is known
@@ -136,7 +136,7 @@ namespace commonregister
                     lcSqlstring = "Select dd_bulk_txn_seq.nextval from dual";
 
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
-                    int loNewcount = loLdcommon.moDataadapter.Fill(loCounttable);
+                    loLdcommon.moDataadapter.Fill(loCounttable);
                     // Each file consumes one value of dd_bulk_txn_seq, so a failed run still uses
                     // up a sequence number.
                     int bulkseqno = System.Convert.ToInt32(loCounttable.Rows[0]["nextval"]);
