@@ -40,7 +40,7 @@ namespace commonregister
                         {
                             if (System.Text.RegularExpressions.Regex.Match(exc.StackTrace, "Line").Index > 0)
                             {
-                                lcErrorline = System.Convert.ToString(exc.StackTrace.Substring(exc.StackTrace.IndexOf("Commonregistery.dll", 0) + 6));
+                                lcErrorline = exc.StackTrace.Substring(exc.StackTrace.IndexOf("Commonregistery.dll", 0) + 6);
                             }
                         }
                         loLdcommon.gcErrormessage = "Root path ( " + lcExportpath + " ) is not available, Please contact Support Team";
@@ -102,7 +102,7 @@ namespace commonregister
                 }
                 DataTable loCounttable = new DataTable();
                 DataRow drRow = loBranchshortnamedt.NewRow();
-                string lcFilename = string.Empty; ;
+                string lcFilename = string.Empty;
 
                 // When no row qualifies, no file is written, the message is left unchanged and the
                 // branch table is still returned.
@@ -210,7 +210,7 @@ namespace commonregister
                 {
                     if (System.Text.RegularExpressions.Regex.Match(exc.StackTrace, "Line").Index > 0)
                     {
-                        lcErrorline = exc.StackTrace.Substring((int)System.Text.RegularExpressions.Regex.Match(exc.StackTrace, "Line").Index + 6);
+                        lcErrorline = exc.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(exc.StackTrace, "Line").Index + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + exc.Message + System.Environment.NewLine + "Trace: "
