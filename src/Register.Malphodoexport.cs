@@ -21,16 +21,16 @@ namespace commonregister
 
 
 
-            System.IO.StreamWriter gofilewrite = null;
-            System.IO.StreamWriter gofilewrite1 = null;
+            System.IO.StreamWriter loCnwriter = null;
+            System.IO.StreamWriter loEnwriter = null;
 
             string lcFilepath;
-            System.Data.DataTable lotemps4;
-            string lccfdatapath;
-            string lccfdatapath1;
+            System.Data.DataTable loFiletable;
+            string lcCnfilepath;
+            string lcEnfilepath;
 
 
-            System.Data.DataRow loTempr6;
+            System.Data.DataRow loPathrow;
             int lnrowid;
             System.Data.DataTable returnvalue;
 
@@ -41,7 +41,7 @@ namespace commonregister
                 {
                     loLdcommon.gcErrormessage = "connection is not open";
                     returnvalue = null;
-                    goto EndSteps2;
+                    goto EndSteps;
                 }
 
                 // On a 64-bit OS the process must also be 64-bit, or the method stops here.
@@ -56,11 +56,11 @@ namespace commonregister
                             loLdcommon.gcConn.Close();
                         }
                         returnvalue = null;
-                        goto EndSteps2;
+                        goto EndSteps;
                     }
                 }
 
-                string laGetstackname;
+                string lcErrorline;
 
                 // A blank or whitespace-only path falls back to the temp directory. A null path
                 // throws on Trim, and the outer catch then returns null.
@@ -76,7 +76,7 @@ namespace commonregister
                 if (System.IO.Directory.Exists(lcFilepath) == false)
                 {
 
-                    laGetstackname = string.Empty;
+                    lcErrorline = string.Empty;
                     try
                     {
 
@@ -84,12 +84,12 @@ namespace commonregister
                     }
                     catch (Exception ex)
                     {
-                        laGetstackname = string.Empty;
+                        lcErrorline = string.Empty;
                         if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line:+?[0-9]{1,3}"))
                         {
                             if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line:+?[0-9]{1,3}").Index > 0)
                             {
-                                laGetstackname = Convert.ToString(ex.StackTrace.Substring((ex.StackTrace.IndexOf("Line:", 0) + 6)));
+                                lcErrorline = Convert.ToString(ex.StackTrace.Substring((ex.StackTrace.IndexOf("Line:", 0) + 6)));
                             }
 
                         }
@@ -101,7 +101,7 @@ namespace commonregister
                             loLdcommon.gcConn.Close();
                         }
                         returnvalue = null;
-                        goto EndSteps2;
+                        goto EndSteps;
 
                     }
 
@@ -116,7 +116,7 @@ namespace commonregister
                         loLdcommon.gcConn.Close();
                     }
                     returnvalue = null;
-                    goto EndSteps2;
+                    goto EndSteps;
                 }
 
                 if (System.IO.File.Exists(tcXmlfilename) == false)
@@ -129,77 +129,77 @@ namespace commonregister
                         loLdcommon.gcConn.Close();
                     }
                     returnvalue = null;
-                    goto EndSteps2;
+                    goto EndSteps;
                 }
 
-                System.Data.DataTable lotemps = new System.Data.DataTable();
-                System.Data.XmlReadMode lcXmltable1 = lotemps.ReadXml(tcXmlfilename);
-                lccfdatapath = string.Empty;
-                lccfdatapath1 = string.Empty;
-                lotemps4 = new System.Data.DataTable();
+                System.Data.DataTable loXmltable = new System.Data.DataTable();
+                System.Data.XmlReadMode lcXmltable1 = loXmltable.ReadXml(tcXmlfilename);
+                lcCnfilepath = string.Empty;
+                lcEnfilepath = string.Empty;
+                loFiletable = new System.Data.DataTable();
                 // The 1=2 predicate returns no rows. The Fill only copies the malphad column
                 // layout, so the result table has a "cabousename" column to hold file paths.
                 lcSql = "select * from malphad where 1=2";
 
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
 
-                int xx = (loLdcommon.moDataadapter.Fill(lotemps4));
+                int xx = (loLdcommon.moDataadapter.Fill(loFiletable));
 
 
 
                 // GetTempPath already ends with a separator, so the added one doubles it, which
                 // the file system accepts. With user id "U1" the name is malphad_<yyyyMMdd>U1cn.dat. A
                 // second run by the same user on the same day overwrites the file.
-                lccfdatapath = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphad_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "cn.dat";
-                gofilewrite = new System.IO.StreamWriter(lccfdatapath);
+                lcCnfilepath = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphad_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "cn.dat";
+                loCnwriter = new System.IO.StreamWriter(lcCnfilepath);
 
-                lccfdatapath1 = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphad_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "en.dat";
-                gofilewrite1 = new System.IO.StreamWriter(lccfdatapath1);
+                lcEnfilepath = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphad_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "en.dat";
+                loEnwriter = new System.IO.StreamWriter(lcEnfilepath);
 
                 // Path rows are added before any record is read, so empty files are still listed.
                 // A successful call always returns four rows.
-                loTempr6 = lotemps4.NewRow();
-                loTempr6["cabousename"] = lccfdatapath;
-                lotemps4.Rows.Add(loTempr6);
+                loPathrow = loFiletable.NewRow();
+                loPathrow["cabousename"] = lcCnfilepath;
+                loFiletable.Rows.Add(loPathrow);
 
-                loTempr6 = lotemps4.NewRow();
-                loTempr6["cabousename"] = lccfdatapath1;
-                lotemps4.Rows.Add(loTempr6);
+                loPathrow = loFiletable.NewRow();
+                loPathrow["cabousename"] = lcEnfilepath;
+                loFiletable.Rows.Add(loPathrow);
 
                 lnrowid = 1;
                 // Only rows with ttype 2, ctype "15" after trimming, chktieup 0 and a nonzero
                 // amount are written.
-                for (int SR = 0; SR <= (lotemps.Rows.Count - 1); SR++)
+                for (int lnRow = 0; lnRow <= (loXmltable.Rows.Count - 1); lnRow++)
                 {
 
-                    if (System.Convert.ToInt32(lotemps.Rows[SR]["ttype"]) == 2)
+                    if (System.Convert.ToInt32(loXmltable.Rows[lnRow]["ttype"]) == 2)
                     {
-                        if (System.Convert.ToString(lotemps.Rows[SR]["ctype"]).Trim() == "15")
+                        if (System.Convert.ToString(loXmltable.Rows[lnRow]["ctype"]).Trim() == "15")
                         {
-                            if (System.Convert.ToInt16(lotemps.Rows[SR]["chktieup"]) == 0)
+                            if (System.Convert.ToInt16(loXmltable.Rows[lnRow]["chktieup"]) == 0)
                             {
-                                if (System.Convert.ToDouble(lotemps.Rows[SR]["theamount"]) != 0)
+                                if (System.Convert.ToDouble(loXmltable.Rows[lnRow]["theamount"]) != 0)
                                 {
                                     // Convert.ToString turns DBNull into an empty string, so a
                                     // null buyer code also lands in the cn correction list. A
                                     // whitespace-only code is not empty and goes to the en file.
-                                    if (string.IsNullOrEmpty(System.Convert.ToString(lotemps.Rows[SR]["th_buycode"])))
+                                    if (string.IsNullOrEmpty(System.Convert.ToString(loXmltable.Rows[lnRow]["th_buycode"])))
                                     {
-                                        gofilewrite.WriteLine("金额为：" + System.Convert.ToString(lotemps.Rows[SR]["theamount"]) + "\t"
-                                                                           + System.Convert.ToString(lotemps.Rows[SR]["theamount"]) + "\t"
-                                                                           + System.Convert.ToString(lotemps.Rows[SR]["serial"]).Trim() + "\t买受人/卖出人经纪人:\t"
-                                                                           + System.Convert.ToString(lotemps.Rows[SR]["fullname"]).Trim() + "\t请填写完整买受人经纪号！！！"
+                                        loCnwriter.WriteLine("金额为：" + System.Convert.ToString(loXmltable.Rows[lnRow]["theamount"]) + "\t"
+                                                                           + System.Convert.ToString(loXmltable.Rows[lnRow]["theamount"]) + "\t"
+                                                                           + System.Convert.ToString(loXmltable.Rows[lnRow]["serial"]).Trim() + "\t买受人/卖出人经纪人:\t"
+                                                                           + System.Convert.ToString(loXmltable.Rows[lnRow]["fullname"]).Trim() + "\t请填写完整买受人经纪号！！！"
                                                                           );
                                     }
                                     else
                                     {
                                         // The number is padded to 7 characters, so row 12 starts
                                         // "No:12      " with five pad spaces and one separator.
-                                        gofilewrite1.WriteLine("No:" + lnrowid.ToString().PadRight(7, ' ') + " "
-                                                                   + System.Convert.ToString(lotemps.Rows[SR]["th_buycode"])
-                                                                   + "       " + System.Convert.ToString(lotemps.Rows[SR]["th_sellcode"])
-                                                                   + "     " + System.Convert.ToString(lotemps.Rows[SR]["theamount"])
-                                                                   + "     " + System.Convert.ToString(lotemps.Rows[SR]["fullname"])
+                                        loEnwriter.WriteLine("No:" + lnrowid.ToString().PadRight(7, ' ') + " "
+                                                                   + System.Convert.ToString(loXmltable.Rows[lnRow]["th_buycode"])
+                                                                   + "       " + System.Convert.ToString(loXmltable.Rows[lnRow]["th_sellcode"])
+                                                                   + "     " + System.Convert.ToString(loXmltable.Rows[lnRow]["theamount"])
+                                                                   + "     " + System.Convert.ToString(loXmltable.Rows[lnRow]["fullname"])
                                                                    + "\t");
                                         // Only en lines are numbered, so numbering stays
                                         // consecutive even when cn lines are skipped.
@@ -218,61 +218,61 @@ namespace commonregister
 
                 // Closing flushes the buffered text before the variables are reused for the next
                 // pass.
-                if (gofilewrite != null)
+                if (loCnwriter != null)
                 {
-                    gofilewrite.Close();
+                    loCnwriter.Close();
                 }
 
-                if (gofilewrite1 != null)
+                if (loEnwriter != null)
                 {
-                    gofilewrite1.Close();
+                    loEnwriter.Close();
                 }
 
 
                 // The second pass writes the tie-up rows (chktieup not 0) to malphod_tieup_ names,
                 // with the same date and user suffix.
-                lccfdatapath = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphod_tieup_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "cn.dat";
-                gofilewrite = new System.IO.StreamWriter(lccfdatapath);
+                lcCnfilepath = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphod_tieup_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "cn.dat";
+                loCnwriter = new System.IO.StreamWriter(lcCnfilepath);
 
-                lccfdatapath1 = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphod_tieup_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "en.dat";
-                gofilewrite1 = new System.IO.StreamWriter(lccfdatapath1);
+                lcEnfilepath = lcFilepath + System.IO.Path.DirectorySeparatorChar + "malphod_tieup_" + System.DateTime.Now.ToString("yyyyMMdd") + loLdcommon.gcUserid.Trim() + "en.dat";
+                loEnwriter = new System.IO.StreamWriter(lcEnfilepath);
 
-                loTempr6 = lotemps4.NewRow();
-                loTempr6["cabousename"] = lccfdatapath;
-                lotemps4.Rows.Add(loTempr6);
+                loPathrow = loFiletable.NewRow();
+                loPathrow["cabousename"] = lcCnfilepath;
+                loFiletable.Rows.Add(loPathrow);
 
-                loTempr6 = lotemps4.NewRow();
-                loTempr6["cabousename"] = lccfdatapath1;
-                lotemps4.Rows.Add(loTempr6);
+                loPathrow = loFiletable.NewRow();
+                loPathrow["cabousename"] = lcEnfilepath;
+                loFiletable.Rows.Add(loPathrow);
 
                 // Numbering restarts at 1 for each en file.
                 lnrowid = 1;
-                for (int SR = 0; SR <= (lotemps.Rows.Count - 1); SR++)
+                for (int lnRow = 0; lnRow <= (loXmltable.Rows.Count - 1); lnRow++)
                 {
 
-                    if (System.Convert.ToInt32(lotemps.Rows[SR]["ttype"]) == 2)
+                    if (System.Convert.ToInt32(loXmltable.Rows[lnRow]["ttype"]) == 2)
                     {
-                        if (System.Convert.ToString(lotemps.Rows[SR]["ctype"]).Trim() == "15")
+                        if (System.Convert.ToString(loXmltable.Rows[lnRow]["ctype"]).Trim() == "15")
                         {
-                            if (System.Convert.ToInt16(lotemps.Rows[SR]["chktieup"]) != 0)
+                            if (System.Convert.ToInt16(loXmltable.Rows[lnRow]["chktieup"]) != 0)
                             {
-                                if (System.Convert.ToDouble(lotemps.Rows[SR]["theamount"]) != 0)
+                                if (System.Convert.ToDouble(loXmltable.Rows[lnRow]["theamount"]) != 0)
                                 {
-                                    if (string.IsNullOrEmpty(System.Convert.ToString(lotemps.Rows[SR]["th_buycode"])))
+                                    if (string.IsNullOrEmpty(System.Convert.ToString(loXmltable.Rows[lnRow]["th_buycode"])))
                                     {
-                                        gofilewrite.WriteLine("金额为：" + System.Convert.ToString(lotemps.Rows[SR]["theamount"]) + "\t"
-                                                                           + System.Convert.ToString(lotemps.Rows[SR]["theamount"]) + "\t"
-                                                                           + System.Convert.ToString(lotemps.Rows[SR]["serial"]).Trim() + "\t买受人/卖出人经纪人:\t"
-                                                                           + System.Convert.ToString(lotemps.Rows[SR]["fullname"]).Trim() + "\t请填写完整买受人经纪号！！！"
+                                        loCnwriter.WriteLine("金额为：" + System.Convert.ToString(loXmltable.Rows[lnRow]["theamount"]) + "\t"
+                                                                           + System.Convert.ToString(loXmltable.Rows[lnRow]["theamount"]) + "\t"
+                                                                           + System.Convert.ToString(loXmltable.Rows[lnRow]["serial"]).Trim() + "\t买受人/卖出人经纪人:\t"
+                                                                           + System.Convert.ToString(loXmltable.Rows[lnRow]["fullname"]).Trim() + "\t请填写完整买受人经纪号！！！"
                                                                           );
                                     }
                                     else
                                     {
-                                        gofilewrite1.WriteLine("No:" + lnrowid.ToString().PadRight(7, ' ') + " "
-                                                                   + System.Convert.ToString(lotemps.Rows[SR]["th_buycode"])
-                                                                   + "       " + System.Convert.ToString(lotemps.Rows[SR]["th_sellcode"])
-                                                                   + "     " + System.Convert.ToString(lotemps.Rows[SR]["theamount"])
-                                                                   + "     " + System.Convert.ToString(lotemps.Rows[SR]["fullname"])
+                                        loEnwriter.WriteLine("No:" + lnrowid.ToString().PadRight(7, ' ') + " "
+                                                                   + System.Convert.ToString(loXmltable.Rows[lnRow]["th_buycode"])
+                                                                   + "       " + System.Convert.ToString(loXmltable.Rows[lnRow]["th_sellcode"])
+                                                                   + "     " + System.Convert.ToString(loXmltable.Rows[lnRow]["theamount"])
+                                                                   + "     " + System.Convert.ToString(loXmltable.Rows[lnRow]["fullname"])
                                                                    + "\t");
                                         lnrowid++;
                                     }
@@ -287,68 +287,68 @@ namespace commonregister
 
                 }
 
-                if (gofilewrite != null)
+                if (loCnwriter != null)
                 {
-                    gofilewrite.Close();
+                    loCnwriter.Close();
                 }
 
-                if (gofilewrite1 != null)
+                if (loEnwriter != null)
                 {
-                    gofilewrite1.Close();
+                    loEnwriter.Close();
                 }
 
-                gofilewrite?.Dispose();
+                loCnwriter?.Dispose();
                 // Nulling the writers keeps the catch block from closing them a second time.
-                gofilewrite = null;
+                loCnwriter = null;
 
-                gofilewrite1?.Dispose();
-                gofilewrite1 = null;
+                loEnwriter?.Dispose();
+                loEnwriter = null;
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
 
-                loTempr6 = null;
-                lotemps?.Dispose();
-                lotemps = null;
+                loPathrow = null;
+                loXmltable?.Dispose();
+                loXmltable = null;
 
                 // This total counts file paths, not records written.
-                loLdcommon.gcErrormessage = "send finish total:" + lotemps4.Rows.Count.ToString();
-                returnvalue = lotemps4;
-                goto EndSteps2;
+                loLdcommon.gcErrormessage = "send finish total:" + loFiletable.Rows.Count.ToString();
+                returnvalue = loFiletable;
+                goto EndSteps;
 
             }
-            catch (Exception Ex)
+            catch (Exception ex)
             {
-                string laGetstackname = string.Empty;
-                if (System.Text.RegularExpressions.Regex.IsMatch(Ex.StackTrace, "line:+?[0-9]{1,3}"))
+                string lcErrorline = string.Empty;
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line:+?[0-9]{1,3}"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(Ex.StackTrace, "line:+?[0-9]{1,3}").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line:+?[0-9]{1,3}").Index > 0)
                     {
                         // Takes the stack trace text 6 characters past the match, to report where
                         // the failure happened.
-                        laGetstackname = Ex.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(Ex.StackTrace, "line:+?[0-9]{1,3}").Index + 6);
+                        lcErrorline = ex.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line:+?[0-9]{1,3}").Index + 6);
                     }
                 }
-                loLdcommon.gcErrormessage = "message :" + Ex.Message + Environment.NewLine + "function:"
-                                          + System.Reflection.MethodBase.GetCurrentMethod().Name + "\nline:" + laGetstackname;
+                loLdcommon.gcErrormessage = "message :" + ex.Message + Environment.NewLine + "function:"
+                                          + System.Reflection.MethodBase.GetCurrentMethod().Name + "\nline:" + lcErrorline;
 
-                if (gofilewrite != null)
+                if (loCnwriter != null)
                 {
-                    gofilewrite.Close();
+                    loCnwriter.Close();
                 }
 
-                if (gofilewrite1 != null)
+                if (loEnwriter != null)
                 {
-                    gofilewrite1.Close();
+                    loEnwriter.Close();
                 }
 
-                gofilewrite?.Dispose();
-                gofilewrite = null;
+                loCnwriter?.Dispose();
+                loCnwriter = null;
 
-                gofilewrite1?.Dispose();
-                gofilewrite1 = null;
+                loEnwriter?.Dispose();
+                loEnwriter = null;
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
@@ -356,9 +356,9 @@ namespace commonregister
                 }
 
                 // The user id and login IP are joined into a single log field.
-                loLdcommon.WriteToErrorLog("transfer:图檔匯出錯誤", Ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);
+                loLdcommon.WriteToErrorLog("transfer:图檔匯出錯誤", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);
                 returnvalue = null;
-                goto EndSteps2;
+                goto EndSteps;
 
             }
             finally
@@ -373,7 +373,7 @@ namespace commonregister
             }
 
 
-        EndSteps2:
+        EndSteps:
             return returnvalue;
 
 
