@@ -80,7 +80,7 @@ namespace commonregister
                     try
                     {
 
-                        System.IO.DirectoryInfo _directoryInfo3 = System.IO.Directory.CreateDirectory(lcFilepath);
+                        System.IO.Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception ex)
                     {
@@ -133,9 +133,7 @@ namespace commonregister
                 }
 
                 System.Data.DataTable loXmltable = new System.Data.DataTable();
-                System.Data.XmlReadMode lcXmltable1 = loXmltable.ReadXml(tcXmlfilename);
-                lcCnfilepath = string.Empty;
-                lcEnfilepath = string.Empty;
+                loXmltable.ReadXml(tcXmlfilename);
                 loFiletable = new System.Data.DataTable();
                 // The 1=2 predicate returns no rows. The Fill only copies the malphad column
                 // layout, so the result table has a "cabousename" column to hold file paths.
@@ -143,7 +141,7 @@ namespace commonregister
 
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
 
-                int xx = (loLdcommon.moDataadapter.Fill(loFiletable));
+                loLdcommon.moDataadapter.Fill(loFiletable);
 
 
 
