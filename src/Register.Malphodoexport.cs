@@ -89,7 +89,7 @@ namespace commonregister
                         {
                             if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line:+?[0-9]{1,3}").Index > 0)
                             {
-                                lcErrorline = Convert.ToString(ex.StackTrace.Substring((ex.StackTrace.IndexOf("Line:", 0) + 6)));
+                                lcErrorline = ex.StackTrace.Substring(ex.StackTrace.IndexOf("Line:", 0) + 6);
                             }
 
                         }
