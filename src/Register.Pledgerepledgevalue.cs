@@ -43,8 +43,8 @@ namespace commonregister
                 loCommand.BindByName = true;
                 loCommand.Parameters.Add(new OracleParameter("pfirmnumber", loLdcommon.gcFirmnumber));
 
-                string lccRptbranchhosearch = "";
-                string lccRptbranchsearch = "";
+                string lcRptbranchhosearch = "";
+                string lcRptbranchsearch = "";
 
                 // Only branch ids starting with "S", other than "SHO", get a branch restriction.
                 // Every other login sees all branches of the firm. gcBranchid must be non-empty,
@@ -55,32 +55,32 @@ namespace commonregister
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
-                            var loI = 1;
+                            var lnCounter = 1;
                             // With at most 75 sub-HO codes, or on an individual login, each code
                             // is bound as its own psubho parameter. With more codes, the filter
                             // falls back to the user id on the branch row.
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lccRptbranchhosearch = " and (";
-                                loI = 0;
+                                lcRptbranchhosearch = " and (";
+                                lnCounter = 0;
                                 // Each code becomes one psubhoN placeholder, joined by OR. A blank
                                 // next entry, or the last one, closes the group and ends the list,
                                 // so codes after a blank are ignored.
-                                for (loI = 0; loI <= loLdcommon.gaSubbranchho.Length - 1; loI++)
+                                for (lnCounter = 0; lnCounter <= loLdcommon.gaSubbranchho.Length - 1; lnCounter++)
                                 {
-                                    lccRptbranchhosearch = lccRptbranchhosearch + " b.chobranchcode = :psubho" + loI;
-                                    loCommand.Parameters.Add(new OracleParameter("psubho" + loI, loLdcommon.gaSubbranchho[loI]));
-                                    if (loI + 1 <= loLdcommon.gaSubbranchho.Length - 1)
+                                    lcRptbranchhosearch = lcRptbranchhosearch + " b.chobranchcode = :psubho" + lnCounter;
+                                    loCommand.Parameters.Add(new OracleParameter("psubho" + lnCounter, loLdcommon.gaSubbranchho[lnCounter]));
+                                    if (lnCounter + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
-                                        if (loLdcommon.gaSubbranchho[loI + 1].Trim() != string.Empty)
-                                            lccRptbranchhosearch += " OR";
+                                        if (loLdcommon.gaSubbranchho[lnCounter + 1].Trim() != string.Empty)
+                                            lcRptbranchhosearch += " OR";
                                         else
                                         {
-                                            lccRptbranchhosearch += ")";
+                                            lcRptbranchhosearch += ")";
                                             break;
                                         }
                                     }
-                                    else lccRptbranchhosearch += ")";
+                                    else lcRptbranchhosearch += ")";
                                 }
 
                                 // Only one hierarchy column is used for the sub-branch filter.
@@ -90,75 +90,75 @@ namespace commonregister
                                     loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1
                                     || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    loI = 0;
-                                    lccRptbranchsearch += " and (";
-                                    for (loI = 0; loI <= loLdcommon.gaSubbranchcode.Length - 1; loI++)
+                                    lnCounter = 0;
+                                    lcRptbranchsearch += " and (";
+                                    for (lnCounter = 0; lnCounter <= loLdcommon.gaSubbranchcode.Length - 1; lnCounter++)
                                     {
-                                        string lcSubbrparam = ":psubbr" + loI;
+                                        string lcSubbrparam = ":psubbr" + lnCounter;
                                         if (loLdcommon.gnFamilyfilter == 1)
-                                            lccRptbranchsearch = lccRptbranchsearch + " b.familybranchcode = " + lcSubbrparam;
+                                            lcRptbranchsearch = lcRptbranchsearch + " b.familybranchcode = " + lcSubbrparam;
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
-                                            lccRptbranchsearch = lccRptbranchsearch + " b.subfamilybranchcode= " + lcSubbrparam;
+                                            lcRptbranchsearch = lcRptbranchsearch + " b.subfamilybranchcode= " + lcSubbrparam;
                                         else if (loLdcommon.gnDealerfilter == 1)
-                                            lccRptbranchsearch = lccRptbranchsearch + " b.branchcode = " + lcSubbrparam;
+                                            lcRptbranchsearch = lcRptbranchsearch + " b.branchcode = " + lcSubbrparam;
                                         else if (loLdcommon.gnCurDealerfilter == 1)
-                                            lccRptbranchsearch = lccRptbranchsearch + " b.curbranchcode = " + lcSubbrparam;
+                                            lcRptbranchsearch = lcRptbranchsearch + " b.curbranchcode = " + lcSubbrparam;
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
-                                            lccRptbranchsearch = lccRptbranchsearch + " b.branchcode = " + lcSubbrparam + " or b.curbranchcode =" + lcSubbrparam;
+                                            lcRptbranchsearch = lcRptbranchsearch + " b.branchcode = " + lcSubbrparam + " or b.curbranchcode =" + lcSubbrparam;
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
-                                            lccRptbranchsearch = lccRptbranchsearch + " b.teambranchcode = " + lcSubbrparam;
+                                            lcRptbranchsearch = lcRptbranchsearch + " b.teambranchcode = " + lcSubbrparam;
                                         else if (loLdcommon.gnIntroducerfilter == 1)
-                                            lccRptbranchsearch = lccRptbranchsearch + " d.introducerbranchcode = " + lcSubbrparam;
+                                            lcRptbranchsearch = lcRptbranchsearch + " d.introducerbranchcode = " + lcSubbrparam;
                                         else
-                                            lccRptbranchsearch = lccRptbranchsearch + " b.relationbranchcode = " + lcSubbrparam;
-                                        loCommand.Parameters.Add(new OracleParameter("psubbr" + loI, loLdcommon.gaSubbranchcode[loI]));
-                                        if (loI + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
+                                            lcRptbranchsearch = lcRptbranchsearch + " b.relationbranchcode = " + lcSubbrparam;
+                                        loCommand.Parameters.Add(new OracleParameter("psubbr" + lnCounter, loLdcommon.gaSubbranchcode[lnCounter]));
+                                        if (lnCounter + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
-                                            if (loLdcommon.gaSubbranchcode[loI + 1].Trim() != string.Empty)
-                                                lccRptbranchsearch += " OR";
+                                            if (loLdcommon.gaSubbranchcode[lnCounter + 1].Trim() != string.Empty)
+                                                lcRptbranchsearch += " OR";
                                             else
                                             {
-                                                lccRptbranchsearch += ")";
+                                                lcRptbranchsearch += ")";
                                                 break;
                                             }
                                         }
-                                        else lccRptbranchsearch += ")";
+                                        else lcRptbranchsearch += ")";
                                     }
                                 }
                             }
                             else
                             {
                                 // This branch uses k and a aliases, so every query part that
-                                // appends lccRptbranchhosearch must join vhabranch as k.
-                                lccRptbranchhosearch = " and(";
-                                lccRptbranchhosearch = lccRptbranchhosearch + " k.firmnumber = :pfirmnumber and  a.userid = :puserid";
+                                // appends lcRptbranchhosearch must join vhabranch as k.
+                                lcRptbranchhosearch = " and(";
+                                lcRptbranchhosearch = lcRptbranchhosearch + " k.firmnumber = :pfirmnumber and  a.userid = :puserid";
                                 loCommand.Parameters.Add(new OracleParameter("puserid", loLdcommon.gcUserid));
-                                lccRptbranchhosearch += ") ";
+                                lcRptbranchhosearch += ") ";
                             }
                         }
                         else
                         {
-                            lccRptbranchhosearch = " and b.chobranchcode = :pbranchcode";
+                            lcRptbranchhosearch = " and b.chobranchcode = :pbranchcode";
                             loCommand.Parameters.Add(new OracleParameter("pbranchcode", loLdcommon.gcBranchcode));
                         }
                     }
                 }
 
-                string tcBondcode = String.Empty;
-                string tcPennydropcode = String.Empty;
+                string lcClientcodefilter = String.Empty;
+                string lcScripcodefilter = String.Empty;
 
                 // Client and security filters use instr, so the argument may hold several codes in
                 // one string. Example: "'C1','C2'" becomes "C1,C2" after the quotes are stripped,
                 // and it matches any row whose code appears inside that text.
                 if (!string.IsNullOrEmpty(tcClientcode))
                 {
-                    tcBondcode = @"and instr(:pclientcode,  a.credittrcode)>0 ";
+                    lcClientcodefilter = @"and instr(:pclientcode,  a.credittrcode)>0 ";
                     loCommand.Parameters.Add(new OracleParameter("pclientcode", tcClientcode.Replace("'", "")));
                 }
 
                 if (!string.IsNullOrEmpty(tcScripcode))
                 {
-                    tcPennydropcode = @"and instr( :pscripcode,  a.credittrcode)>0 ";
+                    lcScripcodefilter = @"and instr( :pscripcode,  a.credittrcode)>0 ";
                     loCommand.Parameters.Add(new OracleParameter("pscripcode", tcScripcode.Replace("'", "")));
                 }
 
@@ -206,11 +206,11 @@ namespace commonregister
                     // which are bound parameters.
                     sqlcommand = sqlcommand + @" and d1.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
-                    sqlcommand = sqlcommand + @"  " + lccRptbranchhosearch + lccRptbranchsearch;
+                    sqlcommand = sqlcommand + @"  " + lcRptbranchhosearch + lcRptbranchsearch;
                     // The client and security filter text is written against a.credittrcode. Here
                     // it is rewritten to the scrip-master alias c, because this block has several
                     // tables named near a.
-                    sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "c.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "c.trcode") + @" ";
+                    sqlcommand = sqlcommand + @" " + lcClientcodefilter.Replace("a.credittrcode", "c.trcode") + @" " + lcScripcodefilter.Replace("a.credittrcode", "c.trcode") + @" ";
                     sqlcommand += @")
                a group by a.credittrcode
         union all
@@ -226,7 +226,7 @@ namespace commonregister
                     sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @"    ";
-                    sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "d.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "d.trcode") + @" ";
+                    sqlcommand = sqlcommand + @" " + lcClientcodefilter.Replace("a.credittrcode", "d.trcode") + @" " + lcScripcodefilter.Replace("a.credittrcode", "d.trcode") + @" ";
                     sqlcommand += @"
 and a.transtype = 'R'  
            group by a.credittrcode
@@ -247,7 +247,7 @@ left join vhapackettrail db3 on
                     sqlcommand = sqlcommand + @"   ";
                     // The movement table itself is aliased a here, so the filter text is used
                     // unchanged.
-                    sqlcommand = sqlcommand + @" " + tcBondcode + @" " + tcPennydropcode + @" ";
+                    sqlcommand = sqlcommand + @" " + lcClientcodefilter + @" " + lcScripcodefilter + @" ";
                     sqlcommand += @"
 and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty) a
      group by credittrcode
@@ -288,8 +288,8 @@ and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty) a
                     sqlcommand = sqlcommand + @" a.firmnumber = :pfirmnumber";
                     sqlcommand = sqlcommand + @" and d.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
-                    sqlcommand = sqlcommand + @"  " + lccRptbranchhosearch + lccRptbranchsearch;
-                    sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "c.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "c.trcode") + @" ";
+                    sqlcommand = sqlcommand + @"  " + lcRptbranchhosearch + lcRptbranchsearch;
+                    sqlcommand = sqlcommand + @" " + lcClientcodefilter.Replace("a.credittrcode", "c.trcode") + @" " + lcScripcodefilter.Replace("a.credittrcode", "c.trcode") + @" ";
                     sqlcommand += @")
                a group by a.credittrcode
         union all
@@ -306,7 +306,7 @@ and a.transtype = 'R' and a.movementtype = 'R' group by a.credittrcode,a.qty) a
                     sqlcommand = sqlcommand + @" and a.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @"    ";
-                    sqlcommand = sqlcommand + @" " + tcBondcode.Replace("a.credittrcode", "d.trcode") + @" " + tcPennydropcode.Replace("a.credittrcode", "d.trcode") + @" ";
+                    sqlcommand = sqlcommand + @" " + lcClientcodefilter.Replace("a.credittrcode", "d.trcode") + @" " + lcScripcodefilter.Replace("a.credittrcode", "d.trcode") + @" ";
                     sqlcommand += @"
 and a.transtype = 'R'   
            group by a.credittrcode
@@ -326,7 +326,7 @@ left join vhapackettrail db3 on
                     sqlcommand = sqlcommand + @" and db4.documentdate between '" + tdStartdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @" and '" + tdEnddate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     sqlcommand = sqlcommand + @"   ";
-                    sqlcommand = sqlcommand + @" " + tcBondcode + @" " + tcPennydropcode + @" ";
+                    sqlcommand = sqlcommand + @" " + lcClientcodefilter + @" " + lcScripcodefilter + @" ";
                     sqlcommand += @"
 and a.transtype = 'R' group by a.credittrcode,a.qty) a
      group by credittrcode
@@ -395,10 +395,10 @@ and a.transtype = 'R' group by a.credittrcode,a.qty) a
                 loCommand.CommandText = sqlcommand;
                 loCommand.Connection = loLdcommon.gcConn;
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                DataTable pledgerange = new DataTable();
+                DataTable loPledgetable = new DataTable();
                 // Fill opens the connection if needed and returns it to its prior state. The
                 // explicit close below covers the case where it was already open.
-                int lnTotalrows = loLdcommon.moDataadapter.Fill(pledgerange);
+                int lnTotalrows = loLdcommon.moDataadapter.Fill(loPledgetable);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
 
@@ -407,8 +407,8 @@ and a.transtype = 'R' group by a.credittrcode,a.qty) a
 
                 // On success, gcErrormessage carries the row count, so callers that read it after
                 // the call see this text rather than an error.
-                loLdcommon.gcErrormessage = "Number of rows : " + pledgerange.Rows.Count.ToString();
-                return pledgerange;
+                loLdcommon.gcErrormessage = "Number of rows : " + loPledgetable.Rows.Count.ToString();
+                return loPledgetable;
             }
 
             catch (Exception loErr)
