@@ -62,7 +62,6 @@ namespace commonregister
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcRptbranchhosearch = " and (";
-                                lnCounter = 0;
                                 // Each code becomes one psubhoN placeholder, joined by OR. A blank
                                 // next entry, or the last one, closes the group and ends the list,
                                 // so codes after a blank are ignored.
@@ -90,7 +89,6 @@ namespace commonregister
                                     loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1
                                     || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    lnCounter = 0;
                                     lcRptbranchsearch += " and (";
                                     for (lnCounter = 0; lnCounter <= loLdcommon.gaSubbranchcode.Length - 1; lnCounter++)
                                     {
@@ -163,8 +161,6 @@ namespace commonregister
                 }
 
                
-                sqlcommand = string.Empty;
-
                 // The two layouts differ in the date source. Mode 1 dates transfers by the
                 // packet-trail segment (d1). Other modes use the slip-analysis segment (d). Mode 1
                 // sums movement quantity per distinct qty, while other modes sum every movement
@@ -398,7 +394,7 @@ and a.transtype = 'R' group by a.credittrcode,a.qty) a
                 DataTable loPledgetable = new DataTable();
                 // Fill opens the connection if needed and returns it to its prior state. The
                 // explicit close below covers the case where it was already open.
-                int lnTotalrows = loLdcommon.moDataadapter.Fill(loPledgetable);
+                loLdcommon.moDataadapter.Fill(loPledgetable);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
 
