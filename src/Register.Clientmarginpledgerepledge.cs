@@ -52,7 +52,7 @@ namespace commonregister
 
                         if (loLdcommon.gnSubho == 1)
                         {
-                            int lnJloop = 0;
+                            int lnCounter = 0;
                             // Up to 75 sub branches, or any individual login, are listed one by
                             // one. Above that, the list is replaced by a lookup of the user's
                             // branches in all_branch.
@@ -60,16 +60,16 @@ namespace commonregister
                             {
                                 lcBranchFilter = " AND ( ";
 
-                                for (lnJloop = 0; lnJloop <= loLdcommon.gaSubbranchho.Length - 1; lnJloop++)
+                                for (lnCounter = 0; lnCounter <= loLdcommon.gaSubbranchho.Length - 1; lnCounter++)
                                 {
-                                    lcBranchFilter = lcBranchFilter + "  BRANCHID IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnJloop]) + "') ";
+                                    lcBranchFilter = lcBranchFilter + "  BRANCHID IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnCounter]) + "') ";
 
                                     // Entries are joined with OR until the next entry is blank or the
                                     // last entry; there the group is closed and the loop stops, so
                                     // blanks mark the end of the used part of the array.
-                                    if (lnJloop + 1 <= loLdcommon.gaSubbranchho.Length - 1)//last value checking
+                                    if (lnCounter + 1 <= loLdcommon.gaSubbranchho.Length - 1)//last value checking
                                     {
-                                        if (loLdcommon.gaSubbranchho[lnJloop + 1].Trim() != string.Empty)
+                                        if (loLdcommon.gaSubbranchho[lnCounter + 1].Trim() != string.Empty)
                                         {
                                             lcBranchFilter = lcBranchFilter + " OR ";
                                         }
@@ -86,47 +86,47 @@ namespace commonregister
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1|| loLdcommon.gnCurDealerfilter == 1)//Need to get additional dealer filter logins (all dealer logins)
                                 {
-                                    lnJloop = 0;
+                                    lnCounter = 0;
                                     lcBranchFilter = lcBranchFilter + " AND ( ";
 
                                     // Only one column is used for all codes. The flags are checked
                                     // in this order: family, sub family, dealer, current dealer,
                                     // team leader, introducer. If none of these is set,
                                     // relationship manager is used.
-                                    for (lnJloop = 0; lnJloop <= loLdcommon.gaSubbranchcode.Length - 1; lnJloop++)
+                                    for (lnCounter = 0; lnCounter <= loLdcommon.gaSubbranchcode.Length - 1; lnCounter++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  FAMILY_CODE IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  FAMILY_CODE IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCounter]) + "') ";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  SUB_FAMILY_CODE IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  SUB_FAMILY_CODE IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCounter]) + "') ";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  DEALER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  DEALER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCounter]) + "') ";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  CURRENT_DEALER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  CURRENT_DEALER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCounter]) + "') ";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  TEAM_LEADER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  TEAM_LEADER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCounter]) + "') ";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  INTRODUCER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  INTRODUCER_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCounter]) + "') ";
                                         }
                                         else//Relationship manager
                                         {
-                                            lcBranchFilter = lcBranchFilter + "  RELATIONSHIP_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnJloop]) + "') ";
+                                            lcBranchFilter = lcBranchFilter + "  RELATIONSHIP_CD IN ('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnCounter]) + "') ";
                                         }
 
-                                        if (lnJloop + 1 <= loLdcommon.gaSubbranchcode.Length - 1)//last value checking
+                                        if (lnCounter + 1 <= loLdcommon.gaSubbranchcode.Length - 1)//last value checking
                                         {
-                                            if (loLdcommon.gaSubbranchcode[lnJloop + 1].Trim() != string.Empty)
+                                            if (loLdcommon.gaSubbranchcode[lnCounter + 1].Trim() != string.Empty)
                                             {
                                                 lcBranchFilter = lcBranchFilter + " OR ";
                                             }
@@ -264,17 +264,17 @@ namespace commonregister
 
             catch (Exception ex)
             {
-                int intline = 0;
+                int lnLine = 0;
                 // The parsed number is the digits after the first ":line " in the stack trace. It
                 // stays 0 when the trace has no line information.
                 if (Regex.IsMatch(ex.StackTrace, @":line \d+"))
                 {
                     if (Regex.Match(ex.StackTrace, @":line \d+").Index > 0)
                     {
-                        intline = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
+                        lnLine = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
-                loLdcommon.gcErrormessage = "ERROR:" + ex.Message + Environment.NewLine + "ERROR in :" + MethodBase.GetCurrentMethod().Name + " : LINE :" + intline.ToString();
+                loLdcommon.gcErrormessage = "ERROR:" + ex.Message + Environment.NewLine + "ERROR in :" + MethodBase.GetCurrentMethod().Name + " : LINE :" + lnLine.ToString();
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSQL);
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
