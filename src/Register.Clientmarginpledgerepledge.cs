@@ -86,7 +86,6 @@ namespace commonregister
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1|| loLdcommon.gnCurDealerfilter == 1)//Need to get additional dealer filter logins (all dealer logins)
                                 {
-                                    lnCounter = 0;
                                     lcBranchFilter = lcBranchFilter + " AND ( ";
 
                                     // Only one column is used for all codes. The flags are checked
@@ -233,7 +232,7 @@ namespace commonregister
              
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSQL, loLdcommon.gcConn);
                 DataTable loTable = new DataTable();
-                int Records = loLdcommon.moDataadapter.Fill(loTable);
+                loLdcommon.moDataadapter.Fill(loTable);
                 // An empty result is reported as null with "No data found!", the same as a
                 // failure, so callers tell them apart only by the message.
                 if (loTable.Rows.Count == 0)
