@@ -13,7 +13,7 @@ namespace commonregister
    public partial class Register: BllDisposable
 
 	    {
-        #region POOL_2052_2051_Adopt business logic 
+        #region Clientmarginpledgerepledge
         public DataTable getClientmarginpledgerepledge(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, System.DateTime tdStartdate, System.DateTime tdEnddate, string tcPledgeeidfilter, int tnPledgeunpledge)
         {
 
