@@ -40,9 +40,9 @@ namespace commonregister
                     }
                 }
 
-                DataTable laDatatable = new DataTable();
+                DataTable loDatatable = new DataTable();
                 String lcBranchstring = "";
-                string tcSubbranchstring = "";
+                string lcSubbranchstring = "";
 
                 Int32 lnCounter = 0;
 
@@ -93,41 +93,41 @@ namespace commonregister
                             {
                                 lnCounter = 0;
 
-                                tcSubbranchstring = tcSubbranchstring + clsResource_1100.cn24;
+                                lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn24;
                                 for (lnCounter = 0; lnCounter <= (loLdcommon.gaSubbranchcode.Length - 1); lnCounter++)
                                 {
                                     //Family filter
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        tcSubbranchstring = tcSubbranchstring + clsResource_1100.cn47 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
+                                        lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn47 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        tcSubbranchstring = tcSubbranchstring + clsResource_1100.cn1011 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
+                                        lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn1011 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        tcSubbranchstring = tcSubbranchstring + clsResource_1100.cn47 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
+                                        lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn47 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        tcSubbranchstring = tcSubbranchstring + clsResource_1100.cn48 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
+                                        lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn48 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
                                     }
                                     else if (loLdcommon.gnCrossdealerfilter == 1)
                                     {
-                                        tcSubbranchstring = tcSubbranchstring + clsResource_1100.cn47 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn49 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
+                                        lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn47 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn49 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        tcSubbranchstring = tcSubbranchstring + clsResource_1100.cn50 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
+                                        lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn50 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        tcSubbranchstring = tcSubbranchstring + clsResource_1100.cn52 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
+                                        lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn52 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
                                     }
                                     else
                                     {
-                                        tcSubbranchstring = tcSubbranchstring + clsResource_1100.cn53 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
+                                        lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn53 + loLdcommon.gaSubbranchcode[lnCounter] + clsResource_1100.cn41;
                                     }
 
                                     //| Addonwards adding subbranches condition
@@ -135,11 +135,11 @@ namespace commonregister
                                     {
                                         if (loLdcommon.gaSubbranchcode[lnCounter + 1].Trim() != string.Empty)
                                         {
-                                            tcSubbranchstring = tcSubbranchstring + clsResource_1100.cn42;
+                                            lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn42;
                                         }
                                         else
                                         {
-                                            tcSubbranchstring = tcSubbranchstring + clsResource_1100.cn43;
+                                            lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn43;
                                             break;
                                         }
                                     }
@@ -168,7 +168,7 @@ namespace commonregister
                             lcStringQry = lcStringQry + clsResource_1100.cn58;
                             lcStringQry = lcStringQry + clsResource_1100.cn59 + loLdcommon.gcFirmnumber + clsResource_1100.cn41;
                             lcStringQry = lcStringQry + clsResource_1100.cn60 + tdUptodate.ToString(clsResource_1100.cn63) + clsResource_1100.cn62;
-                            lcStringQry = lcStringQry + clsResource_1100.cn64 + lcBranchstring + tcSubbranchstring;
+                            lcStringQry = lcStringQry + clsResource_1100.cn64 + lcBranchstring + lcSubbranchstring;
                             lcStringQry = lcStringQry + clsResource_1100.cn65;
                             lcStringQry = lcStringQry + clsResource_1100.cn66;
                             lcStringQry = lcStringQry + clsResource_1100.cn67;
@@ -181,7 +181,7 @@ namespace commonregister
                             lcStringQry = lcStringQry + clsResource_1100.cn74;
                             lcStringQry = lcStringQry + clsResource_1100.cn77 + loLdcommon.gcFirmnumber + clsResource_1100.cn78;
                             lcStringQry = lcStringQry + clsResource_1100.cn79;
-                            lcStringQry = lcStringQry + tcMainstring + tcSubstring + lcBranchstring + tcSubbranchstring;
+                            lcStringQry = lcStringQry + tcMainstring + tcSubstring + lcBranchstring + lcSubbranchstring;
                             lcStringQry = lcStringQry + clsResource_1100.cn80;
                             lcStringQry = lcStringQry + clsResource_1100.cn81;
 
@@ -198,7 +198,7 @@ namespace commonregister
                             lcStringQry = lcStringQry + clsResource_1100.cn58;
                             lcStringQry = lcStringQry + clsResource_1100.cn59 + loLdcommon.gcFirmnumber + clsResource_1100.cn41;
                             lcStringQry = lcStringQry + clsResource_1100.cn60 + tdUptodate.ToString(clsResource_1100.cn63) + clsResource_1100.cn62;
-                            lcStringQry = lcStringQry + clsResource_1100.cn64 + lcBranchstring + tcSubbranchstring;
+                            lcStringQry = lcStringQry + clsResource_1100.cn64 + lcBranchstring + lcSubbranchstring;
                             lcStringQry = lcStringQry + clsResource_1100.cn65;
                             lcStringQry = lcStringQry + clsResource_1100.cn66;
                             lcStringQry = lcStringQry + clsResource_1100.cn67;
@@ -217,17 +217,17 @@ namespace commonregister
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcStringQry, loLdcommon.gcConn);
-                Int32 xrows = loLdcommon.moDataadapter.Fill(laDatatable);
+                Int32 xrows = loLdcommon.moDataadapter.Fill(loDatatable);
                 lcStringQry = null;
 
-                loLdcommon.gcErrormessage = clsResource_1100.cn8 + laDatatable.Rows.Count.ToString();
+                loLdcommon.gcErrormessage = clsResource_1100.cn8 + loDatatable.Rows.Count.ToString();
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
 
-                return laDatatable;
+                return loDatatable;
             }
             catch (Exception ex)
             {
