@@ -48,7 +48,6 @@ namespace commonregister
 
                 #region Branchwise Filter
 
-                lcBranchstring = "";
                 if (loLdcommon.gcBranchid.Substring(0, 1) == clsResource_1100.cn4)
                 {
                     if (loLdcommon.gcBranchid != clsResource_1100.cn21)
@@ -58,12 +57,10 @@ namespace commonregister
                         {
                             //' If Length of Subbranch Head office, filter is not checked then all Subbranches are passed
                             //' Else all Selected Subbranches which are passed
-                            lnCounter = 0;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcBranchstring = clsResource_1100.cn24;
 
-                                lnCounter = 0;
                                 for (lnCounter = 0; lnCounter <= (loLdcommon.gaSubbranchho.Length - 1); lnCounter++)
                                 {
                                     lcBranchstring = lcBranchstring + clsResource_1100.cn1027 + loLdcommon.gaSubbranchho[lnCounter] + clsResource_1100.cn41;
@@ -91,8 +88,6 @@ namespace commonregister
                             //Subbranchwise Filter
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                lnCounter = 0;
-
                                 lcSubbranchstring = lcSubbranchstring + clsResource_1100.cn24;
                                 for (lnCounter = 0; lnCounter <= (loLdcommon.gaSubbranchcode.Length - 1); lnCounter++)
                                 {
@@ -217,7 +212,7 @@ namespace commonregister
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcStringQry, loLdcommon.gcConn);
-                Int32 xrows = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 lcStringQry = null;
 
                 loLdcommon.gcErrormessage = clsResource_1100.cn8 + loDatatable.Rows.Count.ToString();
