@@ -55,8 +55,8 @@ namespace commonregister
                         //If logged in User is Head Office
                         if (loLdcommon.gnSubho == 1)
                         {
-                            //' If Length of Subbranch Head office, filter is not checked then all Subbranches are passed
-                            //' Else all Selected Subbranches which are passed
+                            // If Length of Subbranch Head office, filter is not checked then all Subbranches are passed
+                            // Else all Selected Subbranches which are passed
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcBranchstring = clsResource_1100.cn24;
