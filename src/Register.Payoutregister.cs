@@ -45,8 +45,8 @@ namespace commonregister
                         return null;
                     }
                 }
-                String lcFamilyselectionsalesreturn = "";
-                String lcFamilyselectionsalesmaster = "";
+                String lcBranchfilter = "";
+                String lcSubbranchfilter = "";
                 // Only branch ids beginning with "A" set a branch filter here. "ALL" leaves both
                 // filter strings empty.
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "A")
@@ -61,26 +61,26 @@ namespace commonregister
                             // subquery on user_branch_mapping, which keeps the SQL text short.
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcFamilyselectionsalesreturn = @" IN (";
+                                lcBranchfilter = @" IN (";
                                 // The list stops at the first blank entry or the last one, which
                                 // also closes the parenthesis. For example, ["B1","B2",""] gives " IN
                                 // ('B1','B2')".
                                 for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
-                                    lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + @"'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + @"'";
+                                    lcBranchfilter = lcBranchfilter + @"'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[i]) + @"'";
                                     if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[i + 1].Trim() != String.Empty)
                                         {
-                                            lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + ",";
+                                            lcBranchfilter = lcBranchfilter + ",";
                                         }
                                         else
                                         {
-                                            lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + @")";
+                                            lcBranchfilter = lcBranchfilter + @")";
                                             break;
                                         }
                                     }
-                                    else lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + @")";
+                                    else lcBranchfilter = lcBranchfilter + @")";
                                 }
 
                                 // Only the first set flag in this order picks the column: family,
@@ -91,54 +91,54 @@ namespace commonregister
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
                                     i = 0;
-                                    lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @" IN (";
+                                    lcSubbranchfilter = lcSubbranchfilter + @" IN (";
                                     for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(subbranch_code) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
+                                            lcSubbranchfilter = lcSubbranchfilter + @"upper(subbranch_code) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(sub_family_code) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
+                                            lcSubbranchfilter = lcSubbranchfilter + @"upper(sub_family_code) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(approval_customer_code) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
+                                            lcSubbranchfilter = lcSubbranchfilter + @"upper(approval_customer_code) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(delar_code) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
+                                            lcSubbranchfilter = lcSubbranchfilter + @"upper(delar_code) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(approval_customer_code) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"') AND upper(cross_trf_branch_code)=upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
+                                            lcSubbranchfilter = lcSubbranchfilter + @"upper(approval_customer_code) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"') AND upper(cross_trf_branch_code)=upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(team_leader) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
+                                            lcSubbranchfilter = lcSubbranchfilter + @"upper(team_leader) in (upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')) ";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(introducer) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
+                                            lcSubbranchfilter = lcSubbranchfilter + @"upper(introducer) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
                                         }
                                         else
                                         {
-                                            lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @"upper(customer_branch_code) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
+                                            lcSubbranchfilter = lcSubbranchfilter + @"upper(customer_branch_code) = upper('" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[i]) + @"')";
                                         }
                                         if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
                                             if (loLdcommon.gaSubbranchcode[i + 1].Trim() != String.Empty)
                                             {
-                                                lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @",";
+                                                lcSubbranchfilter = lcSubbranchfilter + @",";
                                             }
                                             else
                                             {
-                                                lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @")";
+                                                lcSubbranchfilter = lcSubbranchfilter + @")";
                                                 break;
                                             }
                                         }
-                                        else lcFamilyselectionsalesmaster = lcFamilyselectionsalesmaster + @")";
+                                        else lcSubbranchfilter = lcSubbranchfilter + @")";
                                     }
                                 }
                             }
@@ -147,16 +147,16 @@ namespace commonregister
                                 // The subquery form starts with " (SELECT", not " IN (", so the
                                 // later Replace leaves it untouched. It is then written as "in
                                 // (SELECT ...)".
-                                lcFamilyselectionsalesreturn = @" (SELECT branch_code FROM user_branch_mapping WHERE";
-                                lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + " firm_code =(select firm_code from firm_master where firm_id='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + @"') and User_id='" + EscapeSqlLiteral(loLdcommon.gcUserid) + @"'";
-                                lcFamilyselectionsalesreturn = lcFamilyselectionsalesreturn + @")";
+                                lcBranchfilter = @" (SELECT branch_code FROM user_branch_mapping WHERE";
+                                lcBranchfilter = lcBranchfilter + " firm_code =(select firm_code from firm_master where firm_id='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + @"') and User_id='" + EscapeSqlLiteral(loLdcommon.gcUserid) + @"'";
+                                lcBranchfilter = lcBranchfilter + @")";
                             }
                         }
                         else
                         {
                             // Without sub-branch head-office mode, the filter is the user's own
                             // branch code only.
-                            lcFamilyselectionsalesreturn = @" IN ('" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + @"')";
+                            lcBranchfilter = @" IN ('" + EscapeSqlLiteral(loLdcommon.gcBranchcode) + @"')";
                         }
                     }
                 }
@@ -440,7 +440,7 @@ from(select trnh_A.FIRM_ID firmcode,
 			               ,'A'
  					       ,'ALL' FROM DUAL) BMT ON BMT.metal_type_code = CASE WHEN nvl(trnd_A.metal_type_code, '@') = '@' AND daing.metal_short_code IS NOT NULL THEN TRIM(daing.metal_short_code) ELSE trnd_A.metal_type_code END
 		      INNER JOIN BRANCH_SUBMETAL BST ON BST.submetal_id = trnh_CHD.kachaorjuna
-		WHERE upper(trnh_A.TRANSACTION_STATUS) != 'CANCEL' AND trunc(trnh_A.transaction_date) = TO_DATE('" + tdTransactiondate.ToString("yyyy/MM/dd") + @"', 'yyyy/MM/dd') and trnh_A.firm_id = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + @"' " + (lcFamilyselectionsalesreturn == "" ? "" : " and trnh_A.branch_code in" + lcFamilyselectionsalesreturn.Replace(" IN (", " (")) + @"
+		WHERE upper(trnh_A.TRANSACTION_STATUS) != 'CANCEL' AND trunc(trnh_A.transaction_date) = TO_DATE('" + tdTransactiondate.ToString("yyyy/MM/dd") + @"', 'yyyy/MM/dd') and trnh_A.firm_id = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + @"' " + (lcBranchfilter == "" ? "" : " and trnh_A.branch_code in" + lcBranchfilter.Replace(" IN (", " (")) + @"
 		GROUP BY trnh_A.firm_id ,MRR_PUNCHNO ,trnh_A.punchorder ,trnh_A.branch_code ,MRR_CODE ,names.CUSTOMER_GST ,names.CUSTOMER_NAME ,names.cust_ref_code ,names.CUST_REF_CODE ,names.INTRODUCER ,names.locality_id ,DOCKET_NUMBER ,ITEM_NAME ,daing.item_id ,PURITY ,CRAFT_ID ,STOCK_TYPE ,trnd_A.LABOUR_AMT ,trnd_A.CGST_AMT ,trnd_A.SGST_AMT ,trnd_A.IGST_AMT ,trnd_A.STONE_AMT ,names.PRIMARY_CONTACT ,names.introducer_code ,BMT.metal_id ,BST.SUBMETAL ,daing.sort_id ,daing.SORT_DESCRIPTION ,daing.dtl_id ,uselot.lot_id ,daing.stock_short_code ,lcstate.new_state_code,trnh_CHD.per_gram,CASE WHEN levr.link_code IN ('13','25','26') THEN levr.reference_code ELSE NULL END,CASE WHEN levr.link_code IN ('13','25','26') THEN (SELECT customer_name || CASE WHEN nvl(DEALER_TYPE,'A') = 'A' THEN ' (In House Dealer)' ELSE NULL END FROM customer_master WHERE cust_ref_code = levr.reference_code AND active = 'Y' and rownum = '1') ELSE NULL END,CASE WHEN levr.link_code IN ('4') THEN (CASE WHEN levr.reference_code IS NOT NULL THEN levr.reference_code ELSE sll.sold_cust END) ELSE NULL END,trnh_CHD.PURITYCODE)trnh_A
 		GROUP BY firmcode ,MRR_CODE ,entryid ,branch_code ,punchorder ,docket_number ,customer_gst ,cust_ref_code ,customer_name ,customer_id ,introducer ,introducer_name ,locality ,itemname ,item_id ,purity ,craftcode ,itemtype ,labouramount ,current_dealer ,current_dealer_name ,sold_dealer ,primary_contact ,metalcode ,submetal ,sort_id ,sort_description ,designation";
 
@@ -463,20 +463,20 @@ from(select trnh_A.FIRM_ID firmcode,
             }
             catch (Exception exc)
             {
-                string lcErrormessage = string.Empty;
+                string lcErrorlocation = string.Empty;
                 // Keeps the stack-trace text starting six characters past the first " in" match. A
-                // match at index 0 is skipped, and lcErrormessage stays empty when nothing
+                // match at index 0 is skipped, and lcErrorlocation stays empty when nothing
                 // matches.
                 if (System.Text.RegularExpressions.Regex.IsMatch(exc.StackTrace, " [Ii]n *"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(exc.StackTrace, " [Ii]n *").Index > 0)
                     {
-                        lcErrormessage = exc.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(exc.StackTrace, " [Ii]n *").Index + 6);
+                        lcErrorlocation = exc.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(exc.StackTrace, " [Ii]n *").Index + 6);
                     }
                 }
                 // The message combines the exception text, this method's name and the trimmed
                 // trace location.
-                loLdcommon.gcErrormessage = "Error has occurred while retrieving data from Database\r\n" + exc.Message + Environment.NewLine + "Error Location:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "->" + lcErrormessage;
+                loLdcommon.gcErrormessage = "Error has occurred while retrieving data from Database\r\n" + exc.Message + Environment.NewLine + "Error Location:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "->" + lcErrorlocation;
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
