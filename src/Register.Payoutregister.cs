@@ -90,7 +90,6 @@ namespace commonregister
                                 // list the same way as above.
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    i = 0;
                                     lcSubbranchfilter = lcSubbranchfilter + @" IN (";
                                     for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                     {
@@ -447,8 +446,7 @@ from(select trnh_A.FIRM_ID firmcode,
                 // The adapter is kept on loLdcommon, so the finally block can dispose it through
                 // the same reference.
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcmd, loLdcommon.gcConn);
-                Int32 recordcount = 0;
-                recordcount = loLdcommon.moDataadapter.Fill(table);
+                loLdcommon.moDataadapter.Fill(table);
                 // The connection is closed as soon as Fill completes, before the status text is
                 // built.
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
