@@ -13,7 +13,7 @@ namespace commonregister
    public partial class Register: BllDisposable
 
 	    {
-        #region Clientmarginpledgerepledge
+        #region POOL_2052_2051_Adopt business logic 
         public DataTable getClientmarginpledgerepledge(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, System.DateTime tdStartdate, System.DateTime tdEnddate, string tcPledgeeidfilter, int tnPledgeunpledge)
         {
 
