@@ -10,6 +10,7 @@ namespace commonregister
 {
     public partial class Register : BLL.BllDisposable
     {
+        //#33272 start........
         public DataTable getPledgerepledgevalue(int tnAngleselection,DateTime tdStartdate, DateTime tdEnddate ,ldclasslibrary loLdcommon,DateTime tdMarketdate,int tnAddmethod,bool tlMobile,string tcClientcode,string tcScripcode, DateTime tdVardate)
         {
             string sqlcommand = string.Empty;
@@ -440,5 +441,6 @@ and a.transtype = 'R' group by a.credittrcode,a.qty) a
             }
 
         }
+        //#33272 end........
     }
 }
