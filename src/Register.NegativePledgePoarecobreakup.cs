@@ -177,16 +177,16 @@ namespace commonregister
             }
             catch (Exception ex)
             {
-                string lnerr_occured_Row_index = string.Empty;
+                string lcErrorline = string.Empty;
                 if (Regex.IsMatch(ex.StackTrace, "line "))
                 {
                     if (Regex.Match(ex.StackTrace, "line ").Index > 0)
                     {
-                        lnerr_occured_Row_index = ex.StackTrace.Substring((Regex.Match(ex.StackTrace, "line ").Index + 6));
+                        lcErrorline = ex.StackTrace.Substring((Regex.Match(ex.StackTrace, "line ").Index + 6));
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Error Getting Datas in Function: NegativePladegePoarecobreakup" + ex.Message + Environment.NewLine + "Error Occured Function:" + System.Reflection.MethodBase.GetCurrentMethod().Name + " Error Occured Ln No: " + lnerr_occured_Row_index;
+                loLdcommon.gcErrormessage = "Error Getting Datas in Function: NegativePladegePoarecobreakup" + ex.Message + Environment.NewLine + "Error Occured Function:" + System.Reflection.MethodBase.GetCurrentMethod().Name + " Error Occured Ln No: " + lcErrorline;
                 if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
 
                 loLdcommon.WriteToErrorLog("DA Register Service Reports ", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);
