@@ -46,7 +46,6 @@ namespace commonregister
                         if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                         {
                             lcbranchwhere = " and branchho in (";
-                            lncnt = 0;
                             for (lncnt = 0; lncnt <= loLdcommon.gaSubbranchho.Length - 1; lncnt++)
                             {
                                 lcbranchwhere = lcbranchwhere + ":pbranchho" + lncnt + ", ";
@@ -69,7 +68,6 @@ namespace commonregister
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 ||
                                 loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                lncnt = 0;
                                 lcsubbranchwhere = lcsubbranchwhere + " and (";
                                 for (lncnt = 0; lncnt <= loLdcommon.gaSubbranchcode.Length - 1; lncnt++)
                                 {
