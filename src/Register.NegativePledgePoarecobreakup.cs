@@ -153,9 +153,6 @@ namespace commonregister
                 lcSql = lcSql + "  and da.dealer in (select dm.dealer from da_dealermaster dm inner join productmaster pm on pm.productgroup=dm.familyname  ";
                 lcSql = lcSql + "  left outer join firmusers fu on fu.dealer=dm.dealer where dm.firmnumber=:pfirmnumber) ";
                 lcSql = lcSql + " and to_date(to_char(da.regn_date,'dd/mm/yyyy'),'dd/mm/yyyy') >= add_months(trunc(to_date('" + tdTransactiondate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')),-12) " + lcbranchwhere + lcsubbranchwhere;
-                // The statement ends here: the text that followed spliced in pieces of other queries (a reminder
-                // band with no SELECT, a breakup over an undefined "da", a select list with no FROM, a loan-details
-                // query) that could form no statement with it.
 
                 #endregion
 
