@@ -214,7 +214,7 @@ namespace commonregister
                 loCommand.CommandText = lcSqlstring;
                 loCommand.Connection = loLdcommon.gcConn;
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                int aa = loLdcommon.moDataadapter.Fill(dt);
+                loLdcommon.moDataadapter.Fill(dt);
                 loLdcommon.gcConn.Close();
                 lcSqlstring = null;
                 loLdcommon.gcErrormessage = "Client Transactions Generated Successfully ! No of Records Found " + dt.Rows.Count.ToString();
