@@ -26,7 +26,7 @@ namespace commonregister
             string tcMachineIP,
             DateTime tdExecutiondate)
         {
-            DataTable loDtzipfile = new DataTable();
+            DataTable loDtMarginreqfile = new DataTable();
             string lcSql = string.Empty;
             OracleTransaction myTransaction = null;
             var myCommand = loLdcommon.gcConn.CreateCommand();
@@ -100,39 +100,39 @@ namespace commonregister
                 // ReadXml infers the columns from the file. A row lacking any column read below,
                 // or holding a value that will not convert, throws inside the loop and ends in the
                 // catch.
-                XmlReadMode loXmlReadmode = loDtzipfile.ReadXml(tcMarginreqfile);
-                DataTable loDtMain = new DataTable();
+                XmlReadMode loXmlReadmode = loDtMarginreqfile.ReadXml(tcMarginreqfile);
+                DataTable loDtSrvtime = new DataTable();
                 DataTable loDt = new DataTable();
 
                 // Every list gets one entry per XML row in the same order. Position i of each list
                 // is sent together as bound row i, so the lists must stay the same length.
-                for (int lnRow = 0; lnRow <= loDtzipfile.Rows.Count - 1; lnRow++)
+                for (int lnRow = 0; lnRow <= loDtMarginreqfile.Rows.Count - 1; lnRow++)
                 {
-                    loDtMain = new DataTable();
+                    loDtSrvtime = new DataTable();
                     long lnPledgeSeqNo = 0;
                     lcSql = "Select LdCommon.Fn_Get_SrvTime SrvTime from Dual";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                    int lnRecords = loLdcommon.moDataadapter.Fill(loDtMain);
+                    int lnRecords = loLdcommon.moDataadapter.Fill(loDtSrvtime);
                     // This is one database round trip per XML row, and its server time value
                     // becomes that row's pledge id.
-                    lnPledgeSeqNo = Convert.ToInt64(loDtMain.Rows[0]["SrvTime"]);
-                    lcClientCodes.Add(Convert.ToString(loDtzipfile.Rows[lnRow]["ClientCode"]));
-                    lcScripType.Add(Convert.ToString(loDtzipfile.Rows[lnRow]["ScripType"]));
-                    lcScripCode.Add(Convert.ToString(loDtzipfile.Rows[lnRow]["ScripCode"]));
+                    lnPledgeSeqNo = Convert.ToInt64(loDtSrvtime.Rows[0]["SrvTime"]);
+                    lcClientCodes.Add(Convert.ToString(loDtMarginreqfile.Rows[lnRow]["ClientCode"]));
+                    lcScripType.Add(Convert.ToString(loDtMarginreqfile.Rows[lnRow]["ScripType"]));
+                    lcScripCode.Add(Convert.ToString(loDtMarginreqfile.Rows[lnRow]["ScripCode"]));
                     // Both dates come from the caller's execution date, not from the file.
                     ldAvailableDate.Add(tdExecutiondate);
                     ldApprovedDate.Add(tdExecutiondate);
-                    lnQuantity.Add(Convert.ToDouble(loDtzipfile.Rows[lnRow]["Quantity"]));
+                    lnQuantity.Add(Convert.ToDouble(loDtMarginreqfile.Rows[lnRow]["Quantity"]));
                     // The branch quantity is a copy of the file's Quantity.
-                    lnQuantityBranch.Add(Convert.ToDouble(loDtzipfile.Rows[lnRow]["Quantity"]));
+                    lnQuantityBranch.Add(Convert.ToDouble(loDtMarginreqfile.Rows[lnRow]["Quantity"]));
                     lnPledgeId.Add(lnPledgeSeqNo);
 
-                    lcTransStatus.Add(Convert.ToString(loDtzipfile.Rows[lnRow]["TransStatus"]));
-                    lcMarginType.Add(Convert.ToString(loDtzipfile.Rows[lnRow]["MarginType"]));
-                    lcPledgeDealer.Add(Convert.ToString(loDtzipfile.Rows[lnRow]["Pledgedealer"]));
-                    lcSecurityStatus.Add(Convert.ToString(loDtzipfile.Rows[lnRow]["SecurityStatus"]));
-                    lnSerialNo.Add(Convert.ToInt64(loDtzipfile.Rows[lnRow]["SrNo"]));
-                    lnPledgeSerialNo.Add(Convert.ToInt64(loDtzipfile.Rows[lnRow]["Pledgerejectcode"]));
+                    lcTransStatus.Add(Convert.ToString(loDtMarginreqfile.Rows[lnRow]["TransStatus"]));
+                    lcMarginType.Add(Convert.ToString(loDtMarginreqfile.Rows[lnRow]["MarginType"]));
+                    lcPledgeDealer.Add(Convert.ToString(loDtMarginreqfile.Rows[lnRow]["Pledgedealer"]));
+                    lcSecurityStatus.Add(Convert.ToString(loDtMarginreqfile.Rows[lnRow]["SecurityStatus"]));
+                    lnSerialNo.Add(Convert.ToInt64(loDtMarginreqfile.Rows[lnRow]["SrNo"]));
+                    lnPledgeSerialNo.Add(Convert.ToInt64(loDtMarginreqfile.Rows[lnRow]["Pledgerejectcode"]));
                 }
 
                 OracleParameter ClientCodeParam = new OracleParameter("CLIENTCODE", OracleDbType.Char);
@@ -148,7 +148,7 @@ namespace commonregister
                 OracleParameter QuantityBranchParam = new OracleParameter("QUANTITYBR", OracleDbType.Double);
                 OracleParameter SrNoParam = new OracleParameter("SERIALNO", OracleDbType.Int64);
                 OracleParameter PledgeSerialNoParam = new OracleParameter("PLEDGESERIALNO", OracleDbType.Int64);
-                OracleParameter PledgeId = new OracleParameter("PLEDGEID", OracleDbType.NChar);
+                OracleParameter PledgeIdParam = new OracleParameter("PLEDGEID", OracleDbType.NChar);
 
                 OracleParameter FirmNumberParam = new OracleParameter("FIRMNUMBER", OracleDbType.Varchar2);
                 OracleParameter UserIdParam = new OracleParameter("USERID", OracleDbType.Varchar2);
@@ -161,7 +161,7 @@ namespace commonregister
 
                 // Formatting and then parsing keeps only the calendar day. An execution time of
                 // 14:30 becomes midnight of the same day.
-                DateTime ltExecutiondate = DateTime.ParseExact(tdExecutiondate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), "dd/MM/yyyy", new CultureInfo("en-US"));
+                DateTime ldExecutiondate = DateTime.ParseExact(tdExecutiondate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), "dd/MM/yyyy", new CultureInfo("en-US"));
 
                 // For a file with no rows the update is skipped, yet the empty transaction is
                 // still committed and the method reports success.
@@ -176,7 +176,7 @@ namespace commonregister
                     lcSql = lcSql + " AND FirmNumber=:FIRMNUMBER";
                     // The date goes into the SQL text rather than a bind variable because it is
                     // the same for every array-bound row.
-                    lcSql += " AND ExecutionDate=To_Date('" + ltExecutiondate.ToString("dd/MM/yyyy").Substring(0, 10) + "','dd/mm/yyyy')";
+                    lcSql += " AND ExecutionDate=To_Date('" + ldExecutiondate.ToString("dd/MM/yyyy").Substring(0, 10) + "','dd/mm/yyyy')";
                     lcSql = lcSql + " And USERID=:USERID and Userip_Address=:USERIPADDRESS";
 
                     myCommand.CommandType = System.Data.CommandType.Text;
@@ -203,7 +203,7 @@ namespace commonregister
                     ApprovedDateParam.Value = ldApprovedDate.ToArray();
                     QuantityParam.Value = lnQuantity.ToArray();
                     QuantityBranchParam.Value = lnQuantityBranch.ToArray();
-                    PledgeId.Value = lnPledgeId.ToArray();
+                    PledgeIdParam.Value = lnPledgeId.ToArray();
                     SrNoParam.Value = lnSerialNo.ToArray();
                     PledgeSerialNoParam.Value = lnPledgeSerialNo.ToArray();
 
@@ -225,7 +225,7 @@ namespace commonregister
                     myCommand.Parameters.Add(ApprovedDateParam);
                     myCommand.Parameters.Add(QuantityParam);
                     myCommand.Parameters.Add(QuantityBranchParam);
-                    myCommand.Parameters.Add(PledgeId);
+                    myCommand.Parameters.Add(PledgeIdParam);
                     myCommand.Parameters.Add(SrNoParam);
                     myCommand.Parameters.Add(PledgeSerialNoParam);
 
@@ -243,12 +243,12 @@ namespace commonregister
                 myCommand?.Parameters?.Clear();
                 myCommand?.Dispose();
                 myCommand = null;
-                loDtzipfile?.Rows?.Clear();
-                loDtzipfile?.Dispose();
+                loDtMarginreqfile?.Rows?.Clear();
+                loDtMarginreqfile?.Dispose();
                 loDt?.Rows?.Clear();
                 loDt?.Dispose();
-                loDtMain?.Rows?.Clear();
-                loDtMain?.Dispose();
+                loDtSrvtime?.Rows?.Clear();
+                loDtSrvtime?.Dispose();
                 lcSql = null;
                 ClientCodeParam?.Dispose();
                 ScripTypeParam?.Dispose();
@@ -258,7 +258,7 @@ namespace commonregister
                 QuantityParam?.Dispose();
                 QuantityBranchParam?.Dispose();
                 AvailableDateParam?.Dispose();
-                PledgeId?.Dispose();
+                PledgeIdParam?.Dispose();
                 ApprovedDateParam?.Dispose();
                 FirmNumberParam?.Dispose();
                 UserIdParam?.Dispose();
@@ -272,7 +272,7 @@ namespace commonregister
                 QuantityParam = null;
                 QuantityBranchParam = null;
                 AvailableDateParam = null;
-                PledgeId = null;
+                PledgeIdParam = null;
                 ApprovedDateParam = null;
                 FirmNumberParam = null;
                 UserIdParam = null;
@@ -281,18 +281,18 @@ namespace commonregister
             }
             catch (Exception ex)
             {
-                int LineNumber = 0;
-                // Takes the digits after the first ":line " in the stack trace. LineNumber stays 0
+                int lnLinenumber = 0;
+                // Takes the digits after the first ":line " in the stack trace. lnLinenumber stays 0
                 // when the trace carries no line information.
                 if (Regex.IsMatch(ex.StackTrace, @":line (\d+)"))
                 {
                     if (Regex.Match(ex.StackTrace, @":line (\d+)").Index > 0)
                     {
-                        LineNumber = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
+                        lnLinenumber = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error - " + ex.Message + System.Environment.NewLine +
-                "Calling Function - " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number - " + LineNumber.ToString();
+                "Calling Function - " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number - " + lnLinenumber.ToString();
 
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage,
                     loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
