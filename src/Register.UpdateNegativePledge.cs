@@ -100,7 +100,7 @@ namespace commonregister
                 // ReadXml infers the columns from the file. A row lacking any column read below,
                 // or holding a value that will not convert, throws inside the loop and ends in the
                 // catch.
-                XmlReadMode loXmlReadmode = loDtMarginreqfile.ReadXml(tcMarginreqfile);
+                loDtMarginreqfile.ReadXml(tcMarginreqfile);
                 DataTable loDtSrvtime = new DataTable();
                 DataTable loDt = new DataTable();
 
@@ -112,7 +112,7 @@ namespace commonregister
                     long lnPledgeSeqNo = 0;
                     lcSql = "Select LdCommon.Fn_Get_SrvTime SrvTime from Dual";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                    int lnRecords = loLdcommon.moDataadapter.Fill(loDtSrvtime);
+                    loLdcommon.moDataadapter.Fill(loDtSrvtime);
                     // This is one database round trip per XML row, and its server time value
                     // becomes that row's pledge id.
                     lnPledgeSeqNo = Convert.ToInt64(loDtSrvtime.Rows[0]["SrvTime"]);
@@ -233,7 +233,7 @@ namespace commonregister
                     myCommand.Parameters.Add(UserIdParam);
                     myCommand.Parameters.Add(UserIpParam);
 
-                    int lnExecuteNonQuery = myCommand.ExecuteNonQuery();
+                    myCommand.ExecuteNonQuery();
                 }
                 // Commit comes before any disposal. Everything after it only releases objects and
                 // does not affect the stored data.
