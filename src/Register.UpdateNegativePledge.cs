@@ -210,8 +210,8 @@ namespace commonregister
                     // Values that are the same for every row still need one copy per row under
                     // array binding. For 3 XML rows this yields a 3-element array holding the same
                     // firm number three times.
-                    FirmNumberParam.Value = Enumerable.Repeat(Convert.ToString(loLdcommon.gcFirmnumber), lcClientCodes.Count()).ToArray();
-                    UserIdParam.Value = Enumerable.Repeat(Convert.ToString(loLdcommon.gcUserid), lcClientCodes.Count()).ToArray();
+                    FirmNumberParam.Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, lcClientCodes.Count()).ToArray();
+                    UserIdParam.Value = Enumerable.Repeat(loLdcommon.gcUserid, lcClientCodes.Count()).ToArray();
                     UserIpParam.Value = Enumerable.Repeat(tcMachineIP, lcClientCodes.Count()).ToArray();
 
                     myCommand.Parameters.Add(AvailableDateParam);
