@@ -14,7 +14,7 @@ namespace commonregister
     {
         public DataTable getMarginPledgeregister(int tnAngleselection, ldclasslibrary loLdcommon, DateTime tdStartdate, DateTime tdEnddate, string tcScripfilter, string tcClientfilter, bool tlIgnoredate, string tcRecordtype)
         {
-            string lcQry = string.Empty, lcCondition, lcCondition1, lcTemp;
+            string lcQry = string.Empty, lcBranchcondition, lcSubbranchcondition, lcFilter;
             DataTable loRegister;
             List<OracleParameter> loParams = new List<OracleParameter>();
 
@@ -41,27 +41,27 @@ namespace commonregister
                 }
                 #endregion
                 #region Condition
-                lcCondition = "";
-                lcCondition1 = "";
+                lcBranchcondition = "";
+                lcSubbranchcondition = "";
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "B")
                 {
                     if (loLdcommon.gcBranchid != "B0016")
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
-                            int i1 = 1;
+                            int i = 1;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcCondition = " and (a.branch in (";
+                                lcBranchcondition = " and (a.branch in (";
                                 #region Array
-                                for (i1 = 0; i1 <= loLdcommon.gaSubbranchho.Length - 1; i1++)
+                                for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
-                                    lcCondition = lcCondition + "'" + loLdcommon.gaSubbranchho[i1] + "'";
-                                    if (i1 + 1 <= loLdcommon.gaSubbranchho.Length - 1)
+                                    lcBranchcondition = lcBranchcondition + "'" + loLdcommon.gaSubbranchho[i] + "'";
+                                    if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
-                                        if (loLdcommon.gaSubbranchho[i1 + 1].Trim() != string.Empty)
+                                        if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                         {
-                                            lcCondition = lcCondition + ",";
+                                            lcBranchcondition = lcBranchcondition + ",";
                                         }
                                         else
                                         {
@@ -69,54 +69,54 @@ namespace commonregister
                                         }
                                     }
                                 }
-                                lcCondition = lcCondition + ")) ";
+                                lcBranchcondition = lcBranchcondition + ")) ";
                                 #endregion
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    i1 = 0;
-                                    lcCondition1 = lcCondition1 + " and (";
+                                    i = 0;
+                                    lcSubbranchcondition = lcSubbranchcondition + " and (";
 
                                     #region loop
-                                    for (i1 = 0; i1 <= loLdcommon.gaSubbranchcode.Length - 1; i1++)
+                                    for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "a.familycode in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcSubbranchcondition = lcSubbranchcondition + "a.familycode in (" + "'" + loLdcommon.gaSubbranchcode[i] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "a.subfamily in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcSubbranchcondition = lcSubbranchcondition + "a.subfamily in (" + "'" + loLdcommon.gaSubbranchcode[i] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "a.dealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcSubbranchcondition = lcSubbranchcondition + "a.dealer in (" + "'" + loLdcommon.gaSubbranchcode[i] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "a.currdealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcSubbranchcondition = lcSubbranchcondition + "a.currdealer in (" + "'" + loLdcommon.gaSubbranchcode[i] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "a.dealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")" + " and a.currdealer in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcSubbranchcondition = lcSubbranchcondition + "a.dealer in (" + "'" + loLdcommon.gaSubbranchcode[i] + "'" + ")" + " and a.currdealer in (" + "'" + loLdcommon.gaSubbranchcode[i] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "a.teamleader in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcSubbranchcondition = lcSubbranchcondition + "a.teamleader in (" + "'" + loLdcommon.gaSubbranchcode[i] + "'" + ")";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcCondition1 = lcCondition1 + "a.introducercode in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcSubbranchcondition = lcSubbranchcondition + "a.introducercode in (" + "'" + loLdcommon.gaSubbranchcode[i] + "'" + ")";
                                         }
                                         else
                                         {
-                                            lcCondition1 = lcCondition1 + "a.subbroker in (" + "'" + loLdcommon.gaSubbranchcode[i1] + "'" + ")";
+                                            lcSubbranchcondition = lcSubbranchcondition + "a.subbroker in (" + "'" + loLdcommon.gaSubbranchcode[i] + "'" + ")";
                                         }
-                                        if (i1 + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
+                                        if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
-                                            if (loLdcommon.gaSubbranchcode[i1 + 1].Trim() != string.Empty)
+                                            if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                             {
-                                                lcCondition1 = lcCondition1 + " or ";
+                                                lcSubbranchcondition = lcSubbranchcondition + " or ";
                                             }
                                             else
                                             {
@@ -124,41 +124,41 @@ namespace commonregister
                                             }
                                         }
                                     }
-                                    lcCondition1 = lcCondition1 + ") ";
+                                    lcSubbranchcondition = lcSubbranchcondition + ") ";
                                     #endregion
                                 }
                             }
                             else
                             {
-                                lcCondition = " and (a.branch in (select branchcode ";
-                                lcCondition = lcCondition + "	                        from scripbal_user where firmnumber = '" + loLdcommon.gcFirmnumber + "' and userid = '" + loLdcommon.gcUserid + "' ";
-                                lcCondition = lcCondition + "	                        and program_id ='DASH')) ";
+                                lcBranchcondition = " and (a.branch in (select branchcode ";
+                                lcBranchcondition = lcBranchcondition + "	                        from scripbal_user where firmnumber = '" + loLdcommon.gcFirmnumber + "' and userid = '" + loLdcommon.gcUserid + "' ";
+                                lcBranchcondition = lcBranchcondition + "	                        and program_id ='DASH')) ";
                             }
                         }
                         else
                         {
-                            lcCondition = " and (a.branch='" + loLdcommon.gcBranchcode + "') ";
+                            lcBranchcondition = " and (a.branch='" + loLdcommon.gcBranchcode + "') ";
                         }
                     }
                 }
                 #endregion
                 #region scrip
-                lcTemp = "";
+                lcFilter = "";
                 if (string.IsNullOrEmpty(tcScripfilter) == false)
                 {
                     if (tnAngleselection == 1)
-                        lcTemp = lcTemp + " and a.scripcode in (" + BindList(tcScripfilter, "scrip", loParams) + ")";
+                        lcFilter = lcFilter + " and a.scripcode in (" + BindList(tcScripfilter, "scrip", loParams) + ")";
                     else
-                        lcTemp = lcTemp + " and b.scripselect in (" + BindList(tcScripfilter, "scrip", loParams) + ")";
+                        lcFilter = lcFilter + " and b.scripselect in (" + BindList(tcScripfilter, "scrip", loParams) + ")";
                 }
                 #endregion
                 #region client
                 if (string.IsNullOrEmpty(tcClientfilter) == false)
                 {
                     if (tnAngleselection == 1)
-                        lcTemp = lcTemp + " and a.subbroker in (" + BindList(tcClientfilter, "client", loParams) + ")";
+                        lcFilter = lcFilter + " and a.subbroker in (" + BindList(tcClientfilter, "client", loParams) + ")";
                     else
-                        lcTemp = lcTemp + " and c.subbroker in (" + BindList(tcClientfilter, "client", loParams) + ")";
+                        lcFilter = lcFilter + " and c.subbroker in (" + BindList(tcClientfilter, "client", loParams) + ")";
                 }
                 #endregion
 
@@ -168,18 +168,18 @@ namespace commonregister
                     switch (tcRecordtype.Trim().ToUpper())
                     {
                         case "BOTH":
-                            lcTemp += " and (a.totqty + a.totprinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
+                            lcFilter += " and (a.totqty + a.totprinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
                             break;
                         case "PLEDGE":
-                            lcTemp += " and (a.totqty) > 0";
+                            lcFilter += " and (a.totqty) > 0";
                             break;
                         case "MARGIN":
-                            lcTemp += " and (a.totprinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
+                            lcFilter += " and (a.totprinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
                             break;
                         case "NET-OFF":
                         case "RECALLED":
                         case "TRANSFEREDD":
-                            lcTemp += " and (a.unitrate=0)";
+                            lcFilter += " and (a.unitrate=0)";
                             break;
                     }
                     lcQry = "select ";
@@ -224,7 +224,7 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + " f_curr_bal(a.fillerscriptcode,'" + loLdcommon.gcFirmnumber + "') as currbal ";
                     lcQry = lcQry + " from pledgeregister a,subbroker b ";
-                    lcQry = lcQry + " where a.firmnumber=b.firmnumber and a.subbroker=b.subbrokercode " + lcTemp + lcCondition + lcCondition1;
+                    lcQry = lcQry + " where a.firmnumber=b.firmnumber and a.subbroker=b.subbrokercode " + lcFilter + lcBranchcondition + lcSubbranchcondition;
                     if (tlIgnoredate == false)
                     {
                         lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
@@ -274,7 +274,7 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + " f_curr_bal(a.fillerscriptcode,'" + loLdcommon.gcFirmnumber + "') as currbal ";
-                    lcQry = lcQry + " from v_pr_details a,subbroker b where a.firmnumber=b.firmnumber and a.subbroker=b.subbrokercode " + lcTemp + lcCondition + lcCondition1;
+                    lcQry = lcQry + " from v_pr_details a,subbroker b where a.firmnumber=b.firmnumber and a.subbroker=b.subbrokercode " + lcFilter + lcBranchcondition + lcSubbranchcondition;
                     if (tlIgnoredate == false)
                     {
                         lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
@@ -401,18 +401,18 @@ namespace commonregister
                     switch (tcRecordtype.Trim().ToUpper())
                     {
                         case "BOTH":
-                            lcTemp += " and (a.qty + a.prinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
+                            lcFilter += " and (a.qty + a.prinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
                             break;
                         case "PLEDGE":
-                            lcTemp += " and (a.qty) > 0";
+                            lcFilter += " and (a.qty) > 0";
                             break;
                         case "MARGIN":
-                            lcTemp += " and (a.prinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
+                            lcFilter += " and (a.prinqty+case when nvl(knockofqty,0)<0 then knockofqty else 0 end) > 0";
                             break;
                         case "NET-OFF":
                         case "RECALLED":
                         case "TRANSFEREDD":
-                            lcTemp += " and (a.unitrate=0)";
+                            lcFilter += " and (a.unitrate=0)";
                             break;
                     }
 
@@ -457,7 +457,7 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + " f_curr_bal(c.isin,'" + loLdcommon.gcFirmnumber + "') as currbal ";
                     lcQry = lcQry + " from pledgeregister a,subbroker b,scripmaster c ";
-                    lcQry = lcQry + " where a.firmnumber=b.firmnumber and a.firmnumber=c.firmnumber and a.scripid=c.scripid and a.subbroker=b.subbrokercode " + lcTemp + lcCondition + lcCondition1;
+                    lcQry = lcQry + " where a.firmnumber=b.firmnumber and a.firmnumber=c.firmnumber and a.scripid=c.scripid and a.subbroker=b.subbrokercode " + lcFilter + lcBranchcondition + lcSubbranchcondition;
                     if (tlIgnoredate == false)
                     {
                         lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
@@ -506,7 +506,7 @@ namespace commonregister
                     lcQry = lcQry + "";
                     lcQry = lcQry + "";
                     lcQry = lcQry + " f_curr_bal(c.isin,'" + loLdcommon.gcFirmnumber + "') as currbal ";
-                    lcQry = lcQry + " from v_pr_details a,subbroker b,scripmaster c where a.firmnumber=b.firmnumber and a.firmnumber=c.firmnumber and a.scripid=c.scripid and a.subbroker=b.subbrokercode " + lcTemp + lcCondition + lcCondition1;
+                    lcQry = lcQry + " from v_pr_details a,subbroker b,scripmaster c where a.firmnumber=b.firmnumber and a.firmnumber=c.firmnumber and a.scripid=c.scripid and a.subbroker=b.subbrokercode " + lcFilter + lcBranchcondition + lcSubbranchcondition;
                     if (tlIgnoredate == false)
                     {
                         lcQry = lcQry + " and a.recorddate>=TO_DATE('" + tdStartdate.ToString("dd/MM/yyyy") + "', 'dd/mm/yyyy') ";
@@ -615,19 +615,19 @@ namespace commonregister
             }
             catch (Exception ex)
             {
-                string tcline = string.Empty;
+                string lcLine = string.Empty;
 
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, " line "))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, " line ").Index > 0)
                     {
-                        tcline = ex.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, " line ").Index + 6);
+                        lcLine = ex.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, " line ").Index + 6);
                     }
                 }
 
                 loLdcommon.gcErrormessage = "Error System: " + ex.Message + System.Environment.NewLine +
                     "Error Function: " + System.Reflection.MethodBase.GetCurrentMethod().Name +
-                    "\r\nError Line: " + tcline;
+                    "\r\nError Line: " + lcLine;
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
 
