@@ -79,7 +79,7 @@ namespace commonregister
                // ReadXml infers the columns from the file. A column read by name below that is
                // absent throws, which ends in rollback.
                DataTable dtinstructions = new DataTable();
-               System.Data.XmlReadMode ex = dtinstructions.ReadXml(tcInstructionxmlfile);
+               dtinstructions.ReadXml(tcInstructionxmlfile);
 
                // These eight lists run in parallel: index k in each belongs to the same XML row.
                // Every Add and Clear must touch all eight lists of a group, or the bound arrays
@@ -244,7 +244,7 @@ namespace commonregister
                        cmd.Parameters.Add(oQuantitybalance);
                        cmd.Parameters.Add(oRateforeign);
 
-                       int cnt = cmd.ExecuteNonQuery();
+                       cmd.ExecuteNonQuery();
 
 
                        // The lists are emptied so the group starts over at zero for the next batch
@@ -399,7 +399,7 @@ namespace commonregister
                    cmd.Parameters.Add(oQuantitybalance);
                    cmd.Parameters.Add(oRateforeign);
 
-                   int cnt = cmd.ExecuteNonQuery();
+                   cmd.ExecuteNonQuery();
                }
 
 
@@ -460,7 +460,7 @@ namespace commonregister
                    cmd.Parameters.Add(oQuantitybalance);
                    cmd.Parameters.Add(oRateforeign);
 
-                   int cnt = cmd.ExecuteNonQuery();
+                   cmd.ExecuteNonQuery();
 
 
 
