@@ -545,7 +545,7 @@ namespace commonregister
 
                if (Regex.IsMatch(ex.StackTrace, Reference.LookupString(36676)) == true)
                {
-                   if (Microsoft.VisualBasic.Conversion.Val(Regex.Match(ex.StackTrace, Reference.LookupString(36676)).Index) > 0)
+                   if (Regex.Match(ex.StackTrace, Reference.LookupString(36676)).Index > 0)
                    {
                        // The text six characters past the marker is parsed as the number.
                        // Convert.ToInt32 throws if that text is not only digits.
