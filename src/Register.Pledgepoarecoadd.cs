@@ -46,8 +46,7 @@ namespace commonregister
                }
 
 
-               DataTable dtparameters = new DataTable();
-               dtparameters = loLdcommon.getsetupparameters(1, 1);
+               DataTable dtparameters = loLdcommon.getsetupparameters(1, 1);
                // getsetupparameters reports its outcome through gcErrormessage, so only the first
                // two characters are compared. A message shorter than two characters makes
                // Substring throw, and the catch block reports that.
