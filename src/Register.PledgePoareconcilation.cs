@@ -49,8 +49,8 @@ namespace commonregister  // commonregister.Register
                 // These two fragments are appended after each date filter in the query to limit
                 // rows to the user's branches. Both stay empty when the branch test below fails,
                 // and then no branch restriction is added.
-                string lcSubbranchhoholist = "";
-                string lcSubbranchhoholist1 = "";
+                string lcSubbranchholist = "";
+                string lcSubbranchcodelist = "";
                 // An empty gcBranchid makes Substring throw, which lands in the catch block and
                 // returns null.
                 if (loLdcommon.gcBranchid.Substring(0, 1) == StringTable.Get(411) && loLdcommon.gcBranchid != StringTable.Get(414))
@@ -64,14 +64,14 @@ namespace commonregister  // commonregister.Register
                         // built.
                         if (loLdcommon.gaSubbranchho.Length > 75 && loLdcommon.gnIndividuallogin != 1)
                         {
-                            lcSubbranchhoholist = StringTable.Get(37146);
-                            lcSubbranchhoholist = lcSubbranchhoholist + StringTable.Get(1026) + loLdcommon.gcFirmnumber +
+                            lcSubbranchholist = StringTable.Get(37146);
+                            lcSubbranchholist = lcSubbranchholist + StringTable.Get(1026) + loLdcommon.gcFirmnumber +
                                 StringTable.Get(1099) + loLdcommon.gcUserid + StringTable.Get(469);
-                            lcSubbranchhoholist = lcSubbranchhoholist.ToString() + StringTable.Get(1160);
+                            lcSubbranchholist = lcSubbranchholist.ToString() + StringTable.Get(1160);
                         }
                         else
                         {
-                            lcSubbranchhoholist = StringTable.Get(425);
+                            lcSubbranchholist = StringTable.Get(425);
                             i = 0;
                             // Each code is wrapped as one condition and joined to the next with
                             // the 474 fragment. A blank entry ends the list early, and the 483
@@ -79,12 +79,12 @@ namespace commonregister  // commonregister.Register
                             // and a blank, only A and B are emitted, and 483 follows B.
                             for (; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                             {
-                                lcSubbranchhoholist = lcSubbranchhoholist.ToString() + StringTable.Get(37064) + loLdcommon.gaSubbranchho[i] + StringTable.Get(469);
+                                lcSubbranchholist = lcSubbranchholist.ToString() + StringTable.Get(37064) + loLdcommon.gaSubbranchho[i] + StringTable.Get(469);
                                 if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                 {
                                     if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                     {
-                                        lcSubbranchhoholist = lcSubbranchhoholist.ToString() + StringTable.Get(474);
+                                        lcSubbranchholist = lcSubbranchholist.ToString() + StringTable.Get(474);
                                     }
                                     else
                                     {
@@ -92,7 +92,7 @@ namespace commonregister  // commonregister.Register
                                     }
                                 }
                             }
-                            lcSubbranchhoholist = lcSubbranchhoholist.ToString() + StringTable.Get(483);
+                            lcSubbranchholist = lcSubbranchholist.ToString() + StringTable.Get(483);
 
 
                             // Group filters are built only on the branch HO path with 75 or fewer
@@ -104,45 +104,45 @@ namespace commonregister  // commonregister.Register
                             {
 
                                 i = 0;
-                                lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(425);
+                                lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(425);
                                 i = 0;
                                 for (; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                 {
 
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(486) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(486) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(519) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(519) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(558) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(558) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(599) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(599) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnCrossdealerfilter == 1)
                                     {
                                         // The cross-dealer form tests the same code twice, joined
                                         // by the 648 fragment, so one entry produces two
                                         // conditions.
-                                        lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(558) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(648) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(558) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(648) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(705) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(705) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(748) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(748) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else
                                     {
-                                        lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(799) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(799) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     // This uses the same joining and blank-entry stop rule as the
                                     // sub-branch loop above.
@@ -150,7 +150,7 @@ namespace commonregister  // commonregister.Register
                                     {
                                         if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                         {
-                                            lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(474);
+                                            lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(474);
                                         }
                                         else
                                         {
@@ -158,7 +158,7 @@ namespace commonregister  // commonregister.Register
                                         }
                                     }
                                 }
-                                lcSubbranchhoholist1 = lcSubbranchhoholist1.ToString() + StringTable.Get(483);
+                                lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(483);
 
                             }
                         }
@@ -167,7 +167,7 @@ namespace commonregister  // commonregister.Register
                     {
                         // A branch user who is not branch HO is limited to the own gcBranchcode
                         // only.
-                        lcSubbranchhoholist = StringTable.Get(37320) + loLdcommon.gcBranchcode + StringTable.Get(469);
+                        lcSubbranchholist = StringTable.Get(37320) + loLdcommon.gcBranchcode + StringTable.Get(469);
                     }
                 }
                 #endregion
@@ -273,7 +273,7 @@ namespace commonregister  // commonregister.Register
 
                         // The branch and group fragments follow directly after the date, so they
                         // must begin with a connector that the date clause can take.
-                        lcSqlstring += StringTable.Get(327807) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchhoholist + lcSubbranchhoholist1;
+                        lcSqlstring += StringTable.Get(327807) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchholist + lcSubbranchcodelist;
 
                         lcSqlstring += StringTable.Get(379902);
 
@@ -377,7 +377,7 @@ namespace commonregister  // commonregister.Register
 
                         lcSqlstring += StringTable.Get(327716) + loLdcommon.gcFirmnumber + StringTable.Get(469);
 
-                        lcSqlstring += StringTable.Get(327807) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchhoholist + lcSubbranchhoholist1;
+                        lcSqlstring += StringTable.Get(327807) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchholist + lcSubbranchcodelist;
 
                         lcSqlstring += StringTable.Get(381885);
                         lcSqlstring += StringTable.Get(381432);
@@ -446,7 +446,7 @@ namespace commonregister  // commonregister.Register
 
                         lcSqlstring += StringTable.Get(384930);
 
-                        lcSqlstring += StringTable.Get(385060) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchhoholist + lcSubbranchhoholist1;
+                        lcSqlstring += StringTable.Get(385060) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchholist + lcSubbranchcodelist;
 
                         lcSqlstring += StringTable.Get(385169);
 
@@ -528,7 +528,7 @@ namespace commonregister  // commonregister.Register
 
                         lcSqlstring += StringTable.Get(386993);
 
-                        lcSqlstring += StringTable.Get(385060) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchhoholist + lcSubbranchhoholist1;
+                        lcSqlstring += StringTable.Get(385060) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchholist + lcSubbranchcodelist;
 
                         lcSqlstring += StringTable.Get(385169);
 
@@ -1363,7 +1363,7 @@ namespace commonregister  // commonregister.Register
 
                 lcSqlstring += StringTable.Get(404440) + loLdcommon.gcFirmnumber + StringTable.Get(469);
 
-                lcSqlstring += StringTable.Get(404541) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchhoholist + lcSubbranchhoholist1;
+                lcSqlstring += StringTable.Get(404541) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchholist + lcSubbranchcodelist;
 
                 lcSqlstring += StringTable.Get(281397);
 
@@ -1411,7 +1411,7 @@ namespace commonregister  // commonregister.Register
 
                 lcSqlstring += StringTable.Get(406540);
 
-                lcSqlstring += StringTable.Get(406772) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchhoholist + lcSubbranchhoholist1;
+                lcSqlstring += StringTable.Get(406772) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchholist + lcSubbranchcodelist;
 
                 // Variants 2, 3 and 30 add one extra condition after the branch filter. The same
                 // addition is repeated below for the second date filter.
@@ -1459,7 +1459,7 @@ namespace commonregister  // commonregister.Register
 
                 lcSqlstring += StringTable.Get(408821);
 
-                lcSqlstring += StringTable.Get(409019) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchhoholist + lcSubbranchhoholist1;
+                lcSqlstring += StringTable.Get(409019) + tdTransactiondate.ToString(StringTable.Get(6761)) + StringTable.Get(6782) + lcSubbranchholist + lcSubbranchcodelist;
 
                 if (tnAngleselection == 2 || tnAngleselection == 3 || tnAngleselection == 30) { lcSqlstring += StringTable.Get(406867); }
 
