@@ -103,7 +103,6 @@ namespace commonregister  // commonregister.Register
                                 loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
 
-                                i = 0;
                                 lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(425);
                                 i = 0;
                                 for (; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
