@@ -2133,7 +2133,7 @@ namespace commonregister  // commonregister.Register
                 // The adapter is stored on loLdcommon, so the finally block can dispose it on both
                 // the success and the failure path.
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
-                int ln = loLdcommon.moDataadapter.Fill(loDt);
+                loLdcommon.moDataadapter.Fill(loDt);
                 // The connection is closed right after Fill. The finally block then also disposes
                 // it and clears the reference.
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
