@@ -67,7 +67,7 @@ namespace commonregister  // commonregister.Register
                             lcSubbranchholist = StringTable.Get(37146);
                             lcSubbranchholist = lcSubbranchholist + StringTable.Get(1026) + loLdcommon.gcFirmnumber +
                                 StringTable.Get(1099) + loLdcommon.gcUserid + StringTable.Get(469);
-                            lcSubbranchholist = lcSubbranchholist.ToString() + StringTable.Get(1160);
+                            lcSubbranchholist = lcSubbranchholist + StringTable.Get(1160);
                         }
                         else
                         {
@@ -84,7 +84,7 @@ namespace commonregister  // commonregister.Register
                                 {
                                     if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                     {
-                                        lcSubbranchholist = lcSubbranchholist.ToString() + StringTable.Get(474);
+                                        lcSubbranchholist = lcSubbranchholist + StringTable.Get(474);
                                     }
                                     else
                                     {
@@ -103,45 +103,45 @@ namespace commonregister  // commonregister.Register
                                 loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
 
-                                lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(425);
+                                lcSubbranchcodelist = lcSubbranchcodelist + StringTable.Get(425);
                                 i = 0;
                                 for (; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                 {
 
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(486) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist + StringTable.Get(486) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(519) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist + StringTable.Get(519) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(558) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist + StringTable.Get(558) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(599) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist + StringTable.Get(599) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnCrossdealerfilter == 1)
                                     {
                                         // The cross-dealer form tests the same code twice, joined
                                         // by the 648 fragment, so one entry produces two
                                         // conditions.
-                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(558) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(648) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist + StringTable.Get(558) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(648) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(705) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist + StringTable.Get(705) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(748) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist + StringTable.Get(748) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     else
                                     {
-                                        lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(799) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
+                                        lcSubbranchcodelist = lcSubbranchcodelist + StringTable.Get(799) + loLdcommon.gaSubbranchcode[i] + StringTable.Get(469);
                                     }
                                     // This uses the same joining and blank-entry stop rule as the
                                     // sub-branch loop above.
@@ -149,7 +149,7 @@ namespace commonregister  // commonregister.Register
                                     {
                                         if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                         {
-                                            lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(474);
+                                            lcSubbranchcodelist = lcSubbranchcodelist + StringTable.Get(474);
                                         }
                                         else
                                         {
@@ -157,7 +157,7 @@ namespace commonregister  // commonregister.Register
                                         }
                                     }
                                 }
-                                lcSubbranchcodelist = lcSubbranchcodelist.ToString() + StringTable.Get(483);
+                                lcSubbranchcodelist = lcSubbranchcodelist + StringTable.Get(483);
 
                             }
                         }
