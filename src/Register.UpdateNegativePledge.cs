@@ -102,7 +102,6 @@ namespace commonregister
                 // catch.
                 loDtMarginreqfile.ReadXml(tcMarginreqfile);
                 DataTable loDtSrvtime = new DataTable();
-                DataTable loDt = new DataTable();
 
                 // Every list gets one entry per XML row in the same order. Position i of each list
                 // is sent together as bound row i, so the lists must stay the same length.
@@ -245,8 +244,6 @@ namespace commonregister
                 myCommand = null;
                 loDtMarginreqfile?.Rows?.Clear();
                 loDtMarginreqfile?.Dispose();
-                loDt?.Rows?.Clear();
-                loDt?.Dispose();
                 loDtSrvtime?.Rows?.Clear();
                 loDtSrvtime?.Dispose();
                 lcSql = null;
