@@ -46,7 +46,6 @@ namespace commonregister
                         if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                         {
                             lcbranchwhere = " and branchho in (";
-                            lncnt = 0;
                             for (lncnt = 0; lncnt <= loLdcommon.gaSubbranchho.Length - 1; lncnt++)
                             {
                                 lcbranchwhere = lcbranchwhere + ":pbranchho" + lncnt + ", ";
@@ -69,7 +68,6 @@ namespace commonregister
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 ||
                                 loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                lncnt = 0;
                                 lcsubbranchwhere = lcsubbranchwhere + " and (";
                                 for (lncnt = 0; lncnt <= loLdcommon.gaSubbranchcode.Length - 1; lncnt++)
                                 {
@@ -155,9 +153,6 @@ namespace commonregister
                 lcSql = lcSql + "  and da.dealer in (select dm.dealer from da_dealermaster dm inner join productmaster pm on pm.productgroup=dm.familyname  ";
                 lcSql = lcSql + "  left outer join firmusers fu on fu.dealer=dm.dealer where dm.firmnumber=:pfirmnumber) ";
                 lcSql = lcSql + " and to_date(to_char(da.regn_date,'dd/mm/yyyy'),'dd/mm/yyyy') >= add_months(trunc(to_date('" + tdTransactiondate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')),-12) " + lcbranchwhere + lcsubbranchwhere;
-                // The statement ends here: the text that followed spliced in pieces of other queries (a reminder
-                // band with no SELECT, a breakup over an undefined "da", a select list with no FROM, a loan-details
-                // query) that could form no statement with it.
 
                 #endregion
 
@@ -177,16 +172,16 @@ namespace commonregister
             }
             catch (Exception ex)
             {
-                string lnerr_occured_Row_index = string.Empty;
+                string lcErrorline = string.Empty;
                 if (Regex.IsMatch(ex.StackTrace, "line "))
                 {
                     if (Regex.Match(ex.StackTrace, "line ").Index > 0)
                     {
-                        lnerr_occured_Row_index = ex.StackTrace.Substring((Regex.Match(ex.StackTrace, "line ").Index + 6));
+                        lcErrorline = ex.StackTrace.Substring((Regex.Match(ex.StackTrace, "line ").Index + 6));
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Error Getting Datas in Function: NegativePladegePoarecobreakup" + ex.Message + Environment.NewLine + "Error Occured Function:" + System.Reflection.MethodBase.GetCurrentMethod().Name + " Error Occured Ln No: " + lnerr_occured_Row_index;
+                loLdcommon.gcErrormessage = "Error Getting Datas in Function: NegativePladegePoarecobreakup" + ex.Message + Environment.NewLine + "Error Occured Function:" + System.Reflection.MethodBase.GetCurrentMethod().Name + " Error Occured Ln No: " + lcErrorline;
                 if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
 
                 loLdcommon.WriteToErrorLog("DA Register Service Reports ", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);

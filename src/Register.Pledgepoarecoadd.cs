@@ -46,8 +46,7 @@ namespace commonregister
                }
 
 
-               DataTable dtparameters = new DataTable();
-               dtparameters = loLdcommon.getsetupparameters(1, 1);
+               DataTable dtparameters = loLdcommon.getsetupparameters(1, 1);
                // getsetupparameters reports its outcome through gcErrormessage, so only the first
                // two characters are compared. A message shorter than two characters makes
                // Substring throw, and the catch block reports that.
@@ -79,7 +78,7 @@ namespace commonregister
                // ReadXml infers the columns from the file. A column read by name below that is
                // absent throws, which ends in rollback.
                DataTable dtinstructions = new DataTable();
-               System.Data.XmlReadMode ex = dtinstructions.ReadXml(tcInstructionxmlfile);
+               dtinstructions.ReadXml(tcInstructionxmlfile);
 
                // These eight lists run in parallel: index k in each belongs to the same XML row.
                // Every Add and Clear must touch all eight lists of a group, or the bound arrays
@@ -244,7 +243,7 @@ namespace commonregister
                        cmd.Parameters.Add(oQuantitybalance);
                        cmd.Parameters.Add(oRateforeign);
 
-                       int cnt = cmd.ExecuteNonQuery();
+                       cmd.ExecuteNonQuery();
 
 
                        // The lists are emptied so the group starts over at zero for the next batch
@@ -399,7 +398,7 @@ namespace commonregister
                    cmd.Parameters.Add(oQuantitybalance);
                    cmd.Parameters.Add(oRateforeign);
 
-                   int cnt = cmd.ExecuteNonQuery();
+                   cmd.ExecuteNonQuery();
                }
 
 
@@ -460,7 +459,7 @@ namespace commonregister
                    cmd.Parameters.Add(oQuantitybalance);
                    cmd.Parameters.Add(oRateforeign);
 
-                   int cnt = cmd.ExecuteNonQuery();
+                   cmd.ExecuteNonQuery();
 
 
 
@@ -545,7 +544,7 @@ namespace commonregister
 
                if (Regex.IsMatch(ex.StackTrace, Reference.LookupString(36676)) == true)
                {
-                   if (Microsoft.VisualBasic.Conversion.Val(Regex.Match(ex.StackTrace, Reference.LookupString(36676)).Index) > 0)
+                   if (Regex.Match(ex.StackTrace, Reference.LookupString(36676)).Index > 0)
                    {
                        // The text six characters past the marker is parsed as the number.
                        // Convert.ToInt32 throws if that text is not only digits.
