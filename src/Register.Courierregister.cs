@@ -69,7 +69,7 @@ namespace commonregister
 								// example, {"A","B"," "} yields IN ('A', 'B') .
 								for (; index < loLdcommon.gaSubbranchho.Length; index++)
 								{
-									subbranchFilter = subbranchFilter + "'" + (loLdcommon.gaSubbranchho[index] ?? string.Empty).Replace("'", "''") + "'";
+									subbranchFilter = subbranchFilter + "'" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[index]) + "'";
 									if (index + 1 < loLdcommon.gaSubbranchho.Length)
 									{
 										if (loLdcommon.gaSubbranchho[index + 1].Trim() != string.Empty)
@@ -92,7 +92,7 @@ namespace commonregister
 									index = 0;
 									for (; index < loLdcommon.gaSubbranchcode.Length; index++)
 									{
-										string subbranchcode = (loLdcommon.gaSubbranchcode[index] ?? string.Empty).Replace("'", "''");
+										string subbranchcode = EscapeSqlLiteral(loLdcommon.gaSubbranchcode[index]);
 										if (loLdcommon.gnFamilyfilter == 1)
 										{
 											subbranchcodeFilter = subbranchcodeFilter + "'" + subbranchcode + "'";
